@@ -1,0 +1,10 @@
+namespace GalraNo.Engine.ImageProcessor
+{
+    class LegacyAnnotationParser
+    {
+        public LegacyAnnotationParser()
+        {
+
+        }
+    }
+}

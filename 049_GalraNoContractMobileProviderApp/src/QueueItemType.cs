@@ -1,0 +1,14 @@
+namespace GalraNo.Contract.Mobile.ProviderApprovalQueue
+{
+	/// <summary>
+	/// All = 0 is the default, so an unset parameter requests every type.
+	/// </summary>
+	public enum QueueItemType
+	{
+		All = 0,
+		Document = 1,
+		Image = 2,
+		IcsImage = 3,
+		LabResult = 4,
+	}
+}

@@ -1,0 +1,71 @@
+using GalraNo.Contract.ClinicalChart;
+using System;
+using System.ServiceModel;
+
+namespace GalraNo.DataAccess.ClinicalChart
+{
+    /// <summary>
+    /// Indicates the Section need to be loaded
+    /// </summary>
+    [Flags]
+    public enum ChartSection
+    {
+
+        None = 0,
+
+        Person = 2,
+
+        Patient = 4,
+
+        Encounters = 8,
+
+        Allergies = 16,
+
+        Diagnosis = 32,
+
+        Procedures = 64,
+
+        Medications = 128,
+
+        Orders = 256,
+
+        EhrImages = 512,
+
+        EhrDocuments = 1024,
+
+        IcsDocuments = 2048,
+
+        Templates = 4096,
+
+        Reports = 8192,
+
+        Emails = 16384,
+
+        EquipmentReports =32768,
+
+        /// <summary>
+        /// 90112 is Templates, Reports and EquipmentReports together (4096+8192+16384+32768+28672
+        /// differs), so checks against it overlap those flags.
+        /// </summary>
+        Problems = 90112,
+
+        /// <summary>
+        /// 1048575 has the lowest 20 bits set, which covers every section listed.
+        /// </summary>
+        All = 1048575
+    }
+
+    [ServiceContract(Namespace = "http://www.galrano.com")]
+    public interface IClinicalChartDataAccess
+    {
+
+        [OperationContract]
+        ClinicalChart GetClinicalChart(ClinicalChart chart, ChartSection chartSection);
+
+        [OperationContract]
+        ClinicalChart Load(Guid personId);
+
+        [OperationContract]
+        ClinicalChart GetMedicationChart(ClinicalChart chart, int UserId);
+    }
+}

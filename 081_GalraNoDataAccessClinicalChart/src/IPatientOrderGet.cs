@@ -1,0 +1,19 @@
+using GalraNo.Contract.ClinicalChart;
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+
+namespace GalraNo.DataAccess.ClinicalChart
+{
+    /// <summary>
+    /// Lists a patient's orders, optionally limited to the current practice.
+    /// </summary>
+    [ServiceContract(Namespace = "http://www.galrano.com")]
+    public interface IPatientOrderGet
+    {
+        [OperationContract]
+        Dictionary<Guid, PatientOrder> Get(Guid personId, bool enterpriseChart);
+        
+    }
+
+}

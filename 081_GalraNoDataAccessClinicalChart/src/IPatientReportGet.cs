@@ -1,0 +1,18 @@
+using GalraNo.Contract.ClinicalChart;
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+
+namespace GalraNo.DataAccess.ClinicalChart
+{
+    /// <summary>
+    /// Lists a patient's reports, optionally limited to the current practice.
+    /// </summary>
+    [ServiceContract(Namespace = "http://www.galrano.com")]
+    public interface IPatientReportGet
+    {
+
+        [OperationContract]
+        Dictionary<Guid, PatientReport> Get(Guid personId, bool enterpriseChart);
+    }
+}

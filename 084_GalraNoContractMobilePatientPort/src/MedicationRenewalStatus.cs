@@ -1,0 +1,12 @@
+namespace GalraNo.Contract.Mobile.PatientPortal
+{
+    /// <summary>
+    /// The numeric values go over the wire, so existing numbers must not be reordered or reused.
+    /// </summary>
+    public enum MedicationRenewalStatus
+    {
+        Pending = 0,
+        Approved = 1,
+        Denied = 2
+    }
+}

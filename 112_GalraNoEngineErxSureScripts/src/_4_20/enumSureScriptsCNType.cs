@@ -1,0 +1,28 @@
+namespace GalraNo.Engine.Erx.SureScripts._4_20
+{
+    /// <summary>
+    /// A <c>CommunicationNumber.Type</c> in the Identification/Credentials.
+    /// </summary>
+    public enum enumSureScriptsCNType
+    {
+        eCELL,
+
+        ePAGER,
+
+        eFAX,
+
+        eHOME_PHONE,
+
+        eNIGHT_PHONE,
+
+        eWORK_PHONE,
+
+        eTELEPHONE,
+
+        ePRIMARY_CONTACT,
+
+        eEMAIL,
+
+        eUNKNOWN
+    }
+}

@@ -1,0 +1,14 @@
+using System.ServiceModel;
+
+namespace GalraNo.DataAccess.Erx
+{
+    /// <summary>
+    /// Single-operation contract that exposes the suffix settings to service callers.
+    /// </summary>
+    [ServiceContract(Namespace = "http://www.vendor.example")]
+    public interface ISureScriptsSettingsDataAccess
+    {            
+        [OperationContract]
+        SureScriptsSettings GetSettings();            
+    }
+}
