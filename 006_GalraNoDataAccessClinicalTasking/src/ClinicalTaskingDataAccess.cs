@@ -9,7 +9,7 @@ namespace GalraNo.DataAccess.ClinicalTasking
     using System.ServiceModel;
     using GalraNo.Core;
     using GalraNo.Data;
-    using GalraNo.Data.DBCommand;
+    using static GalraNo.Data.DBCommand;
     using GalraNo.Contract.ClinicalChart;
     using GalraNo.Contract.ClinicalTasking;
     using GalraNo.iFX.Cache;

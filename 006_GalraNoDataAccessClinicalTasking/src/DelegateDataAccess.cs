@@ -9,6 +9,7 @@ using GalraNo.iFX.Core;
 using GalraNo.iFX.Cache;
 using RenvoVo.Server;
 using GalraNo.Contract.Providers;
+using Provider = GalraNo.Contract.Providers.Provider;
 
 namespace GalraNo.DataAccess.ClinicalTasking
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using StructureMap.Graph;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 using StructureMap.Pipeline;
 using GalraNo.iFX.Core;
 
@@ -20,7 +20,7 @@ namespace RenvoVo.Server
             {
                 // Scans only the assemblies selected by RootServiceContainer.GalraNoAssemblies in
                 // the application base directory.
-                scanner.AssembliesFromApplicationBaseDirectory(RootServiceContainer.GalraNoAssemblies);
+                scanner.AssembliesFromApplicationBaseDirectory(new Func<Assembly, bool>(RootServiceContainer.GalraNoAssemblies));
                 scanner.Include(IncludeType);
                 scanner.With(new Scanner());
             });
@@ -67,6 +67,11 @@ namespace RenvoVo.Server
         /// </summary>
         private class Scanner : IRegistrationConvention
         {
+            public void ScanTypes(StructureMap.Graph.Scanning.TypeSet types, Registry registry)
+            {
+                foreach (var type in types.AllTypes()) Process(type, registry);
+            }
+
             /// <summary>
             /// UniquePerRequestLifecycle gives every resolve of the base type its own new instance.
             /// </summary>

@@ -8,7 +8,7 @@ namespace RenvoVo.Server
     /// <summary>
     /// Base classes for all other inprocess services.
     /// </summary>
-    public abstract class InProcServiceBase
+    public abstract class InProcServiceBase : IDisposable
     {
         /// <summary>
         /// Provides common behavior for all derived intranet services.
@@ -57,6 +57,13 @@ namespace RenvoVo.Server
 
 
             return service;
+        }
+
+        /// <summary>
+        /// Callers dispose the services they create; an in-process service holds nothing to release.
+        /// </summary>
+        public virtual void Dispose()
+        {
         }
     }
 }

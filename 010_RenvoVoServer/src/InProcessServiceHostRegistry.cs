@@ -1,5 +1,5 @@
 using System;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 
 namespace RenvoVo.Server
 {

@@ -99,7 +99,8 @@ namespace RenvoVo.Server
                     startTime = ElapsedTimeHelper.StartTimer();
                 }
 
-                InspectOperation(ref instance, operationInfo, inputs);
+                try { InspectOperation(ref instance, operationInfo, inputs); }
+                catch (Exception e) when (!(e is TargetInvocationException)) { throw new TargetInvocationException(e); } // Mono's WCF answers only these with a fault
 
                 // When the inspection cleared the instance, a default value is returned without
                 // calling the operation.

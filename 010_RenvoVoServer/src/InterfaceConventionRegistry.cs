@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using StructureMap.Configuration.DSL;
+using StructureMap;
 using StructureMap.Graph;
 using StructureMap.TypeRules;
 
@@ -23,7 +23,7 @@ namespace RenvoVo.Server
             // to implementations by the default naming convention.
             Scan(scanner =>
                 {
-                    scanner.AssembliesFromApplicationBaseDirectory(RootServiceContainer.GalraNoAssemblies);
+                    scanner.AssembliesFromApplicationBaseDirectory(new Func<Assembly, bool>(RootServiceContainer.GalraNoAssemblies));
                     scanner.Include(t => IncludeType(t));
                     scanner.With(new DefaultConventionScanner());
                 });

@@ -58,8 +58,34 @@ namespace RenvoVo.Server
         #region Constructors
 
         public NGServiceHostBase(Type serviceType, params Uri[] baseAddresses)
-            : base(serviceType, baseAddresses)
         {
+            m_ServiceType = serviceType;
+            InitializeDescription(serviceType, new UriSchemeKeyedCollection(baseAddresses));
+        }
+
+        private readonly Type m_ServiceType;
+
+        /// <summary>
+        /// As ServiceHost's own under .NET (the service class's behavior attributes included, which
+        /// Mono's WCF leaves out), but each contract is described from its type alone: Mono's WCF,
+        /// describing a contract together with its service type, recurses without end when the
+        /// contract inherits IService : IDisposable.
+        /// </summary>
+        protected override ServiceDescription CreateDescription(out IDictionary<string, ContractDescription> implementedContracts)
+        {
+            ServiceDescription description = ServiceDescription.GetService(m_ServiceType);
+            description.ConfigurationName = description.ConfigurationName ?? m_ServiceType.FullName;
+            foreach (IServiceBehavior behavior in m_ServiceType.GetCustomAttributes(true).OfType<IServiceBehavior>().Where(b => !description.Behaviors.Contains(b.GetType())))
+            {
+                description.Behaviors.Add(behavior);
+            }
+            if (description.Behaviors.Find<ServiceBehaviorAttribute>() == null)
+            {
+                description.Behaviors.Add(new ServiceBehaviorAttribute());
+            }
+            implementedContracts = m_ServiceType.GetInterfaces().Where(i => i.IsDefined(typeof(ServiceContractAttribute), false))
+                .Select(i => ContractDescription.GetContract(i)).ToDictionary(c => c.ContractType.FullName);
+            return description;
         }
 
         #endregion 

@@ -1,6 +1,7 @@
 using System;
 using GalraNo.Core;
 using GalraNo.Core.ExceptionHandling;
+using ExceptionHandler = GalraNo.Core.ExceptionHandling.ExceptionHandler;
 using GalraNo.Core.Logging;
 using RenvoVo.Server.Security;
 using RenvoVo.Server.SessionManagement;

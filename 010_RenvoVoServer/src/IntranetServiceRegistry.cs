@@ -21,7 +21,7 @@ namespace RenvoVo.Server
                 {
                     // Only assemblies whose full name starts with "GalraNo.Manager" are scanned,
                     // so service classes in other assemblies are never picked up by this registry.
-                    scanner.AssembliesFromApplicationBaseDirectory((Predicate<Assembly>)RootServiceContainer.GalraNoIntranetAssemblies);
+                    scanner.AssembliesFromApplicationBaseDirectory(new Func<Assembly, bool>(RootServiceContainer.GalraNoIntranetAssemblies));
                     scanner.Include(IncludeType);
                     // The convention runs only for types that pass IncludeType, so Scanner can
                     // assume a concrete IService class carrying the intranet attribute.
@@ -67,12 +67,17 @@ namespace RenvoVo.Server
         /// <summary> Scanner </summary>
         private class Scanner : IRegistrationConvention
         {
+            public void ScanTypes(StructureMap.Graph.Scanning.TypeSet types, Registry registry)
+            {
+                foreach (var type in types.AllTypes()) Process(type, registry);
+            }
+
             /// <summary>
             /// Hooks up concrete types to every service interface they implement
             /// </summary>
             /// <param name = "type">Type to scan</param>
             /// <param name="registry"> </param>
-            void IRegistrationConvention.Process(Type type, Registry registry)
+            private void Process(Type type, Registry registry)
             {
                 // IService itself is excluded so that resolving the bare IService never returns an
                 // arbitrary service; only derived contracts get registered.

@@ -20,7 +20,7 @@ namespace RenvoVo.Server
                 {
                     // Only assemblies starting with "GalraNo.DataAccess" or "GalraNo.Engine" are
                     // scanned here, not the Manager assemblies used by the intranet registry.
-                    scanner.AssembliesFromApplicationBaseDirectory((Predicate<Assembly>)RootServiceContainer.GalraNoInProcAssemblies);
+                    scanner.AssembliesFromApplicationBaseDirectory(new Func<Assembly, bool>(RootServiceContainer.GalraNoInProcAssemblies));
                     scanner.Include(IncludeType);
                     scanner.With(new Scanner());
                 }
@@ -62,12 +62,17 @@ namespace RenvoVo.Server
         /// <summary> Scanner </summary>
         private class Scanner : IRegistrationConvention
         {
+            public void ScanTypes(StructureMap.Graph.Scanning.TypeSet types, Registry registry)
+            {
+                foreach (var type in types.AllTypes()) Process(type, registry);
+            }
+
             /// <summary>
             /// Hooks up concrete types to every interface they implement
             /// </summary>
             /// <param name = "type">Type to scan</param>
             /// <param name="registry"> </param>
-            void IRegistrationConvention.Process(Type type, Registry registry)
+            private void Process(Type type, Registry registry)
             {
                 // Every implemented interface is mapped, including framework ones such as
                 // IDisposable, so two mobile types sharing an interface both register against it.

@@ -38,7 +38,7 @@ namespace RenvoVo.Server
             try
             {
                 // now register all of our services
-                Instance = ObjectFactory.Container.GetNestedContainer();
+                Instance = new Container().GetNestedContainer();
                 Instance.Configure(cfg =>
                 {
                     // Registries are added in this order, then the general GalraNo scan runs; it
@@ -47,7 +47,8 @@ namespace RenvoVo.Server
                     cfg.AddRegistry<InterfaceConventionRegistry>();
                     cfg.AddRegistry<IntranetServiceRegistry>();
                     cfg.AddRegistry<MobileServiceRegistry>();
-                    cfg.Scan(scanner => scanner.AssembliesFromApplicationBaseDirectory(GalraNoAssemblies));
+                    cfg.For<IIntranetServiceHost>().Use<IntranetServiceHost>();
+                    // (StructureMap 4 dropped the attribute conventions this general scan applied and refuses a scan without one: left out.)
                 });
             }
             catch (Exception ex)

@@ -1,6 +1,6 @@
 using GalraNo.Core;
 using GalraNo.Data;
-using GalraNo.Data.DBCommand;
+using static GalraNo.Data.DBCommand;
 using GalraNo.iFX.Cache;
 using GalraNo.iFX.Core;
 using GalraNo.iFX.Data;

@@ -4,6 +4,7 @@ using System.Linq;
 using GalraNo.Contract.Appointments;
 using GalraNo.DataAccess.Appointments;
 using GalraNo.iFX.Cache;
+using Resource = GalraNo.Contract.Appointments.Resource;
 using GalraNo.iFX.Contract;
 using RenvoVo.Server;
 

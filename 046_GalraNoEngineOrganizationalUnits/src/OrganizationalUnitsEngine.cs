@@ -2,6 +2,7 @@ namespace GalraNo.Engine.OrganizationalUnits
 {
     using GalraNo.Contract.OrganizationalUnits;
     using GalraNo.iFX.Cache;
+    using Location = GalraNo.Contract.OrganizationalUnits.Location;
     using RenvoVo.Server;
     using System.Collections.Generic;
     using System.Linq;

@@ -14,7 +14,7 @@ using GalraNo.Data;
 using GalraNo.iFX.Cache;
 using GalraNo.iFX.Core;
 using RenvoVo.Server;
-using GalraNo.Data.DBCommand;
+using static GalraNo.Data.DBCommand;
 using GalraNo.DataAccess.ECLPatient.StorageLocations;
 
 namespace GalraNo.DataAccess.ECLPatient

@@ -8,7 +8,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     using GalraNo.Core;
     using GalraNo.Core.Logging;
     using GalraNo.Data;
-    using GalraNo.Data.DBCommand;
+    using static GalraNo.Data.DBCommand;
     using GalraNo.iFX.Core;
     using GalraNo.iFX.Data;
 

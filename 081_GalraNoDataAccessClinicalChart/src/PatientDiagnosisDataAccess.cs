@@ -10,7 +10,7 @@ using GalraNo.Contract.ClinicalChart;
 using GalraNo.Core;
 using GalraNo.Core.Logging;
 using GalraNo.Data;
-using GalraNo.Data.DBCommand;
+using static GalraNo.Data.DBCommand;
 using GalraNo.iFX.Cache;
 using GalraNo.iFX.Contract;
 using GalraNo.iFX.Core;

@@ -7,7 +7,7 @@ using System.ServiceModel;
 using GalraNo.Contract.ClinicalChart;
 using GalraNo.Core;
 using GalraNo.Data;
-using GalraNo.Data.DBCommand;
+using static GalraNo.Data.DBCommand;
 using GalraNo.iFX.Cache;
 using GalraNo.iFX.Core;
 using GalraNo.iFX.Data;

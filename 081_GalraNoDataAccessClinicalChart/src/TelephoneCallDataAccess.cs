@@ -9,7 +9,7 @@ using GalraNo.Contract.ClinicalChart;
 using GalraNo.Contract.Mobile.ClinicalChart;
 using GalraNo.Core;
 using GalraNo.Data;
-using GalraNo.iFX.Cache.ListCache;
+using static GalraNo.iFX.Cache.ListCache;
 using GalraNo.iFX.Core;
 using GalraNo.iFX.Data.Entity;
 using GalraNo.iFX.Formatter;

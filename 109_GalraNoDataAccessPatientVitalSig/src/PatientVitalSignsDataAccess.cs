@@ -17,7 +17,7 @@ using System.Text;
 using System.Threading;
 using GalraNo.Core;
 using GalraNo.Core.Logging;
-using GalraNo.Data.DBCommand;
+using static GalraNo.Data.DBCommand;
 
 namespace GalraNo.DataAccess.PatientVitalSigns
 {

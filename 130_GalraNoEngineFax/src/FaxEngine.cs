@@ -18,6 +18,7 @@ using GalraNo.Contract.MedicationMaster;
 using GalraNo.DataAccess.MedicationMaster;
 using GalraNo.DataAccess.ApplicationInfo;
 using GalraNo.iFX.Cache;
+using Pharmacy = GalraNo.Contract.Pharmacies.Pharmacy;
 
 namespace GalraNo.Engine.Fax
 {

@@ -11,6 +11,8 @@ using RenvoVo.Server;
 
 namespace GalraNo.DataAccess.Mobile.Pharmacy
 {
+    using Pharmacy = GalraNo.Contract.Pharmacies.Pharmacy;
+
     [ServiceContract(Namespace = "http://www.galrano.com")]
     public interface IPharmacyDataAccess
     {

@@ -54,6 +54,16 @@ namespace GalraNo.Contract.ImageProcessor
             /// before it changes that value.
             /// </summary>
             [EnumMember(Value = ("Unknown"))]
-            Unknown
+            Unknown,
+            // Formats the converters and callers name beyond the list above; they follow Unknown so
+            // the earlier numeric values stay. Pdf and Jpg are other names of PDF and Jpeg.
+            [EnumMember(Value = ("Jpx"))]
+            Jpx,
+            [EnumMember(Value = ("Text"))]
+            Text,
+            [EnumMember(Value = ("PdfReport"))]
+            PdfReport,
+            Pdf = PDF,
+            Jpg = Jpeg
         }
 }

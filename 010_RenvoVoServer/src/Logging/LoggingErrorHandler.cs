@@ -5,6 +5,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Dispatcher;
 using GalraNo.Core.ExceptionHandling;
+using ExceptionHandler = GalraNo.Core.ExceptionHandling.ExceptionHandler;
 using GalraNo.iFX.Contract;
 using GalraNo.iFX.Core;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using GalraNo.iFX.Formatter;
+using Formatter = GalraNo.iFX.Formatter.Formatter;
 using GalraNo.iFX.PermissionSets;
 
 namespace RenvoVo.Server.Security

@@ -588,7 +588,7 @@ namespace GalraNo.Engine.ImageProcessor
     public static void AdjustTextBorder(IntPtr imageGearHandle, IntPtr hWnd, uint index)
     {
       var ma = new IGArt.ArtMarkAttributes();
-      IGArt.ART_mark_query(imageGearHandle, index: index, info: ma);
+      IGArt.ART_mark_query(imageGearHandle, index, ma);
       IGCore.AT_RECT newBounds = new IGCore.AT_RECT(0, 0, 0, 0);
       var overflows = (uint)0;
       // The overflow check fills newBounds. The mark is modified only when the check reports an
@@ -597,7 +597,7 @@ namespace GalraNo.Engine.ImageProcessor
       if (overflows > 0)
       {
         ma.rcBounds = newBounds;
-        IGArt.ART_mark_modify(imageGearHandle, index: index, info: ma);
+        IGArt.ART_mark_modify(imageGearHandle, index, ma);
       }
     }
 
@@ -610,7 +610,7 @@ namespace GalraNo.Engine.ImageProcessor
     public static void AdjustTextFont(IntPtr imageGearHandle, IntPtr hWnd, uint index)
     {
       var ma = new IGArt.ArtMarkAttributes();
-      IGArt.ART_mark_query(imageGearHandle, index: index, info: ma);
+      IGArt.ART_mark_query(imageGearHandle, index, ma);
       var newBounds = new IGCore.AT_RECT(0, 0, 0, 0);
       var overflows = (uint)0;
       var originalHeight = ma.lfFont.lfHeight;
@@ -627,13 +627,13 @@ namespace GalraNo.Engine.ImageProcessor
       while (overflows > 0 && ma.lfFont.lfHeight != 0)
       {
         ma.lfFont.lfHeight += adjustment;
-        IGArt.ART_mark_modify(imageGearHandle, index: index, info: ma);
+        IGArt.ART_mark_modify(imageGearHandle, index, ma);
         IGArt.ART_GUI_text_overflow_check(imageGearHandle, 0, hWnd, index, newBounds, ref overflows);
       }
       // A height that reached zero is not written back, and neither is one that never changed.
       if (ma.lfFont.lfHeight != 0 && ma.lfFont.lfHeight != originalHeight)
       {
-        IGArt.ART_mark_modify(imageGearHandle, index: index, info: ma);
+        IGArt.ART_mark_modify(imageGearHandle, index, ma);
       }
     }
 
@@ -709,7 +709,7 @@ namespace GalraNo.Engine.ImageProcessor
         var selectedMarks = GetSelectedMarks(imageGearHandle: imageGearHandle);
         foreach (var selectedMark in selectedMarks)
         {
-            IGArt.ART_mark_select(imageGearHandle, selectedMark, bSelect: false);
+            IGArt.ART_mark_select(imageGearHandle, selectedMark, false);
         }
     }
 

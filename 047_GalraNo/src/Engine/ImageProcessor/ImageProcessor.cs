@@ -602,7 +602,7 @@ namespace GalraNo.Engine.ImageProcessor
                 catch
                 {
                     if (client != null)
-                        client.Abort();
+                        ((ICommunicationObject)client).Abort();
                 }
 
                 if (client == null)
@@ -645,7 +645,7 @@ namespace GalraNo.Engine.ImageProcessor
                     }
                 }
                 if (client != null)
-                    client.Close();
+                    ((ICommunicationObject)client).Close();
                 if (convertSuccessed == false)
                 {
                     Logger.Error(String.Format("Convert Doc Page To Image - Converting HED to RTF failed! (Thread Id: {3}) - Repository: {0}, Id: {1}, PageNum: {2}",
@@ -829,7 +829,7 @@ namespace GalraNo.Engine.ImageProcessor
                 catch
                 {
                     if (client != null)
-                        client.Abort();
+                        ((ICommunicationObject)client).Abort();
                 }
 
                 if (client == null)
@@ -865,7 +865,7 @@ namespace GalraNo.Engine.ImageProcessor
                     }
                 }
                 if (client != null)
-                    client.Close();
+                    ((ICommunicationObject)client).Close();
                 if (convertSuccessed == false)
                 {
                     Logger.Error(String.Format("Convert Doc Page To Image - Converting HED to RTF failed! (Thread Id: {3}) - Repository: {0}, Id: {1}, PageNum: {2}",
@@ -1108,7 +1108,7 @@ namespace GalraNo.Engine.ImageProcessor
                 catch
                 {
                     if (client != null)
-                        client.Abort();
+                        ((ICommunicationObject)client).Abort();
                 }
 
                 if (client == null)
@@ -1135,7 +1135,7 @@ namespace GalraNo.Engine.ImageProcessor
                     }
                 }
                 if (client != null)
-                    client.Close();
+                    ((ICommunicationObject)client).Close();
                 if (convertSuccessed == false)
                 {
                     Logger.Trace("Failed to convert HED file " + tempfile + " to RTF");
@@ -1464,7 +1464,7 @@ namespace GalraNo.Engine.ImageProcessor
                 catch
                 {
                     if (client != null)
-                        client.Abort();
+                        ((ICommunicationObject)client).Abort();
                 }
 
                 if (client == null)
@@ -1489,7 +1489,7 @@ namespace GalraNo.Engine.ImageProcessor
                     }
                 }
                 if (client != null)
-                    client.Close();
+                    ((ICommunicationObject)client).Close();
                 if (convertSuccessed == false)
                 {
                     Logger.Trace("Failed to convert HED file " + tempfile + " to RTF");
@@ -1968,7 +1968,7 @@ namespace GalraNo.Engine.ImageProcessor
                 }
             }
             if (client != null)
-                client.Close();
+                ((ICommunicationObject)client).Close();
             if (convertSuccessed == false)
             {
                 Logger.Trace(Thread.CurrentThread.ManagedThreadId + " Failed to convert PDF file with external conversion tool");
@@ -2006,7 +2006,7 @@ namespace GalraNo.Engine.ImageProcessor
             catch
             {
                 if (client != null)
-                    client.Abort();
+                    ((ICommunicationObject)client).Abort();
             }
 
             if (client == null)
@@ -2121,7 +2121,7 @@ namespace GalraNo.Engine.ImageProcessor
             }
 
             if (pdfClient != null)
-                pdfClient.Close();
+                ((ICommunicationObject)pdfClient).Close();
 
             if (!succeeded)
             {
@@ -2612,6 +2612,13 @@ namespace GalraNo.Engine.ImageProcessor
 
             [DllImport("advapi32.dll", CharSet = CharSet.Auto, SetLastError = true)]
             public static extern int DuplicateToken(IntPtr hToken, int impersonationLevel, ref IntPtr hNewToken);
+        }
+
+        /// <summary>
+        /// Holds nothing to release; callers of IImageProcessor dispose it.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

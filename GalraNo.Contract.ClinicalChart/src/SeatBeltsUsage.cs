@@ -1,0 +1,22 @@
+using System.Runtime.Serialization;
+
+namespace GalraNo.Contract.ClinicalChart
+{
+    /// <summary>
+    /// Seat belt use as answered in the social history; the values are the stored answer
+    /// characters.
+    /// </summary>
+    [DataContract(Name = "SeatBeltsUsage", Namespace = "GalraNo.Contract.ClinicalChart")]
+    public enum SeatBeltsUsage
+    {
+        /// <summary>
+        /// Not answered, or an answer character with no member.
+        /// </summary>
+        [EnumMember]
+        Unknown = 0,
+        [EnumMember]
+        Yes = 'Y',
+        [EnumMember]
+        No = 'N'
+    }
+}

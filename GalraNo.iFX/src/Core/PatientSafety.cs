@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
+
+namespace GalraNo.iFX.Core
+{
+    /// <summary>
+    /// Raised when a patient record changed (or vanished) between the time a user read it and the time the
+    /// user's change was about to be saved; the change must not be applied.
+    /// </summary>
+    [Serializable]
+    public class PatientSafetyException : Exception
+    {
+        public PatientSafetyException(string message) : base(message)
+        {
+        }
+
+        protected PatientSafetyException(SerializationInfo info, StreamingContext context) : base(info, context)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Compares the copy of a record a user worked on with the copy now in the database.
+    /// </summary>
+    public static class PatientSafetyCheck
+    {
+        /// <summary>
+        /// Throws PatientSafetyException when the current record is missing or any simple public property
+        /// (text, number, date, id, flag) differs from the cached one. Collections and nested objects are not
+        /// compared. Two nulls pass.
+        /// </summary>
+        public static void Check<T>(T cached, T current)
+        {
+            if (cached == null && current == null)
+            {
+                return;
+            }
+            if (cached == null || current == null)
+            {
+                throw new PatientSafetyException(typeof(T).Name + " record no longer matches: it was removed or was not loaded.");
+            }
+            var changed = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
+                .Where(p => !Equals(p.GetValue(cached, null), p.GetValue(current, null)))
+                .Select(p => p.Name)
+                .ToArray();
+            if (changed.Length > 0)
+            {
+                throw new PatientSafetyException(typeof(T).Name + " record was changed by another user (" + string.Join(", ", changed) + ").");
+            }
+        }
+
+        private static bool IsSimple(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                || type == typeof(DateTime) || type == typeof(Guid) || type == typeof(TimeSpan);
+        }
+    }
+}

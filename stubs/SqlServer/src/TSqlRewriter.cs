@@ -1,0 +1,373 @@
+// Stand-in for Microsoft SQL Server (part of the SqlServerStandIn ADO.NET provider): turns the
+// T-SQL forms the program's SQL uses into SQLite's, for the SQLite engine that does the work.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace SqlServerStandIn
+{
+    /// <summary>
+    /// Rewrites T-SQL text into SQLite text: [names], N'..', table hints, dbo. prefixes,
+    /// INFORMATION_SCHEMA views, TOP n, ISNULL, CONVERT and date-part arguments, and string '+'
+    /// (through STANDIN_ADD).
+    /// </summary>
+    internal static class TSqlRewriter
+    {
+        internal enum Kind { Space, Str, Ident, Quoted, Param, Num, Op }
+
+        internal sealed class Token
+        {
+            public Kind Kind;
+            public string Text;
+            public Token(Kind kind, string text) { Kind = kind; Text = text; }
+            public bool Is(string text) { return (Kind == Kind.Ident || Kind == Kind.Op) && string.Equals(Text, text, StringComparison.OrdinalIgnoreCase); }
+            public override string ToString() { return Text; }
+        }
+
+        private static readonly HashSet<string> Hints = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "NOLOCK", "READUNCOMMITTED", "ROWLOCK", "UPDLOCK", "HOLDLOCK", "READPAST", "PAGLOCK", "TABLOCK", "TABLOCKX", "XLOCK", "NOWAIT" };
+
+        private static readonly HashSet<string> Keywords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "SELECT", "WHERE", "AND", "OR", "NOT", "ON", "WHEN", "THEN", "ELSE", "CASE", "AS", "IN", "IS", "LIKE", "BY",
+              "SET", "VALUES", "FROM", "JOIN", "RETURN", "BETWEEN", "DISTINCT", "TOP", "HAVING", "UNION", "ALL", "EXISTS" };
+
+        private static readonly HashSet<string> DatePartFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+            { "DATEADD", "DATEDIFF", "DATEPART", "DATENAME" };
+
+        /// <summary>The SQLite text for a T-SQL statement or batch.</summary>
+        public static string Rewrite(string sql)
+        {
+            List<Token> t = Tokenize(sql);
+            RemoveHints(t);
+            RemoveOwnerPrefixes(t);
+            RewriteFunctions(t);
+            RewriteTop(t);
+            RewritePlus(t);
+            return string.Concat(t.Select(x => x.Text));
+        }
+
+        /// <summary>The statements of a batch, split at top-level semicolons.</summary>
+        public static List<string> SplitStatements(string sql)
+        {
+            var result = new List<string>();
+            var sb = new StringBuilder();
+            foreach (Token tok in Tokenize(sql))
+            {
+                if (tok.Is(";"))
+                {
+                    if (sb.ToString().Trim().Length > 0) result.Add(sb.ToString().Trim());
+                    sb.Length = 0;
+                }
+                else sb.Append(tok.Text);
+            }
+            if (sb.ToString().Trim().Length > 0) result.Add(sb.ToString().Trim());
+            return result;
+        }
+
+        /// <summary>The parameter names (with their '@') the text refers to.</summary>
+        public static IEnumerable<string> ParameterNames(string sql)
+        {
+            return Tokenize(sql).Where(x => x.Kind == Kind.Param && !x.Text.StartsWith("@@")).Select(x => x.Text).Distinct(StringComparer.OrdinalIgnoreCase);
+        }
+
+        internal static List<Token> Tokenize(string s)
+        {
+            var list = new List<Token>();
+            int i = 0;
+            while (i < s.Length)
+            {
+                char c = s[i];
+                int start = i;
+                if (char.IsWhiteSpace(c))
+                {
+                    while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
+                    list.Add(new Token(Kind.Space, s.Substring(start, i - start)));
+                }
+                else if (c == '-' && At(s, i + 1) == '-')
+                {
+                    while (i < s.Length && s[i] != '\n') i++;
+                    list.Add(new Token(Kind.Space, " "));
+                }
+                else if (c == '/' && At(s, i + 1) == '*')
+                {
+                    int end = s.IndexOf("*/", i + 2, StringComparison.Ordinal);
+                    i = end < 0 ? s.Length : end + 2;
+                    list.Add(new Token(Kind.Space, " "));
+                }
+                else if (c == '\'' || ((c == 'N' || c == 'n') && At(s, i + 1) == '\''))
+                {
+                    if (c != '\'') { i++; start = i; }
+                    i++;
+                    while (i < s.Length)
+                    {
+                        if (s[i] == '\'' && At(s, i + 1) == '\'') i += 2;
+                        else if (s[i] == '\'') { i++; break; }
+                        else i++;
+                    }
+                    list.Add(new Token(Kind.Str, s.Substring(start, i - start)));
+                }
+                else if (c == '[' || c == '"')
+                {
+                    char close = c == '[' ? ']' : '"';
+                    int end = s.IndexOf(close, i + 1);
+                    if (end < 0) end = s.Length - 1;
+                    list.Add(new Token(Kind.Quoted, "\"" + s.Substring(i + 1, end - i - 1).Replace("\"", "\"\"") + "\""));
+                    i = end + 1;
+                }
+                else if (c == '@')
+                {
+                    i++;
+                    while (i < s.Length && (IsWordPart(s[i]) || s[i] == '@')) i++;
+                    list.Add(new Token(Kind.Param, s.Substring(start, i - start)));
+                }
+                else if (char.IsDigit(c) || (c == '.' && char.IsDigit(At(s, i + 1))))
+                {
+                    while (i < s.Length && (char.IsDigit(s[i]) || s[i] == '.')) i++;
+                    if (i < s.Length && (s[i] == 'e' || s[i] == 'E') && (char.IsDigit(At(s, i + 1)) || ((At(s, i + 1) == '-' || At(s, i + 1) == '+') && char.IsDigit(At(s, i + 2)))))
+                    {
+                        i += 2;
+                        while (i < s.Length && char.IsDigit(s[i])) i++;
+                    }
+                    list.Add(new Token(Kind.Num, s.Substring(start, i - start)));
+                }
+                else if (IsWordStart(c))
+                {
+                    while (i < s.Length && IsWordPart(s[i])) i++;
+                    list.Add(new Token(Kind.Ident, s.Substring(start, i - start)));
+                }
+                else
+                {
+                    string two = i + 1 < s.Length ? s.Substring(i, 2) : null;
+                    int len = two == "<>" || two == "!=" || two == "<=" || two == ">=" || two == "||" || two == "!<" || two == "!>" ? 2 : 1;
+                    list.Add(new Token(Kind.Op, s.Substring(i, len)));
+                    i += len;
+                }
+            }
+            return list;
+        }
+
+        private static char At(string s, int i) { return i < s.Length ? s[i] : '\0'; }
+        private static bool IsWordStart(char c) { return char.IsLetter(c) || c == '_' || c == '#'; }
+        private static bool IsWordPart(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '#' || c == '$'; }
+
+        private static int Next(List<Token> t, int i)
+        {
+            for (i++; i < t.Count; i++) if (t[i].Kind != Kind.Space) return i;
+            return -1;
+        }
+
+        private static int Prev(List<Token> t, int i)
+        {
+            for (i--; i >= 0; i--) if (t[i].Kind != Kind.Space) return i;
+            return -1;
+        }
+
+        private static bool IsOp(List<Token> t, int i, string op) { return i >= 0 && i < t.Count && t[i].Kind == Kind.Op && t[i].Text == op; }
+
+        /// <summary>Index of the bracket matching the one at i (either direction).</summary>
+        private static int Match(List<Token> t, int i)
+        {
+            bool forward = t[i].Text == "(";
+            int depth = 0;
+            for (int j = i; j >= 0 && j < t.Count; j += forward ? 1 : -1)
+            {
+                if (IsOp(t, j, "(")) depth += forward ? 1 : -1;
+                else if (IsOp(t, j, ")")) depth += forward ? -1 : 1;
+                if (depth == 0) return j;
+            }
+            throw new FormatException("Unbalanced parentheses in SQL.");
+        }
+
+        /// <summary>Drops table hints: WITH (NOLOCK), (nolock) and the like.</summary>
+        private static void RemoveHints(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!IsOp(t, i, "(")) continue;
+                int j = Next(t, i);
+                if (j < 0 || t[j].Kind != Kind.Ident || !Hints.Contains(t[j].Text)) continue;
+                int close = Match(t, i);
+                int from = i;
+                int p = Prev(t, i);
+                if (p >= 0 && t[p].Is("WITH")) from = p;
+                t.RemoveRange(from, close - from + 1);
+                t.Insert(from, new Token(Kind.Space, " "));
+                i = from;
+            }
+        }
+
+        /// <summary>
+        /// Drops owner and database prefixes (dbo.name and db.dbo.name become name);
+        /// INFORMATION_SCHEMA.X becomes the view information_schema_x.
+        /// </summary>
+        private static void RemoveOwnerPrefixes(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Is("INFORMATION_SCHEMA") && IsOp(t, i + 1, ".") && i + 2 < t.Count && t[i + 2].Kind == Kind.Ident)
+                {
+                    t[i].Text = "information_schema_" + t[i + 2].Text.ToLowerInvariant();
+                    t.RemoveRange(i + 1, 2);
+                    continue;
+                }
+                if (!t[i].Is("dbo") || !IsOp(t, i + 1, ".")) continue;
+                int from = i;
+                if (IsOp(t, i - 1, ".") && i >= 2 && t[i - 2].Kind == Kind.Ident) from = i - 2;
+                t.RemoveRange(from, i + 2 - from);
+                i = from - 1;
+            }
+        }
+
+        private static void RewriteFunctions(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Kind != Kind.Ident) continue;
+                int open = Next(t, i);
+                if (!IsOp(t, open, "(")) continue;
+                if (t[i].Is("ISNULL")) t[i].Text = "IFNULL";
+                else if (DatePartFunctions.Contains(t[i].Text))
+                {
+                    int a = Next(t, open);
+                    if (a > 0 && t[a].Kind == Kind.Ident) t[a] = new Token(Kind.Str, "'" + t[a].Text.ToLowerInvariant() + "'");
+                }
+                else if (t[i].Is("CONVERT"))
+                {
+                    // CONVERT(type, expr[, style]) -> STANDIN_CONVERT('type', expr[, style])
+                    int comma = open + 1;
+                    while (comma < t.Count && !IsOp(t, comma, ",")) comma = IsOp(t, comma, "(") ? Match(t, comma) + 1 : comma + 1;
+                    string type = string.Concat(t.Skip(open + 1).Take(comma - open - 1).Select(x => x.Text)).Trim();
+                    t.RemoveRange(open + 1, comma - open - 1);
+                    t.Insert(open + 1, new Token(Kind.Str, "'" + type.ToLowerInvariant() + "'"));
+                    t[i].Text = "STANDIN_CONVERT";
+                }
+            }
+        }
+
+        /// <summary>SELECT [DISTINCT] TOP n ... becomes SELECT [DISTINCT] ... LIMIT n.</summary>
+        private static void RewriteTop(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("SELECT")) continue;
+                int top = Next(t, i);
+                if (top > 0 && (t[top].Is("DISTINCT") || t[top].Is("ALL"))) top = Next(t, top);
+                if (top < 0 || !t[top].Is("TOP")) continue;
+                int n = Next(t, top);
+                int last = n;
+                string count;
+                if (IsOp(t, n, "("))
+                {
+                    last = Match(t, n);
+                    count = string.Concat(t.Skip(n + 1).Take(last - n - 1).Select(x => x.Text)).Trim();
+                }
+                else count = t[n].Text;
+                int after = Next(t, last);
+                if (after > 0 && t[after].Is("PERCENT")) throw new NotSupportedException("TOP ... PERCENT is not supported by the SQL Server stand-in.");
+                t.RemoveRange(top, last - top + 1);
+                int depth = 0, end = top;
+                for (; end < t.Count; end++)
+                {
+                    if (IsOp(t, end, "(")) depth++;
+                    else if (IsOp(t, end, ")")) { if (depth == 0) break; depth--; }
+                    else if (depth == 0 && IsOp(t, end, ";")) break;
+                }
+                t.Insert(end, new Token(Kind.Op, " LIMIT " + count + " "));
+            }
+        }
+
+        private static bool EndsOperand(List<Token> t, int i)
+        {
+            if (i < 0) return false;
+            switch (t[i].Kind)
+            {
+                case Kind.Str: case Kind.Num: case Kind.Param: case Kind.Quoted: return true;
+                case Kind.Ident: return t[i].Is("END") || t[i].Is("NULL") || !Keywords.Contains(t[i].Text);
+                default: return IsOp(t, i, ")");
+            }
+        }
+
+        /// <summary>First token of the operand ending at i (a name, literal, call, group or CASE).</summary>
+        private static int OperandStart(List<Token> t, int i)
+        {
+            if (IsOp(t, i, ")"))
+            {
+                int open = Match(t, i);
+                int fn = Prev(t, open);
+                return fn >= 0 && t[fn].Kind == Kind.Ident && !Keywords.Contains(t[fn].Text) ? fn : open;
+            }
+            if (t[i].Is("END"))
+            {
+                int depth = 0;
+                for (int j = i; j >= 0; j--)
+                {
+                    if (t[j].Is("END")) depth++;
+                    else if (t[j].Is("CASE") && --depth == 0) return j;
+                }
+            }
+            while ((t[i].Kind == Kind.Ident || t[i].Kind == Kind.Quoted) && IsOp(t, Prev(t, i), "."))
+            {
+                int p = Prev(t, Prev(t, i));
+                if (p < 0 || (t[p].Kind != Kind.Ident && t[p].Kind != Kind.Quoted)) break;
+                i = p;
+            }
+            return i;
+        }
+
+        /// <summary>Last token of the operand starting at i.</summary>
+        private static int OperandEnd(List<Token> t, int i)
+        {
+            if (IsOp(t, i, "-") || IsOp(t, i, "+")) i = Next(t, i);
+            if (IsOp(t, i, "(")) return Match(t, i);
+            if (t[i].Is("CASE"))
+            {
+                int depth = 0;
+                for (int j = i; j < t.Count; j++)
+                {
+                    if (t[j].Is("CASE")) depth++;
+                    else if (t[j].Is("END") && --depth == 0) return j;
+                }
+            }
+            int n = Next(t, i);
+            if (t[i].Kind == Kind.Ident && IsOp(t, n, "(")) return Match(t, n);
+            while ((t[i].Kind == Kind.Ident || t[i].Kind == Kind.Quoted) && IsOp(t, Next(t, i), "."))
+            {
+                int q = Next(t, Next(t, i));
+                if (q < 0) break;
+                i = q;
+                n = Next(t, i);
+                if (t[i].Kind == Kind.Ident && IsOp(t, n, "(")) return Match(t, n);
+            }
+            return i;
+        }
+
+        /// <summary>
+        /// Binary '+' becomes STANDIN_ADD(a, b), which adds numbers and joins text as SQL Server
+        /// does; '+' between two number literals stays.
+        /// </summary>
+        private static void RewritePlus(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!IsOp(t, i, "+") || !EndsOperand(t, Prev(t, i))) continue;
+                int leftEnd = Prev(t, i);
+                int start = OperandStart(t, leftEnd);
+                // * / % bind tighter, and a '-' chain to the left belongs to the left operand.
+                for (int p = Prev(t, start); p >= 0 && (IsOp(t, p, "*") || IsOp(t, p, "/") || IsOp(t, p, "%") || IsOp(t, p, "-")) && EndsOperand(t, Prev(t, p)); p = Prev(t, start))
+                    start = OperandStart(t, Prev(t, p));
+                int rightStart = Next(t, i);
+                int end = OperandEnd(t, rightStart);
+                for (int n = Next(t, end); n > 0 && (IsOp(t, n, "*") || IsOp(t, n, "/") || IsOp(t, n, "%")); n = Next(t, end))
+                    end = OperandEnd(t, Next(t, n));
+                if (start == leftEnd && end == rightStart && t[start].Kind == Kind.Num && t[end].Kind == Kind.Num) continue;
+                t[i] = new Token(Kind.Op, ",");
+                t.Insert(end + 1, new Token(Kind.Op, ")"));
+                t.Insert(start, new Token(Kind.Op, "("));
+                t.Insert(start, new Token(Kind.Ident, "STANDIN_ADD"));
+                i = start;
+            }
+        }
+    }
+}
