@@ -548,3 +548,2340 @@ CREATE TABLE IF NOT EXISTS ics_annotation (
     create_timestamp_tz INTEGER,
     modify_timestamp_tz INTEGER
 );
+
+-- Areas added by the job issues follow, one section each.
+
+-- BEGIN appointments
+-- Patients and their appointments: the practice-management history (pat_apt_hist, read by
+-- provider) and the scheduler's bookings (appointments, their resources in appointment_members,
+-- their event types in events). appt_date is 'yyyyMMdd' text, begintime/endtime 'HHmm' text.
+CREATE TABLE IF NOT EXISTS person (
+    person_id TEXT,
+    last_name TEXT,
+    first_name TEXT,
+    middle_name TEXT,
+    date_of_birth TEXT,
+    sex TEXT,
+    address_line_1 TEXT,
+    address_line_2 TEXT,
+    city TEXT,
+    state TEXT,
+    zip TEXT,
+    home_phone TEXT,
+    day_phone TEXT,
+    image_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    privacy_level INTEGER
+);
+
+-- A user's include/exclude flags on a patient (read when the user's share type is not None).
+CREATE TABLE IF NOT EXISTS user_person_filter (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    user_id INTEGER,
+    incl_ind TEXT,
+    excl_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS pat_apt_hist (
+    pat_apt_hist_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    provider_id TEXT,
+    location_id TEXT,
+    appointment_date DATETIME,
+    date_cancelled DATETIME,
+    reason TEXT,
+    appt_subject TEXT,
+    room TEXT,
+    status TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS appointments (
+    appt_id TEXT,
+    practice_id TEXT,
+    appt_date TEXT,
+    begintime TEXT,
+    endtime TEXT,
+    duration INTEGER,
+    event_id TEXT,
+    person_id TEXT,
+    location_id TEXT,
+    rendering_provider_id TEXT,
+    description TEXT,
+    details TEXT,
+    workflow_room TEXT,
+    workflow_status TEXT,
+    appt_type TEXT,
+    cancel_ind TEXT,
+    delete_ind TEXT,
+    enc_id TEXT,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS appointment_members (
+    appt_id TEXT,
+    appt_date TEXT,
+    practice_id TEXT,
+    resource_id TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS events (
+    event_id TEXT,
+    practice_id TEXT,
+    event TEXT,
+    event_short TEXT,
+    duration INTEGER,
+    details TEXT,
+    suc_event_id TEXT,
+    suppress_appt_reminder_ind TEXT,
+    def_class_id TEXT,
+    require_linked_appt_ind TEXT,
+    print_og_ind TEXT,
+    delete_ind TEXT,
+    req_note_template_ind TEXT,
+    req_marketing_data TEXT,
+    color_code INTEGER,
+    text_color INTEGER
+);
+-- END appointments
+
+-- BEGIN licence-settings
+-- The site id, database package version and knowledge-base update version the mobile server
+-- reports (GalraNo.DataAccess.ApplicationInfo); the licence tables are above (license_mstr, ...).
+CREATE TABLE IF NOT EXISTS configuration_options (
+    app_name TEXT,
+    key_name TEXT,
+    option_value TEXT
+);
+
+CREATE TABLE IF NOT EXISTS version (
+    product_id TEXT,
+    version TEXT,
+    delete_ind TEXT,
+    create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS btu_version (
+    btu_version TEXT,
+    create_timestamp DATETIME
+);
+-- END licence-settings
+
+-- BEGIN tasks-alerts
+-- Clinical tasks (user_todo_list; person, patient and user_person_filter are in appointments).
+-- Codes: task_assgn 'Y' one assignee, 'G' several or a group, 'A' accepted, ' '/'' none;
+-- responce_flag/response 'A' accepted, 'D' rejected by the user, 'X' closed for the others;
+-- task_completed '1'/'0'; task_deleted, read_flag, rejected_ind 'Y'/'N'; task_priority
+-- 1 high, 2 normal, 3 low; pat_item_type one letter (D, I, S, T, R, U) or ' '.
+CREATE TABLE IF NOT EXISTS user_todo_list (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    user_id INTEGER,
+    task_id TEXT PRIMARY KEY,
+    task_priority INTEGER,
+    task_due_date DATETIME,
+    task_subj TEXT,
+    task_desc TEXT,
+    task_assgn TEXT,
+    task_owner INTEGER,
+    task_completed TEXT,
+    task_deleted TEXT,
+    read_flag TEXT,
+    rejected_ind TEXT,
+    pat_acct_id TEXT,
+    pat_enc_id TEXT,
+    pat_item_type TEXT,
+    pat_item_id TEXT,
+    pat_item_desc TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+-- A task's individual assignees and their answers.
+CREATE TABLE IF NOT EXISTS todo_assign (
+    task_id TEXT,
+    assigned_to INTEGER,
+    responce_flag TEXT,
+    responce_date DATETIME
+);
+
+-- A task's workgroups, the group's answer, and the answers of the group's members.
+CREATE TABLE IF NOT EXISTS group_assign (
+    task_id TEXT,
+    group_id INTEGER,
+    response TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS user_response (
+    task_id TEXT,
+    user_id INTEGER,
+    response TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS task_workgroup_mstr (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    workgroup_id INTEGER,
+    workgroup_name TEXT,
+    workgroup_desc TEXT,
+    workgroup_type INTEGER,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS task_workgroup_user_xref (
+    workgroup_id INTEGER,
+    user_id INTEGER
+);
+
+-- Task categories, a task's categories, and a user's tabs (each showing some categories).
+CREATE TABLE IF NOT EXISTS todo_categ_list (
+    categ_id TEXT,
+    categ_name TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS todo_categ_xref (
+    categ_id TEXT,
+    task_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS todo_tabs (
+    tab_id TEXT,
+    tab_name TEXT,
+    user_id INTEGER,
+    tab_order INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS todo_tab_xref (
+    tab_id TEXT,
+    categ_id TEXT
+);
+
+-- Templates a task may be attached to (its name gives the telephone template type).
+CREATE TABLE IF NOT EXISTS templates (
+    template_id TEXT,
+    template_name TEXT
+);
+
+-- Patient alerts: the alert types, the message templates, a person's alerts, their
+-- acknowledgements (audit) and change history; delete_ind, flag_ind, disruptive_ind 'Y'/'N'.
+CREATE TABLE IF NOT EXISTS ehr_alerttypes_mstr (
+    alerttype_id TEXT,
+    alerttype_description TEXT,
+    order_nbr INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS ehr_alerts_mstr (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    alerttype_id TEXT,
+    message_id TEXT,
+    description TEXT,
+    delete_ind TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS patient_alerts_ehr (
+    alert_id TEXT PRIMARY KEY,
+    practice_id TEXT,
+    person_id TEXT,
+    source_type TEXT,
+    message_id TEXT,
+    user_description TEXT,
+    comment TEXT,
+    delete_ind TEXT,
+    flag_ind TEXT,
+    disruptive_ind TEXT,
+    acknowledge_by TEXT,
+    code TEXT,
+    code_system TEXT,
+    subtype_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz TEXT,
+    modify_timestamp_tz TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_alerts_ehr_audit (
+    audit_id TEXT,
+    alert_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+
+CREATE TABLE IF NOT EXISTS patient_alerts_ehr_history (
+    practice_id TEXT,
+    alert_id TEXT,
+    seq_num INTEGER,
+    source_type TEXT,
+    person_id TEXT,
+    message_id TEXT,
+    message TEXT,
+    comment TEXT,
+    flag_ind TEXT,
+    delete_ind TEXT,
+    disruptive_ind TEXT,
+    acknowledge_by TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+-- Practice settings: show the billing-side alerts on the info bar ('N' hides them), and the
+-- reference-scheduling indicator passed to ng_get_alert_msgs.
+CREATE TABLE IF NOT EXISTS patient_info_bar_settings (
+    practice_id TEXT,
+    show_epm_alerts_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS practice_alerts (
+    practice_id TEXT,
+    alerts_refschedsysalerts_ind TEXT,
+    delete_ind TEXT
+);
+
+-- The billing-side alerts of a person, shown in view_ind's views ('C' chart) from start_date to
+-- end_date ('yyyyMMdd' text, empty for open-ended); reference_scheduling_ind 'Y' rows are shown
+-- only to a practice whose indicator is 'Y'.
+CREATE TABLE IF NOT EXISTS epm_alerts (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    msg_type TEXT,
+    alertmessage TEXT,
+    view_ind TEXT,
+    reference_scheduling_ind TEXT,
+    start_date TEXT,
+    end_date TEXT,
+    delete_ind TEXT
+);
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_get_alert_msgs',
+    '@pi_practice_id, @pi_src_person_id, @pi_today, @pi_view_ind, @pi_reference_scheduling_ind, @pi_enterprise_id',
+    'SELECT msg_type, alertmessage FROM epm_alerts WHERE enterprise_id = @pi_enterprise_id AND practice_id = @pi_practice_id AND person_id = @pi_src_person_id AND (delete_ind IS NULL OR delete_ind = ''N'') AND view_ind LIKE ''%'' + @pi_view_ind + ''%'' AND (reference_scheduling_ind IS NULL OR reference_scheduling_ind <> ''Y'' OR @pi_reference_scheduling_ind = ''Y'') AND (start_date IS NULL OR start_date = '''' OR start_date <= @pi_today) AND (end_date IS NULL OR end_date = '''' OR end_date >= @pi_today) ORDER BY msg_type');
+-- END tasks-alerts
+
+-- BEGIN approval-queue
+-- The provider approval (sign-off) queue: documents, images, scanned (ICS) documents and lab
+-- orders waiting on a provider (paq_provider_id; provider_id for ICS), their sign-off comments,
+-- history, the practice's queue map, and a user's custom rules and quick comments.
+-- signoff_status 'P' pending, 'A' accepted, 'R' rejected; a lab order is signed off when its
+-- ngn_status is 'Signed-Off'. paq_signoff_history.signoff_action 'A', 'R', or 'E' reassigned.
+CREATE TABLE IF NOT EXISTS patient_encounter (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    enc_timestamp DATETIME,
+    enc_timestamp_tz INTEGER,
+    rendering_provider_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_documents (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    document_id TEXT,
+    document_desc TEXT,
+    document_file TEXT,
+    file_format TEXT,
+    signoff_status TEXT,
+    paq_provider_id TEXT,
+    app_created_by TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS patient_documents_archive (
+    archive_doc_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    document_id TEXT,
+    document_type TEXT,
+    document_desc TEXT,
+    document_status TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    binarydata BLOB
+);
+
+-- Document permission positions (perm_pos) by document name (description), item_type 'D'.
+CREATE TABLE IF NOT EXISTS security_items (
+    description TEXT,
+    item_type TEXT,
+    perm_pos INTEGER,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_images (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    image_id TEXT,
+    image_desc TEXT,
+    image_file TEXT,
+    signoff_status TEXT,
+    paq_provider_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS patient_ics_images (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    document_id TEXT,
+    provider_id TEXT,
+    signoff_status TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+ALTER TABLE document ADD COLUMN description TEXT;
+
+-- Lab orders and their results; a result's abnorm_flags (H, L, HH, LL, A, ...) give the order's
+-- queue priority: 1 normal, 2 abnormal, 3 low, 4 high, 5 critical.
+CREATE TABLE IF NOT EXISTS lab_nor (
+    order_num TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    test_desc TEXT,
+    ordering_provider TEXT,
+    paq_provider_id TEXT,
+    ngn_status TEXT,
+    delete_ind TEXT,
+    sign_off_date DATETIME,
+    sign_off_date_tz INTEGER,
+    sign_off_person TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS lab_results_obr_p (
+    unique_obr_num TEXT,
+    ngn_order_num TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS lab_results_obx (
+    unique_obr_num TEXT,
+    abnorm_flags TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS lab_order_signoff (
+    signoff_id TEXT PRIMARY KEY,
+    order_id TEXT,
+    author_name TEXT,
+    signoff_comment TEXT,
+    provider_id TEXT,
+    delegate_ind TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+-- Sign-off comments of a non-lab item, all in item_notes ("author<TAB>MM/dd/yyyy hh:mm tt zone",
+-- CRLF, the note, further comments after a CRLF); item_type is the item's code (D, I, S).
+CREATE TABLE IF NOT EXISTS signoff_queue (
+    item_key TEXT PRIMARY KEY,
+    user_id INTEGER,
+    item_type TEXT,
+    item_notes TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS paq_signoff_history (
+    unique_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    provider_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    item_type TEXT,
+    item_id TEXT,
+    item_name TEXT,
+    item_file TEXT,
+    item_format TEXT,
+    signoff_user_id TEXT,
+    signoff_action TEXT,
+    signoff_desc TEXT,
+    reassigned_provider_id TEXT,
+    app_created_by TEXT,
+    created_by TEXT,
+    modified_by TEXT,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+-- The practice's queue map: an item_type 'L' row puts lab orders in the queue; the 'P' row's
+-- item_name 'E' or '*' sends them to the encounter's provider, any other to the ordering one.
+CREATE TABLE IF NOT EXISTS signoff_map (
+    practice_id TEXT,
+    item_type TEXT,
+    item_name TEXT
+);
+
+-- A user's custom rules (event, item and action types as their labels: 'Accept', 'EHR Documents',
+-- 'Create ToDo Task', ...) and quick comments.
+CREATE TABLE IF NOT EXISTS paq_custom_rules (
+    unique_id TEXT,
+    user_id INTEGER,
+    practice_id TEXT,
+    event_type TEXT,
+    item_type TEXT,
+    item_desc TEXT,
+    action_type TEXT,
+    encounter_type TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS paq_quick_comments (
+    unique_id TEXT,
+    user_id INTEGER,
+    practice_id TEXT,
+    event_type TEXT,
+    item_type TEXT,
+    comment_text TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+-- The provider's queue for one sign-off status ('P' pending, 'R' rejected): lab orders first
+-- (pending only; labs are never rejected), then documents, images and ICS documents, each kind
+-- when its flag is 1, in the practice (or all the enterprise's practices).
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_provider_approval_queue',
+    '@pi_enterprise_id, @pi_practice_id, @pi_provider_id, @pi_all_practices_flag, @pi_signoff_status, @pi_use_documents_flag, @pi_use_notes_flag, @pi_use_images_flag, @pi_use_ics_flag, @pi_use_labs_flag, @pi_provider_type',
+    'SELECT * FROM (
+SELECT ''L'' AS [Item Type], o.person_id, o.enc_id, pe.enc_timestamp, o.order_num AS [Unique ID], o.test_desc AS [Item Name], o.test_desc AS [Item Desc],
+ (SELECT CAST(ISNULL(MAX(CASE WHEN x.abnorm_flags IN (''HH'', ''LL'', ''AA'', ''>'', ''<'') THEN 5 WHEN x.abnorm_flags = ''H'' THEN 4 WHEN x.abnorm_flags = ''L'' THEN 3 WHEN ISNULL(x.abnorm_flags, '''') NOT IN ('''', ''N'') THEN 2 ELSE 1 END), 1) AS VARCHAR(1))
+  FROM lab_results_obr_p r JOIN lab_results_obx x ON x.unique_obr_num = r.unique_obr_num WHERE r.ngn_order_num = o.order_num AND ISNULL(r.delete_ind, ''N'') <> ''Y'' AND ISNULL(x.delete_ind, ''N'') <> ''Y'') AS [Item File],
+ NULL AS Format, o.created_by, o.create_timestamp, o.modified_by, o.modify_timestamp, NULL AS app_created_by, o.create_timestamp_tz, o.modify_timestamp_tz, pe.enc_timestamp_tz,
+ 0 AS perm_pos, NULL AS [Secondary ID], p.last_name, p.first_name, p.middle_name, 0 AS kind_order
+FROM lab_nor o JOIN person p ON p.person_id = o.person_id LEFT JOIN patient_encounter pe ON pe.enc_id = o.enc_id
+WHERE @pi_use_labs_flag = 1 AND @pi_signoff_status = ''P'' AND ISNULL(o.delete_ind, ''N'') <> ''Y'' AND ISNULL(o.ngn_status, '''') <> ''Signed-Off''
+ AND o.enterprise_id = @pi_enterprise_id AND (@pi_all_practices_flag = 1 OR o.practice_id = @pi_practice_id)
+ AND ISNULL(o.paq_provider_id, CASE WHEN @pi_provider_type = ''O'' THEN o.ordering_provider ELSE pe.rendering_provider_id END) = @pi_provider_id
+ AND EXISTS (SELECT 1 FROM lab_results_obr_p r WHERE r.ngn_order_num = o.order_num AND ISNULL(r.delete_ind, ''N'') <> ''Y'')
+UNION ALL
+SELECT ''D'', d.person_id, d.enc_id, pe.enc_timestamp, d.document_id, d.document_desc, d.document_desc, d.document_file, d.file_format, d.created_by, d.create_timestamp, d.modified_by, d.modify_timestamp,
+ d.app_created_by, d.create_timestamp_tz, d.modify_timestamp_tz, pe.enc_timestamp_tz, ISNULL(s.perm_pos, 0), NULL, p.last_name, p.first_name, p.middle_name, 1
+FROM patient_documents d JOIN person p ON p.person_id = d.person_id LEFT JOIN patient_encounter pe ON pe.enc_id = d.enc_id
+ LEFT JOIN security_items s ON s.description = d.document_desc AND s.item_type = ''D'' AND s.delete_ind = ''N''
+WHERE @pi_use_documents_flag = 1 AND d.signoff_status = @pi_signoff_status AND d.paq_provider_id = @pi_provider_id
+ AND d.enterprise_id = @pi_enterprise_id AND (@pi_all_practices_flag = 1 OR d.practice_id = @pi_practice_id)
+UNION ALL
+SELECT ''I'', i.person_id, i.enc_id, pe.enc_timestamp, i.image_id, i.image_desc, i.image_desc, i.image_file, NULL, i.created_by, i.create_timestamp, i.modified_by, i.modify_timestamp,
+ NULL, i.create_timestamp_tz, i.modify_timestamp_tz, pe.enc_timestamp_tz, 0, NULL, p.last_name, p.first_name, p.middle_name, 2
+FROM patient_images i JOIN person p ON p.person_id = i.person_id LEFT JOIN patient_encounter pe ON pe.enc_id = i.enc_id
+WHERE @pi_use_images_flag = 1 AND i.signoff_status = @pi_signoff_status AND i.paq_provider_id = @pi_provider_id
+ AND i.enterprise_id = @pi_enterprise_id AND (@pi_all_practices_flag = 1 OR i.practice_id = @pi_practice_id)
+UNION ALL
+SELECT ''S'', i.person_id, i.enc_id, pe.enc_timestamp, i.document_id, dc.description, dc.description, NULL, NULL, i.created_by, i.create_timestamp, i.modified_by, i.modify_timestamp,
+ NULL, i.create_timestamp_tz, i.modify_timestamp_tz, pe.enc_timestamp_tz, 0, NULL, p.last_name, p.first_name, p.middle_name, 3
+FROM patient_ics_images i JOIN document dc ON dc.document_id = i.document_id JOIN person p ON p.person_id = i.person_id LEFT JOIN patient_encounter pe ON pe.enc_id = i.enc_id
+WHERE @pi_use_ics_flag = 1 AND i.signoff_status = @pi_signoff_status AND i.provider_id = @pi_provider_id AND ISNULL(dc.delete_ind, ''N'') <> ''Y''
+ AND i.enterprise_id = @pi_enterprise_id AND (@pi_all_practices_flag = 1 OR i.practice_id = @pi_practice_id)
+) q ORDER BY kind_order, modify_timestamp DESC');
+-- END approval-queue
+
+-- BEGIN shared-engines
+-- Drug knowledge the medication master (GalraNo.DataAccess.MedicationMaster) and the drug
+-- utilization review (GalraNo.DataAccess.DrugUtilizationReview) read: medications by NDC
+-- (fdb_medication, fdb_med_single), their ingredients and allergy classes (hiclseqnohic: an
+-- ingredient list's ingredients; hictbl: ingredient root; dammstr: allergy group dam_agcsp and
+-- cross-sensitivity class dam_agccs), drug interactions (drug_inter_codes ties a code to a
+-- gcn_seqno; code c interacts with code 32000 - c), age precautions (ages in days), dosing
+-- ranges, drug-condition contraindications (ICD-10 tables) and the DUR audit.
+CREATE TABLE IF NOT EXISTS fdb_medication (
+    ndc_id TEXT,
+    medid INTEGER,
+    gcn TEXT,
+    gcn_seqno INTEGER,
+    hicl_seqno INTEGER,
+    hic3 TEXT,
+    brand_name TEXT,
+    generic_name TEXT,
+    generic_indicator INTEGER,
+    dose TEXT,
+    dose_form_id TEXT,
+    dose_form_desc TEXT,
+    dose_form_inter TEXT,
+    route_id TEXT,
+    route_desc TEXT,
+    route_abbrev TEXT,
+    route_inter TEXT,
+    med_class_id TEXT,
+    med_cat_class_id TEXT,
+    med_cat_class_desc TEXT,
+    dea_id TEXT,
+    ahfs_class TEXT,
+    drug_form_id TEXT,
+    awp REAL,
+    med_source TEXT,
+    available_ind TEXT,
+    lblrid TEXT
+);
+
+CREATE TABLE IF NOT EXISTS fdb_med_single (
+    ndc_id TEXT,
+    medid INTEGER,
+    gcn_seqno INTEGER,
+    brand_name TEXT,
+    generic_name TEXT,
+    dea_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS gcnseqnotbl (
+    gcn_seqno INTEGER,
+    hicl_seqno INTEGER,
+    hic3 TEXT
+);
+
+-- Prescribing defaults of a medication (id is fdb_medication.medid); default_generic_ok 'Y'/'N'.
+CREATE TABLE IF NOT EXISTS medication_defaults (
+    id INTEGER,
+    default_qty TEXT,
+    default_refills TEXT,
+    default_sig TEXT,
+    default_generic_ok TEXT
+);
+
+-- Dosing ranges by gcn_seqno: adult (rmmadma1), geriatric (rmmgdma0), pediatric by age in days.
+CREATE TABLE IF NOT EXISTS rmmadma1 (
+    gcn_seqno INTEGER,
+    mma_mnd REAL,
+    mma_mndu TEXT,
+    mma_mnu REAL,
+    mma_mnuf TEXT,
+    mma_mxd REAL,
+    mma_mxu REAL
+);
+
+CREATE TABLE IF NOT EXISTS rmmgdma0 (
+    gcn_seqno INTEGER,
+    mmg_mnd REAL,
+    mmg_mndu TEXT,
+    mmg_mnu REAL,
+    mmg_mnuf TEXT,
+    mmg_mxd REAL,
+    mmg_mxu REAL
+);
+
+CREATE TABLE IF NOT EXISTS ped_dosing (
+    gcn_seqno INTEGER,
+    pdm_mnage INTEGER,
+    pdm_mxage INTEGER,
+    pdm_mnd REAL,
+    doseu_desc TEXT,
+    pdm_mnu REAL,
+    unitf_desc TEXT,
+    pdm_mxd REAL,
+    pdm_mxu REAL,
+    pdm_nted REAL,
+    pdm_ntedu TEXT,
+    ntedu_desc TEXT,
+    pdm_nteu REAL,
+    pdm_nteuf TEXT,
+    nteuf_desc TEXT
+);
+
+CREATE TABLE IF NOT EXISTS hiclseqnohic (
+    hicl_seqno INTEGER,
+    hic_seqn INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS hictbl (
+    hic_seqn INTEGER,
+    hic_root INTEGER,
+    hic_desc TEXT
+);
+
+CREATE TABLE IF NOT EXISTS dammstr (
+    hic_seqn INTEGER,
+    dam_agcsp INTEGER,
+    dam_agccs INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS damagcdesc (
+    dam_agcsp INTEGER,
+    dam_agcspd TEXT
+);
+
+CREATE TABLE IF NOT EXISTS damacsdesc (
+    dam_agccs INTEGER,
+    dam_agccsd TEXT
+);
+
+CREATE TABLE IF NOT EXISTS drug_inter_master (
+    di_code INTEGER,
+    di_desc TEXT,
+    sig_lvl INTEGER,
+    mono_id INTEGER,
+    clinical_effect TEXT
+);
+
+CREATE TABLE IF NOT EXISTS drug_inter_codes (
+    di_code INTEGER,
+    gcn_seqno INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS drug_inter_mono (
+    mono_id INTEGER,
+    mono_section TEXT,
+    mono_line INTEGER,
+    mono_desc TEXT
+);
+
+CREATE TABLE IF NOT EXISTS radimef0 (
+    adi_efftc TEXT,
+    adi_efftxt TEXT
+);
+
+CREATE TABLE IF NOT EXISTS rpedima0 (
+    pedi_code INTEGER,
+    pedi_desc TEXT,
+    pedi_sl INTEGER,
+    pedi_minag INTEGER,
+    pedi_maxag INTEGER,
+    pedi_prctn TEXT
+);
+
+CREATE TABLE IF NOT EXISTS rpedigc0 (
+    pedi_code INTEGER,
+    gcn_seqno INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS rgerima0 (
+    geri_code INTEGER,
+    geri_desc TEXT,
+    geri_sl INTEGER,
+    geri_rnl TEXT,
+    geri_hep TEXT,
+    geri_card TEXT,
+    geri_pulm TEXT,
+    geri_neur TEXT,
+    geri_end TEXT,
+    geri_cmnt TEXT
+);
+
+CREATE TABLE IF NOT EXISTS rgerigc0 (
+    geri_code INTEGER,
+    gcn_seqno INTEGER
+);
+
+-- Drug-condition contraindications, ICD-10 form (the review uses it when rfmlisr1 and rfmlisx0
+-- both exist): search code -> related condition (rfmlisr1, minus the rfmlisx0 exclusions),
+-- condition -> drug groups with severity (rddcmma1), drug group -> gcn_seqno (rddcmg0).
+CREATE TABLE IF NOT EXISTS rfmlisr1 (
+    search_icd_cd TEXT,
+    icd_cd_type TEXT,
+    related_dxid INTEGER,
+    fml_clin_code TEXT,
+    fml_nav_code INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS rfmlisx0 (
+    search_icd_cd TEXT,
+    icd_cd_type TEXT,
+    related_dxid INTEGER,
+    fml_clin_code TEXT,
+    clin_drug_group INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS rfmldx0 (
+    dxid INTEGER,
+    dxid_desc56 TEXT
+);
+
+CREATE TABLE IF NOT EXISTS rddcmma1 (
+    ddxcn INTEGER,
+    dxid INTEGER,
+    ddxcn_sl INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS rddcmg0 (
+    ddxcn INTEGER,
+    gcn_seqno INTEGER
+);
+
+ALTER TABLE icd9cm_code_mstr ADD COLUMN icd9cm_code_type TEXT;
+
+-- A provider's stock reasons for overriding a DUR warning (in_use_ind 'Y'/'N').
+CREATE TABLE IF NOT EXISTS dur_audit_override_xref (
+    provider_id TEXT,
+    sort_order INTEGER,
+    comments TEXT,
+    in_use_ind TEXT
+);
+
+-- SQL Server's sysobjects (name, xtype 'U' table, 'V' view) over SQLite's catalogue.
+CREATE VIEW IF NOT EXISTS sysobjects AS
+SELECT name, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE type END AS xtype FROM sqlite_master;
+
+-- DUR events: one row per warning shown, overridden or cancelled (and per allergy review), under
+-- its audit id; event_type_id is the EventType number, event_data the cause.
+CREATE TABLE IF NOT EXISTS dur_audit (
+    audit_id TEXT,
+    uniq_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    event_type_id INTEGER,
+    event_data TEXT,
+    event_text TEXT,
+    dur_source INTEGER,
+    dur_action INTEGER,
+    causative_agent TEXT,
+    override_text TEXT,
+    create_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+-- One DUR event (a warning shown, overridden or a cancelled prescription) under its audit id.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_med_audit_dur',
+    '@po_result_code OUTPUT, @po_result_message OUTPUT, @uniq_audit_id, @created_by, @event_type_id, @dur_source, @dur_action, @event_data, @event_text, @uniq_event_id, @causative_agent, @override_text, @create_timestamp_tz, @modify_timestamp_tz',
+    'INSERT INTO dur_audit (audit_id, uniq_id, created_by, modified_by, event_type_id, event_data, event_text, dur_source, dur_action, causative_agent, override_text, create_timestamp, create_timestamp_tz, modify_timestamp_tz) VALUES (@uniq_audit_id, @uniq_event_id, @created_by, @created_by, @event_type_id, @event_data, @event_text, @dur_source, @dur_action, @causative_agent, @override_text, GETDATE(), @create_timestamp_tz, @modify_timestamp_tz); SET @po_result_code = 0; SET @po_result_message = ''''');
+-- END shared-engines
+
+-- BEGIN clinical-chart
+-- The clinical chart (081 and the person, problem, vital sign and application info data access):
+-- person and patient rows, encounters, allergies, diagnoses, procedures, medications, orders and
+-- results, histories, documents and telephone calls. Tables other areas made first get the columns
+-- the chart reads by ALTER TABLE. Counters (system_counters) hand out encounter, account and
+-- medical record numbers. User-defined functions are rows of standin_function (name, params, body:
+-- one SQL expression over the params), which the stand-in inlines where the SQL calls dbo.<name>(...).
+CREATE TABLE IF NOT EXISTS standin_function (
+    name TEXT PRIMARY KEY COLLATE NOCASE,
+    params TEXT NOT NULL DEFAULT '',
+    body TEXT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS system_counters (
+    counter_type TEXT PRIMARY KEY,
+    counter_nbr INTEGER NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS accounts (
+    acct_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    site_id TEXT,
+    acct_nbr INTEGER,
+    guar_id TEXT,
+    guar_type TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS encounters_ud_specific (
+    practice_id TEXT,
+    enc_id TEXT,
+    ud_specific1 TEXT,
+    ud_specific2 TEXT,
+    ud_specific3 TEXT,
+    ud_specific4 TEXT,
+    ud_specific5 TEXT,
+    ud_specific6 TEXT,
+    ud_specific7 TEXT,
+    ud_specific8 TEXT,
+    ud_specific9 TEXT,
+    ud_specific10 TEXT,
+    ud_specific11 TEXT,
+    ud_specific12 TEXT,
+    ud_specific13 TEXT,
+    ud_specific14 TEXT,
+    ud_specific15 TEXT,
+    ud_specific16 TEXT,
+    ud_specific17 TEXT,
+    ud_specific18 TEXT,
+    ud_specific19 TEXT,
+    ud_specific20 TEXT,
+    ud_specific21 TEXT,
+    ud_specific22 TEXT,
+    ud_specific23 TEXT,
+    ud_specific24 TEXT,
+    ud_specific25 TEXT,
+    ud_specific26 TEXT,
+    ud_specific27 TEXT,
+    ud_specific28 TEXT,
+    ud_specific29 TEXT,
+    ud_specific30 TEXT,
+    ud_specific31 TEXT,
+    ud_specific32 TEXT,
+    ud_specific33 TEXT,
+    ud_specific34 TEXT,
+    ud_specific35 TEXT,
+    ud_specific36 TEXT,
+    ud_specific37 TEXT,
+    ud_specific38 TEXT,
+    ud_specific39 TEXT,
+    ud_specific40 TEXT,
+    ud_specific41 TEXT,
+    ud_specific42 TEXT,
+    ud_specific43 TEXT,
+    ud_specific44 TEXT,
+    ud_specific45 TEXT,
+    ud_specific46 TEXT,
+    ud_specific47 TEXT,
+    ud_specific48 TEXT,
+    ud_specific49 TEXT,
+    ud_specific50 TEXT,
+    create_timestamp DATETIME,
+    created_by INTEGER,
+    modify_timestamp DATETIME,
+    modified_by INTEGER,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS patient_reports (
+    report_desc TEXT,
+    report_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_email (
+    email_desc TEXT,
+    email_id TEXT,
+    email_file TEXT,
+    location TEXT,
+    sub_location TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_problems (
+    uniq_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    concept_id TEXT,
+    description TEXT,
+    fully_specified_name TEXT,
+    side_id TEXT,
+    site TEXT,
+    onset_date TEXT,
+    last_addressed_date TEXT,
+    resolved_date TEXT,
+    resolved_reason TEXT,
+    resolved_by INTEGER,
+    problem_status_id TEXT,
+    clinical_status_id TEXT,
+    chronic_ind TEXT,
+    secondary_condition_ind TEXT,
+    location_id TEXT,
+    provider_id TEXT,
+    recorded_elsewhere_ind TEXT,
+    recorded_elsewhere_source TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    modify_timestamp DATETIME,
+    concept_effdate TEXT,
+    concept_expdate TEXT,
+    person_id TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS extract_snomed_concept (
+    conceptcode TEXT
+);
+
+CREATE TABLE IF NOT EXISTS tracked_problem_xref (
+    problem_id TEXT,
+    user_id INTEGER,
+    created_by INTEGER,
+    modified_by INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS encounter_diags (
+    practice_id TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    icd9cm_code_id TEXT,
+    icd9cm_code_desc TEXT,
+    seq_nbr TEXT,
+    create_timestamp DATETIME,
+    created_by INTEGER,
+    modify_timestamp DATETIME,
+    modified_by INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS encounter_payer (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    enc_id TEXT,
+    person_payer_id TEXT,
+    person_id TEXT,
+    insured_person_id TEXT,
+    encounter_copay_amt TEXT,
+    ins_type TEXT,
+    claim_type TEXT,
+    payer_id TEXT,
+    notify_user_id TEXT,
+    verify_date TEXT,
+    precert_nbr TEXT,
+    cob TEXT,
+    release_of_info TEXT,
+    pro_date TEXT,
+    pro_procedure TEXT,
+    pro_state TEXT,
+    opt_claim_value_1 TEXT,
+    notify_date TEXT,
+    verify_user_id TEXT,
+    gabetterhealth_nbr TEXT,
+    use_rem_enc_auth_ind TEXT,
+    auth_code_id TEXT,
+    create_timestamp DATETIME,
+    created_by INTEGER,
+    modify_timestamp DATETIME,
+    modified_by INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS person_payer (
+    policy_exp_date TEXT,
+    policy_eff_date TEXT,
+    delete_ind TEXT,
+    active_ind TEXT,
+    payer_id TEXT,
+    person_payer_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_group_members (
+    person_id TEXT,
+    group_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS encounter_audit (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    uniq_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    enc_create_time TEXT,
+    enc_modify_time TEXT,
+    user_id INTEGER,
+    audit_type TEXT,
+    audit_timestamp DATETIME,
+    enc_create_time_tz INTEGER,
+    enc_modify_time_tz INTEGER,
+    audit_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS claims (
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_allergy (
+    uniq_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    allergy_id TEXT,
+    rxn_desc TEXT,
+    date_onset TEXT,
+    date_resolved TEXT,
+    allergy_type TEXT,
+    allergy_comment TEXT,
+    provider_id TEXT,
+    location_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    modify_timestamp_tz INTEGER,
+    allergy_type_id INTEGER,
+    source_product_id TEXT,
+    intolerance_ind TEXT,
+    causative_agent TEXT,
+    severity_code TEXT,
+    row_timestamp DATETIME,
+    audit_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_allergy_reactions (
+    patient_allergy_id TEXT,
+    reaction_desc TEXT,
+    reaction_code TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    severity_code TEXT,
+    rank INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS allergy_delete_reason (
+    comments TEXT,
+    Provider_Id TEXT,
+    sort_order INTEGER,
+    in_use_ind TEXT,
+    created_by INTEGER,
+    modified_by INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS patient_diagnosis (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    uniq_id TEXT,
+    enc_id TEXT,
+    provider_id TEXT,
+    location_id TEXT,
+    status_id TEXT,
+    severity_id TEXT,
+    diagnosis_code_id TEXT,
+    icd9cm_code_id TEXT,
+    description TEXT,
+    date_onset_sympt TEXT,
+    date_diagnosed TEXT,
+    date_resolved TEXT,
+    note TEXT,
+    dx_priority INTEGER,
+    encounter_dx_priority INTEGER,
+    source_product_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    row_timestamp DATETIME,
+    chronic_ind TEXT,
+    diagnosis_code_lib_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_procedure (
+    uniq_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    service_item_lib_id TEXT,
+    service_item_id TEXT,
+    service_item_desc TEXT,
+    service_date TEXT,
+    cpt4_code_id TEXT,
+    provider_id TEXT,
+    location_id TEXT,
+    modifier_id_1 TEXT,
+    modifier_id_2 TEXT,
+    modifier_id_3 TEXT,
+    modifier_id_4 TEXT,
+    diagnosis_code_id_1 TEXT,
+    diagnosis_code_id_2 TEXT,
+    diagnosis_code_id_3 TEXT,
+    diagnosis_code_id_4 TEXT,
+    diagnosis_code_id_5 TEXT,
+    diagnosis_code_id_6 TEXT,
+    diagnosis_code_id_7 TEXT,
+    diagnosis_code_id_8 TEXT,
+    diagnosis_code_lib_id_1 TEXT,
+    diagnosis_code_lib_id_2 TEXT,
+    diagnosis_code_lib_id_3 TEXT,
+    diagnosis_code_lib_id_4 TEXT,
+    diagnosis_code_lib_id_5 TEXT,
+    diagnosis_code_lib_id_6 TEXT,
+    diagnosis_code_lib_id_7 TEXT,
+    diagnosis_code_lib_id_8 TEXT,
+    place_of_service TEXT,
+    units TEXT,
+    amount TEXT,
+    suppress_billing_ind TEXT,
+    tooth TEXT,
+    surface TEXT,
+    quadrant TEXT,
+    delete_ind TEXT,
+    note TEXT,
+    source_product_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    date_resolved TEXT,
+    row_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS patient_medication (
+    uniq_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    modify_timestamp_tz INTEGER,
+    person_id TEXT,
+    enc_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    location_id TEXT,
+    provider_id TEXT,
+    medication_name TEXT,
+    ndc_id TEXT,
+    gcn_seqno INTEGER,
+    start_date TEXT,
+    date_stopped TEXT,
+    sig_codes TEXT,
+    rx_quanity TEXT,
+    rx_refills TEXT,
+    generic_ok_ind TEXT,
+    samples_ind TEXT,
+    dispense_as_writtn_ind TEXT,
+    org_refills TEXT,
+    date_last_refilled TEXT,
+    sig_desc TEXT,
+    prescribed_else_ind TEXT,
+    rx_units TEXT,
+    rx_comment TEXT,
+    rx_special_instruction TEXT,
+    print_spanish_ind TEXT,
+    selected_generic_ind TEXT,
+    diagnosis_code_id TEXT,
+    diagnosis_code_id2 TEXT,
+    diagnosis_code_id3 TEXT,
+    reprndc_ind TEXT,
+    prn_ind TEXT,
+    prn_reason TEXT,
+    formulary_id TEXT,
+    Formu_Override_code TEXT,
+    Formu_Override_text TEXT,
+    original_rx_ndc TEXT,
+    formu_status TEXT,
+    dur_audit_mask INTEGER,
+    dur_audit_id TEXT,
+    send_audit_id TEXT,
+    last_audit_type TEXT,
+    lot_number TEXT,
+    expiration_date TEXT,
+    renew_parent_id TEXT,
+    ng_med_rx_unit_code TEXT,
+    old_uniq_id TEXT,
+    rx_renew_note TEXT,
+    poeostrid TEXT,
+    refill_limit TEXT,
+    refill_limit_date TEXT,
+    prescribed_else_location TEXT,
+    prior_auth_ind TEXT,
+    prior_auth_id TEXT,
+    prior_auth_date TEXT,
+    privacy_ind TEXT,
+    refills_left TEXT,
+    custom_dosage_order_id TEXT,
+    auto_calc_ind TEXT,
+    pbm_id TEXT,
+    formu_data TEXT,
+    formu_summ_data TEXT,
+    source_product_id TEXT,
+    medid INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS prescription_audit (
+    create_timestamp DATETIME,
+    operation_type TEXT,
+    destination TEXT,
+    uniq_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS med_rx_notes (
+    note_id TEXT,
+    note_type TEXT,
+    note TEXT,
+    medication_id TEXT,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS active_modules (
+    active_module_id TEXT,
+    user_id INTEGER,
+    person_id TEXT,
+    workstation_id TEXT,
+    module_id INTEGER,
+    created_by INTEGER,
+    modified_by INTEGER,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS telephone_med_quest_ (
+    enc_id TEXT,
+    txt_contact_type TEXT,
+    txt_call_time TEXT,
+    chk_patient TEXT,
+    txt_name TEXT,
+    txt_relationship TEXT,
+    txt_urgency TEXT,
+    txt_concern TEXT,
+    txt_duration TEXT,
+    txt_comment TEXT,
+    chk_sched_appt TEXT,
+    txt_appt_when TEXT,
+    chk_referral TEXT,
+    txt_send_ref TEXT,
+    chk_new_med TEXT,
+    txt_new_med TEXT,
+    chk_adjust_med TEXT,
+    txt_adjust_med TEXT,
+    chk_send_results TEXT,
+    txt_test_resul TEXT,
+    chk_counsel_pt TEXT,
+    txt_counsel_pt TEXT,
+    chk_other_action TEXT,
+    txt_other TEXT,
+    opt_preferred_contact TEXT,
+    txt_task_priority TEXT,
+    chk_com_appt TEXT,
+    chk_com_referral TEXT,
+    chk_com_new_med TEXT,
+    chk_com_adjust TEXT,
+    chk_com_send_res TEXT,
+    chk_com_counsel TEXT,
+    chk_com_other TEXT,
+    txt_call_date TEXT,
+    txt_phone_other TEXT,
+    txt_phone_other_ext TEXT,
+    chk_already_saved TEXT,
+    txt_call_takenby TEXT,
+    txt_tasked_to TEXT,
+    txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT,
+    txt_call_type TEXT
+);
+
+CREATE TABLE IF NOT EXISTS telephone_call_ (
+    opt_medquest_status TEXT,
+    enc_id TEXT,
+    opt_medmngt_status TEXT,
+    chk_rx_renewal_dp TEXT,
+    opt_outgoingcall_status TEXT,
+    opt_other_status TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    msg_date TEXT,
+    mas_time TEXT,
+    taken_by TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    call_details TEXT,
+    chk_med_quest_dp TEXT,
+    chk_outgoing_call_dp TEXT,
+    chk_other_dp TEXT
+);
+
+CREATE TABLE IF NOT EXISTS telephone_med_mngt_ (
+    txt_contact_type TEXT,
+    txt_call_time TEXT,
+    chk_patient TEXT,
+    txt_name TEXT,
+    txt_relationship TEXT,
+    txt_urgency TEXT,
+    txt_concern TEXT,
+    txt_duration TEXT,
+    txt_comment TEXT,
+    opt_preferred_contact TEXT,
+    txt_task_priority TEXT,
+    txt_call_date TEXT,
+    txt_phone_other TEXT,
+    txt_phone_other_ext TEXT,
+    txt_call_takenby TEXT,
+    txt_tasked_to TEXT,
+    txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT,
+    txt_call_type TEXT,
+    txt_contact_type_hld TEXT,
+    txt_relationship_hld TEXT,
+    txt_initial_user_name TEXT,
+    pre_pharmacy TEXT,
+    RxRefill_PharSelect TEXT,
+    chk_req_notification TEXT,
+    txt_notification TEXT,
+    txt_return_call TEXT,
+    txt_ext TEXT,
+    txt_email TEXT,
+    txt_med TEXT,
+    txt_med2 TEXT,
+    txt_med3 TEXT,
+    txt_med4 TEXT,
+    txt_med5 TEXT,
+    txt_med6 TEXT,
+    opt_med_pop TEXT,
+    opt_med_pop1 TEXT,
+    opt_med_pop2 TEXT,
+    opt_med_pop3 TEXT,
+    opt_med_pop4 TEXT,
+    opt_med_pop5 TEXT,
+    opt_med_pop6 TEXT,
+    txt_strength1 TEXT,
+    txt_strength2 TEXT,
+    txt_strength3 TEXT,
+    txt_strength4 TEXT,
+    txt_strength5 TEXT,
+    txt_strength6 TEXT,
+    txt_com_qu_ref1 TEXT,
+    txt_com_qu_ref2 TEXT,
+    txt_com_qu_ref3 TEXT,
+    txt_com_qu_ref4 TEXT,
+    txt_com_qu_ref5 TEXT,
+    txt_com_qu_ref6 TEXT,
+    chk_not_approved TEXT,
+    chk_not_approved2 TEXT,
+    chk_not_approved3 TEXT,
+    chk_not_approved4 TEXT,
+    chk_not_approved5 TEXT,
+    chk_not_approved6 TEXT,
+    chk_e_rx TEXT,
+    chk_e_rx2 TEXT,
+    chk_e_rx3 TEXT,
+    chk_e_rx4 TEXT,
+    chk_e_rx5 TEXT,
+    chk_e_rx6 TEXT,
+    chk_printed TEXT,
+    chk_printed2 TEXT,
+    chk_printed3 TEXT,
+    chk_printed4 TEXT,
+    chk_printed5 TEXT,
+    chk_printed6 TEXT,
+    chk_approved TEXT,
+    chk_approved2 TEXT,
+    chk_approved3 TEXT,
+    chk_approved4 TEXT,
+    chk_approved5 TEXT,
+    chk_approved6 TEXT,
+    chk_appt_sched TEXT,
+    chk_appt_sched2 TEXT,
+    chk_appt_sched3 TEXT,
+    chk_appt_sched4 TEXT,
+    chk_appt_sched5 TEXT,
+    chk_appt_sched6 TEXT,
+    chk_call TEXT,
+    chk_call2 TEXT,
+    chk_call3 TEXT,
+    chk_call4 TEXT,
+    chk_call5 TEXT,
+    chk_call6 TEXT,
+    chk_fax TEXT,
+    chk_fax2 TEXT,
+    chk_fax3 TEXT,
+    chk_fax4 TEXT,
+    chk_fax5 TEXT,
+    chk_fax6 TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS telephone_med_prescribe_ (
+    txt_sig_desc1 TEXT,
+    txt_sig_desc2 TEXT,
+    txt_sig_desc3 TEXT,
+    txt_sig_desc5 TEXT,
+    txt_sig_desc6 TEXT,
+    txt_sig_desc7 TEXT,
+    enc_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS patient_ (
+    pharm_1 TEXT,
+    pharm_phone1 TEXT,
+    pharm1Fax TEXT,
+    pharm_2 TEXT,
+    pharm_phone2 TEXT,
+    pharm2Fax TEXT,
+    person_id TEXT,
+    cell_phone TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    DiabeticFlag TEXT
+);
+
+CREATE TABLE IF NOT EXISTS telephone_outgoing_ (
+    enc_id TEXT,
+    txt_contact_type TEXT,
+    txt_call_time TEXT,
+    chk_patient TEXT,
+    txt_name TEXT,
+    txt_relationship TEXT,
+    txt_urgency TEXT,
+    txt_comment TEXT,
+    chk_action_1 TEXT,
+    txt_actions_1 TEXT,
+    chk_action_2 TEXT,
+    txt_actions_2 TEXT,
+    chk_action_3 TEXT,
+    txt_actions_3 TEXT,
+    chk_action_4 TEXT,
+    txt_actions_4 TEXT,
+    chk_action_5 TEXT,
+    txt_actions_5 TEXT,
+    chk_action_6 TEXT,
+    txt_actions_6 TEXT,
+    opt_preferred_contact TEXT,
+    txt_task_priority TEXT,
+    txt_call_date TEXT,
+    txt_phone_other TEXT,
+    txt_phone_other_ext TEXT,
+    chk_already_saved TEXT,
+    txt_call_takenby TEXT,
+    txt_tasked_to TEXT,
+    txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT,
+    txt_call_type TEXT
+);
+
+CREATE TABLE IF NOT EXISTS telephoneother_ (
+    enc_id TEXT,
+    txt_contact_type TEXT,
+    txt_call_time TEXT,
+    chk_patient TEXT,
+    txt_name TEXT,
+    txt_relationship TEXT,
+    txt_urgency TEXT,
+    txt_comment TEXT,
+    chk_action_1 TEXT,
+    txt_actions_1 TEXT,
+    chk_action_2 TEXT,
+    txt_actions_2 TEXT,
+    chk_action_3 TEXT,
+    txt_actions_3 TEXT,
+    chk_action_4 TEXT,
+    txt_actions_4 TEXT,
+    chk_action_5 TEXT,
+    txt_actions_5 TEXT,
+    chk_action_6 TEXT,
+    txt_actions_6 TEXT,
+    chk_action_7 TEXT,
+    txt_actions_7 TEXT,
+    opt_preferred_contact TEXT,
+    txt_task_priority TEXT,
+    chk_com_act1 TEXT,
+    chk_com_act2 TEXT,
+    chk_com_act3 TEXT,
+    chk_com_act4 TEXT,
+    chk_com_act5 TEXT,
+    chk_com_act6 TEXT,
+    chk_com_act7 TEXT,
+    txt_call_date TEXT,
+    txt_phone_other TEXT,
+    txt_phone_other_ext TEXT,
+    chk_already_saved TEXT,
+    txt_call_takenby TEXT,
+    txt_tasked_to TEXT,
+    txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT,
+    txt_call_type TEXT
+);
+
+CREATE TABLE IF NOT EXISTS fdb_med_name_search_mstr (
+    med_name TEXT,
+    medid_desc TEXT,
+    medid INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS order_schedule (
+    future_ind TEXT,
+    nextdue_date TEXT,
+    stop_date TEXT,
+    stop_reason TEXT,
+    order_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS view_history (
+    cat_id TEXT,
+    enc_id TEXT,
+    object_id TEXT,
+    object_type TEXT,
+    person_id TEXT,
+    practice_id TEXT,
+    view_history_id TEXT,
+    enc_timestamp DATETIME,
+    enterprise_id TEXT,
+    enc_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS view_categories_mstr (
+    cat_desc TEXT,
+    delete_ind TEXT,
+    cat_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS index_value (
+    document_id TEXT,
+    enc_id TEXT,
+    person_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS doc_type_mstr (
+    description TEXT,
+    doc_type_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS template_audit (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    enc_id TEXT,
+    group_enc_id TEXT,
+    person_id TEXT,
+    template_id TEXT,
+    template_type TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    parent_template_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_case (
+    casemgt_case_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_equip_rpt (
+    uniq_id TEXT,
+    create_timestamp DATETIME,
+    test_status TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    delete_ind TEXT,
+    equip_report_num TEXT
+);
+
+CREATE TABLE IF NOT EXISTS equip_report_types (
+    equip_report_description TEXT,
+    equip_report_num TEXT
+);
+
+CREATE TABLE IF NOT EXISTS encounter_ub92_information (
+    practice_id TEXT,
+    enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS enc_sliding_fee_schedules (
+    practice_id TEXT,
+    enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS ng_export (
+    enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS intrf_enc_g_xref (
+    guid_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS intrf_enc_xref (
+    internal_rec_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS task_encounter_xref (
+    encounter_id TEXT,
+    practice_id TEXT,
+    task_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS task_mstr (
+    task_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS charges (
+    source_id TEXT,
+    source_type TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS pending_charge (
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS ext_charge_holding_tank (
+    transaction_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS transactions (
+    source_id TEXT,
+    source_type TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS trans_detail (
+    source_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS encounter_notes (
+    enc_id TEXT,
+    delete_ind TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS encounters_proc_codes (
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_notes (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS doc_queue_final (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS doc_queue_pend (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS equipment_tests (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_audio (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_referral (
+    person_id TEXT,
+    enc_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS allergy_rxns_mstr (
+    snomed_code TEXT,
+    description TEXT
+);
+
+CREATE TABLE IF NOT EXISTS lab_results_specimen (
+    specimen_src_site_id TEXT,
+    specimen_src_site_text TEXT,
+    specimen_reject_reason TEXT,
+    specimen_condition TEXT,
+    unique_obr_num TEXT
+);
+
+CREATE TABLE IF NOT EXISTS telephone_contact_ (
+    txt_reason TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    seq_no TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER,
+    comments TEXT,
+    contactDate TEXT,
+    contactTime TEXT,
+    employee TEXT,
+    mt TEXT,
+    txt_contact_by TEXT,
+    txt_type TEXT,
+    txt_tasked_to TEXT
+);
+
+CREATE TABLE IF NOT EXISTS view_cat_assign_mstr (
+    cat_id TEXT,
+    object_name TEXT,
+    create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS person_race_xref (
+    race TEXT,
+    person_id TEXT,
+    race_item_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS patient_problems_history (
+    problem_id TEXT,
+    seq_num TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    concept_id TEXT,
+    description TEXT,
+    fully_specified_name TEXT,
+    side_id TEXT,
+    site TEXT,
+    onset_date TEXT,
+    last_addressed_date TEXT,
+    resolved_date TEXT,
+    resolved_reason TEXT,
+    resolved_by INTEGER,
+    problem_status_id TEXT,
+    clinical_status_id TEXT,
+    chronic_ind TEXT,
+    secondary_condition_ind TEXT,
+    delete_ind TEXT,
+    location_id TEXT,
+    provider_id TEXT,
+    recorded_elsewhere_ind TEXT,
+    recorded_elsewhere_source TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS problem_clinical_status_mstr (
+    status_id TEXT,
+    description TEXT,
+    delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS problem_note_xref (
+    note_id TEXT,
+    problem_id TEXT,
+    note TEXT,
+    created_by INTEGER,
+    create_timestamp_tz INTEGER,
+    modified_by INTEGER,
+    modify_timestamp_tz INTEGER,
+    delete_ind TEXT,
+    create_timestamp DATETIME,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS patient_snomed_icd_xref (
+    uniq_id TEXT,
+    person_id TEXT,
+    snomed_concept_id TEXT,
+    icd_code TEXT,
+    created_by INTEGER,
+    modified_by INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS practice_misc (
+    diagnosis_code_lib_id TEXT,
+    practice_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS master_im_ (
+    chk_diabetic_flag TEXT,
+    person_id TEXT,
+    create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS vital_signs_ (
+    height_cm TEXT,
+    height_in TEXT,
+    height_ft TEXT,
+    person_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    vitalSignsDate TEXT,
+    height_date TEXT,
+    height_m TEXT,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ngkbm_config_ (
+    txt_peds_age TEXT,
+    create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS birth_hx_ (
+    gest_weeks TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS ros_gyn_ (
+    LMP TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS histories_ (
+    opt_menopausal_stage TEXT,
+    enc_id TEXT,
+    person_id TEXT,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS vs_wa_std_ (
+    enterprise_id TEXT,
+    practice_id TEXT,
+    person_id TEXT,
+    enc_id TEXT,
+    created_by INTEGER,
+    create_timestamp DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS fdb_tall_man_name_mstr (
+    Medid INTEGER,
+    tm_alt_medid_desc TEXT,
+    tm_alt_med_name_desc TEXT
+);
+
+-- Columns of tables made by other areas.
+ALTER TABLE person ADD COLUMN enterprise_chart_ind TEXT;
+ALTER TABLE person ADD COLUMN enterprise_id TEXT;
+ALTER TABLE person ADD COLUMN practice_id TEXT;
+ALTER TABLE person ADD COLUMN site_id TEXT;
+ALTER TABLE person ADD COLUMN person_nbr TEXT;
+ALTER TABLE person ADD COLUMN other_id_number TEXT;
+ALTER TABLE person ADD COLUMN suffix TEXT;
+ALTER TABLE person ADD COLUMN prefix TEXT;
+ALTER TABLE person ADD COLUMN degree TEXT;
+ALTER TABLE person ADD COLUMN prior_last_name TEXT;
+ALTER TABLE person ADD COLUMN country TEXT;
+ALTER TABLE person ADD COLUMN county TEXT;
+ALTER TABLE person ADD COLUMN country_id TEXT;
+ALTER TABLE person ADD COLUMN county_id TEXT;
+ALTER TABLE person ADD COLUMN sec_address_line_1 TEXT;
+ALTER TABLE person ADD COLUMN sec_address_line_2 TEXT;
+ALTER TABLE person ADD COLUMN sec_city TEXT;
+ALTER TABLE person ADD COLUMN sec_state TEXT;
+ALTER TABLE person ADD COLUMN sec_zip TEXT;
+ALTER TABLE person ADD COLUMN sec_country_id TEXT;
+ALTER TABLE person ADD COLUMN sec_county_id TEXT;
+ALTER TABLE person ADD COLUMN sec_country TEXT;
+ALTER TABLE person ADD COLUMN sec_county TEXT;
+ALTER TABLE person ADD COLUMN sec_home_phone TEXT;
+ALTER TABLE person ADD COLUMN day_phone_ext TEXT;
+ALTER TABLE person ADD COLUMN alt_phone TEXT;
+ALTER TABLE person ADD COLUMN alt_phone_desc TEXT;
+ALTER TABLE person ADD COLUMN alt_phone_ext TEXT;
+ALTER TABLE person ADD COLUMN ssn TEXT;
+ALTER TABLE person ADD COLUMN marital_status TEXT;
+ALTER TABLE person ADD COLUMN expired_ind TEXT;
+ALTER TABLE person ADD COLUMN expired_date TEXT;
+ALTER TABLE person ADD COLUMN smoker_ind TEXT;
+ALTER TABLE person ADD COLUMN veteran_ind TEXT;
+ALTER TABLE person ADD COLUMN race_id TEXT;
+ALTER TABLE person ADD COLUMN language_id TEXT;
+ALTER TABLE person ADD COLUMN religion_id TEXT;
+ALTER TABLE person ADD COLUMN church_id TEXT;
+ALTER TABLE person ADD COLUMN race TEXT;
+ALTER TABLE person ADD COLUMN language TEXT;
+ALTER TABLE person ADD COLUMN religion TEXT;
+ALTER TABLE person ADD COLUMN church TEXT;
+ALTER TABLE person ADD COLUMN student_status TEXT;
+ALTER TABLE person ADD COLUMN primarycare_prov_id TEXT;
+ALTER TABLE person ADD COLUMN primarycare_prov_name TEXT;
+ALTER TABLE person ADD COLUMN external_id TEXT;
+ALTER TABLE person ADD COLUMN email_address TEXT;
+ALTER TABLE person ADD COLUMN int_home_phone TEXT;
+ALTER TABLE person ADD COLUMN int_work_phone TEXT;
+ALTER TABLE person ADD COLUMN int_zip TEXT;
+ALTER TABLE person ADD COLUMN created_by INTEGER;
+ALTER TABLE person ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE person ADD COLUMN modified_by INTEGER;
+ALTER TABLE person ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE person ADD COLUMN row_timestamp DATETIME;
+ALTER TABLE person ADD COLUMN nickname TEXT;
+ALTER TABLE person ADD COLUMN uds_homeless_status_id TEXT;
+ALTER TABLE person ADD COLUMN uds_migrant_worker_status_id TEXT;
+ALTER TABLE person ADD COLUMN uds_language_barrier_id TEXT;
+ALTER TABLE person ADD COLUMN uds_primary_med_coverage_id TEXT;
+ALTER TABLE person ADD COLUMN note TEXT;
+ALTER TABLE person ADD COLUMN contact_seq TEXT;
+ALTER TABLE person ADD COLUMN home_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN day_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN alt_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN sec_home_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN email_address_comment TEXT;
+ALTER TABLE person ADD COLUMN contact_pref_id TEXT;
+ALTER TABLE person ADD COLUMN contact_pref_desc TEXT;
+ALTER TABLE person ADD COLUMN contact_alert_ind TEXT;
+ALTER TABLE person ADD COLUMN uds_pub_hsng_pri_care_id TEXT;
+ALTER TABLE person ADD COLUMN uds_school_hlth_ctr_id TEXT;
+ALTER TABLE person ADD COLUMN self_pay_ind TEXT;
+ALTER TABLE person ADD COLUMN uds_race_id TEXT;
+ALTER TABLE person ADD COLUMN uds_ethnicity_id TEXT;
+ALTER TABLE person ADD COLUMN uds_tribal_affiliation_id TEXT;
+ALTER TABLE person ADD COLUMN uds_blood_quantum_id TEXT;
+ALTER TABLE person ADD COLUMN uds_veteran_status TEXT;
+ALTER TABLE person ADD COLUMN uds_consent_to_treat_ind TEXT;
+ALTER TABLE person ADD COLUMN community_code_old TEXT;
+ALTER TABLE person ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE person ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE person ADD COLUMN mothers_maiden_name TEXT;
+ALTER TABLE person ADD COLUMN uds_ihs_elig_status_id TEXT;
+ALTER TABLE person ADD COLUMN uds_tribal_class_id TEXT;
+ALTER TABLE person ADD COLUMN uds_decendancy_id TEXT;
+ALTER TABLE person ADD COLUMN uds_consent_to_treat_date TEXT;
+ALTER TABLE person ADD COLUMN community_code_id TEXT;
+ALTER TABLE person ADD COLUMN ethnicity TEXT;
+ALTER TABLE person ADD COLUMN ethnicity_id TEXT;
+ALTER TABLE person ADD COLUMN cell_phone TEXT;
+ALTER TABLE person ADD COLUMN cell_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN primary_dental_prov_id TEXT;
+ALTER TABLE person ADD COLUMN primary_dental_prov_name TEXT;
+ALTER TABLE patient_encounter ADD COLUMN enc_nbr INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN lock_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN billable_timestamp DATETIME;
+ALTER TABLE patient_encounter ADD COLUMN clinical_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN billable_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN optical_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN location_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN created_by INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE patient_encounter ADD COLUMN modified_by INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE patient_encounter ADD COLUMN case_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN site_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN enc_status TEXT;
+ALTER TABLE patient_encounter ADD COLUMN parent_enc_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN lock_timestamp DATETIME;
+ALTER TABLE patient_encounter ADD COLUMN lock_timestamp_tz INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN billable_timestamp_tz INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN remarks TEXT;
+ALTER TABLE patient_encounter ADD COLUMN casemgt_case_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN group_enc_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN source_product_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN guar_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN guar_type TEXT;
+ALTER TABLE patient_encounter ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE patient_encounter ADD COLUMN print_stmt_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN sim_emr_prompt_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN bp_systolic TEXT;
+ALTER TABLE patient_encounter ADD COLUMN bp_diastolic TEXT;
+ALTER TABLE patient_encounter ADD COLUMN pulse TEXT;
+ALTER TABLE patient_encounter ADD COLUMN prim_er_billing_status TEXT;
+ALTER TABLE patient_encounter ADD COLUMN sec_er_billing_status TEXT;
+ALTER TABLE patient_encounter ADD COLUMN onset_date TEXT;
+ALTER TABLE patient_encounter ADD COLUMN admit_date TEXT;
+ALTER TABLE patient_encounter ADD COLUMN discharge_date TEXT;
+ALTER TABLE patient_encounter ADD COLUMN refer_provider_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN cob1_payer_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN cob1_insured_person_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN cob1_person_payer_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN onset_time TEXT;
+ALTER TABLE patient_encounter ADD COLUMN refer_provider_name TEXT;
+ALTER TABLE patient_encounter ADD COLUMN locked_by INTEGER;
+ALTER TABLE payer_mstr ADD COLUMN delete_ind TEXT;
+ALTER TABLE icd9cm_code_mstr ADD COLUMN risk_adjust_code_ind TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN obs_batt_id TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN test_desc TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN coll_date_time DATETIME;
+ALTER TABLE lab_results_obr_p ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE lab_results_obr_p ADD COLUMN obr_comment TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN order_result_stat TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN ng_test_desc TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN spec_src_code1 TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN spec_src_code1_txt TEXT;
+ALTER TABLE lab_results_obr_p ADD COLUMN coll_date_time_tz INTEGER;
+ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported DATETIME;
+ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported_tz INTEGER;
+ALTER TABLE lab_results_obr_p ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE lab_results_obr_p ADD COLUMN confidential_ind TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN obs_id TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN result_desc TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN observ_value TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN units TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN ref_range TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN obx_seq_num TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN obs_date_time DATETIME;
+ALTER TABLE lab_results_obx ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE lab_results_obx ADD COLUMN result_seq_num TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN comment_ind TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN result_comment TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN observ_result_stat TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN clinical_name TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1 TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1_txt TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1_typ TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN obs_date_time_tz INTEGER;
+ALTER TABLE lab_results_obx ADD COLUMN loinc_code TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_line_1 TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_line_2 TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_city TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_state TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_zip TEXT;
+ALTER TABLE mstr_lists ADD COLUMN list_order TEXT;
+ALTER TABLE mstr_lists ADD COLUMN delete_ind TEXT;
+ALTER TABLE mstr_lists ADD COLUMN show_in_emr_ind TEXT;
+ALTER TABLE patient ADD COLUMN first_office_enc_date TEXT;
+ALTER TABLE patient ADD COLUMN last_office_enc_date TEXT;
+ALTER TABLE patient ADD COLUMN next_office_enc_date TEXT;
+ALTER TABLE patient ADD COLUMN pharmacy_code_1_id TEXT;
+ALTER TABLE patient ADD COLUMN pharmacy_code_2_id TEXT;
+ALTER TABLE patient ADD COLUMN default_location_id TEXT;
+ALTER TABLE patient ADD COLUMN suppress_billing_ind TEXT;
+ALTER TABLE patient ADD COLUMN no_unresolved_allergies_ind TEXT;
+ALTER TABLE patient ADD COLUMN no_active_medications_ind TEXT;
+ALTER TABLE patient ADD COLUMN no_active_problems TEXT;
+ALTER TABLE patient ADD COLUMN preferred_provider_id TEXT;
+ALTER TABLE patient ADD COLUMN financial_class TEXT;
+ALTER TABLE patient ADD COLUMN site_id TEXT;
+ALTER TABLE patient ADD COLUMN med_rec_nbr TEXT;
+ALTER TABLE patient ADD COLUMN guar_id TEXT;
+ALTER TABLE patient ADD COLUMN guar_type TEXT;
+ALTER TABLE patient ADD COLUMN contact_person_id TEXT;
+ALTER TABLE patient ADD COLUMN user_defined1 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined2 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined3 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined4 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined5 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined6 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined7 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined8 TEXT;
+ALTER TABLE patient ADD COLUMN print_stmt_ind TEXT;
+ALTER TABLE patient ADD COLUMN last_letter_date TEXT;
+ALTER TABLE patient ADD COLUMN rendering_prov_id TEXT;
+ALTER TABLE patient ADD COLUMN co_managed_ind TEXT;
+ALTER TABLE patient ADD COLUMN co_managed_prov_id TEXT;
+ALTER TABLE patient ADD COLUMN mrkt_plan_id TEXT;
+ALTER TABLE patient ADD COLUMN mrkt_source_id TEXT;
+ALTER TABLE patient ADD COLUMN mrkt_source_type INTEGER;
+ALTER TABLE patient ADD COLUMN mrkt_comments TEXT;
+ALTER TABLE patient ADD COLUMN referring_prov_id TEXT;
+ALTER TABLE patient ADD COLUMN last_print_statement_date TEXT;
+ALTER TABLE patient ADD COLUMN privacy_notice_code_id TEXT;
+ALTER TABLE patient ADD COLUMN privacy_notice_issued TEXT;
+ALTER TABLE patient ADD COLUMN privacy_notice_received TEXT;
+ALTER TABLE patient ADD COLUMN nxmd_enrollment TEXT;
+ALTER TABLE patient ADD COLUMN privacy_notice_notes TEXT;
+ALTER TABLE patient ADD COLUMN head_of_household_id TEXT;
+ALTER TABLE patient ADD COLUMN outsource_exempt_ind TEXT;
+ALTER TABLE patient ADD COLUMN mrkt_details TEXT;
+ALTER TABLE patient ADD COLUMN pharmacy_code_mo_id TEXT;
+ALTER TABLE patient ADD COLUMN created_by INTEGER;
+ALTER TABLE patient ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE patient ADD COLUMN modified_by INTEGER;
+ALTER TABLE patient ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE patient ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE patient ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE lab_nor ADD COLUMN ufo_num TEXT;
+ALTER TABLE lab_nor ADD COLUMN generated_by INTEGER;
+ALTER TABLE lab_nor ADD COLUMN order_type TEXT;
+ALTER TABLE lab_nor ADD COLUMN test_location TEXT;
+ALTER TABLE lab_nor ADD COLUMN enc_timestamp DATETIME;
+ALTER TABLE lab_nor ADD COLUMN test_status TEXT;
+ALTER TABLE lab_nor ADD COLUMN lab_id TEXT;
+ALTER TABLE lab_nor ADD COLUMN ng_order_ind TEXT;
+ALTER TABLE lab_nor ADD COLUMN signoff_comments_ind TEXT;
+ALTER TABLE lab_nor ADD COLUMN documents_ind TEXT;
+ALTER TABLE lab_nor ADD COLUMN enc_timestamp_tz INTEGER;
+ALTER TABLE lab_nor ADD COLUMN intrf_msg TEXT;
+ALTER TABLE patient_images ADD COLUMN orig_image_file TEXT;
+ALTER TABLE document ADD COLUMN doc_number TEXT;
+ALTER TABLE document ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE document ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE document ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE document ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE document ADD COLUMN practice_id TEXT;
+ALTER TABLE document ADD COLUMN doc_type_id TEXT;
+ALTER TABLE document ADD COLUMN enterprise_id TEXT;
+ALTER TABLE page ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE page ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE templates ADD COLUMN template_type TEXT;
+ALTER TABLE templates ADD COLUMN perm_pos TEXT;
+ALTER TABLE templates ADD COLUMN template_display_name TEXT;
+ALTER TABLE templates ADD COLUMN source_template TEXT;
+ALTER TABLE appointments ADD COLUMN resched_ind TEXT;
+ALTER TABLE patient_info_bar_settings ADD COLUMN phone_template_name TEXT;
+ALTER TABLE patient_info_bar_settings ADD COLUMN alt_phone_template_name TEXT;
+ALTER TABLE patient_info_bar_settings ADD COLUMN create_timestamp DATETIME;
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_get_system_counter_nbr',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_counter_type, @po_counter_nbr OUTPUT',
+'INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_counter_type, 0 WHERE (1 = 1) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_counter_type);
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_counter_type AND (1 = 1);
+SET @po_counter_nbr = CASE WHEN (1 = 1) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_counter_type) ELSE @po_counter_nbr END;
+SET @po_result_code = CASE WHEN @po_counter_nbr IS NULL THEN 1 ELSE 0 END;
+SET @po_result_message = CASE WHEN @po_counter_nbr IS NULL THEN ''No counter type given'' ELSE '''' END');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_account',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_practice_id, @pi_enterprise_id, @pi_site_id, @pio_acct_id OUTPUT, @po_acct_nbr OUTPUT, @pi_guar_id, @pi_guar_type, @pi_user_id',
+'SET @pio_acct_id = CASE WHEN IFNULL(@pio_acct_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @pio_acct_id END;
+INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_practice_id || ''account'', 0 WHERE (1 = 1) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_practice_id || ''account'');
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_practice_id || ''account'' AND (1 = 1);
+SET @po_acct_nbr = CASE WHEN (1 = 1) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_practice_id || ''account'') ELSE @po_acct_nbr END;
+INSERT INTO accounts (acct_id, enterprise_id, practice_id, site_id, acct_nbr, guar_id, guar_type, created_by, create_timestamp, modified_by, modify_timestamp) VALUES (@pio_acct_id, @pi_enterprise_id, @pi_practice_id, @pi_site_id, @po_acct_nbr, @pi_guar_id, @pi_guar_type, @pi_user_id, GETDATE(), @pi_user_id, GETDATE());
+SET @po_result_code = 0;
+SET @po_result_message = ''''');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_lab_get_results',
+'@pi_person_id, @pi_enterprise_id, @pi_practice_id',
+'SELECT r.obs_batt_id, r.test_desc, x.obs_id, l.enc_id, x.result_desc, x.observ_value, x.abnorm_flags, r.coll_date_time, l.create_timestamp AS orderTime, x.units, x.ref_range, x.obx_seq_num, r.unique_obr_num, x.obs_date_time, x.create_timestamp AS resultTime, x.result_seq_num, x.comment_ind, r.ngn_order_num, x.result_comment AS comments, r.create_timestamp AS panelTime, r.obr_comment, r.order_result_stat AS panelStatus, x.observ_result_stat, r.ng_test_desc, x.clinical_name, r.coll_date_time_tz, l.create_timestamp_tz AS order_create_timestamp_tz, r.date_time_reported, r.date_time_reported_tz, r.create_timestamp_tz AS panel_create_timestamp_tz, x.obs_date_time_tz, x.loinc_code FROM lab_nor l JOIN lab_results_obr_p r ON r.ngn_order_num = l.order_num LEFT JOIN lab_results_obx x ON x.unique_obr_num = r.unique_obr_num AND IFNULL(x.delete_ind, ''N'') <> ''Y'' WHERE l.person_id = @pi_person_id AND l.enterprise_id = @pi_enterprise_id AND (IFNULL(@pi_practice_id, '''') = '''' OR l.practice_id = @pi_practice_id) AND IFNULL(l.delete_ind, ''N'') <> ''Y'' AND IFNULL(r.delete_ind, ''N'') <> ''Y'' ORDER BY r.create_timestamp DESC, r.test_desc, x.result_seq_num');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_patient',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @pio_person_id OUTPUT, @pio_med_rec_nbr OUTPUT, @pi_enterprise_id, @pi_practice_id, @pi_last_name, @pi_first_name, @pi_user_id, @pi_add_patient_only_ind, @pi_create_timestamp_tz, @pi_site_id, @pi_middle_name, @pi_prior_last_name, @pi_address_line_1, @pi_address_line_2, @pi_city, @pi_state, @pi_zip, @pi_country_id, @pi_county_id, @pi_country, @pi_county, @pi_home_phone, @pi_sec_address_line_1, @pi_sec_address_line_2, @pi_sec_city, @pi_sec_state, @pi_sec_zip, @pi_sec_country_id, @pi_sec_county_id, @pi_sec_country, @pi_sec_county, @pi_sec_home_phone, @pi_day_phone, @pi_day_phone_ext, @pi_alt_phone, @pi_alt_phone_desc, @pi_alt_phone_ext, @pi_date_of_birth, @pi_sex, @pi_ssn, @pi_marital_status, @pi_expired_ind, @pi_expired_date, @pi_smoker_ind, @pi_veteran_ind, @pi_race_id, @pi_language_id, @pi_religion_id, @pi_church_id, @pi_race, @pi_language, @pi_religion, @pi_church, @pi_student_status, @pi_primarycare_prov_id, @pi_primarycare_prov_name, @pi_image_id, @pi_external_id, @pi_other_id_number, @pi_email_address, @pi_int_home_phone, @pi_int_work_phone, @pi_int_zip, @pi_nickname, @pi_first_office_enc_date, @pi_last_office_enc_date, @pi_next_office_enc_date, @pi_pharmacy_code_1_id, @pi_pharmacy_code_2_id, @pi_default_location_id, @pi_privacy_level, @pi_suppress_billing_ind, @pi_preferred_provider_id, @pi_financial_class, @pi_guar_id, @pi_guar_type, @pi_contact_person_id, @pi_user_defined1, @pi_user_defined2, @pi_user_defined3, @pi_user_defined4, @pi_print_stmt_ind, @pi_last_letter_date, @pi_rendering_prov_id, @pi_co_managed_ind, @pi_co_managed_prov_id, @pi_mrkt_plan_id, @pi_mrkt_source_id, @pi_mrkt_source_type, @pi_mrkt_comments, @pi_referring_prov_id, @pi_last_print_statement_date, @pi_privacy_notice_code_id, @pi_privacy_notice_issued, @pi_privacy_notice_received, @pi_privacy_notice_notes, @pi_uds_homeless_status_id, @pi_uds_migrant_wkr_status_id, @pi_uds_language_barrier_id, @pi_uds_primary_med_coverage_id, @pi_home_phone_comment, @pi_day_phone_comment, @pi_alt_phone_comment, @pi_sec_home_phone_comment, @pi_email_address_comment, @pi_contact_pref_id, @pi_contact_pref_desc, @pi_contact_seq, @pi_contact_alert_ind, @pi_user_defined5, @pi_user_defined6, @pi_user_defined7, @pi_user_defined8, @pi_uds_pub_hsng_pri_care_id, @pi_uds_school_hlth_ctr_id, @pi_self_pay, @pi_enterprise_chart_ind, @pi_uds_race_id, @pi_uds_ethnicity_id, @pi_uds_tribal_affiliation_id, @pi_uds_blood_quantum_id, @pi_uds_veteran_status, @pi_uds_consent_to_treat, @pi_community_code_id, @pi_head_of_household_id, @pi_uds_ihs_elig_status_id, @pi_uds_tribal_class_id, @pi_uds_decendancy_id, @pi_uds_consent_to_treat_date, @pi_mothers_maiden_name, @pi_ethnicity_id, @pi_primary_dental_prov_id, @pi_primary_dental_prov_name',
+'SET @pio_person_id = CASE WHEN IFNULL(@pio_person_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @pio_person_id END;
+INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_practice_id || ''med_rec_nbr'', 0 WHERE (IFNULL(@pio_med_rec_nbr, '''') = '''') AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_practice_id || ''med_rec_nbr'');
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_practice_id || ''med_rec_nbr'' AND (IFNULL(@pio_med_rec_nbr, '''') = '''');
+SET @pio_med_rec_nbr = CASE WHEN (IFNULL(@pio_med_rec_nbr, '''') = '''') THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_practice_id || ''med_rec_nbr'') ELSE @pio_med_rec_nbr END;
+INSERT INTO person (person_id, enterprise_chart_ind, enterprise_id, practice_id, last_name, first_name, site_id, middle_name, prior_last_name, address_line_1, address_line_2, city, state, zip, country_id, county_id, country, county, home_phone, sec_address_line_1, sec_address_line_2, sec_city, sec_state, sec_zip, sec_country_id, sec_county_id, sec_country, sec_county, sec_home_phone, day_phone, day_phone_ext, alt_phone, alt_phone_desc, alt_phone_ext, date_of_birth, sex, ssn, marital_status, expired_ind, expired_date, smoker_ind, veteran_ind, race_id, language_id, religion_id, church_id, race, language, religion, church, student_status, primarycare_prov_id, primarycare_prov_name, image_id, external_id, other_id_number, email_address, int_home_phone, int_work_phone, int_zip, nickname, uds_homeless_status_id, uds_migrant_worker_status_id, uds_language_barrier_id, uds_primary_med_coverage_id, home_phone_comment, day_phone_comment, alt_phone_comment, sec_home_phone_comment, email_address_comment, contact_pref_id, contact_pref_desc, contact_seq, contact_alert_ind, uds_pub_hsng_pri_care_id, uds_school_hlth_ctr_id, self_pay_ind, uds_race_id, uds_ethnicity_id, uds_tribal_affiliation_id, uds_blood_quantum_id, uds_veteran_status, uds_consent_to_treat_ind, community_code_id, uds_ihs_elig_status_id, uds_tribal_class_id, uds_decendancy_id, uds_consent_to_treat_date, mothers_maiden_name, ethnicity_id, primary_dental_prov_id, primary_dental_prov_name, created_by, create_timestamp, create_timestamp_tz, modified_by, modify_timestamp, modify_timestamp_tz) SELECT @pio_person_id, @pi_enterprise_chart_ind, @pi_enterprise_id, @pi_practice_id, @pi_last_name, @pi_first_name, @pi_site_id, @pi_middle_name, @pi_prior_last_name, @pi_address_line_1, @pi_address_line_2, @pi_city, @pi_state, @pi_zip, @pi_country_id, @pi_county_id, @pi_country, @pi_county, @pi_home_phone, @pi_sec_address_line_1, @pi_sec_address_line_2, @pi_sec_city, @pi_sec_state, @pi_sec_zip, @pi_sec_country_id, @pi_sec_county_id, @pi_sec_country, @pi_sec_county, @pi_sec_home_phone, @pi_day_phone, @pi_day_phone_ext, @pi_alt_phone, @pi_alt_phone_desc, @pi_alt_phone_ext, @pi_date_of_birth, @pi_sex, @pi_ssn, @pi_marital_status, @pi_expired_ind, @pi_expired_date, @pi_smoker_ind, @pi_veteran_ind, @pi_race_id, @pi_language_id, @pi_religion_id, @pi_church_id, @pi_race, @pi_language, @pi_religion, @pi_church, @pi_student_status, @pi_primarycare_prov_id, @pi_primarycare_prov_name, @pi_image_id, @pi_external_id, @pi_other_id_number, @pi_email_address, @pi_int_home_phone, @pi_int_work_phone, @pi_int_zip, @pi_nickname, @pi_uds_homeless_status_id, @pi_uds_migrant_wkr_status_id, @pi_uds_language_barrier_id, @pi_uds_primary_med_coverage_id, @pi_home_phone_comment, @pi_day_phone_comment, @pi_alt_phone_comment, @pi_sec_home_phone_comment, @pi_email_address_comment, @pi_contact_pref_id, @pi_contact_pref_desc, @pi_contact_seq, @pi_contact_alert_ind, @pi_uds_pub_hsng_pri_care_id, @pi_uds_school_hlth_ctr_id, @pi_self_pay, @pi_uds_race_id, @pi_uds_ethnicity_id, @pi_uds_tribal_affiliation_id, @pi_uds_blood_quantum_id, @pi_uds_veteran_status, @pi_uds_consent_to_treat, @pi_community_code_id, @pi_uds_ihs_elig_status_id, @pi_uds_tribal_class_id, @pi_uds_decendancy_id, @pi_uds_consent_to_treat_date, @pi_mothers_maiden_name, @pi_ethnicity_id, @pi_primary_dental_prov_id, @pi_primary_dental_prov_name, @pi_user_id, GETDATE(), @pi_create_timestamp_tz, @pi_user_id, GETDATE(), @pi_create_timestamp_tz WHERE IFNULL(@pi_add_patient_only_ind, ''N'') <> ''Y'';
+INSERT INTO patient (person_id, med_rec_nbr, enterprise_id, practice_id, site_id, first_office_enc_date, last_office_enc_date, next_office_enc_date, pharmacy_code_1_id, pharmacy_code_2_id, default_location_id, privacy_level, suppress_billing_ind, preferred_provider_id, financial_class, guar_id, guar_type, contact_person_id, user_defined1, user_defined2, user_defined3, user_defined4, print_stmt_ind, last_letter_date, rendering_prov_id, co_managed_ind, co_managed_prov_id, mrkt_plan_id, mrkt_source_id, mrkt_source_type, mrkt_comments, referring_prov_id, last_print_statement_date, privacy_notice_code_id, privacy_notice_issued, privacy_notice_received, privacy_notice_notes, user_defined5, user_defined6, user_defined7, user_defined8, head_of_household_id, created_by, create_timestamp, create_timestamp_tz, modified_by, modify_timestamp, modify_timestamp_tz) VALUES (@pio_person_id, @pio_med_rec_nbr, @pi_enterprise_id, @pi_practice_id, @pi_site_id, @pi_first_office_enc_date, @pi_last_office_enc_date, @pi_next_office_enc_date, @pi_pharmacy_code_1_id, @pi_pharmacy_code_2_id, @pi_default_location_id, @pi_privacy_level, @pi_suppress_billing_ind, @pi_preferred_provider_id, @pi_financial_class, @pi_guar_id, @pi_guar_type, @pi_contact_person_id, @pi_user_defined1, @pi_user_defined2, @pi_user_defined3, @pi_user_defined4, @pi_print_stmt_ind, @pi_last_letter_date, @pi_rendering_prov_id, @pi_co_managed_ind, @pi_co_managed_prov_id, @pi_mrkt_plan_id, @pi_mrkt_source_id, @pi_mrkt_source_type, @pi_mrkt_comments, @pi_referring_prov_id, @pi_last_print_statement_date, @pi_privacy_notice_code_id, @pi_privacy_notice_issued, @pi_privacy_notice_received, @pi_privacy_notice_notes, @pi_user_defined5, @pi_user_defined6, @pi_user_defined7, @pi_user_defined8, @pi_head_of_household_id, @pi_user_id, GETDATE(), @pi_create_timestamp_tz, @pi_user_id, GETDATE(), @pi_create_timestamp_tz);
+SET @po_result_code = 0;
+SET @po_result_message = ''''');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_update_person',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_person_id, @pi_user_id, @pi_modify_timestamp_tz, @pi_last_name, @pi_first_name, @pi_middle_name, @pi_prior_last_name, @pi_address_line_1, @pi_address_line_2, @pi_city, @pi_state, @pi_zip, @pi_country_id, @pi_county_id, @pi_country, @pi_county, @pi_home_phone, @pi_sec_address_line_1, @pi_sec_address_line_2, @pi_sec_city, @pi_sec_state, @pi_sec_zip, @pi_sec_country_id, @pi_sec_county_id, @pi_sec_country, @pi_sec_county, @pi_sec_home_phone, @pi_day_phone, @pi_day_phone_ext, @pi_alt_phone, @pi_alt_phone_desc, @pi_alt_phone_ext, @pi_date_of_birth, @pi_sex, @pi_ssn, @pi_marital_status, @pi_expired_ind, @pi_expired_date, @pi_smoker_ind, @pi_veteran_ind, @pi_race_id, @pi_language_id, @pi_religion_id, @pi_church_id, @pi_race, @pi_language, @pi_religion, @pi_church, @pi_student_status, @pi_primarycare_prov_id, @pi_primarycare_prov_name, @pi_image_id, @pi_external_id, @pi_other_id_number, @pi_email_address, @pi_int_home_phone, @pi_int_work_phone, @pi_int_zip, @pi_nickname, @pi_home_phone_comment, @pi_day_phone_comment, @pi_alt_phone_comment, @pi_sec_home_phone_comment, @pi_email_address_comment, @pi_contact_pref_id, @pi_contact_pref_desc, @pi_contact_seq, @pi_contact_alert_ind, @pi_enterprise_id, @pi_enterprise_chart_ind, @pi_community_code_id, @pi_mothers_maiden_name, @pi_ethnicity, @pi_ethnicity_id, @pi_primary_dental_prov_id, @pi_primary_dental_prov_name, @pi_cell_phone, @pi_cell_phone_comment',
+'UPDATE person SET modify_timestamp_tz = @pi_modify_timestamp_tz, last_name = @pi_last_name, first_name = @pi_first_name, middle_name = @pi_middle_name, prior_last_name = @pi_prior_last_name, address_line_1 = @pi_address_line_1, address_line_2 = @pi_address_line_2, city = @pi_city, state = @pi_state, zip = @pi_zip, country_id = @pi_country_id, county_id = @pi_county_id, country = @pi_country, county = @pi_county, home_phone = @pi_home_phone, sec_address_line_1 = @pi_sec_address_line_1, sec_address_line_2 = @pi_sec_address_line_2, sec_city = @pi_sec_city, sec_state = @pi_sec_state, sec_zip = @pi_sec_zip, sec_country_id = @pi_sec_country_id, sec_county_id = @pi_sec_county_id, sec_country = @pi_sec_country, sec_county = @pi_sec_county, sec_home_phone = @pi_sec_home_phone, day_phone = @pi_day_phone, day_phone_ext = @pi_day_phone_ext, alt_phone = @pi_alt_phone, alt_phone_desc = @pi_alt_phone_desc, alt_phone_ext = @pi_alt_phone_ext, date_of_birth = @pi_date_of_birth, sex = @pi_sex, ssn = @pi_ssn, marital_status = @pi_marital_status, expired_ind = @pi_expired_ind, expired_date = @pi_expired_date, smoker_ind = @pi_smoker_ind, veteran_ind = @pi_veteran_ind, race_id = @pi_race_id, language_id = @pi_language_id, religion_id = @pi_religion_id, church_id = @pi_church_id, race = @pi_race, language = @pi_language, religion = @pi_religion, church = @pi_church, student_status = @pi_student_status, primarycare_prov_id = @pi_primarycare_prov_id, primarycare_prov_name = @pi_primarycare_prov_name, image_id = @pi_image_id, external_id = @pi_external_id, other_id_number = @pi_other_id_number, email_address = @pi_email_address, int_home_phone = @pi_int_home_phone, int_work_phone = @pi_int_work_phone, int_zip = @pi_int_zip, nickname = @pi_nickname, home_phone_comment = @pi_home_phone_comment, day_phone_comment = @pi_day_phone_comment, alt_phone_comment = @pi_alt_phone_comment, sec_home_phone_comment = @pi_sec_home_phone_comment, email_address_comment = @pi_email_address_comment, contact_pref_id = @pi_contact_pref_id, contact_pref_desc = @pi_contact_pref_desc, contact_seq = @pi_contact_seq, contact_alert_ind = @pi_contact_alert_ind, enterprise_chart_ind = IFNULL(@pi_enterprise_chart_ind, enterprise_chart_ind), community_code_id = @pi_community_code_id, mothers_maiden_name = @pi_mothers_maiden_name, ethnicity = @pi_ethnicity, ethnicity_id = @pi_ethnicity_id, primary_dental_prov_id = @pi_primary_dental_prov_id, primary_dental_prov_name = @pi_primary_dental_prov_name, cell_phone = @pi_cell_phone, cell_phone_comment = @pi_cell_phone_comment, modified_by = @pi_user_id, modify_timestamp = GETDATE() WHERE person_id = @pi_person_id;
+SET @po_result_code = CASE WHEN changes() > 0 THEN 0 ELSE 1 END;
+SET @po_result_message = CASE WHEN @po_result_code = 0 THEN '''' ELSE ''The person id could not be found.'' END');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_patient_med',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @po_new_med_id OUTPUT, @pio_enc_id OUTPUT, @pi_enterprise_id, @pi_practice_id, @pi_person_id, @pi_can_create_encounter, @pi_ndc_id, @pi_provider_id, @pi_user_id, @pi_location_id, @pi_start_date, @pi_stop_date, @pi_sig_codes, @pi_rx_quantity, @pi_rx_refill, @pi_generic_ok, @pi_samples, @pi_dispensed_as_wrtn, @pi_org_refills, @pi_date_last_refill, @pi_sig_desc, @pi_rxelsewhere, @pi_rx_units, @pi_rx_comment, @pi_old_uniqid, @pi_print_spanish, @pi_sel_generic, @pi_diagcode, @pi_reprndc, @pi_formu_id, @pi_formu_over_code, @pi_formu_over_text, @pi_orig_ndc, @pi_formu_status, @pi_dur_audit_mask, @pi_dur_audit_id, @pi_rx_unit_code, @pi_renew_parent_id, @pi_refill_limit, @pi_last_refill_allowed_date, @pi_prescribed_else_location, @pi_prior_auth_ind, @pi_prior_auth_id, @pi_prior_auth_date, @pi_privacy_ind, @pi_secondary_diagcode, @pi_thirtiary_diagcode, @pi_sample_exp_date, @pi_sample_lot, @pi_special_instructions, @pi_custom_dosage_id, @pi_poeostr_id, @pi_refills_left, @pi_auto_calc_ind, @pi_prn_ind, @pi_prn_reason, @pi_pbm_id, @pi_create_timestamp_tz, @pi_modify_timestamp_tz, @pi_formu_summ_data, @pi_formu_data, @pi_source_product, @pi_med_id, @pi_gcn_seqno, @pi_medication_name, @pi_enc_creating_provider_id, @pi_enc_creating_location_id',
+'SET @po_new_med_id = CASE WHEN IFNULL(@po_new_med_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @po_new_med_id END;
+INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_practice_id || ''encounter'', 0 WHERE ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''))) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_practice_id || ''encounter'');
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_practice_id || ''encounter'' AND ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'')));
+SET @po_result_code = CASE WHEN ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''))) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_practice_id || ''encounter'') ELSE @po_result_code END;
+INSERT INTO patient_encounter (enc_id, enterprise_id, practice_id, person_id, enc_nbr, enc_timestamp, billable_timestamp, clinical_ind, billable_ind, optical_ind, lock_ind, rendering_provider_id, location_id, created_by, create_timestamp, modified_by, modify_timestamp) SELECT NEWID(), @pi_enterprise_id, @pi_practice_id, @pi_person_id, @po_result_code, GETDATE(), GETDATE(), ''Y'', ''N'', ''N'', ''N'', @pi_enc_creating_provider_id, @pi_enc_creating_location_id, @pi_user_id, GETDATE(), @pi_user_id, GETDATE() WHERE (@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''));
+SET @pio_enc_id = CASE WHEN (@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'')) THEN (SELECT enc_id FROM patient_encounter WHERE rowid = last_insert_rowid()) ELSE @pio_enc_id END;
+INSERT INTO patient_medication (uniq_id, enc_id, enterprise_id, practice_id, person_id, ndc_id, provider_id, location_id, start_date, date_stopped, sig_codes, rx_quanity, rx_refills, generic_ok_ind, samples_ind, dispense_as_writtn_ind, org_refills, date_last_refilled, sig_desc, prescribed_else_ind, rx_units, rx_comment, old_uniq_id, print_spanish_ind, selected_generic_ind, diagnosis_code_id, reprndc_ind, formulary_id, Formu_Override_code, Formu_Override_text, original_rx_ndc, formu_status, dur_audit_mask, dur_audit_id, ng_med_rx_unit_code, renew_parent_id, refill_limit, refill_limit_date, prescribed_else_location, prior_auth_ind, prior_auth_id, prior_auth_date, privacy_ind, diagnosis_code_id2, diagnosis_code_id3, expiration_date, lot_number, rx_special_instruction, custom_dosage_order_id, poeostrid, refills_left, auto_calc_ind, prn_ind, prn_reason, pbm_id, create_timestamp_tz, modify_timestamp_tz, formu_summ_data, formu_data, source_product_id, medid, gcn_seqno, medication_name, created_by, create_timestamp, modified_by, modify_timestamp) VALUES (@po_new_med_id, @pio_enc_id, @pi_enterprise_id, @pi_practice_id, @pi_person_id, @pi_ndc_id, @pi_provider_id, @pi_location_id, @pi_start_date, @pi_stop_date, @pi_sig_codes, @pi_rx_quantity, @pi_rx_refill, @pi_generic_ok, @pi_samples, @pi_dispensed_as_wrtn, @pi_org_refills, @pi_date_last_refill, @pi_sig_desc, @pi_rxelsewhere, @pi_rx_units, @pi_rx_comment, @pi_old_uniqid, @pi_print_spanish, @pi_sel_generic, @pi_diagcode, @pi_reprndc, @pi_formu_id, @pi_formu_over_code, @pi_formu_over_text, @pi_orig_ndc, @pi_formu_status, @pi_dur_audit_mask, @pi_dur_audit_id, @pi_rx_unit_code, @pi_renew_parent_id, @pi_refill_limit, @pi_last_refill_allowed_date, @pi_prescribed_else_location, @pi_prior_auth_ind, @pi_prior_auth_id, @pi_prior_auth_date, @pi_privacy_ind, @pi_secondary_diagcode, @pi_thirtiary_diagcode, @pi_sample_exp_date, @pi_sample_lot, @pi_special_instructions, @pi_custom_dosage_id, @pi_poeostr_id, @pi_refills_left, @pi_auto_calc_ind, @pi_prn_ind, @pi_prn_reason, @pi_pbm_id, @pi_create_timestamp_tz, @pi_modify_timestamp_tz, @pi_formu_summ_data, @pi_formu_data, @pi_source_product, @pi_med_id, @pi_gcn_seqno, @pi_medication_name, @pi_user_id, GETDATE(), @pi_user_id, GETDATE());
+SET @po_result_code = 0;
+SET @po_result_message = ''''');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_renew_patient_med',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @po_new_med_id OUTPUT, @pio_enc_id OUTPUT, @pi_can_create_encounter, @pi_old_med_id, @pi_provider_id, @pi_user_id, @pi_dur_audit_mask = NULL, @pi_dur_audit_id, @pi_formu_status = NULL, @pi_formu_override_text = NULL, @pi_formu_override_code = NULL, @pi_location_id = NULL, @pi_start_date = NULL, @pi_stop_date = NULL, @pi_sig_codes = NULL, @pi_rx_quantity, @pi_rx_refill, @pi_generic_ok = NULL, @pi_samples = NULL, @pi_dispensed_as_wrtn = NULL, @pi_date_last_refill = NULL, @pi_sig_desc = NULL, @pi_rxelsewhere = NULL, @pi_rx_units = NULL, @pi_rx_unit_code = NULL, @pi_rx_comment = NULL, @pi_old_uniqid = NULL, @pi_print_spanish = NULL, @pi_sel_generic = NULL, @pi_diagcode = NULL, @pi_reprndc = NULL, @pi_formu_id = NULL, @pi_formu_over_code = NULL, @pi_formu_over_text = NULL, @pi_orig_ndc = NULL, @pi_refill_limit = NULL, @pi_last_refill_allowed_date = NULL, @pi_prescribed_else_location = NULL, @pi_prior_auth_ind = NULL, @pi_prior_auth_id = NULL, @pi_prior_auth_date = NULL, @pi_privacy_ind = NULL, @pi_secondary_diagcode = NULL, @pi_thirtiary_diagcode = NULL, @pi_special_instructions = NULL, @pi_custom_dosage_id = NULL, @pi_refills_left = NULL, @pi_poeostr_id = NULL, @pi_auto_calc_ind = NULL, @pi_prn_ind = NULL, @pi_prn_reason = NULL, @pi_practice_id = NULL, @pi_ndc_id = NULL, @pi_pbm_id = NULL, @pi_modify_timestamp_tz, @pi_source_product = NULL, @pi_med_id = NULL, @pi_gcn_seqno = NULL, @pi_medication_name = NULL, @pi_enc_creating_provider_id = NULL, @pi_enc_creating_location_id = NULL',
+'SET @po_new_med_id = NEWID();
+SET @pi_enc_creating_provider_id = IFNULL(@pi_enc_creating_provider_id, @pi_provider_id);
+INSERT INTO system_counters (counter_type, counter_nbr) SELECT IFNULL(@pi_practice_id, (SELECT practice_id FROM patient_medication WHERE uniq_id = @pi_old_med_id)) || ''encounter'', 0 WHERE ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''))) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = IFNULL(@pi_practice_id, (SELECT practice_id FROM patient_medication WHERE uniq_id = @pi_old_med_id)) || ''encounter'');
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = IFNULL(@pi_practice_id, (SELECT practice_id FROM patient_medication WHERE uniq_id = @pi_old_med_id)) || ''encounter'' AND ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'')));
+SET @po_result_code = CASE WHEN ((@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''))) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = IFNULL(@pi_practice_id, (SELECT practice_id FROM patient_medication WHERE uniq_id = @pi_old_med_id)) || ''encounter'') ELSE @po_result_code END;
+INSERT INTO patient_encounter (enc_id, enterprise_id, practice_id, person_id, enc_nbr, enc_timestamp, billable_timestamp, clinical_ind, billable_ind, optical_ind, lock_ind, rendering_provider_id, location_id, created_by, create_timestamp, modified_by, modify_timestamp) SELECT NEWID(), (SELECT enterprise_id FROM patient_medication WHERE uniq_id = @pi_old_med_id), IFNULL(@pi_practice_id, (SELECT practice_id FROM patient_medication WHERE uniq_id = @pi_old_med_id)), (SELECT person_id FROM patient_medication WHERE uniq_id = @pi_old_med_id), @po_result_code, GETDATE(), GETDATE(), ''Y'', ''N'', ''N'', ''N'', @pi_enc_creating_provider_id, @pi_enc_creating_location_id, @pi_user_id, GETDATE(), @pi_user_id, GETDATE() WHERE (@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000''));
+SET @pio_enc_id = CASE WHEN (@pi_can_create_encounter IN (1, ''Y'', ''y'', ''True'', ''true'') AND IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'')) THEN (SELECT enc_id FROM patient_encounter WHERE rowid = last_insert_rowid()) ELSE @pio_enc_id END;
+INSERT INTO patient_medication (uniq_id, renew_parent_id, enc_id, provider_id, dur_audit_mask, dur_audit_id, formu_status, location_id, start_date, date_stopped, sig_codes, rx_quanity, rx_refills, generic_ok_ind, samples_ind, dispense_as_writtn_ind, date_last_refilled, sig_desc, prescribed_else_ind, rx_units, ng_med_rx_unit_code, rx_comment, old_uniq_id, print_spanish_ind, selected_generic_ind, diagnosis_code_id, reprndc_ind, formulary_id, Formu_Override_code, Formu_Override_text, original_rx_ndc, refill_limit, refill_limit_date, prescribed_else_location, prior_auth_ind, prior_auth_id, prior_auth_date, privacy_ind, diagnosis_code_id2, diagnosis_code_id3, rx_special_instruction, custom_dosage_order_id, refills_left, poeostrid, auto_calc_ind, prn_ind, prn_reason, practice_id, ndc_id, pbm_id, modify_timestamp_tz, source_product_id, medid, gcn_seqno, medication_name, enterprise_id, person_id, org_refills, create_timestamp_tz, formu_summ_data, formu_data, created_by, create_timestamp, modified_by, modify_timestamp) SELECT @po_new_med_id, o.uniq_id, CASE WHEN IFNULL(@pio_enc_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN o.enc_id ELSE @pio_enc_id END, IFNULL(@pi_provider_id, o.provider_id), IFNULL(@pi_dur_audit_mask, o.dur_audit_mask), IFNULL(@pi_dur_audit_id, o.dur_audit_id), IFNULL(@pi_formu_status, o.formu_status), IFNULL(@pi_location_id, o.location_id), IFNULL(@pi_start_date, o.start_date), IFNULL(@pi_stop_date, o.date_stopped), IFNULL(@pi_sig_codes, o.sig_codes), IFNULL(@pi_rx_quantity, o.rx_quanity), IFNULL(@pi_rx_refill, o.rx_refills), IFNULL(@pi_generic_ok, o.generic_ok_ind), IFNULL(@pi_samples, o.samples_ind), IFNULL(@pi_dispensed_as_wrtn, o.dispense_as_writtn_ind), IFNULL(@pi_date_last_refill, o.date_last_refilled), IFNULL(@pi_sig_desc, o.sig_desc), IFNULL(@pi_rxelsewhere, o.prescribed_else_ind), IFNULL(@pi_rx_units, o.rx_units), IFNULL(@pi_rx_unit_code, o.ng_med_rx_unit_code), IFNULL(@pi_rx_comment, o.rx_comment), IFNULL(@pi_old_uniqid, o.old_uniq_id), IFNULL(@pi_print_spanish, o.print_spanish_ind), IFNULL(@pi_sel_generic, o.selected_generic_ind), IFNULL(@pi_diagcode, o.diagnosis_code_id), IFNULL(@pi_reprndc, o.reprndc_ind), IFNULL(@pi_formu_id, o.formulary_id), IFNULL(@pi_formu_over_code, IFNULL(@pi_formu_override_code, o.Formu_Override_code)), IFNULL(@pi_formu_over_text, IFNULL(@pi_formu_override_text, o.Formu_Override_text)), IFNULL(@pi_orig_ndc, o.original_rx_ndc), IFNULL(@pi_refill_limit, o.refill_limit), IFNULL(@pi_last_refill_allowed_date, o.refill_limit_date), IFNULL(@pi_prescribed_else_location, o.prescribed_else_location), IFNULL(@pi_prior_auth_ind, o.prior_auth_ind), IFNULL(@pi_prior_auth_id, o.prior_auth_id), IFNULL(@pi_prior_auth_date, o.prior_auth_date), IFNULL(@pi_privacy_ind, o.privacy_ind), IFNULL(@pi_secondary_diagcode, o.diagnosis_code_id2), IFNULL(@pi_thirtiary_diagcode, o.diagnosis_code_id3), IFNULL(@pi_special_instructions, o.rx_special_instruction), IFNULL(@pi_custom_dosage_id, o.custom_dosage_order_id), IFNULL(@pi_refills_left, o.refills_left), IFNULL(@pi_poeostr_id, o.poeostrid), IFNULL(@pi_auto_calc_ind, o.auto_calc_ind), IFNULL(@pi_prn_ind, o.prn_ind), IFNULL(@pi_prn_reason, o.prn_reason), IFNULL(@pi_practice_id, o.practice_id), IFNULL(@pi_ndc_id, o.ndc_id), IFNULL(@pi_pbm_id, o.pbm_id), IFNULL(@pi_modify_timestamp_tz, o.modify_timestamp_tz), IFNULL(@pi_source_product, o.source_product_id), IFNULL(@pi_med_id, o.medid), IFNULL(@pi_gcn_seqno, o.gcn_seqno), IFNULL(@pi_medication_name, o.medication_name), o.enterprise_id, o.person_id, o.org_refills, o.create_timestamp_tz, o.formu_summ_data, o.formu_data, @pi_user_id, GETDATE(), @pi_user_id, GETDATE() FROM patient_medication o WHERE o.uniq_id = @pi_old_med_id;
+SET @po_result_code = CASE WHEN changes() > 0 THEN 0 ELSE 1 END;
+SET @po_new_med_id = CASE WHEN @po_result_code = 0 THEN @po_new_med_id ELSE NULL END;
+SET @po_result_message = CASE WHEN @po_result_code = 0 THEN '''' ELSE ''The medication to renew was not found.'' END');
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_med_set_no_active_meds_ind',
+'@pi_sPracticeId, @pi_sPersonId, @pi_sNoActiveMeds',
+'UPDATE patient SET no_active_medications_ind = @pi_sNoActiveMeds WHERE person_id = @pi_sPersonId AND practice_id = @pi_sPracticeId');
+
+INSERT INTO standin_function (name, params, body) VALUES ('fn_is_encounter_Locked',
+'@enc_id',
+'(SELECT CASE WHEN MAX(lock_ind) = ''Y'' THEN ''Y'' ELSE ''N'' END FROM patient_encounter WHERE enc_id = @enc_id)');
+-- END clinical-chart

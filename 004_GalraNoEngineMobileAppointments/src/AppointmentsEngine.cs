@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using GalraNo.Contract.Appointments;
+using GalraNo.Contract.Mobile;
 using GalraNo.Contract.Mobile.Appointments;
 using GalraNo.DataAccess.Appointments;
 using GalraNo.DataAccess.Mobile.Appointments;

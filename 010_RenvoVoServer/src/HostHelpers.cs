@@ -164,7 +164,9 @@ namespace RenvoVo.Server
 				var parameters = new Dictionary<string, object>
 				{
 					{ "serviceType", serviceType },
-					{ "baseAddresses", new[] { Settings.SmartClientBaseAddress } }
+					// Mono's NetTcp transport cannot share a port between hosts: each service listens on the
+					// base address's port plus its place in the services list (the first on the port itself).
+					{ "baseAddresses", new[] { new UriBuilder(Settings.SmartClientBaseAddress) { Port = Settings.SmartClientBaseAddress.Port + Settings.Services.Select(se => se.Name).ToList().IndexOf(name) }.Uri } }
 				};
 				// The nested container builds the host with the service type and the smart client
 				// base address as constructor arguments.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.Mobile.UserSecurity
 {
@@ -7,7 +8,7 @@ namespace GalraNo.DataAccess.Mobile.UserSecurity
     /// User security data access.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface IUserSecurityDataAccess
+    public interface IUserSecurityDataAccess : IService
     {
         /// <summary>
         /// Authenticate the particular user.

@@ -16,7 +16,7 @@ namespace GalraNo.DataAccess.Appointments
 	/// This class is used to access appointments information.
 	/// </summary>
 	[IxlaTra]
-	[InProcServiceBehavior(IsReusable = false)]
+	[InProcServiceBehavior]
 	public class AppointmentsDataAccess 
 		: InProcServiceBase, IAppointmentsDataAccess
 	{

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 using GalraNo.Contract.Appointments;
 
 namespace GalraNo.DataAccess.Appointments
@@ -10,7 +11,7 @@ namespace GalraNo.DataAccess.Appointments
     /// this contract.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.example")]
-    public interface IAppointmentsDataAccess
+    public interface IAppointmentsDataAccess : IService
     {
         [OperationContract]
         Appointment GetAppointment(Guid apptId, bool ehrDetailOverride);

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 using GalraNo.Contract.Appointments;
 
 namespace GalraNo.DataAccess.Appointments
 {
     [ServiceContract(Namespace = "http://www.galrano.example")]
-    public interface IEventsDataAccess
+    public interface IEventsDataAccess : IService
     {
         /// <summary>
         /// Delete and Destroy are separate operations; includeDeleted controls whether deleted

@@ -1,12 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 using GalraNo.Contract.Appointments;
 
 namespace GalraNo.DataAccess.Appointments
 {
     [ServiceContract(Namespace = "http://www.galrano.example")]
-    public interface IResourcesDataAccess
+    public interface IResourcesDataAccess : IService
     {
         /// <summary>
         /// includeDeleted controls whether resources removed through Delete are still listed;

@@ -9,6 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using ClinicalTaskingSettings = GalraNo.Contract.Mobile.ClinicalTasking.ClinicalTaskingSettings;
+using IClinicalTaskingManager = GalraNo.Contract.Mobile.ClinicalTasking.IClinicalTaskingManager;
 
 namespace GalraNo.Manager.Mobile.ClinicalTasking
 {

@@ -21,6 +21,7 @@ using GalraNo.SigEvents;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
 using GalraNo.iFX.OSHelpers;
+using ServiceBase = System.ServiceProcess.ServiceBase;
 
 namespace GalraNo.Service.MobileHost
 {
@@ -351,7 +352,9 @@ namespace GalraNo.Service.MobileHost
         private bool DoesServiceExist(string serviceName)
         {
             // Exact, case-sensitive match on the name across all installed services.
-            ServiceController[] services = ServiceController.GetServices();
+            ServiceController[] services;
+            // Mono has no service control manager to list (mono-service runs this one alone).
+            try { services = ServiceController.GetServices(); } catch (NotImplementedException) { return false; }
             var service = services.FirstOrDefault(s => s.ServiceName == serviceName);
             return service != null;
         }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 
 using GalraNo.Contract.License;
+using GalraNo.iFX.Contract;
 
 
 namespace GalraNo.Engine.License
@@ -11,7 +12,7 @@ namespace GalraNo.Engine.License
 	/// messages, so changing it breaks clients built against the current contract.
 	/// </summary>
 	[ServiceContract(Namespace = "http://www.galrano.example")]
-	public interface ILicenseEngine
+	public interface ILicenseEngine : IService
 	{
 		/// <summary>
 		/// Method to verify whether a given user has the right to access

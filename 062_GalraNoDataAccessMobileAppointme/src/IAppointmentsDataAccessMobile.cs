@@ -1,6 +1,7 @@
 using System; 
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 using GalraNo.Contract.Appointments;
 using GalraNo.Contract.Mobile.Appointments;
 using GalraNo.Contract.Tablet.Appointments;
@@ -13,7 +14,7 @@ namespace GalraNo.DataAccess.Mobile.Appointments
     /// the current contract.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IAppointmentsDataAccessMobile
+    public interface IAppointmentsDataAccessMobile : IService
     {
         [OperationContract]
         IEnumerable<ProviderAppointment> GetProviderAppointments(IEnumerable<Guid> providers, Guid providerId, DateTime apptDate, bool showCancelled, bool onlyForCurrentProvider);

@@ -87,8 +87,13 @@ namespace GalraNoPdfConverter
                 host.AddServiceEndpoint(typeof(IPDFConversion), httpBinding, baseAddress);
 
                 ServiceMetadataBehavior smd = new ServiceMetadataBehavior();
-                smd.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+                // Mono's MetadataExporter has no PolicyVersion; it is set where the runtime has it.
+                typeof(MetadataExporter).GetProperty("PolicyVersion")?.SetValue(smd.MetadataExporter, PolicyVersion.Policy15, null);
                 host.Description.Behaviors.Add(smd);
+                // Mono sends a plain FaultException's own reason only with exception details on.
+                ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
+                if (debug == null) host.Description.Behaviors.Add(debug = new ServiceDebugBehavior());
+                debug.IncludeExceptionDetailInFaults = true;
                 Logger.Trace("Opening service at " + url);
                 host.Open();
                 CommunicationState stat = host.State;
@@ -122,6 +127,7 @@ namespace GalraNoPdfConverter
 
                 try
                 {
+                    working = true;
                     lock (PdfInitializeLock)
                     {
                         ImGearPDF.Initialize(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location));
@@ -154,6 +160,7 @@ namespace GalraNoPdfConverter
                     }
                     catch (Exception ex)
                     { Logger.Error("PDF Terminate Failed! " + ex.Message); }
+                    working = false;
                 }
                 return converted;
             }
@@ -285,6 +292,9 @@ namespace GalraNoPdfConverter
             while (true)
             {
                 Thread.Sleep(500);
+                // The timeout ends the converter too, as it does the HED converter.
+                if (DateTime.Now >= nextCheck)
+                    break;
                 bool found = true;
                 if (!dontCheckForId)
                 {

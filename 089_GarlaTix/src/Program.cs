@@ -61,8 +61,13 @@ namespace GarlaTix
                 // Add MEX endpoint
                 ServiceMetadataBehavior metadataBehavior = new ServiceMetadataBehavior();
             metadataBehavior.HttpGetEnabled = true;
-                metadataBehavior.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+                // Mono's MetadataExporter has no PolicyVersion; it is set where the runtime has it.
+                typeof(MetadataExporter).GetProperty("PolicyVersion")?.SetValue(metadataBehavior.MetadataExporter, PolicyVersion.Policy15, null);
             host.Description.Behaviors.Add(metadataBehavior);
+                // Mono sends a plain FaultException's own reason only with exception details on.
+                ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();
+                if (debug == null) host.Description.Behaviors.Add(debug = new ServiceDebugBehavior());
+                debug.IncludeExceptionDetailInFaults = true;
 
                 // Start the Service 
             Logger.Trace("Opening service at " + sb.ToString());

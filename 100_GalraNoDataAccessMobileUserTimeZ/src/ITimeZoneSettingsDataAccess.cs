@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using GalraNo.Contract.Mobile.UserTimeZone;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.Mobile.UserTimeZone
 {
@@ -9,7 +10,7 @@ namespace GalraNo.DataAccess.Mobile.UserTimeZone
     /// clients bind to.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface ITimeZoneSettingsDataAccess
+    public interface ITimeZoneSettingsDataAccess : IService
     {
         [OperationContract]
         TimeZoneSettings GetTimeZoneSettings(string timeZone);

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 using GalraNo.Contract.License;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.License
 {
   [ServiceContract(Namespace = "http://www.galrano.com")]
-  public interface ILicenseDataAccess
+  public interface ILicenseDataAccess : IService
   {
     [OperationContract]
     List<string> Key(string productID);

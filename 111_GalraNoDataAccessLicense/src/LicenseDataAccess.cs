@@ -75,8 +75,8 @@ namespace GalraNo.DataAccess.License
               while (dbReader.Read())
               {
                 Limit limit = new Limit();
+                // The select names one column (the user); there is no second to read.
                 limit.LimitName = dbReader.GetString(0);
-                limit.LimitValue = dbReader.GetString(1);
                 lstLimits.Add(limit);
                 limit = null;
               }

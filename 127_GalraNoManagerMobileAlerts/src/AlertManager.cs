@@ -3,16 +3,18 @@ using System.Collections.Generic;
 using RenvoVo.Server;
 using System.ServiceModel;
 
-using Contract = GalraNo.Contract.Alerts;
-using DataAccess = GalraNo.DataAccess.Alerts;
-
 namespace GalraNo.Manager.Mobile.Alerts
 {
+    // Inside the namespace, so they win over the namespaces GalraNo.Contract and GalraNo.DataAccess.
+    using Contract = GalraNo.Contract.Alerts;
+    using DataAccess = GalraNo.DataAccess.Alerts;
+
     /// <summary>
     /// Each operation creates its own data-access proxy through CreateService and disposes it at
     /// the end of the call, so no proxy is shared between operations.
     /// </summary>
-    public class AlertManager : ServiceBase
+    [IntranetServiceBehavior]
+    public class AlertManager : ServiceBase, Contract.IAlertManager
     {
         /// <summary>
         /// Dispose of local resources.

@@ -391,7 +391,12 @@ namespace GalraNo.Contract.ClinicalTasking
         [EnumMember(Value="OutOfOffice")]
         OutOfOffice = 1,
         [EnumMember(Value="Scheduled")]
-        Scheduled = 2
+        Scheduled = 2,
+        /// <summary>Names the data access gives InOffice (no out-of-office row) and OutOfOffice (out indefinitely).</summary>
+        [EnumMember(Value="None")]
+        None = InOffice,
+        [EnumMember(Value="Indefinite")]
+        Indefinite = OutOfOffice
     }
     
     /// <summary>
@@ -418,7 +423,27 @@ namespace GalraNo.Contract.ClinicalTasking
         [EnumMember(Value="RefillRequest")]
         RefillRequest,
         [EnumMember(Value="UnmatchedRequest")]
-        UnmatchedRequest
+        UnmatchedRequest,
+        /// <summary>
+        /// Other names the callers use for the stored types (ICS image 'S', refill request 'R').
+        /// </summary>
+        [EnumMember(Value="InClinicImage")]
+        InClinicImage = ICSImage,
+        [EnumMember(Value="UnmatchedRefillRequest")]
+        UnmatchedRefillRequest = UnmatchedRequest,
+        [EnumMember(Value="Rx")]
+        Rx = RefillRequest,
+        /// <summary>
+        /// Attachments the task converter has no stored code for; they are stored as ' ' (None).
+        /// </summary>
+        [EnumMember(Value="Message")]
+        Message = 7,
+        [EnumMember(Value="LabOrder")]
+        LabOrder = 8,
+        [EnumMember(Value="Patient")]
+        Patient = 9,
+        [EnumMember(Value="DyanamicForms")]
+        DyanamicForms = 10
     }
     
     /// <summary>
@@ -433,7 +458,12 @@ namespace GalraNo.Contract.ClinicalTasking
         [EnumMember(Value="High")]
         High = 1,
         [EnumMember(Value="Low")]
-        Low = 2
+        Low = 2,
+        /// <summary>The mobile app's names: Critical is High (task_priority 1), Standard is Normal (task_priority 2).</summary>
+        [EnumMember(Value="Critical")]
+        Critical = High,
+        [EnumMember(Value="Standard")]
+        Standard = Normal
     }
     
     [DataContract(Name="TaskResponse", Namespace="GalraNo.Contract.ClinicalTasking")]
@@ -444,7 +474,16 @@ namespace GalraNo.Contract.ClinicalTasking
         [EnumMember(Value="Accepted")]
         Accepted = 1,
         [EnumMember(Value="Rejected")]
-        Rejected = 2
+        Rejected = 2,
+        /// <summary>Names the data access (Accept, Reject) and the engine (Yes, No) give the responses.</summary>
+        [EnumMember(Value="Accept")]
+        Accept = Accepted,
+        [EnumMember(Value="Reject")]
+        Reject = Rejected,
+        [EnumMember(Value="Yes")]
+        Yes = Accepted,
+        [EnumMember(Value="No")]
+        No = Rejected
     }
     
     /// <summary>
@@ -462,6 +501,11 @@ namespace GalraNo.Contract.ClinicalTasking
         [EnumMember(Value="Rejected")]
         Rejected = 3,
         [EnumMember(Value="Completed")]
-        Completed = 4
+        Completed = 4,
+        /// <summary>A task nobody was assigned: None as read back, ToDo as added.</summary>
+        [EnumMember(Value="None")]
+        None = Pending,
+        [EnumMember(Value="ToDo")]
+        ToDo = Pending
     }
 }

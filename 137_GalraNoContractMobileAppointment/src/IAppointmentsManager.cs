@@ -47,5 +47,11 @@ namespace GalraNo.Contract.Mobile.Appointments
 		/// </summary>
 		[OperationContract]
 		IEnumerable<PracticeProvider> GetPracticeResources();
+
+		/// <summary>
+		/// Gets the signed-in provider; null without a session
+		/// </summary>
+		[OperationContract]
+		GalraNo.iFX.Cache.Provider GetCurrentProviderDetails();
 	}
 }

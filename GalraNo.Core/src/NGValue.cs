@@ -114,7 +114,9 @@ namespace GalraNo.Core
             }
             if (type == typeof(DateTime))
             {
-                return (T)(object)GetDateTime();
+                // Dates kept as text hold "" for no date (GetNGDate writes it): that reads as MinValue.
+                var text = Value as string;
+                return (T)(object)(text != null && text.Trim().Length == 0 ? DateTime.MinValue : GetDateTime());
             }
             if (type == typeof(char))
             {

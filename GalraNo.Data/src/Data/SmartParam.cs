@@ -10,11 +10,15 @@ namespace GalraNo.Data
     /// <summary>
     /// A command parameter. Its name may be written "@name", "#name", "#name#" or "name"
     /// ("p_name", "pi_name", "po_name" for stored procedures); the SQL text refers to it in any of
-    /// the first three forms, and the client binds it under the provider's marker "@name".
+    /// the first three forms (an EXEC call's argument "@arg = name", and a "p_name" or "param_..."
+    /// parameter anywhere, also by the bare name), and the client binds it under the provider's marker "@name".
     /// </summary>
     public class SmartParam
     {
         private static readonly Regex Markers = new Regex(@"'(?:[^']|'')*'|\[[^\]]*\]|#(\w+)#|[@#](\w+)", RegexOptions.Compiled);
+        private static readonly Regex ExecArguments = new Regex(@"^\s*EXEC(UTE)?\s", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex BareArgument = new Regex(@"'(?:[^']|'')*'|(@\w+\s*=\s*)([A-Za-z_]\w*)\b", RegexOptions.Compiled);
+        private static readonly Regex BarePName = new Regex(@"'(?:[^']|'')*'|\[[^\]]*\]|(?<![\w@#.])((?:p|param)_\w+)\b", RegexOptions.Compiled);
         private readonly object value;
         private readonly DbType? dbType;
         private DbParameter bound;
@@ -102,6 +106,12 @@ namespace GalraNo.Data
                 return sql;
             }
             var canonical = names.ToDictionary(n => n, n => n, StringComparer.OrdinalIgnoreCase);
+            if (ExecArguments.IsMatch(sql))
+            {
+                sql = BareArgument.Replace(sql, m => m.Groups[2].Success && names.Contains(m.Groups[2].Value) ? m.Groups[1].Value + "@" + canonical[m.Groups[2].Value] : m.Value);
+            }
+            // A "p_name" or "param_..." parameter is also referred to by its bare name (WHERE person_id = p_PatientId).
+            sql = BarePName.Replace(sql, m => m.Groups[1].Success && names.Contains(m.Groups[1].Value) ? "@" + canonical[m.Groups[1].Value] : m.Value);
             return Markers.Replace(sql, m =>
             {
                 string name = m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;

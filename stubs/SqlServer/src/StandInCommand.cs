@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server (part of the SqlServerStandIn ADO.NET provider): runs T-SQL
 // text through the rewriter on SQLite, and stored procedures whose bodies the database holds in
-// the table standin_procedure (name, params, body; see db/schema.sql).
+// the table standin_procedure (name, params, body; see db/schema.sql), called by name or by EXEC text.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,6 +15,8 @@ namespace SqlServerStandIn
     public sealed class StandInCommand : DbCommand
     {
         private static readonly Regex SetStatement = new Regex(@"^SET\s+(@\w+)\s*=\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ExecStatement = new Regex(@"^\s*EXEC(?:UTE)?\s+([\w\.\[\]]+)(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex ExecArgument = new Regex(@"^(@\w+)\s*=\s*(.+)$", RegexOptions.Singleline);
         private static readonly Regex ParameterDeclaration = new Regex(@"^(@\w+)\s*(?:=\s*(.*?))?\s*(OUT|OUTPUT)?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private readonly StandInParameterCollection parameters = new StandInParameterCollection();
         private StandInConnection connection;
@@ -34,6 +36,8 @@ namespace SqlServerStandIn
 
         public override int ExecuteNonQuery()
         {
+            StandInCommand call = ExecCall();
+            if (call != null) return call.ExecuteNonQuery();
             if (CommandType == CommandType.StoredProcedure)
             {
                 int rows;
@@ -46,6 +50,8 @@ namespace SqlServerStandIn
 
         public override object ExecuteScalar()
         {
+            StandInCommand call = ExecCall();
+            if (call != null) return call.ExecuteScalar();
             if (CommandType == CommandType.StoredProcedure)
             {
                 int rows;
@@ -58,6 +64,8 @@ namespace SqlServerStandIn
 
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
         {
+            StandInCommand call = ExecCall();
+            if (call != null) return call.ExecuteReader(behavior);
             if (CommandType == CommandType.StoredProcedure)
             {
                 int rows;
@@ -65,6 +73,37 @@ namespace SqlServerStandIn
                 return new DataTableReader(results.Count > 0 ? results.ToArray() : new[] { new DataTable() });
             }
             return Inner(CommandText, name => Supplied(name).Value).ExecuteReader(behavior);
+        }
+
+        /// <summary>
+        /// The stored procedure call of "EXEC[UTE] name @arg = value, ..." text, or null for other text.
+        /// Each named argument's value is the supplied parameter it names, a literal, or a bare word,
+        /// which SQL Server takes as that text.
+        /// </summary>
+        private StandInCommand ExecCall()
+        {
+            Match exec = CommandType == CommandType.Text ? ExecStatement.Match(CommandText) : Match.Empty;
+            if (!exec.Success) return null;
+            var call = new StandInCommand { CommandType = CommandType.StoredProcedure, CommandText = exec.Groups[1].Value, CommandTimeout = CommandTimeout, Connection = connection, Transaction = Transaction };
+            var argument = new System.Text.StringBuilder();
+            int depth = 0;
+            foreach (TSqlRewriter.Token tok in TSqlRewriter.Tokenize(exec.Groups[2].Value + ","))
+            {
+                depth += tok.Is("(") ? 1 : tok.Is(")") ? -1 : 0;
+                if (depth > 0 || !tok.Is(",")) { argument.Append(tok.Text); continue; }
+                string text = argument.ToString().Trim();
+                argument.Length = 0;
+                if (text.Length == 0) continue;
+                Match named = ExecArgument.Match(text);
+                if (!named.Success) throw new StandInException("The stand-in takes only named EXEC arguments (@name = value): '" + text + "'.");
+                string value = named.Groups[2].Value;
+                object given;
+                if (value.StartsWith("@")) given = Supplied(value).Value;
+                else if (Regex.IsMatch(value, @"^[A-Za-z_]\w*$") && !value.Equals("NULL", StringComparison.OrdinalIgnoreCase)) given = value;
+                else using (SqliteCommand literal = Inner("SELECT " + value, n => Supplied(n).Value)) given = literal.ExecuteScalar();
+                call.Parameters.Add(new StandInParameter { ParameterName = named.Groups[1].Value, Value = given });
+            }
+            return call;
         }
 
         private StandInParameter Supplied(string name)
@@ -79,10 +118,10 @@ namespace SqlServerStandIn
         {
             if (connection == null || connection.State != ConnectionState.Open) throw new InvalidOperationException("The command needs an open connection.");
             SqliteCommand inner = connection.Inner.CreateCommand();
-            inner.CommandText = TSqlRewriter.Rewrite(text);
             inner.CommandTimeout = CommandTimeout;
             var transaction = Transaction as StandInTransaction;
             if (transaction != null) inner.Transaction = transaction.Inner;
+            inner.CommandText = StoredFunctions.Inline(inner, TSqlRewriter.Rewrite(text));
             foreach (string name in TSqlRewriter.ParameterNames(inner.CommandText))
                 inner.Parameters.Add(new SqliteParameter(name, ToSqlite(valueOf(name))));
             return inner;

@@ -19,7 +19,7 @@ namespace SqlServerStandIn
             lock (Gate)
             {
                 if (registered) return;
-                foreach (Type type in new[] { typeof(Len), typeof(GetDate), typeof(GetUtcDate), typeof(Add), typeof(DateDiff), typeof(DateAdd), typeof(ConvertTo) })
+                foreach (Type type in new[] { typeof(Len), typeof(GetDate), typeof(GetUtcDate), typeof(NewId), typeof(Day), typeof(Month), typeof(Year), typeof(Add), typeof(DateDiff), typeof(DateAdd), typeof(ConvertTo), typeof(AsDate) })
                     SqliteFunction.RegisterFunction(type);
                 registered = true;
             }
@@ -56,11 +56,49 @@ namespace SqlServerStandIn
             public override object Invoke(object[] args) { return FromDate(DateTime.Now); }
         }
 
+        /// <summary>STANDIN_DATE: a value compared with a datetime, as a datetime; text that is no date stays.</summary>
+        [SqliteFunction(Name = "STANDIN_DATE", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class AsDate : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (IsNull(args[0])) return DBNull.Value;
+                try { return FromDate(ToDate(args[0])); }
+                catch (FormatException) { return args[0]; }
+            }
+        }
+
         /// <summary>GETUTCDATE: the server's UTC time.</summary>
         [SqliteFunction(Name = "GETUTCDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
         private sealed class GetUtcDate : SqliteFunction
         {
             public override object Invoke(object[] args) { return FromDate(DateTime.UtcNow); }
+        }
+
+        /// <summary>NEWID: a new uniqueidentifier, in the text form Guid parameters are bound in.</summary>
+        [SqliteFunction(Name = "NEWID", Arguments = 0, FuncType = FunctionType.Scalar)]
+        private sealed class NewId : SqliteFunction
+        {
+            public override object Invoke(object[] args) { return Guid.NewGuid().ToString(); }
+        }
+
+        /// <summary>DAY, MONTH, YEAR: that part of a date.</summary>
+        [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class Day : SqliteFunction
+        {
+            public override object Invoke(object[] args) { return IsNull(args[0]) ? (object)DBNull.Value : (long)ToDate(args[0]).Day; }
+        }
+
+        [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class Month : SqliteFunction
+        {
+            public override object Invoke(object[] args) { return IsNull(args[0]) ? (object)DBNull.Value : (long)ToDate(args[0]).Month; }
+        }
+
+        [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class Year : SqliteFunction
+        {
+            public override object Invoke(object[] args) { return IsNull(args[0]) ? (object)DBNull.Value : (long)ToDate(args[0]).Year; }
         }
 
         /// <summary>

@@ -9,9 +9,9 @@ using System.Text;
 namespace SqlServerStandIn
 {
     /// <summary>
-    /// Rewrites T-SQL text into SQLite text: [names], N'..', table hints, dbo. prefixes,
-    /// INFORMATION_SCHEMA views, TOP n, ISNULL, CONVERT and date-part arguments, and string '+'
-    /// (through STANDIN_ADD).
+    /// Rewrites T-SQL text into SQLite text: [names], N'..', table hints, {fn ..} escapes, dbo. prefixes,
+    /// INFORMATION_SCHEMA views, TOP n, ISNULL, CONVERT and date-part arguments, string '+'
+    /// (through STANDIN_ADD), and text comparisons that ignore case.
     /// </summary>
     internal static class TSqlRewriter
     {
@@ -41,10 +41,13 @@ namespace SqlServerStandIn
         {
             List<Token> t = Tokenize(sql);
             RemoveHints(t);
+            RemoveOdbcEscapes(t);
             RemoveOwnerPrefixes(t);
             RewriteFunctions(t);
             RewriteTop(t);
+            RewriteDateComparisons(t);
             RewritePlus(t);
+            RewriteTextComparisons(t);
             return string.Concat(t.Select(x => x.Text));
         }
 
@@ -83,7 +86,8 @@ namespace SqlServerStandIn
                 if (char.IsWhiteSpace(c))
                 {
                     while (i < s.Length && char.IsWhiteSpace(s[i])) i++;
-                    list.Add(new Token(Kind.Space, s.Substring(start, i - start)));
+                    // SQL Server takes any Unicode space (a no-break space, say) as whitespace; SQLite only ASCII.
+                    list.Add(new Token(Kind.Space, new string(s.Substring(start, i - start).Select(w => w > '\u007f' ? ' ' : w).ToArray())));
                 }
                 else if (c == '-' && At(s, i + 1) == '-')
                 {
@@ -198,6 +202,23 @@ namespace SqlServerStandIn
             }
         }
 
+        /// <summary>ODBC scalar function escapes: {fn NAME(args)} becomes NAME(args); NOW is GETDATE.</summary>
+        private static void RemoveOdbcEscapes(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int fn = Next(t, i);
+                if (!IsOp(t, i, "{") || fn < 0 || !t[fn].Is("fn")) continue;
+                int close = fn;
+                while (close < t.Count && !IsOp(t, close, "}")) close++;
+                if (close == t.Count) continue;
+                t.RemoveAt(close);
+                int name = Next(t, fn);
+                if (name > 0 && t[name].Is("NOW")) t[name].Text = "GETDATE";
+                t.RemoveRange(i, fn - i + 1);
+            }
+        }
+
         /// <summary>
         /// Drops owner and database prefixes (dbo.name and db.dbo.name become name);
         /// INFORMATION_SCHEMA.X becomes the view information_schema_x.
@@ -268,14 +289,97 @@ namespace SqlServerStandIn
                 if (after > 0 && t[after].Is("PERCENT")) throw new NotSupportedException("TOP ... PERCENT is not supported by the SQL Server stand-in.");
                 t.RemoveRange(top, last - top + 1);
                 int depth = 0, end = top;
+                bool union = false;
                 for (; end < t.Count; end++)
                 {
                     if (IsOp(t, end, "(")) depth++;
                     else if (IsOp(t, end, ")")) { if (depth == 0) break; depth--; }
                     else if (depth == 0 && IsOp(t, end, ";")) break;
+                    else if (depth == 0 && IsSetOperator(t[end])) { union = true; break; }
                 }
-                t.Insert(end, new Token(Kind.Op, " LIMIT " + count + " "));
+                // A TOP branch of a UNION (followed by one, or after one inside brackets, where T-SQL
+                // lets each branch keep its ORDER BY) becomes SELECT * FROM (branch LIMIT n).
+                if (union || (IsOp(t, end, ")") && IsSetOperator(t, Prev(t, i))))
+                {
+                    t.Insert(end, new Token(Kind.Op, ")"));
+                    t.Insert(end, new Token(Kind.Op, " LIMIT " + count + " "));
+                    t.InsertRange(i, Tokenize("SELECT * FROM ("));
+                }
+                else t.Insert(end, new Token(Kind.Op, " LIMIT " + count + " "));
             }
+        }
+
+        private static bool IsSetOperator(Token token) { return token.Is("UNION") || token.Is("EXCEPT") || token.Is("INTERSECT"); }
+
+        /// <summary>True when the token at i ends a set operator (UNION [ALL], EXCEPT, INTERSECT).</summary>
+        private static bool IsSetOperator(List<Token> t, int i)
+        {
+            if (i >= 0 && t[i].Is("ALL")) i = Prev(t, i);
+            return i >= 0 && IsSetOperator(t[i]);
+        }
+
+        /// <summary>
+        /// A value compared with GETDATE() or GETUTCDATE() is read as a datetime, as SQL Server converts
+        /// it: x &lt; GETDATE() becomes STANDIN_DATE(x) &lt; GETDATE(), so 'yyyyMMdd' text compares as a date.
+        /// </summary>
+        private static void RewriteDateComparisons(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!(t[i].Is("GETDATE") || t[i].Is("GETUTCDATE")) || !IsOp(t, Next(t, i), "(")) continue;
+                int before = Prev(t, i), after = Next(t, Match(t, Next(t, i)));
+                int start = -1, end = -1;
+                if (IsComparison(t, before) && !IsAssignment(t, before) && EndsOperand(t, Prev(t, before)))
+                {
+                    end = Prev(t, before);
+                    start = OperandStart(t, end);
+                }
+                else if (IsComparison(t, after) && Next(t, after) > 0)
+                {
+                    start = Next(t, after);
+                    end = OperandEnd(t, start);
+                }
+                if (start < 0) continue;
+                t.Insert(end + 1, new Token(Kind.Op, ")"));
+                t.Insert(start, new Token(Kind.Op, "("));
+                t.Insert(start, new Token(Kind.Ident, "STANDIN_DATE"));
+                if (start < i) i += 3;
+            }
+        }
+
+        /// <summary>
+        /// SQL Server compares text ignoring case (its default collation): the right operand of each
+        /// comparison gets COLLATE NOCASE, which SQLite then uses (numbers compare as before).
+        /// </summary>
+        private static void RewriteTextComparisons(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                int start = Next(t, i);
+                if (!IsComparison(t, i) || IsAssignment(t, i) || !EndsOperand(t, Prev(t, i)) || start < 0
+                    || t[start].Is("ALL") || t[start].Is("ANY") || t[start].Is("SOME")) continue;
+                t.Insert(OperandEnd(t, start) + 1, new Token(Kind.Op, " COLLATE NOCASE"));
+            }
+        }
+
+        /// <summary>True when the '=' at i sets a column in an UPDATE's SET list (SET a = 1, b = GETDATE()).</summary>
+        private static bool IsAssignment(List<Token> t, int i)
+        {
+            if (!IsOp(t, i, "=")) return false;
+            for (int j = Prev(t, i); j >= 0; j = Prev(t, j))
+            {
+                if (IsOp(t, j, ")")) j = Match(t, j);
+                else if (t[j].Is("END")) j = OperandStart(t, j);
+                else if (IsOp(t, j, "(")) return false;
+                else if (t[j].Is("SET")) return true;
+                else if (t[j].Kind == Kind.Ident && Keywords.Contains(t[j].Text)) return false;
+            }
+            return false;
+        }
+
+        private static bool IsComparison(List<Token> t, int i)
+        {
+            return i >= 0 && i < t.Count && t[i].Kind == Kind.Op && new[] { "<", ">", "<=", ">=", "=", "<>", "!=" }.Contains(t[i].Text);
         }
 
         private static bool EndsOperand(List<Token> t, int i)

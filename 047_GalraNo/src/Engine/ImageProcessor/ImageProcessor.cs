@@ -2147,7 +2147,7 @@ namespace GalraNo.Engine.ImageProcessor
                         // Any process with this name counts, including one that is still starting
                         // up or one that belongs to another session. In that case no new one is
                         // launched and the caller's own call decides success.
-                        if (processName.ProcessName == "GarlaTix")
+                        if (processName.ProcessName == "GarlaTix" || RunsUnderMono(processName, "GarlaTix.exe"))
                         {
                             return;
                         }
@@ -2165,7 +2165,7 @@ namespace GalraNo.Engine.ImageProcessor
                         // The service's own token is duplicated as a primary token, so the helper
                         // runs under the same account as this process.
                         AdminToken = WindowsIdentity.GetCurrent().Token;
-                        bool retVal = DuplicateTokenEx(AdminToken,
+                        bool retVal = OnMono || DuplicateTokenEx(AdminToken,
                              0x10000000,            // GENERIC_ALL
                              ref tokenAttributes,
                              2,                     // SecurityImpersonation
@@ -2222,6 +2222,7 @@ namespace GalraNo.Engine.ImageProcessor
                         commandLine.Append(HEPort);
 
                         String cmdline = commandLine.ToString();
+                        if (OnMono) { StartUnderMono(cmdline, HEPort); return; }
                         PROCESS_INFORMATION m_pInfo = new PROCESS_INFORMATION();
 
                         String curDir = ".";
@@ -2278,7 +2279,7 @@ namespace GalraNo.Engine.ImageProcessor
 
                         // The process name has no ".exe" suffix here; Process.ProcessName omits
                         // the extension.
-                        if (processName.ProcessName == "GalraNoPdfConverter")
+                        if (processName.ProcessName == "GalraNoPdfConverter" || RunsUnderMono(processName, "GalraNoPdfConverter.exe"))
                         {
                             // 999 is a marker, not a process id. RunPDFProcess and
                             // ConvertPdfWithExternalProcess ignore it and keep the last recorded
@@ -2297,7 +2298,7 @@ namespace GalraNo.Engine.ImageProcessor
                         tokenAttributes.lpSecurityDescriptor = (IntPtr)0;
 
                         AdminToken = WindowsIdentity.GetCurrent().Token;
-                        bool retVal = DuplicateTokenEx(AdminToken,
+                        bool retVal = OnMono || DuplicateTokenEx(AdminToken,
                              0x10000000,            // GENERIC_ALL
                              ref tokenAttributes,
                              2,                     // SecurityImpersonation
@@ -2353,6 +2354,7 @@ namespace GalraNo.Engine.ImageProcessor
                         commandLine.Append(Process.GetCurrentProcess().Id);
 
                         String cmdline = commandLine.ToString();
+                        if (OnMono) return StartUnderMono(cmdline, PdfPort);
                         PROCESS_INFORMATION m_pInfo = new PROCESS_INFORMATION();
 
                         String curDir = ".";
@@ -2399,6 +2401,30 @@ namespace GalraNo.Engine.ImageProcessor
                         return 999;
                     }
                 }
+            }
+
+            /// <summary>
+            /// Under Mono a helper runs as "mono exe arguments" from this assembly's folder, and Mono
+            /// names every such process mono-sgen, so a running helper is found by its command line.
+            /// </summary>
+            private static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
+
+            private static bool RunsUnderMono(Process process, string exe)
+            {
+                try { return OnMono && File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains(exe); }
+                catch (Exception) { return false; }
+            }
+
+            /// <summary>Starts the helper and waits (at most 10 s) until it listens on its port.</summary>
+            private static uint StartUnderMono(string cmdline, string port)
+            {
+                string dir = Path.GetDirectoryName(typeof(ImageProcessor).Assembly.Location);
+                Process process = Process.Start(new ProcessStartInfo("mono", cmdline) { WorkingDirectory = dir, UseShellExecute = false });
+                Logger.Trace("Started under Mono - mono " + cmdline);
+                for (DateTime until = DateTime.Now.AddSeconds(10); DateTime.Now < until && !process.HasExited; Thread.Sleep(100))
+                    try { using (new System.Net.Sockets.TcpClient("localhost", int.Parse(port))) break; }
+                    catch (System.Net.Sockets.SocketException) { }
+                return (uint)process.Id;
             }
 
             #region New Signature
