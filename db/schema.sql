@@ -1429,133 +1429,43 @@ CREATE TABLE IF NOT EXISTS system_counters (
 );
 
 CREATE TABLE IF NOT EXISTS accounts (
-    acct_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    site_id TEXT,
-    acct_nbr INTEGER,
-    guar_id TEXT,
-    guar_type TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
+    acct_id TEXT, enterprise_id TEXT, practice_id TEXT, site_id TEXT, acct_nbr INTEGER, guar_id TEXT,
+    guar_type TEXT, created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER,
     modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS encounters_ud_specific (
-    practice_id TEXT,
-    enc_id TEXT,
-    ud_specific1 TEXT,
-    ud_specific2 TEXT,
-    ud_specific3 TEXT,
-    ud_specific4 TEXT,
-    ud_specific5 TEXT,
-    ud_specific6 TEXT,
-    ud_specific7 TEXT,
-    ud_specific8 TEXT,
-    ud_specific9 TEXT,
-    ud_specific10 TEXT,
-    ud_specific11 TEXT,
-    ud_specific12 TEXT,
-    ud_specific13 TEXT,
-    ud_specific14 TEXT,
-    ud_specific15 TEXT,
-    ud_specific16 TEXT,
-    ud_specific17 TEXT,
-    ud_specific18 TEXT,
-    ud_specific19 TEXT,
-    ud_specific20 TEXT,
-    ud_specific21 TEXT,
-    ud_specific22 TEXT,
-    ud_specific23 TEXT,
-    ud_specific24 TEXT,
-    ud_specific25 TEXT,
-    ud_specific26 TEXT,
-    ud_specific27 TEXT,
-    ud_specific28 TEXT,
-    ud_specific29 TEXT,
-    ud_specific30 TEXT,
-    ud_specific31 TEXT,
-    ud_specific32 TEXT,
-    ud_specific33 TEXT,
-    ud_specific34 TEXT,
-    ud_specific35 TEXT,
-    ud_specific36 TEXT,
-    ud_specific37 TEXT,
-    ud_specific38 TEXT,
-    ud_specific39 TEXT,
-    ud_specific40 TEXT,
-    ud_specific41 TEXT,
-    ud_specific42 TEXT,
-    ud_specific43 TEXT,
-    ud_specific44 TEXT,
-    ud_specific45 TEXT,
-    ud_specific46 TEXT,
-    ud_specific47 TEXT,
-    ud_specific48 TEXT,
-    ud_specific49 TEXT,
-    ud_specific50 TEXT,
-    create_timestamp DATETIME,
-    created_by INTEGER,
-    modify_timestamp DATETIME,
-    modified_by INTEGER,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER
+    practice_id TEXT, enc_id TEXT, ud_specific1 TEXT, ud_specific2 TEXT, ud_specific3 TEXT, ud_specific4 TEXT,
+    ud_specific5 TEXT, ud_specific6 TEXT, ud_specific7 TEXT, ud_specific8 TEXT, ud_specific9 TEXT,
+    ud_specific10 TEXT, ud_specific11 TEXT, ud_specific12 TEXT, ud_specific13 TEXT, ud_specific14 TEXT,
+    ud_specific15 TEXT, ud_specific16 TEXT, ud_specific17 TEXT, ud_specific18 TEXT, ud_specific19 TEXT,
+    ud_specific20 TEXT, ud_specific21 TEXT, ud_specific22 TEXT, ud_specific23 TEXT, ud_specific24 TEXT,
+    ud_specific25 TEXT, ud_specific26 TEXT, ud_specific27 TEXT, ud_specific28 TEXT, ud_specific29 TEXT,
+    ud_specific30 TEXT, ud_specific31 TEXT, ud_specific32 TEXT, ud_specific33 TEXT, ud_specific34 TEXT,
+    ud_specific35 TEXT, ud_specific36 TEXT, ud_specific37 TEXT, ud_specific38 TEXT, ud_specific39 TEXT,
+    ud_specific40 TEXT, ud_specific41 TEXT, ud_specific42 TEXT, ud_specific43 TEXT, ud_specific44 TEXT,
+    ud_specific45 TEXT, ud_specific46 TEXT, ud_specific47 TEXT, ud_specific48 TEXT, ud_specific49 TEXT,
+    ud_specific50 TEXT, create_timestamp DATETIME, created_by INTEGER, modify_timestamp DATETIME,
+    modified_by INTEGER, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS patient_reports (
-    report_desc TEXT,
-    report_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    enc_id TEXT
+    report_desc TEXT, report_id TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_email (
-    email_desc TEXT,
-    email_id TEXT,
-    email_file TEXT,
-    location TEXT,
-    sub_location TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    enc_id TEXT
+    email_desc TEXT, email_id TEXT, email_file TEXT, location TEXT, sub_location TEXT, enterprise_id TEXT,
+    practice_id TEXT, person_id TEXT, enc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_problems (
-    uniq_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    concept_id TEXT,
-    description TEXT,
-    fully_specified_name TEXT,
-    side_id TEXT,
-    site TEXT,
-    onset_date TEXT,
-    last_addressed_date TEXT,
-    resolved_date TEXT,
-    resolved_reason TEXT,
-    resolved_by INTEGER,
-    problem_status_id TEXT,
-    clinical_status_id TEXT,
-    chronic_ind TEXT,
-    secondary_condition_ind TEXT,
-    location_id TEXT,
-    provider_id TEXT,
-    recorded_elsewhere_ind TEXT,
-    recorded_elsewhere_source TEXT,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER,
-    modify_timestamp DATETIME,
-    concept_effdate TEXT,
-    concept_expdate TEXT,
-    person_id TEXT,
-    delete_ind TEXT
+    uniq_id TEXT, enterprise_id TEXT, practice_id TEXT, concept_id TEXT, description TEXT,
+    fully_specified_name TEXT, side_id TEXT, site TEXT, onset_date TEXT, last_addressed_date TEXT,
+    resolved_date TEXT, resolved_reason TEXT, resolved_by INTEGER, problem_status_id TEXT,
+    clinical_status_id TEXT, chronic_ind TEXT, secondary_condition_ind TEXT, location_id TEXT,
+    provider_id TEXT, recorded_elsewhere_ind TEXT, recorded_elsewhere_source TEXT, created_by INTEGER,
+    modified_by INTEGER, create_timestamp DATETIME, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER,
+    modify_timestamp DATETIME, concept_effdate TEXT, concept_expdate TEXT, person_id TEXT, delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS extract_snomed_concept (
@@ -1563,671 +1473,226 @@ CREATE TABLE IF NOT EXISTS extract_snomed_concept (
 );
 
 CREATE TABLE IF NOT EXISTS tracked_problem_xref (
-    problem_id TEXT,
-    user_id INTEGER,
-    created_by INTEGER,
-    modified_by INTEGER
+    problem_id TEXT, user_id INTEGER, created_by INTEGER, modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS encounter_diags (
-    practice_id TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    icd9cm_code_id TEXT,
-    icd9cm_code_desc TEXT,
-    seq_nbr TEXT,
-    create_timestamp DATETIME,
-    created_by INTEGER,
-    modify_timestamp DATETIME,
-    modified_by INTEGER
+    practice_id TEXT, enc_id TEXT, person_id TEXT, icd9cm_code_id TEXT, icd9cm_code_desc TEXT, seq_nbr TEXT,
+    create_timestamp DATETIME, created_by INTEGER, modify_timestamp DATETIME, modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS encounter_payer (
-    enterprise_id TEXT,
-    practice_id TEXT,
-    enc_id TEXT,
-    person_payer_id TEXT,
-    person_id TEXT,
-    insured_person_id TEXT,
-    encounter_copay_amt TEXT,
-    ins_type TEXT,
-    claim_type TEXT,
-    payer_id TEXT,
-    notify_user_id TEXT,
-    verify_date TEXT,
-    precert_nbr TEXT,
-    cob TEXT,
-    release_of_info TEXT,
-    pro_date TEXT,
-    pro_procedure TEXT,
-    pro_state TEXT,
-    opt_claim_value_1 TEXT,
-    notify_date TEXT,
-    verify_user_id TEXT,
-    gabetterhealth_nbr TEXT,
-    use_rem_enc_auth_ind TEXT,
-    auth_code_id TEXT,
-    create_timestamp DATETIME,
-    created_by INTEGER,
-    modify_timestamp DATETIME,
-    modified_by INTEGER
+    enterprise_id TEXT, practice_id TEXT, enc_id TEXT, person_payer_id TEXT, person_id TEXT,
+    insured_person_id TEXT, encounter_copay_amt TEXT, ins_type TEXT, claim_type TEXT, payer_id TEXT,
+    notify_user_id TEXT, verify_date TEXT, precert_nbr TEXT, cob TEXT, release_of_info TEXT, pro_date TEXT,
+    pro_procedure TEXT, pro_state TEXT, opt_claim_value_1 TEXT, notify_date TEXT, verify_user_id TEXT,
+    gabetterhealth_nbr TEXT, use_rem_enc_auth_ind TEXT, auth_code_id TEXT, create_timestamp DATETIME,
+    created_by INTEGER, modify_timestamp DATETIME, modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS person_payer (
-    policy_exp_date TEXT,
-    policy_eff_date TEXT,
-    delete_ind TEXT,
-    active_ind TEXT,
-    payer_id TEXT,
+    policy_exp_date TEXT, policy_eff_date TEXT, delete_ind TEXT, active_ind TEXT, payer_id TEXT,
     person_payer_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_group_members (
-    person_id TEXT,
-    group_id TEXT
+    person_id TEXT, group_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS encounter_audit (
-    enterprise_id TEXT,
-    practice_id TEXT,
-    uniq_id TEXT,
-    person_id TEXT,
-    enc_id TEXT,
-    enc_create_time TEXT,
-    enc_modify_time TEXT,
-    user_id INTEGER,
-    audit_type TEXT,
-    audit_timestamp DATETIME,
-    enc_create_time_tz INTEGER,
-    enc_modify_time_tz INTEGER,
-    audit_timestamp_tz INTEGER
+    enterprise_id TEXT, practice_id TEXT, uniq_id TEXT, person_id TEXT, enc_id TEXT, enc_create_time TEXT,
+    enc_modify_time TEXT, user_id INTEGER, audit_type TEXT, audit_timestamp DATETIME,
+    enc_create_time_tz INTEGER, enc_modify_time_tz INTEGER, audit_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS claims (
-    enc_id TEXT,
-    practice_id TEXT
+    enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_allergy (
-    uniq_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    enc_id TEXT,
-    allergy_id TEXT,
-    rxn_desc TEXT,
-    date_onset TEXT,
-    date_resolved TEXT,
-    allergy_type TEXT,
-    allergy_comment TEXT,
-    provider_id TEXT,
-    location_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    modify_timestamp_tz INTEGER,
-    allergy_type_id INTEGER,
-    source_product_id TEXT,
-    intolerance_ind TEXT,
-    causative_agent TEXT,
-    severity_code TEXT,
-    row_timestamp DATETIME,
-    audit_id TEXT
+    uniq_id TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, allergy_id TEXT,
+    rxn_desc TEXT, date_onset TEXT, date_resolved TEXT, allergy_type TEXT, allergy_comment TEXT,
+    provider_id TEXT, location_id TEXT, created_by INTEGER, create_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modified_by INTEGER, modify_timestamp DATETIME, modify_timestamp_tz INTEGER,
+    allergy_type_id INTEGER, source_product_id TEXT, intolerance_ind TEXT, causative_agent TEXT,
+    severity_code TEXT, row_timestamp DATETIME, audit_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_allergy_reactions (
-    patient_allergy_id TEXT,
-    reaction_desc TEXT,
-    reaction_code TEXT,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    modify_timestamp DATETIME,
-    severity_code TEXT,
-    rank INTEGER
+    patient_allergy_id TEXT, reaction_desc TEXT, reaction_code TEXT, created_by INTEGER, modified_by INTEGER,
+    create_timestamp DATETIME, modify_timestamp DATETIME, severity_code TEXT, rank INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS allergy_delete_reason (
-    comments TEXT,
-    Provider_Id TEXT,
-    sort_order INTEGER,
-    in_use_ind TEXT,
-    created_by INTEGER,
+    comments TEXT, Provider_Id TEXT, sort_order INTEGER, in_use_ind TEXT, created_by INTEGER,
     modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS patient_diagnosis (
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    uniq_id TEXT,
-    enc_id TEXT,
-    provider_id TEXT,
-    location_id TEXT,
-    status_id TEXT,
-    severity_id TEXT,
-    diagnosis_code_id TEXT,
-    icd9cm_code_id TEXT,
-    description TEXT,
-    date_onset_sympt TEXT,
-    date_diagnosed TEXT,
-    date_resolved TEXT,
-    note TEXT,
-    dx_priority INTEGER,
-    encounter_dx_priority INTEGER,
-    source_product_id TEXT,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER,
-    row_timestamp DATETIME,
-    chronic_ind TEXT,
-    diagnosis_code_lib_id TEXT
+    enterprise_id TEXT, practice_id TEXT, person_id TEXT, uniq_id TEXT, enc_id TEXT, provider_id TEXT,
+    location_id TEXT, status_id TEXT, severity_id TEXT, diagnosis_code_id TEXT, icd9cm_code_id TEXT,
+    description TEXT, date_onset_sympt TEXT, date_diagnosed TEXT, date_resolved TEXT, note TEXT,
+    dx_priority INTEGER, encounter_dx_priority INTEGER, source_product_id TEXT, created_by INTEGER,
+    modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME, create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER, row_timestamp DATETIME, chronic_ind TEXT, diagnosis_code_lib_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_procedure (
-    uniq_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    enc_id TEXT,
-    service_item_lib_id TEXT,
-    service_item_id TEXT,
-    service_item_desc TEXT,
-    service_date TEXT,
-    cpt4_code_id TEXT,
-    provider_id TEXT,
-    location_id TEXT,
-    modifier_id_1 TEXT,
-    modifier_id_2 TEXT,
-    modifier_id_3 TEXT,
-    modifier_id_4 TEXT,
-    diagnosis_code_id_1 TEXT,
-    diagnosis_code_id_2 TEXT,
-    diagnosis_code_id_3 TEXT,
-    diagnosis_code_id_4 TEXT,
-    diagnosis_code_id_5 TEXT,
-    diagnosis_code_id_6 TEXT,
-    diagnosis_code_id_7 TEXT,
-    diagnosis_code_id_8 TEXT,
-    diagnosis_code_lib_id_1 TEXT,
-    diagnosis_code_lib_id_2 TEXT,
-    diagnosis_code_lib_id_3 TEXT,
-    diagnosis_code_lib_id_4 TEXT,
-    diagnosis_code_lib_id_5 TEXT,
-    diagnosis_code_lib_id_6 TEXT,
-    diagnosis_code_lib_id_7 TEXT,
-    diagnosis_code_lib_id_8 TEXT,
-    place_of_service TEXT,
-    units TEXT,
-    amount TEXT,
-    suppress_billing_ind TEXT,
-    tooth TEXT,
-    surface TEXT,
-    quadrant TEXT,
-    delete_ind TEXT,
-    note TEXT,
-    source_product_id TEXT,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER,
-    date_resolved TEXT,
+    uniq_id TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, service_item_lib_id TEXT,
+    service_item_id TEXT, service_item_desc TEXT, service_date TEXT, cpt4_code_id TEXT, provider_id TEXT,
+    location_id TEXT, modifier_id_1 TEXT, modifier_id_2 TEXT, modifier_id_3 TEXT, modifier_id_4 TEXT,
+    diagnosis_code_id_1 TEXT, diagnosis_code_id_2 TEXT, diagnosis_code_id_3 TEXT, diagnosis_code_id_4 TEXT,
+    diagnosis_code_id_5 TEXT, diagnosis_code_id_6 TEXT, diagnosis_code_id_7 TEXT, diagnosis_code_id_8 TEXT,
+    diagnosis_code_lib_id_1 TEXT, diagnosis_code_lib_id_2 TEXT, diagnosis_code_lib_id_3 TEXT,
+    diagnosis_code_lib_id_4 TEXT, diagnosis_code_lib_id_5 TEXT, diagnosis_code_lib_id_6 TEXT,
+    diagnosis_code_lib_id_7 TEXT, diagnosis_code_lib_id_8 TEXT, place_of_service TEXT, units TEXT,
+    amount TEXT, suppress_billing_ind TEXT, tooth TEXT, surface TEXT, quadrant TEXT, delete_ind TEXT,
+    note TEXT, source_product_id TEXT, created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME,
+    modify_timestamp DATETIME, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER, date_resolved TEXT,
     row_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS patient_medication (
-    uniq_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    modify_timestamp_tz INTEGER,
-    person_id TEXT,
-    enc_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    location_id TEXT,
-    provider_id TEXT,
-    medication_name TEXT,
-    ndc_id TEXT,
-    gcn_seqno INTEGER,
-    start_date TEXT,
-    date_stopped TEXT,
-    sig_codes TEXT,
-    rx_quanity TEXT,
-    rx_refills TEXT,
-    generic_ok_ind TEXT,
-    samples_ind TEXT,
-    dispense_as_writtn_ind TEXT,
-    org_refills TEXT,
-    date_last_refilled TEXT,
-    sig_desc TEXT,
-    prescribed_else_ind TEXT,
-    rx_units TEXT,
-    rx_comment TEXT,
-    rx_special_instruction TEXT,
-    print_spanish_ind TEXT,
-    selected_generic_ind TEXT,
-    diagnosis_code_id TEXT,
-    diagnosis_code_id2 TEXT,
-    diagnosis_code_id3 TEXT,
-    reprndc_ind TEXT,
-    prn_ind TEXT,
-    prn_reason TEXT,
-    formulary_id TEXT,
-    Formu_Override_code TEXT,
-    Formu_Override_text TEXT,
-    original_rx_ndc TEXT,
-    formu_status TEXT,
-    dur_audit_mask INTEGER,
-    dur_audit_id TEXT,
-    send_audit_id TEXT,
-    last_audit_type TEXT,
-    lot_number TEXT,
-    expiration_date TEXT,
-    renew_parent_id TEXT,
-    ng_med_rx_unit_code TEXT,
-    old_uniq_id TEXT,
-    rx_renew_note TEXT,
-    poeostrid TEXT,
-    refill_limit TEXT,
-    refill_limit_date TEXT,
-    prescribed_else_location TEXT,
-    prior_auth_ind TEXT,
-    prior_auth_id TEXT,
-    prior_auth_date TEXT,
-    privacy_ind TEXT,
-    refills_left TEXT,
-    custom_dosage_order_id TEXT,
-    auto_calc_ind TEXT,
-    pbm_id TEXT,
-    formu_data TEXT,
-    formu_summ_data TEXT,
-    source_product_id TEXT,
-    medid INTEGER
+    uniq_id TEXT, created_by INTEGER, create_timestamp DATETIME, create_timestamp_tz INTEGER,
+    modified_by INTEGER, modify_timestamp DATETIME, modify_timestamp_tz INTEGER, person_id TEXT, enc_id TEXT,
+    enterprise_id TEXT, practice_id TEXT, location_id TEXT, provider_id TEXT, medication_name TEXT,
+    ndc_id TEXT, gcn_seqno INTEGER, start_date TEXT, date_stopped TEXT, sig_codes TEXT, rx_quanity TEXT,
+    rx_refills TEXT, generic_ok_ind TEXT, samples_ind TEXT, dispense_as_writtn_ind TEXT, org_refills TEXT,
+    date_last_refilled TEXT, sig_desc TEXT, prescribed_else_ind TEXT, rx_units TEXT, rx_comment TEXT,
+    rx_special_instruction TEXT, print_spanish_ind TEXT, selected_generic_ind TEXT, diagnosis_code_id TEXT,
+    diagnosis_code_id2 TEXT, diagnosis_code_id3 TEXT, reprndc_ind TEXT, prn_ind TEXT, prn_reason TEXT,
+    formulary_id TEXT, Formu_Override_code TEXT, Formu_Override_text TEXT, original_rx_ndc TEXT,
+    formu_status TEXT, dur_audit_mask INTEGER, dur_audit_id TEXT, send_audit_id TEXT, last_audit_type TEXT,
+    lot_number TEXT, expiration_date TEXT, renew_parent_id TEXT, ng_med_rx_unit_code TEXT, old_uniq_id TEXT,
+    rx_renew_note TEXT, poeostrid TEXT, refill_limit TEXT, refill_limit_date TEXT,
+    prescribed_else_location TEXT, prior_auth_ind TEXT, prior_auth_id TEXT, prior_auth_date TEXT,
+    privacy_ind TEXT, refills_left TEXT, custom_dosage_order_id TEXT, auto_calc_ind TEXT, pbm_id TEXT,
+    formu_data TEXT, formu_summ_data TEXT, source_product_id TEXT, medid INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS prescription_audit (
-    create_timestamp DATETIME,
-    operation_type TEXT,
-    destination TEXT,
-    uniq_id TEXT
+    create_timestamp DATETIME, operation_type TEXT, destination TEXT, uniq_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS med_rx_notes (
-    note_id TEXT,
-    note_type TEXT,
-    note TEXT,
-    medication_id TEXT,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
+    note_id TEXT, note_type TEXT, note TEXT, medication_id TEXT, created_by INTEGER, modified_by INTEGER,
+    create_timestamp DATETIME, modify_timestamp DATETIME, create_timestamp_tz INTEGER,
     modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS active_modules (
-    active_module_id TEXT,
-    user_id INTEGER,
-    person_id TEXT,
-    workstation_id TEXT,
-    module_id INTEGER,
-    created_by INTEGER,
-    modified_by INTEGER,
-    create_timestamp DATETIME,
-    modify_timestamp DATETIME
+    active_module_id TEXT, user_id INTEGER, person_id TEXT, workstation_id TEXT, module_id INTEGER,
+    created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS telephone_med_quest_ (
-    enc_id TEXT,
-    txt_contact_type TEXT,
-    txt_call_time TEXT,
-    chk_patient TEXT,
-    txt_name TEXT,
-    txt_relationship TEXT,
-    txt_urgency TEXT,
-    txt_concern TEXT,
-    txt_duration TEXT,
-    txt_comment TEXT,
-    chk_sched_appt TEXT,
-    txt_appt_when TEXT,
-    chk_referral TEXT,
-    txt_send_ref TEXT,
-    chk_new_med TEXT,
-    txt_new_med TEXT,
-    chk_adjust_med TEXT,
-    txt_adjust_med TEXT,
-    chk_send_results TEXT,
-    txt_test_resul TEXT,
-    chk_counsel_pt TEXT,
-    txt_counsel_pt TEXT,
-    chk_other_action TEXT,
-    txt_other TEXT,
-    opt_preferred_contact TEXT,
-    txt_task_priority TEXT,
-    chk_com_appt TEXT,
-    chk_com_referral TEXT,
-    chk_com_new_med TEXT,
-    chk_com_adjust TEXT,
-    chk_com_send_res TEXT,
-    chk_com_counsel TEXT,
-    chk_com_other TEXT,
-    txt_call_date TEXT,
-    txt_phone_other TEXT,
-    txt_phone_other_ext TEXT,
-    chk_already_saved TEXT,
-    txt_call_takenby TEXT,
-    txt_tasked_to TEXT,
-    txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT,
-    txt_call_type TEXT
+    enc_id TEXT, txt_contact_type TEXT, txt_call_time TEXT, chk_patient TEXT, txt_name TEXT,
+    txt_relationship TEXT, txt_urgency TEXT, txt_concern TEXT, txt_duration TEXT, txt_comment TEXT,
+    chk_sched_appt TEXT, txt_appt_when TEXT, chk_referral TEXT, txt_send_ref TEXT, chk_new_med TEXT,
+    txt_new_med TEXT, chk_adjust_med TEXT, txt_adjust_med TEXT, chk_send_results TEXT, txt_test_resul TEXT,
+    chk_counsel_pt TEXT, txt_counsel_pt TEXT, chk_other_action TEXT, txt_other TEXT,
+    opt_preferred_contact TEXT, txt_task_priority TEXT, chk_com_appt TEXT, chk_com_referral TEXT,
+    chk_com_new_med TEXT, chk_com_adjust TEXT, chk_com_send_res TEXT, chk_com_counsel TEXT,
+    chk_com_other TEXT, txt_call_date TEXT, txt_phone_other TEXT, txt_phone_other_ext TEXT,
+    chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT, txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT, txt_call_type TEXT
 );
 
 CREATE TABLE IF NOT EXISTS telephone_call_ (
-    opt_medquest_status TEXT,
-    enc_id TEXT,
-    opt_medmngt_status TEXT,
-    chk_rx_renewal_dp TEXT,
-    opt_outgoingcall_status TEXT,
-    opt_other_status TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    msg_date TEXT,
-    mas_time TEXT,
-    taken_by TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER,
-    call_details TEXT,
-    chk_med_quest_dp TEXT,
-    chk_outgoing_call_dp TEXT,
-    chk_other_dp TEXT
+    opt_medquest_status TEXT, enc_id TEXT, opt_medmngt_status TEXT, chk_rx_renewal_dp TEXT,
+    opt_outgoingcall_status TEXT, opt_other_status TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT,
+    msg_date TEXT, mas_time TEXT, taken_by TEXT, created_by INTEGER, create_timestamp DATETIME,
+    modified_by INTEGER, modify_timestamp DATETIME, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER,
+    call_details TEXT, chk_med_quest_dp TEXT, chk_outgoing_call_dp TEXT, chk_other_dp TEXT
 );
 
 CREATE TABLE IF NOT EXISTS telephone_med_mngt_ (
-    txt_contact_type TEXT,
-    txt_call_time TEXT,
-    chk_patient TEXT,
-    txt_name TEXT,
-    txt_relationship TEXT,
-    txt_urgency TEXT,
-    txt_concern TEXT,
-    txt_duration TEXT,
-    txt_comment TEXT,
-    opt_preferred_contact TEXT,
-    txt_task_priority TEXT,
-    txt_call_date TEXT,
-    txt_phone_other TEXT,
-    txt_phone_other_ext TEXT,
-    txt_call_takenby TEXT,
-    txt_tasked_to TEXT,
-    txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT,
-    txt_call_type TEXT,
-    txt_contact_type_hld TEXT,
-    txt_relationship_hld TEXT,
-    txt_initial_user_name TEXT,
-    pre_pharmacy TEXT,
-    RxRefill_PharSelect TEXT,
-    chk_req_notification TEXT,
-    txt_notification TEXT,
-    txt_return_call TEXT,
-    txt_ext TEXT,
-    txt_email TEXT,
-    txt_med TEXT,
-    txt_med2 TEXT,
-    txt_med3 TEXT,
-    txt_med4 TEXT,
-    txt_med5 TEXT,
-    txt_med6 TEXT,
-    opt_med_pop TEXT,
-    opt_med_pop1 TEXT,
-    opt_med_pop2 TEXT,
-    opt_med_pop3 TEXT,
-    opt_med_pop4 TEXT,
-    opt_med_pop5 TEXT,
-    opt_med_pop6 TEXT,
-    txt_strength1 TEXT,
-    txt_strength2 TEXT,
-    txt_strength3 TEXT,
-    txt_strength4 TEXT,
-    txt_strength5 TEXT,
-    txt_strength6 TEXT,
-    txt_com_qu_ref1 TEXT,
-    txt_com_qu_ref2 TEXT,
-    txt_com_qu_ref3 TEXT,
-    txt_com_qu_ref4 TEXT,
-    txt_com_qu_ref5 TEXT,
-    txt_com_qu_ref6 TEXT,
-    chk_not_approved TEXT,
-    chk_not_approved2 TEXT,
-    chk_not_approved3 TEXT,
-    chk_not_approved4 TEXT,
-    chk_not_approved5 TEXT,
-    chk_not_approved6 TEXT,
-    chk_e_rx TEXT,
-    chk_e_rx2 TEXT,
-    chk_e_rx3 TEXT,
-    chk_e_rx4 TEXT,
-    chk_e_rx5 TEXT,
-    chk_e_rx6 TEXT,
-    chk_printed TEXT,
-    chk_printed2 TEXT,
-    chk_printed3 TEXT,
-    chk_printed4 TEXT,
-    chk_printed5 TEXT,
-    chk_printed6 TEXT,
-    chk_approved TEXT,
-    chk_approved2 TEXT,
-    chk_approved3 TEXT,
-    chk_approved4 TEXT,
-    chk_approved5 TEXT,
-    chk_approved6 TEXT,
-    chk_appt_sched TEXT,
-    chk_appt_sched2 TEXT,
-    chk_appt_sched3 TEXT,
-    chk_appt_sched4 TEXT,
-    chk_appt_sched5 TEXT,
-    chk_appt_sched6 TEXT,
-    chk_call TEXT,
-    chk_call2 TEXT,
-    chk_call3 TEXT,
-    chk_call4 TEXT,
-    chk_call5 TEXT,
-    chk_call6 TEXT,
-    chk_fax TEXT,
-    chk_fax2 TEXT,
-    chk_fax3 TEXT,
-    chk_fax4 TEXT,
-    chk_fax5 TEXT,
-    chk_fax6 TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    modify_timestamp_tz INTEGER
+    txt_contact_type TEXT, txt_call_time TEXT, chk_patient TEXT, txt_name TEXT, txt_relationship TEXT,
+    txt_urgency TEXT, txt_concern TEXT, txt_duration TEXT, txt_comment TEXT, opt_preferred_contact TEXT,
+    txt_task_priority TEXT, txt_call_date TEXT, txt_phone_other TEXT, txt_phone_other_ext TEXT,
+    txt_call_takenby TEXT, txt_tasked_to TEXT, txt_call_takenby_uid TEXT, txt_tasked_to_uid TEXT,
+    txt_call_type TEXT, txt_contact_type_hld TEXT, txt_relationship_hld TEXT, txt_initial_user_name TEXT,
+    pre_pharmacy TEXT, RxRefill_PharSelect TEXT, chk_req_notification TEXT, txt_notification TEXT,
+    txt_return_call TEXT, txt_ext TEXT, txt_email TEXT, txt_med TEXT, txt_med2 TEXT, txt_med3 TEXT,
+    txt_med4 TEXT, txt_med5 TEXT, txt_med6 TEXT, opt_med_pop TEXT, opt_med_pop1 TEXT, opt_med_pop2 TEXT,
+    opt_med_pop3 TEXT, opt_med_pop4 TEXT, opt_med_pop5 TEXT, opt_med_pop6 TEXT, txt_strength1 TEXT,
+    txt_strength2 TEXT, txt_strength3 TEXT, txt_strength4 TEXT, txt_strength5 TEXT, txt_strength6 TEXT,
+    txt_com_qu_ref1 TEXT, txt_com_qu_ref2 TEXT, txt_com_qu_ref3 TEXT, txt_com_qu_ref4 TEXT,
+    txt_com_qu_ref5 TEXT, txt_com_qu_ref6 TEXT, chk_not_approved TEXT, chk_not_approved2 TEXT,
+    chk_not_approved3 TEXT, chk_not_approved4 TEXT, chk_not_approved5 TEXT, chk_not_approved6 TEXT,
+    chk_e_rx TEXT, chk_e_rx2 TEXT, chk_e_rx3 TEXT, chk_e_rx4 TEXT, chk_e_rx5 TEXT, chk_e_rx6 TEXT,
+    chk_printed TEXT, chk_printed2 TEXT, chk_printed3 TEXT, chk_printed4 TEXT, chk_printed5 TEXT,
+    chk_printed6 TEXT, chk_approved TEXT, chk_approved2 TEXT, chk_approved3 TEXT, chk_approved4 TEXT,
+    chk_approved5 TEXT, chk_approved6 TEXT, chk_appt_sched TEXT, chk_appt_sched2 TEXT, chk_appt_sched3 TEXT,
+    chk_appt_sched4 TEXT, chk_appt_sched5 TEXT, chk_appt_sched6 TEXT, chk_call TEXT, chk_call2 TEXT,
+    chk_call3 TEXT, chk_call4 TEXT, chk_call5 TEXT, chk_call6 TEXT, chk_fax TEXT, chk_fax2 TEXT,
+    chk_fax3 TEXT, chk_fax4 TEXT, chk_fax5 TEXT, chk_fax6 TEXT, enc_id TEXT, person_id TEXT,
+    modified_by INTEGER, modify_timestamp DATETIME, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS telephone_med_prescribe_ (
-    txt_sig_desc1 TEXT,
-    txt_sig_desc2 TEXT,
-    txt_sig_desc3 TEXT,
-    txt_sig_desc5 TEXT,
-    txt_sig_desc6 TEXT,
-    txt_sig_desc7 TEXT,
-    enc_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
+    txt_sig_desc1 TEXT, txt_sig_desc2 TEXT, txt_sig_desc3 TEXT, txt_sig_desc5 TEXT, txt_sig_desc6 TEXT,
+    txt_sig_desc7 TEXT, enc_id TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME, create_timestamp_tz INTEGER,
     modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS patient_ (
-    pharm_1 TEXT,
-    pharm_phone1 TEXT,
-    pharm1Fax TEXT,
-    pharm_2 TEXT,
-    pharm_phone2 TEXT,
-    pharm2Fax TEXT,
-    person_id TEXT,
-    cell_phone TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    DiabeticFlag TEXT
+    pharm_1 TEXT, pharm_phone1 TEXT, pharm1Fax TEXT, pharm_2 TEXT, pharm_phone2 TEXT, pharm2Fax TEXT,
+    person_id TEXT, cell_phone TEXT, enterprise_id TEXT, practice_id TEXT, DiabeticFlag TEXT
 );
 
 CREATE TABLE IF NOT EXISTS telephone_outgoing_ (
-    enc_id TEXT,
-    txt_contact_type TEXT,
-    txt_call_time TEXT,
-    chk_patient TEXT,
-    txt_name TEXT,
-    txt_relationship TEXT,
-    txt_urgency TEXT,
-    txt_comment TEXT,
-    chk_action_1 TEXT,
-    txt_actions_1 TEXT,
-    chk_action_2 TEXT,
-    txt_actions_2 TEXT,
-    chk_action_3 TEXT,
-    txt_actions_3 TEXT,
-    chk_action_4 TEXT,
-    txt_actions_4 TEXT,
-    chk_action_5 TEXT,
-    txt_actions_5 TEXT,
-    chk_action_6 TEXT,
-    txt_actions_6 TEXT,
-    opt_preferred_contact TEXT,
-    txt_task_priority TEXT,
-    txt_call_date TEXT,
-    txt_phone_other TEXT,
-    txt_phone_other_ext TEXT,
-    chk_already_saved TEXT,
-    txt_call_takenby TEXT,
-    txt_tasked_to TEXT,
-    txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT,
-    txt_call_type TEXT
+    enc_id TEXT, txt_contact_type TEXT, txt_call_time TEXT, chk_patient TEXT, txt_name TEXT,
+    txt_relationship TEXT, txt_urgency TEXT, txt_comment TEXT, chk_action_1 TEXT, txt_actions_1 TEXT,
+    chk_action_2 TEXT, txt_actions_2 TEXT, chk_action_3 TEXT, txt_actions_3 TEXT, chk_action_4 TEXT,
+    txt_actions_4 TEXT, chk_action_5 TEXT, txt_actions_5 TEXT, chk_action_6 TEXT, txt_actions_6 TEXT,
+    opt_preferred_contact TEXT, txt_task_priority TEXT, txt_call_date TEXT, txt_phone_other TEXT,
+    txt_phone_other_ext TEXT, chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT,
+    txt_call_takenby_uid TEXT, txt_tasked_to_uid TEXT, txt_call_type TEXT
 );
 
 CREATE TABLE IF NOT EXISTS telephoneother_ (
-    enc_id TEXT,
-    txt_contact_type TEXT,
-    txt_call_time TEXT,
-    chk_patient TEXT,
-    txt_name TEXT,
-    txt_relationship TEXT,
-    txt_urgency TEXT,
-    txt_comment TEXT,
-    chk_action_1 TEXT,
-    txt_actions_1 TEXT,
-    chk_action_2 TEXT,
-    txt_actions_2 TEXT,
-    chk_action_3 TEXT,
-    txt_actions_3 TEXT,
-    chk_action_4 TEXT,
-    txt_actions_4 TEXT,
-    chk_action_5 TEXT,
-    txt_actions_5 TEXT,
-    chk_action_6 TEXT,
-    txt_actions_6 TEXT,
-    chk_action_7 TEXT,
-    txt_actions_7 TEXT,
-    opt_preferred_contact TEXT,
-    txt_task_priority TEXT,
-    chk_com_act1 TEXT,
-    chk_com_act2 TEXT,
-    chk_com_act3 TEXT,
-    chk_com_act4 TEXT,
-    chk_com_act5 TEXT,
-    chk_com_act6 TEXT,
-    chk_com_act7 TEXT,
-    txt_call_date TEXT,
-    txt_phone_other TEXT,
-    txt_phone_other_ext TEXT,
-    chk_already_saved TEXT,
-    txt_call_takenby TEXT,
-    txt_tasked_to TEXT,
-    txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT,
-    txt_call_type TEXT
+    enc_id TEXT, txt_contact_type TEXT, txt_call_time TEXT, chk_patient TEXT, txt_name TEXT,
+    txt_relationship TEXT, txt_urgency TEXT, txt_comment TEXT, chk_action_1 TEXT, txt_actions_1 TEXT,
+    chk_action_2 TEXT, txt_actions_2 TEXT, chk_action_3 TEXT, txt_actions_3 TEXT, chk_action_4 TEXT,
+    txt_actions_4 TEXT, chk_action_5 TEXT, txt_actions_5 TEXT, chk_action_6 TEXT, txt_actions_6 TEXT,
+    chk_action_7 TEXT, txt_actions_7 TEXT, opt_preferred_contact TEXT, txt_task_priority TEXT,
+    chk_com_act1 TEXT, chk_com_act2 TEXT, chk_com_act3 TEXT, chk_com_act4 TEXT, chk_com_act5 TEXT,
+    chk_com_act6 TEXT, chk_com_act7 TEXT, txt_call_date TEXT, txt_phone_other TEXT, txt_phone_other_ext TEXT,
+    chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT, txt_call_takenby_uid TEXT,
+    txt_tasked_to_uid TEXT, txt_call_type TEXT
 );
 
 CREATE TABLE IF NOT EXISTS fdb_med_name_search_mstr (
-    med_name TEXT,
-    medid_desc TEXT,
-    medid INTEGER
+    med_name TEXT, medid_desc TEXT, medid INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS order_schedule (
-    future_ind TEXT,
-    nextdue_date TEXT,
-    stop_date TEXT,
-    stop_reason TEXT,
-    order_id TEXT
+    future_ind TEXT, nextdue_date TEXT, stop_date TEXT, stop_reason TEXT, order_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS view_history (
-    cat_id TEXT,
-    enc_id TEXT,
-    object_id TEXT,
-    object_type TEXT,
-    person_id TEXT,
-    practice_id TEXT,
-    view_history_id TEXT,
-    enc_timestamp DATETIME,
-    enterprise_id TEXT,
-    enc_timestamp_tz INTEGER
+    cat_id TEXT, enc_id TEXT, object_id TEXT, object_type TEXT, person_id TEXT, practice_id TEXT,
+    view_history_id TEXT, enc_timestamp DATETIME, enterprise_id TEXT, enc_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS view_categories_mstr (
-    cat_desc TEXT,
-    delete_ind TEXT,
-    cat_id TEXT
+    cat_desc TEXT, delete_ind TEXT, cat_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS index_value (
-    document_id TEXT,
-    enc_id TEXT,
-    person_id TEXT
+    document_id TEXT, enc_id TEXT, person_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS doc_type_mstr (
-    description TEXT,
-    doc_type_id TEXT
+    description TEXT, doc_type_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS template_audit (
-    enterprise_id TEXT,
-    practice_id TEXT,
-    enc_id TEXT,
-    group_enc_id TEXT,
-    person_id TEXT,
-    template_id TEXT,
-    template_type TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    parent_template_id TEXT
+    enterprise_id TEXT, practice_id TEXT, enc_id TEXT, group_enc_id TEXT, person_id TEXT, template_id TEXT,
+    template_type TEXT, created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER,
+    modify_timestamp DATETIME, parent_template_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_case (
@@ -2235,29 +1700,20 @@ CREATE TABLE IF NOT EXISTS patient_case (
 );
 
 CREATE TABLE IF NOT EXISTS patient_equip_rpt (
-    uniq_id TEXT,
-    create_timestamp DATETIME,
-    test_status TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    delete_ind TEXT,
-    equip_report_num TEXT
+    uniq_id TEXT, create_timestamp DATETIME, test_status TEXT, enterprise_id TEXT, practice_id TEXT,
+    person_id TEXT, delete_ind TEXT, equip_report_num TEXT
 );
 
 CREATE TABLE IF NOT EXISTS equip_report_types (
-    equip_report_description TEXT,
-    equip_report_num TEXT
+    equip_report_description TEXT, equip_report_num TEXT
 );
 
 CREATE TABLE IF NOT EXISTS encounter_ub92_information (
-    practice_id TEXT,
-    enc_id TEXT
+    practice_id TEXT, enc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS enc_sliding_fee_schedules (
-    practice_id TEXT,
-    enc_id TEXT
+    practice_id TEXT, enc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS ng_export (
@@ -2273,358 +1729,196 @@ CREATE TABLE IF NOT EXISTS intrf_enc_xref (
 );
 
 CREATE TABLE IF NOT EXISTS task_encounter_xref (
-    encounter_id TEXT,
-    practice_id TEXT,
-    task_id TEXT
+    encounter_id TEXT, practice_id TEXT, task_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS task_mstr (
-    task_id TEXT,
-    practice_id TEXT
+    task_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS charges (
-    source_id TEXT,
-    source_type TEXT,
-    practice_id TEXT
+    source_id TEXT, source_type TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS pending_charge (
-    enc_id TEXT,
-    practice_id TEXT
+    enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS ext_charge_holding_tank (
-    transaction_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    transaction_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS transactions (
-    source_id TEXT,
-    source_type TEXT,
-    practice_id TEXT
+    source_id TEXT, source_type TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS trans_detail (
-    source_id TEXT,
-    practice_id TEXT
+    source_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS encounter_notes (
-    enc_id TEXT,
-    delete_ind TEXT,
-    practice_id TEXT
+    enc_id TEXT, delete_ind TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS encounters_proc_codes (
-    enc_id TEXT,
-    practice_id TEXT
+    enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_notes (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS doc_queue_final (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS doc_queue_pend (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS equipment_tests (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_audio (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_referral (
-    person_id TEXT,
-    enc_id TEXT,
-    practice_id TEXT
+    person_id TEXT, enc_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS allergy_rxns_mstr (
-    snomed_code TEXT,
-    description TEXT
+    snomed_code TEXT, description TEXT
 );
 
 CREATE TABLE IF NOT EXISTS lab_results_specimen (
-    specimen_src_site_id TEXT,
-    specimen_src_site_text TEXT,
-    specimen_reject_reason TEXT,
-    specimen_condition TEXT,
-    unique_obr_num TEXT
+    specimen_src_site_id TEXT, specimen_src_site_text TEXT, specimen_reject_reason TEXT,
+    specimen_condition TEXT, unique_obr_num TEXT
 );
 
 CREATE TABLE IF NOT EXISTS telephone_contact_ (
-    txt_reason TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    seq_no TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER,
-    comments TEXT,
-    contactDate TEXT,
-    contactTime TEXT,
-    employee TEXT,
-    mt TEXT,
-    txt_contact_by TEXT,
-    txt_type TEXT,
-    txt_tasked_to TEXT
+    txt_reason TEXT, enc_id TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT, seq_no TEXT,
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER, comments TEXT, contactDate TEXT,
+    contactTime TEXT, employee TEXT, mt TEXT, txt_contact_by TEXT, txt_type TEXT, txt_tasked_to TEXT
 );
 
 CREATE TABLE IF NOT EXISTS view_cat_assign_mstr (
-    cat_id TEXT,
-    object_name TEXT,
-    create_timestamp DATETIME
+    cat_id TEXT, object_name TEXT, create_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS person_race_xref (
-    race TEXT,
-    person_id TEXT,
-    race_item_id TEXT
+    race TEXT, person_id TEXT, race_item_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_problems_history (
-    problem_id TEXT,
-    seq_num TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    concept_id TEXT,
-    description TEXT,
-    fully_specified_name TEXT,
-    side_id TEXT,
-    site TEXT,
-    onset_date TEXT,
-    last_addressed_date TEXT,
-    resolved_date TEXT,
-    resolved_reason TEXT,
-    resolved_by INTEGER,
-    problem_status_id TEXT,
-    clinical_status_id TEXT,
-    chronic_ind TEXT,
-    secondary_condition_ind TEXT,
-    delete_ind TEXT,
-    location_id TEXT,
-    provider_id TEXT,
-    recorded_elsewhere_ind TEXT,
-    recorded_elsewhere_source TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME,
-    create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER
+    problem_id TEXT, seq_num TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, concept_id TEXT,
+    description TEXT, fully_specified_name TEXT, side_id TEXT, site TEXT, onset_date TEXT,
+    last_addressed_date TEXT, resolved_date TEXT, resolved_reason TEXT, resolved_by INTEGER,
+    problem_status_id TEXT, clinical_status_id TEXT, chronic_ind TEXT, secondary_condition_ind TEXT,
+    delete_ind TEXT, location_id TEXT, provider_id TEXT, recorded_elsewhere_ind TEXT,
+    recorded_elsewhere_source TEXT, created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER,
+    modify_timestamp DATETIME, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS problem_clinical_status_mstr (
-    status_id TEXT,
-    description TEXT,
-    delete_ind TEXT
+    status_id TEXT, description TEXT, delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS problem_note_xref (
-    note_id TEXT,
-    problem_id TEXT,
-    note TEXT,
-    created_by INTEGER,
-    create_timestamp_tz INTEGER,
-    modified_by INTEGER,
-    modify_timestamp_tz INTEGER,
-    delete_ind TEXT,
-    create_timestamp DATETIME,
+    note_id TEXT, problem_id TEXT, note TEXT, created_by INTEGER, create_timestamp_tz INTEGER,
+    modified_by INTEGER, modify_timestamp_tz INTEGER, delete_ind TEXT, create_timestamp DATETIME,
     modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS patient_snomed_icd_xref (
-    uniq_id TEXT,
-    person_id TEXT,
-    snomed_concept_id TEXT,
-    icd_code TEXT,
-    created_by INTEGER,
+    uniq_id TEXT, person_id TEXT, snomed_concept_id TEXT, icd_code TEXT, created_by INTEGER,
     modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS practice_misc (
-    diagnosis_code_lib_id TEXT,
-    practice_id TEXT
+    diagnosis_code_lib_id TEXT, practice_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS master_im_ (
-    chk_diabetic_flag TEXT,
-    person_id TEXT,
-    create_timestamp DATETIME
+    chk_diabetic_flag TEXT, person_id TEXT, create_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS vital_signs_ (
-    height_cm TEXT,
-    height_in TEXT,
-    height_ft TEXT,
-    person_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    vitalSignsDate TEXT,
-    height_date TEXT,
-    height_m TEXT,
-    modify_timestamp DATETIME
+    height_cm TEXT, height_in TEXT, height_ft TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT,
+    vitalSignsDate TEXT, height_date TEXT, height_m TEXT, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS ngkbm_config_ (
-    txt_peds_age TEXT,
-    create_timestamp DATETIME
+    txt_peds_age TEXT, create_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS birth_hx_ (
-    gest_weeks TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME
+    gest_weeks TEXT, enc_id TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS ros_gyn_ (
-    LMP TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME
+    LMP TEXT, enc_id TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS histories_ (
-    opt_menopausal_stage TEXT,
-    enc_id TEXT,
-    person_id TEXT,
-    enterprise_id TEXT,
-    practice_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME
+    opt_menopausal_stage TEXT, enc_id TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT,
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS vs_wa_std_ (
-    enterprise_id TEXT,
-    practice_id TEXT,
-    person_id TEXT,
-    enc_id TEXT,
-    created_by INTEGER,
-    create_timestamp DATETIME,
-    modified_by INTEGER,
-    modify_timestamp DATETIME
+    enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS fdb_tall_man_name_mstr (
-    Medid INTEGER,
-    tm_alt_medid_desc TEXT,
-    tm_alt_med_name_desc TEXT
+    Medid INTEGER, tm_alt_medid_desc TEXT, tm_alt_med_name_desc TEXT
 );
 
 -- Columns of tables made by other areas.
-ALTER TABLE person ADD COLUMN enterprise_chart_ind TEXT;
-ALTER TABLE person ADD COLUMN enterprise_id TEXT;
-ALTER TABLE person ADD COLUMN practice_id TEXT;
-ALTER TABLE person ADD COLUMN site_id TEXT;
-ALTER TABLE person ADD COLUMN person_nbr TEXT;
-ALTER TABLE person ADD COLUMN other_id_number TEXT;
-ALTER TABLE person ADD COLUMN suffix TEXT;
-ALTER TABLE person ADD COLUMN prefix TEXT;
-ALTER TABLE person ADD COLUMN degree TEXT;
-ALTER TABLE person ADD COLUMN prior_last_name TEXT;
-ALTER TABLE person ADD COLUMN country TEXT;
-ALTER TABLE person ADD COLUMN county TEXT;
-ALTER TABLE person ADD COLUMN country_id TEXT;
-ALTER TABLE person ADD COLUMN county_id TEXT;
-ALTER TABLE person ADD COLUMN sec_address_line_1 TEXT;
-ALTER TABLE person ADD COLUMN sec_address_line_2 TEXT;
-ALTER TABLE person ADD COLUMN sec_city TEXT;
-ALTER TABLE person ADD COLUMN sec_state TEXT;
-ALTER TABLE person ADD COLUMN sec_zip TEXT;
-ALTER TABLE person ADD COLUMN sec_country_id TEXT;
-ALTER TABLE person ADD COLUMN sec_county_id TEXT;
-ALTER TABLE person ADD COLUMN sec_country TEXT;
-ALTER TABLE person ADD COLUMN sec_county TEXT;
-ALTER TABLE person ADD COLUMN sec_home_phone TEXT;
-ALTER TABLE person ADD COLUMN day_phone_ext TEXT;
-ALTER TABLE person ADD COLUMN alt_phone TEXT;
-ALTER TABLE person ADD COLUMN alt_phone_desc TEXT;
-ALTER TABLE person ADD COLUMN alt_phone_ext TEXT;
-ALTER TABLE person ADD COLUMN ssn TEXT;
-ALTER TABLE person ADD COLUMN marital_status TEXT;
-ALTER TABLE person ADD COLUMN expired_ind TEXT;
-ALTER TABLE person ADD COLUMN expired_date TEXT;
-ALTER TABLE person ADD COLUMN smoker_ind TEXT;
-ALTER TABLE person ADD COLUMN veteran_ind TEXT;
-ALTER TABLE person ADD COLUMN race_id TEXT;
-ALTER TABLE person ADD COLUMN language_id TEXT;
-ALTER TABLE person ADD COLUMN religion_id TEXT;
-ALTER TABLE person ADD COLUMN church_id TEXT;
-ALTER TABLE person ADD COLUMN race TEXT;
-ALTER TABLE person ADD COLUMN language TEXT;
-ALTER TABLE person ADD COLUMN religion TEXT;
-ALTER TABLE person ADD COLUMN church TEXT;
-ALTER TABLE person ADD COLUMN student_status TEXT;
-ALTER TABLE person ADD COLUMN primarycare_prov_id TEXT;
-ALTER TABLE person ADD COLUMN primarycare_prov_name TEXT;
-ALTER TABLE person ADD COLUMN external_id TEXT;
-ALTER TABLE person ADD COLUMN email_address TEXT;
-ALTER TABLE person ADD COLUMN int_home_phone TEXT;
-ALTER TABLE person ADD COLUMN int_work_phone TEXT;
-ALTER TABLE person ADD COLUMN int_zip TEXT;
-ALTER TABLE person ADD COLUMN created_by INTEGER;
-ALTER TABLE person ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE person ADD COLUMN modified_by INTEGER;
-ALTER TABLE person ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE person ADD COLUMN row_timestamp DATETIME;
-ALTER TABLE person ADD COLUMN nickname TEXT;
+ALTER TABLE person ADD COLUMN enterprise_chart_ind TEXT; ALTER TABLE person ADD COLUMN enterprise_id TEXT;
+ALTER TABLE person ADD COLUMN practice_id TEXT; ALTER TABLE person ADD COLUMN site_id TEXT;
+ALTER TABLE person ADD COLUMN person_nbr TEXT; ALTER TABLE person ADD COLUMN other_id_number TEXT;
+ALTER TABLE person ADD COLUMN suffix TEXT; ALTER TABLE person ADD COLUMN prefix TEXT;
+ALTER TABLE person ADD COLUMN degree TEXT; ALTER TABLE person ADD COLUMN prior_last_name TEXT;
+ALTER TABLE person ADD COLUMN country TEXT; ALTER TABLE person ADD COLUMN county TEXT;
+ALTER TABLE person ADD COLUMN country_id TEXT; ALTER TABLE person ADD COLUMN county_id TEXT;
+ALTER TABLE person ADD COLUMN sec_address_line_1 TEXT; ALTER TABLE person ADD COLUMN sec_address_line_2 TEXT;
+ALTER TABLE person ADD COLUMN sec_city TEXT; ALTER TABLE person ADD COLUMN sec_state TEXT;
+ALTER TABLE person ADD COLUMN sec_zip TEXT; ALTER TABLE person ADD COLUMN sec_country_id TEXT;
+ALTER TABLE person ADD COLUMN sec_county_id TEXT; ALTER TABLE person ADD COLUMN sec_country TEXT;
+ALTER TABLE person ADD COLUMN sec_county TEXT; ALTER TABLE person ADD COLUMN sec_home_phone TEXT;
+ALTER TABLE person ADD COLUMN day_phone_ext TEXT; ALTER TABLE person ADD COLUMN alt_phone TEXT;
+ALTER TABLE person ADD COLUMN alt_phone_desc TEXT; ALTER TABLE person ADD COLUMN alt_phone_ext TEXT;
+ALTER TABLE person ADD COLUMN ssn TEXT; ALTER TABLE person ADD COLUMN marital_status TEXT;
+ALTER TABLE person ADD COLUMN expired_ind TEXT; ALTER TABLE person ADD COLUMN expired_date TEXT;
+ALTER TABLE person ADD COLUMN smoker_ind TEXT; ALTER TABLE person ADD COLUMN veteran_ind TEXT;
+ALTER TABLE person ADD COLUMN race_id TEXT; ALTER TABLE person ADD COLUMN language_id TEXT;
+ALTER TABLE person ADD COLUMN religion_id TEXT; ALTER TABLE person ADD COLUMN church_id TEXT;
+ALTER TABLE person ADD COLUMN race TEXT; ALTER TABLE person ADD COLUMN language TEXT;
+ALTER TABLE person ADD COLUMN religion TEXT; ALTER TABLE person ADD COLUMN church TEXT;
+ALTER TABLE person ADD COLUMN student_status TEXT; ALTER TABLE person ADD COLUMN primarycare_prov_id TEXT;
+ALTER TABLE person ADD COLUMN primarycare_prov_name TEXT; ALTER TABLE person ADD COLUMN external_id TEXT;
+ALTER TABLE person ADD COLUMN email_address TEXT; ALTER TABLE person ADD COLUMN int_home_phone TEXT;
+ALTER TABLE person ADD COLUMN int_work_phone TEXT; ALTER TABLE person ADD COLUMN int_zip TEXT;
+ALTER TABLE person ADD COLUMN created_by INTEGER; ALTER TABLE person ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE person ADD COLUMN modified_by INTEGER; ALTER TABLE person ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE person ADD COLUMN row_timestamp DATETIME; ALTER TABLE person ADD COLUMN nickname TEXT;
 ALTER TABLE person ADD COLUMN uds_homeless_status_id TEXT;
 ALTER TABLE person ADD COLUMN uds_migrant_worker_status_id TEXT;
 ALTER TABLE person ADD COLUMN uds_language_barrier_id TEXT;
-ALTER TABLE person ADD COLUMN uds_primary_med_coverage_id TEXT;
-ALTER TABLE person ADD COLUMN note TEXT;
-ALTER TABLE person ADD COLUMN contact_seq TEXT;
-ALTER TABLE person ADD COLUMN home_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN day_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN alt_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN uds_primary_med_coverage_id TEXT; ALTER TABLE person ADD COLUMN note TEXT;
+ALTER TABLE person ADD COLUMN contact_seq TEXT; ALTER TABLE person ADD COLUMN home_phone_comment TEXT;
+ALTER TABLE person ADD COLUMN day_phone_comment TEXT; ALTER TABLE person ADD COLUMN alt_phone_comment TEXT;
 ALTER TABLE person ADD COLUMN sec_home_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN email_address_comment TEXT;
-ALTER TABLE person ADD COLUMN contact_pref_id TEXT;
-ALTER TABLE person ADD COLUMN contact_pref_desc TEXT;
-ALTER TABLE person ADD COLUMN contact_alert_ind TEXT;
+ALTER TABLE person ADD COLUMN email_address_comment TEXT; ALTER TABLE person ADD COLUMN contact_pref_id TEXT;
+ALTER TABLE person ADD COLUMN contact_pref_desc TEXT; ALTER TABLE person ADD COLUMN contact_alert_ind TEXT;
 ALTER TABLE person ADD COLUMN uds_pub_hsng_pri_care_id TEXT;
-ALTER TABLE person ADD COLUMN uds_school_hlth_ctr_id TEXT;
-ALTER TABLE person ADD COLUMN self_pay_ind TEXT;
-ALTER TABLE person ADD COLUMN uds_race_id TEXT;
-ALTER TABLE person ADD COLUMN uds_ethnicity_id TEXT;
+ALTER TABLE person ADD COLUMN uds_school_hlth_ctr_id TEXT; ALTER TABLE person ADD COLUMN self_pay_ind TEXT;
+ALTER TABLE person ADD COLUMN uds_race_id TEXT; ALTER TABLE person ADD COLUMN uds_ethnicity_id TEXT;
 ALTER TABLE person ADD COLUMN uds_tribal_affiliation_id TEXT;
 ALTER TABLE person ADD COLUMN uds_blood_quantum_id TEXT;
 ALTER TABLE person ADD COLUMN uds_veteran_status TEXT;
@@ -2634,13 +1928,10 @@ ALTER TABLE person ADD COLUMN create_timestamp_tz INTEGER;
 ALTER TABLE person ADD COLUMN modify_timestamp_tz INTEGER;
 ALTER TABLE person ADD COLUMN mothers_maiden_name TEXT;
 ALTER TABLE person ADD COLUMN uds_ihs_elig_status_id TEXT;
-ALTER TABLE person ADD COLUMN uds_tribal_class_id TEXT;
-ALTER TABLE person ADD COLUMN uds_decendancy_id TEXT;
+ALTER TABLE person ADD COLUMN uds_tribal_class_id TEXT; ALTER TABLE person ADD COLUMN uds_decendancy_id TEXT;
 ALTER TABLE person ADD COLUMN uds_consent_to_treat_date TEXT;
-ALTER TABLE person ADD COLUMN community_code_id TEXT;
-ALTER TABLE person ADD COLUMN ethnicity TEXT;
-ALTER TABLE person ADD COLUMN ethnicity_id TEXT;
-ALTER TABLE person ADD COLUMN cell_phone TEXT;
+ALTER TABLE person ADD COLUMN community_code_id TEXT; ALTER TABLE person ADD COLUMN ethnicity TEXT;
+ALTER TABLE person ADD COLUMN ethnicity_id TEXT; ALTER TABLE person ADD COLUMN cell_phone TEXT;
 ALTER TABLE person ADD COLUMN cell_phone_comment TEXT;
 ALTER TABLE person ADD COLUMN primary_dental_prov_id TEXT;
 ALTER TABLE person ADD COLUMN primary_dental_prov_name TEXT;
@@ -2655,8 +1946,7 @@ ALTER TABLE patient_encounter ADD COLUMN created_by INTEGER;
 ALTER TABLE patient_encounter ADD COLUMN create_timestamp DATETIME;
 ALTER TABLE patient_encounter ADD COLUMN modified_by INTEGER;
 ALTER TABLE patient_encounter ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN case_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN site_id TEXT;
+ALTER TABLE patient_encounter ADD COLUMN case_id TEXT; ALTER TABLE patient_encounter ADD COLUMN site_id TEXT;
 ALTER TABLE patient_encounter ADD COLUMN enc_status TEXT;
 ALTER TABLE patient_encounter ADD COLUMN parent_enc_id TEXT;
 ALTER TABLE patient_encounter ADD COLUMN lock_timestamp DATETIME;
@@ -2686,8 +1976,7 @@ ALTER TABLE patient_encounter ADD COLUMN cob1_insured_person_id TEXT;
 ALTER TABLE patient_encounter ADD COLUMN cob1_person_payer_id TEXT;
 ALTER TABLE patient_encounter ADD COLUMN onset_time TEXT;
 ALTER TABLE patient_encounter ADD COLUMN refer_provider_name TEXT;
-ALTER TABLE patient_encounter ADD COLUMN locked_by INTEGER;
-ALTER TABLE payer_mstr ADD COLUMN delete_ind TEXT;
+ALTER TABLE patient_encounter ADD COLUMN locked_by INTEGER; ALTER TABLE payer_mstr ADD COLUMN delete_ind TEXT;
 ALTER TABLE icd9cm_code_mstr ADD COLUMN risk_adjust_code_ind TEXT;
 ALTER TABLE lab_results_obr_p ADD COLUMN obs_batt_id TEXT;
 ALTER TABLE lab_results_obr_p ADD COLUMN test_desc TEXT;
@@ -2703,10 +1992,8 @@ ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported DATETIME;
 ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported_tz INTEGER;
 ALTER TABLE lab_results_obr_p ADD COLUMN create_timestamp_tz INTEGER;
 ALTER TABLE lab_results_obr_p ADD COLUMN confidential_ind TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN obs_id TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN result_desc TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN observ_value TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN units TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN obs_id TEXT; ALTER TABLE lab_results_obx ADD COLUMN result_desc TEXT;
+ALTER TABLE lab_results_obx ADD COLUMN observ_value TEXT; ALTER TABLE lab_results_obx ADD COLUMN units TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN ref_range TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN obx_seq_num TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN obs_date_time DATETIME;
@@ -2726,8 +2013,7 @@ ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_line_2 TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_city TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_state TEXT;
 ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_zip TEXT;
-ALTER TABLE mstr_lists ADD COLUMN list_order TEXT;
-ALTER TABLE mstr_lists ADD COLUMN delete_ind TEXT;
+ALTER TABLE mstr_lists ADD COLUMN list_order TEXT; ALTER TABLE mstr_lists ADD COLUMN delete_ind TEXT;
 ALTER TABLE mstr_lists ADD COLUMN show_in_emr_ind TEXT;
 ALTER TABLE patient ADD COLUMN first_office_enc_date TEXT;
 ALTER TABLE patient ADD COLUMN last_office_enc_date TEXT;
@@ -2740,100 +2026,76 @@ ALTER TABLE patient ADD COLUMN no_unresolved_allergies_ind TEXT;
 ALTER TABLE patient ADD COLUMN no_active_medications_ind TEXT;
 ALTER TABLE patient ADD COLUMN no_active_problems TEXT;
 ALTER TABLE patient ADD COLUMN preferred_provider_id TEXT;
-ALTER TABLE patient ADD COLUMN financial_class TEXT;
-ALTER TABLE patient ADD COLUMN site_id TEXT;
-ALTER TABLE patient ADD COLUMN med_rec_nbr TEXT;
-ALTER TABLE patient ADD COLUMN guar_id TEXT;
-ALTER TABLE patient ADD COLUMN guar_type TEXT;
-ALTER TABLE patient ADD COLUMN contact_person_id TEXT;
-ALTER TABLE patient ADD COLUMN user_defined1 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined2 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined3 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined4 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined5 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined6 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined7 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined8 TEXT;
-ALTER TABLE patient ADD COLUMN print_stmt_ind TEXT;
-ALTER TABLE patient ADD COLUMN last_letter_date TEXT;
-ALTER TABLE patient ADD COLUMN rendering_prov_id TEXT;
-ALTER TABLE patient ADD COLUMN co_managed_ind TEXT;
-ALTER TABLE patient ADD COLUMN co_managed_prov_id TEXT;
-ALTER TABLE patient ADD COLUMN mrkt_plan_id TEXT;
-ALTER TABLE patient ADD COLUMN mrkt_source_id TEXT;
-ALTER TABLE patient ADD COLUMN mrkt_source_type INTEGER;
-ALTER TABLE patient ADD COLUMN mrkt_comments TEXT;
-ALTER TABLE patient ADD COLUMN referring_prov_id TEXT;
+ALTER TABLE patient ADD COLUMN financial_class TEXT; ALTER TABLE patient ADD COLUMN site_id TEXT;
+ALTER TABLE patient ADD COLUMN med_rec_nbr TEXT; ALTER TABLE patient ADD COLUMN guar_id TEXT;
+ALTER TABLE patient ADD COLUMN guar_type TEXT; ALTER TABLE patient ADD COLUMN contact_person_id TEXT;
+ALTER TABLE patient ADD COLUMN user_defined1 TEXT; ALTER TABLE patient ADD COLUMN user_defined2 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined3 TEXT; ALTER TABLE patient ADD COLUMN user_defined4 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined5 TEXT; ALTER TABLE patient ADD COLUMN user_defined6 TEXT;
+ALTER TABLE patient ADD COLUMN user_defined7 TEXT; ALTER TABLE patient ADD COLUMN user_defined8 TEXT;
+ALTER TABLE patient ADD COLUMN print_stmt_ind TEXT; ALTER TABLE patient ADD COLUMN last_letter_date TEXT;
+ALTER TABLE patient ADD COLUMN rendering_prov_id TEXT; ALTER TABLE patient ADD COLUMN co_managed_ind TEXT;
+ALTER TABLE patient ADD COLUMN co_managed_prov_id TEXT; ALTER TABLE patient ADD COLUMN mrkt_plan_id TEXT;
+ALTER TABLE patient ADD COLUMN mrkt_source_id TEXT; ALTER TABLE patient ADD COLUMN mrkt_source_type INTEGER;
+ALTER TABLE patient ADD COLUMN mrkt_comments TEXT; ALTER TABLE patient ADD COLUMN referring_prov_id TEXT;
 ALTER TABLE patient ADD COLUMN last_print_statement_date TEXT;
 ALTER TABLE patient ADD COLUMN privacy_notice_code_id TEXT;
 ALTER TABLE patient ADD COLUMN privacy_notice_issued TEXT;
 ALTER TABLE patient ADD COLUMN privacy_notice_received TEXT;
-ALTER TABLE patient ADD COLUMN nxmd_enrollment TEXT;
-ALTER TABLE patient ADD COLUMN privacy_notice_notes TEXT;
+ALTER TABLE patient ADD COLUMN nxmd_enrollment TEXT; ALTER TABLE patient ADD COLUMN privacy_notice_notes TEXT;
 ALTER TABLE patient ADD COLUMN head_of_household_id TEXT;
-ALTER TABLE patient ADD COLUMN outsource_exempt_ind TEXT;
-ALTER TABLE patient ADD COLUMN mrkt_details TEXT;
-ALTER TABLE patient ADD COLUMN pharmacy_code_mo_id TEXT;
-ALTER TABLE patient ADD COLUMN created_by INTEGER;
-ALTER TABLE patient ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE patient ADD COLUMN modified_by INTEGER;
+ALTER TABLE patient ADD COLUMN outsource_exempt_ind TEXT; ALTER TABLE patient ADD COLUMN mrkt_details TEXT;
+ALTER TABLE patient ADD COLUMN pharmacy_code_mo_id TEXT; ALTER TABLE patient ADD COLUMN created_by INTEGER;
+ALTER TABLE patient ADD COLUMN create_timestamp DATETIME; ALTER TABLE patient ADD COLUMN modified_by INTEGER;
 ALTER TABLE patient ADD COLUMN modify_timestamp DATETIME;
 ALTER TABLE patient ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE patient ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE lab_nor ADD COLUMN ufo_num TEXT;
-ALTER TABLE lab_nor ADD COLUMN generated_by INTEGER;
-ALTER TABLE lab_nor ADD COLUMN order_type TEXT;
-ALTER TABLE lab_nor ADD COLUMN test_location TEXT;
-ALTER TABLE lab_nor ADD COLUMN enc_timestamp DATETIME;
-ALTER TABLE lab_nor ADD COLUMN test_status TEXT;
-ALTER TABLE lab_nor ADD COLUMN lab_id TEXT;
-ALTER TABLE lab_nor ADD COLUMN ng_order_ind TEXT;
-ALTER TABLE lab_nor ADD COLUMN signoff_comments_ind TEXT;
-ALTER TABLE lab_nor ADD COLUMN documents_ind TEXT;
-ALTER TABLE lab_nor ADD COLUMN enc_timestamp_tz INTEGER;
-ALTER TABLE lab_nor ADD COLUMN intrf_msg TEXT;
-ALTER TABLE patient_images ADD COLUMN orig_image_file TEXT;
-ALTER TABLE document ADD COLUMN doc_number TEXT;
-ALTER TABLE document ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE patient ADD COLUMN modify_timestamp_tz INTEGER; ALTER TABLE lab_nor ADD COLUMN ufo_num TEXT;
+ALTER TABLE lab_nor ADD COLUMN generated_by INTEGER; ALTER TABLE lab_nor ADD COLUMN order_type TEXT;
+ALTER TABLE lab_nor ADD COLUMN test_location TEXT; ALTER TABLE lab_nor ADD COLUMN enc_timestamp DATETIME;
+ALTER TABLE lab_nor ADD COLUMN test_status TEXT; ALTER TABLE lab_nor ADD COLUMN lab_id TEXT;
+ALTER TABLE lab_nor ADD COLUMN ng_order_ind TEXT; ALTER TABLE lab_nor ADD COLUMN signoff_comments_ind TEXT;
+ALTER TABLE lab_nor ADD COLUMN documents_ind TEXT; ALTER TABLE lab_nor ADD COLUMN enc_timestamp_tz INTEGER;
+ALTER TABLE lab_nor ADD COLUMN intrf_msg TEXT; ALTER TABLE patient_images ADD COLUMN orig_image_file TEXT;
+ALTER TABLE document ADD COLUMN doc_number TEXT; ALTER TABLE document ADD COLUMN create_timestamp DATETIME;
 ALTER TABLE document ADD COLUMN create_timestamp_tz INTEGER;
 ALTER TABLE document ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE document ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE document ADD COLUMN practice_id TEXT;
-ALTER TABLE document ADD COLUMN doc_type_id TEXT;
-ALTER TABLE document ADD COLUMN enterprise_id TEXT;
+ALTER TABLE document ADD COLUMN modify_timestamp_tz INTEGER; ALTER TABLE document ADD COLUMN practice_id TEXT;
+ALTER TABLE document ADD COLUMN doc_type_id TEXT; ALTER TABLE document ADD COLUMN enterprise_id TEXT;
 ALTER TABLE page ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE page ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE templates ADD COLUMN template_type TEXT;
-ALTER TABLE templates ADD COLUMN perm_pos TEXT;
-ALTER TABLE templates ADD COLUMN template_display_name TEXT;
-ALTER TABLE templates ADD COLUMN source_template TEXT;
-ALTER TABLE appointments ADD COLUMN resched_ind TEXT;
+ALTER TABLE page ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE templates ADD COLUMN template_type TEXT;
+ALTER TABLE templates ADD COLUMN perm_pos TEXT; ALTER TABLE templates ADD COLUMN template_display_name TEXT;
+ALTER TABLE templates ADD COLUMN source_template TEXT; ALTER TABLE appointments ADD COLUMN resched_ind TEXT;
 ALTER TABLE patient_info_bar_settings ADD COLUMN phone_template_name TEXT;
 ALTER TABLE patient_info_bar_settings ADD COLUMN alt_phone_template_name TEXT;
 ALTER TABLE patient_info_bar_settings ADD COLUMN create_timestamp DATETIME;
 
+-- ng_get_system_counter_nbr: the next number of a counter type (1 the first time).
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_get_system_counter_nbr',
 '@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_counter_type, @po_counter_nbr OUTPUT',
-'INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_counter_type, 0 WHERE (1 = 1) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_counter_type);
-UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_counter_type AND (1 = 1);
-SET @po_counter_nbr = CASE WHEN (1 = 1) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_counter_type) ELSE @po_counter_nbr END;
+'INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_counter_type, 0 WHERE NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_counter_type);
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_counter_type;
+SET @po_counter_nbr = (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_counter_type);
 SET @po_result_code = CASE WHEN @po_counter_nbr IS NULL THEN 1 ELSE 0 END;
 SET @po_result_message = CASE WHEN @po_counter_nbr IS NULL THEN ''No counter type given'' ELSE '''' END');
 
+-- ng_add_account: a new account of the guarantor in the practice, numbered per practice.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_account',
 '@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_practice_id, @pi_enterprise_id, @pi_site_id, @pio_acct_id OUTPUT, @po_acct_nbr OUTPUT, @pi_guar_id, @pi_guar_type, @pi_user_id',
 'SET @pio_acct_id = CASE WHEN IFNULL(@pio_acct_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @pio_acct_id END;
-INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_practice_id || ''account'', 0 WHERE (1 = 1) AND NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_practice_id || ''account'');
-UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_practice_id || ''account'' AND (1 = 1);
-SET @po_acct_nbr = CASE WHEN (1 = 1) THEN (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_practice_id || ''account'') ELSE @po_acct_nbr END;
+INSERT INTO system_counters (counter_type, counter_nbr) SELECT @pi_practice_id || ''account'', 0 WHERE NOT EXISTS (SELECT 1 FROM system_counters WHERE counter_type = @pi_practice_id || ''account'');
+UPDATE system_counters SET counter_nbr = counter_nbr + 1 WHERE counter_type = @pi_practice_id || ''account'';
+SET @po_acct_nbr = (SELECT counter_nbr FROM system_counters WHERE counter_type = @pi_practice_id || ''account'');
 INSERT INTO accounts (acct_id, enterprise_id, practice_id, site_id, acct_nbr, guar_id, guar_type, created_by, create_timestamp, modified_by, modify_timestamp) VALUES (@pio_acct_id, @pi_enterprise_id, @pi_practice_id, @pi_site_id, @po_acct_nbr, @pi_guar_id, @pi_guar_type, @pi_user_id, GETDATE(), @pi_user_id, GETDATE());
 SET @po_result_code = 0;
 SET @po_result_message = ''''');
 
+-- ng_lab_get_results: the person's result panels with their observations, newest panel first.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_lab_get_results',
 '@pi_person_id, @pi_enterprise_id, @pi_practice_id',
 'SELECT r.obs_batt_id, r.test_desc, x.obs_id, l.enc_id, x.result_desc, x.observ_value, x.abnorm_flags, r.coll_date_time, l.create_timestamp AS orderTime, x.units, x.ref_range, x.obx_seq_num, r.unique_obr_num, x.obs_date_time, x.create_timestamp AS resultTime, x.result_seq_num, x.comment_ind, r.ngn_order_num, x.result_comment AS comments, r.create_timestamp AS panelTime, r.obr_comment, r.order_result_stat AS panelStatus, x.observ_result_stat, r.ng_test_desc, x.clinical_name, r.coll_date_time_tz, l.create_timestamp_tz AS order_create_timestamp_tz, r.date_time_reported, r.date_time_reported_tz, r.create_timestamp_tz AS panel_create_timestamp_tz, x.obs_date_time_tz, x.loinc_code FROM lab_nor l JOIN lab_results_obr_p r ON r.ngn_order_num = l.order_num LEFT JOIN lab_results_obx x ON x.unique_obr_num = r.unique_obr_num AND IFNULL(x.delete_ind, ''N'') <> ''Y'' WHERE l.person_id = @pi_person_id AND l.enterprise_id = @pi_enterprise_id AND (IFNULL(@pi_practice_id, '''') = '''' OR l.practice_id = @pi_practice_id) AND IFNULL(l.delete_ind, ''N'') <> ''Y'' AND IFNULL(r.delete_ind, ''N'') <> ''Y'' ORDER BY r.create_timestamp DESC, r.test_desc, x.result_seq_num');
 
+-- ng_add_patient: the person (unless only the patient is added) and its patient row; a new medical
+-- record number from the practice counter when none is given.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_patient',
 '@po_result_code OUTPUT, @po_result_message OUTPUT, @pio_person_id OUTPUT, @pio_med_rec_nbr OUTPUT, @pi_enterprise_id, @pi_practice_id, @pi_last_name, @pi_first_name, @pi_user_id, @pi_add_patient_only_ind, @pi_create_timestamp_tz, @pi_site_id, @pi_middle_name, @pi_prior_last_name, @pi_address_line_1, @pi_address_line_2, @pi_city, @pi_state, @pi_zip, @pi_country_id, @pi_county_id, @pi_country, @pi_county, @pi_home_phone, @pi_sec_address_line_1, @pi_sec_address_line_2, @pi_sec_city, @pi_sec_state, @pi_sec_zip, @pi_sec_country_id, @pi_sec_county_id, @pi_sec_country, @pi_sec_county, @pi_sec_home_phone, @pi_day_phone, @pi_day_phone_ext, @pi_alt_phone, @pi_alt_phone_desc, @pi_alt_phone_ext, @pi_date_of_birth, @pi_sex, @pi_ssn, @pi_marital_status, @pi_expired_ind, @pi_expired_date, @pi_smoker_ind, @pi_veteran_ind, @pi_race_id, @pi_language_id, @pi_religion_id, @pi_church_id, @pi_race, @pi_language, @pi_religion, @pi_church, @pi_student_status, @pi_primarycare_prov_id, @pi_primarycare_prov_name, @pi_image_id, @pi_external_id, @pi_other_id_number, @pi_email_address, @pi_int_home_phone, @pi_int_work_phone, @pi_int_zip, @pi_nickname, @pi_first_office_enc_date, @pi_last_office_enc_date, @pi_next_office_enc_date, @pi_pharmacy_code_1_id, @pi_pharmacy_code_2_id, @pi_default_location_id, @pi_privacy_level, @pi_suppress_billing_ind, @pi_preferred_provider_id, @pi_financial_class, @pi_guar_id, @pi_guar_type, @pi_contact_person_id, @pi_user_defined1, @pi_user_defined2, @pi_user_defined3, @pi_user_defined4, @pi_print_stmt_ind, @pi_last_letter_date, @pi_rendering_prov_id, @pi_co_managed_ind, @pi_co_managed_prov_id, @pi_mrkt_plan_id, @pi_mrkt_source_id, @pi_mrkt_source_type, @pi_mrkt_comments, @pi_referring_prov_id, @pi_last_print_statement_date, @pi_privacy_notice_code_id, @pi_privacy_notice_issued, @pi_privacy_notice_received, @pi_privacy_notice_notes, @pi_uds_homeless_status_id, @pi_uds_migrant_wkr_status_id, @pi_uds_language_barrier_id, @pi_uds_primary_med_coverage_id, @pi_home_phone_comment, @pi_day_phone_comment, @pi_alt_phone_comment, @pi_sec_home_phone_comment, @pi_email_address_comment, @pi_contact_pref_id, @pi_contact_pref_desc, @pi_contact_seq, @pi_contact_alert_ind, @pi_user_defined5, @pi_user_defined6, @pi_user_defined7, @pi_user_defined8, @pi_uds_pub_hsng_pri_care_id, @pi_uds_school_hlth_ctr_id, @pi_self_pay, @pi_enterprise_chart_ind, @pi_uds_race_id, @pi_uds_ethnicity_id, @pi_uds_tribal_affiliation_id, @pi_uds_blood_quantum_id, @pi_uds_veteran_status, @pi_uds_consent_to_treat, @pi_community_code_id, @pi_head_of_household_id, @pi_uds_ihs_elig_status_id, @pi_uds_tribal_class_id, @pi_uds_decendancy_id, @pi_uds_consent_to_treat_date, @pi_mothers_maiden_name, @pi_ethnicity_id, @pi_primary_dental_prov_id, @pi_primary_dental_prov_name',
 'SET @pio_person_id = CASE WHEN IFNULL(@pio_person_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @pio_person_id END;
@@ -2845,12 +2107,16 @@ INSERT INTO patient (person_id, med_rec_nbr, enterprise_id, practice_id, site_id
 SET @po_result_code = 0;
 SET @po_result_message = ''''');
 
+-- ng_update_person: saves the person's fields; result 0 when the person row was there.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_update_person',
 '@po_result_code OUTPUT, @po_result_message OUTPUT, @pi_person_id, @pi_user_id, @pi_modify_timestamp_tz, @pi_last_name, @pi_first_name, @pi_middle_name, @pi_prior_last_name, @pi_address_line_1, @pi_address_line_2, @pi_city, @pi_state, @pi_zip, @pi_country_id, @pi_county_id, @pi_country, @pi_county, @pi_home_phone, @pi_sec_address_line_1, @pi_sec_address_line_2, @pi_sec_city, @pi_sec_state, @pi_sec_zip, @pi_sec_country_id, @pi_sec_county_id, @pi_sec_country, @pi_sec_county, @pi_sec_home_phone, @pi_day_phone, @pi_day_phone_ext, @pi_alt_phone, @pi_alt_phone_desc, @pi_alt_phone_ext, @pi_date_of_birth, @pi_sex, @pi_ssn, @pi_marital_status, @pi_expired_ind, @pi_expired_date, @pi_smoker_ind, @pi_veteran_ind, @pi_race_id, @pi_language_id, @pi_religion_id, @pi_church_id, @pi_race, @pi_language, @pi_religion, @pi_church, @pi_student_status, @pi_primarycare_prov_id, @pi_primarycare_prov_name, @pi_image_id, @pi_external_id, @pi_other_id_number, @pi_email_address, @pi_int_home_phone, @pi_int_work_phone, @pi_int_zip, @pi_nickname, @pi_home_phone_comment, @pi_day_phone_comment, @pi_alt_phone_comment, @pi_sec_home_phone_comment, @pi_email_address_comment, @pi_contact_pref_id, @pi_contact_pref_desc, @pi_contact_seq, @pi_contact_alert_ind, @pi_enterprise_id, @pi_enterprise_chart_ind, @pi_community_code_id, @pi_mothers_maiden_name, @pi_ethnicity, @pi_ethnicity_id, @pi_primary_dental_prov_id, @pi_primary_dental_prov_name, @pi_cell_phone, @pi_cell_phone_comment',
 'UPDATE person SET modify_timestamp_tz = @pi_modify_timestamp_tz, last_name = @pi_last_name, first_name = @pi_first_name, middle_name = @pi_middle_name, prior_last_name = @pi_prior_last_name, address_line_1 = @pi_address_line_1, address_line_2 = @pi_address_line_2, city = @pi_city, state = @pi_state, zip = @pi_zip, country_id = @pi_country_id, county_id = @pi_county_id, country = @pi_country, county = @pi_county, home_phone = @pi_home_phone, sec_address_line_1 = @pi_sec_address_line_1, sec_address_line_2 = @pi_sec_address_line_2, sec_city = @pi_sec_city, sec_state = @pi_sec_state, sec_zip = @pi_sec_zip, sec_country_id = @pi_sec_country_id, sec_county_id = @pi_sec_county_id, sec_country = @pi_sec_country, sec_county = @pi_sec_county, sec_home_phone = @pi_sec_home_phone, day_phone = @pi_day_phone, day_phone_ext = @pi_day_phone_ext, alt_phone = @pi_alt_phone, alt_phone_desc = @pi_alt_phone_desc, alt_phone_ext = @pi_alt_phone_ext, date_of_birth = @pi_date_of_birth, sex = @pi_sex, ssn = @pi_ssn, marital_status = @pi_marital_status, expired_ind = @pi_expired_ind, expired_date = @pi_expired_date, smoker_ind = @pi_smoker_ind, veteran_ind = @pi_veteran_ind, race_id = @pi_race_id, language_id = @pi_language_id, religion_id = @pi_religion_id, church_id = @pi_church_id, race = @pi_race, language = @pi_language, religion = @pi_religion, church = @pi_church, student_status = @pi_student_status, primarycare_prov_id = @pi_primarycare_prov_id, primarycare_prov_name = @pi_primarycare_prov_name, image_id = @pi_image_id, external_id = @pi_external_id, other_id_number = @pi_other_id_number, email_address = @pi_email_address, int_home_phone = @pi_int_home_phone, int_work_phone = @pi_int_work_phone, int_zip = @pi_int_zip, nickname = @pi_nickname, home_phone_comment = @pi_home_phone_comment, day_phone_comment = @pi_day_phone_comment, alt_phone_comment = @pi_alt_phone_comment, sec_home_phone_comment = @pi_sec_home_phone_comment, email_address_comment = @pi_email_address_comment, contact_pref_id = @pi_contact_pref_id, contact_pref_desc = @pi_contact_pref_desc, contact_seq = @pi_contact_seq, contact_alert_ind = @pi_contact_alert_ind, enterprise_chart_ind = IFNULL(@pi_enterprise_chart_ind, enterprise_chart_ind), community_code_id = @pi_community_code_id, mothers_maiden_name = @pi_mothers_maiden_name, ethnicity = @pi_ethnicity, ethnicity_id = @pi_ethnicity_id, primary_dental_prov_id = @pi_primary_dental_prov_id, primary_dental_prov_name = @pi_primary_dental_prov_name, cell_phone = @pi_cell_phone, cell_phone_comment = @pi_cell_phone_comment, modified_by = @pi_user_id, modify_timestamp = GETDATE() WHERE person_id = @pi_person_id;
 SET @po_result_code = CASE WHEN changes() > 0 THEN 0 ELSE 1 END;
 SET @po_result_message = CASE WHEN @po_result_code = 0 THEN '''' ELSE ''The person id could not be found.'' END');
 
+-- ng_add_patient_med / ng_renew_patient_med: a new patient_medication row (a renewal copies the old row
+-- under the values given); with none given and creation allowed, a clinical encounter is opened for it
+-- (@po_result_code carries its number until the result is set).
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_add_patient_med',
 '@po_result_code OUTPUT, @po_result_message OUTPUT, @po_new_med_id OUTPUT, @pio_enc_id OUTPUT, @pi_enterprise_id, @pi_practice_id, @pi_person_id, @pi_can_create_encounter, @pi_ndc_id, @pi_provider_id, @pi_user_id, @pi_location_id, @pi_start_date, @pi_stop_date, @pi_sig_codes, @pi_rx_quantity, @pi_rx_refill, @pi_generic_ok, @pi_samples, @pi_dispensed_as_wrtn, @pi_org_refills, @pi_date_last_refill, @pi_sig_desc, @pi_rxelsewhere, @pi_rx_units, @pi_rx_comment, @pi_old_uniqid, @pi_print_spanish, @pi_sel_generic, @pi_diagcode, @pi_reprndc, @pi_formu_id, @pi_formu_over_code, @pi_formu_over_text, @pi_orig_ndc, @pi_formu_status, @pi_dur_audit_mask, @pi_dur_audit_id, @pi_rx_unit_code, @pi_renew_parent_id, @pi_refill_limit, @pi_last_refill_allowed_date, @pi_prescribed_else_location, @pi_prior_auth_ind, @pi_prior_auth_id, @pi_prior_auth_date, @pi_privacy_ind, @pi_secondary_diagcode, @pi_thirtiary_diagcode, @pi_sample_exp_date, @pi_sample_lot, @pi_special_instructions, @pi_custom_dosage_id, @pi_poeostr_id, @pi_refills_left, @pi_auto_calc_ind, @pi_prn_ind, @pi_prn_reason, @pi_pbm_id, @pi_create_timestamp_tz, @pi_modify_timestamp_tz, @pi_formu_summ_data, @pi_formu_data, @pi_source_product, @pi_med_id, @pi_gcn_seqno, @pi_medication_name, @pi_enc_creating_provider_id, @pi_enc_creating_location_id',
 'SET @po_new_med_id = CASE WHEN IFNULL(@po_new_med_id, '''') IN ('''', ''00000000-0000-0000-0000-000000000000'') THEN NEWID() ELSE @po_new_med_id END;
@@ -2877,11 +2143,154 @@ SET @po_result_code = CASE WHEN changes() > 0 THEN 0 ELSE 1 END;
 SET @po_new_med_id = CASE WHEN @po_result_code = 0 THEN @po_new_med_id ELSE NULL END;
 SET @po_result_message = CASE WHEN @po_result_code = 0 THEN '''' ELSE ''The medication to renew was not found.'' END');
 
+-- ng_med_set_no_active_meds_ind: the patient's no-active-medications flag in the practice.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_med_set_no_active_meds_ind',
 '@pi_sPracticeId, @pi_sPersonId, @pi_sNoActiveMeds',
 'UPDATE patient SET no_active_medications_ind = @pi_sNoActiveMeds WHERE person_id = @pi_sPersonId AND practice_id = @pi_sPracticeId');
 
+-- dbo.fn_is_encounter_Locked(enc_id): 'Y' when the encounter is locked, else 'N'.
 INSERT INTO standin_function (name, params, body) VALUES ('fn_is_encounter_Locked',
 '@enc_id',
 '(SELECT CASE WHEN MAX(lock_ind) = ''Y'' THEN ''Y'' ELSE ''N'' END FROM patient_encounter WHERE enc_id = @enc_id)');
 -- END clinical-chart
+
+-- BEGIN portal
+-- The patient portal's own tables (GalraNo.GaldaRel), beside the EHR's. Practices enrolled in the
+-- portal (its own id for each); secure messages of an EHR practice with their recipients and
+-- attachments and each user's read/deleted state; medication renewal requests of a portal
+-- practice, their medication lines (patient_medication rows), categories and the routing rules
+-- that send a category to a principal; notes on portal objects; canned replies; pharmacies a
+-- patient named. Principals (senders, recipients, assignees, rule targets) are a type, an
+-- EmrPrincipalTypes name (User, Provider, TaskGroup, SecurityGroup, Patient), and an id as text
+-- (user_id, provider_id, workgroup_id, group_id, person_id). Times are UTC.
+CREATE TABLE IF NOT EXISTS portal_practice (
+    portal_practice_id TEXT PRIMARY KEY,
+    enterprise_id TEXT,
+    practice_id TEXT,
+    enabled_ind TEXT
+);
+CREATE TABLE IF NOT EXISTS portal_message (
+    message_id TEXT PRIMARY KEY,
+    practice_id TEXT,
+    sender_id TEXT,
+    sender_type TEXT,
+    sender_name TEXT,
+    provider_id TEXT,
+    location_id TEXT,
+    subject TEXT,
+    body TEXT,
+    category TEXT,
+    high_priority_ind TEXT,
+    read_receipt_ind TEXT,
+    unread_notify_ind TEXT,
+    unread_notify_interval INTEGER,
+    person_id TEXT,
+    enc_id TEXT,
+    parent_id TEXT,
+    clinically_relevant_ind TEXT,
+    draft_ind TEXT,
+    sent_when DATETIME,
+    delivery_date DATETIME,
+    created_by INTEGER,
+    create_timestamp DATETIME
+);
+CREATE TABLE IF NOT EXISTS portal_message_recipient (
+    message_id TEXT,
+    recipient_id TEXT,
+    recipient_type TEXT,
+    recipient_name TEXT,
+    address_id TEXT
+);
+CREATE TABLE IF NOT EXISTS portal_message_state (
+    message_id TEXT,
+    user_id INTEGER,
+    read_when DATETIME,
+    deleted_ind TEXT
+);
+-- item_type: 0 template, 1 form, 2 file, 3 document, 4 image, 5 report, 6 e-mail, 7 scanned
+-- document, 8 patient education.
+CREATE TABLE IF NOT EXISTS portal_message_attachment (
+    attachment_id TEXT PRIMARY KEY,
+    message_id TEXT,
+    person_id TEXT,
+    item_id TEXT,
+    item_name TEXT,
+    item_type INTEGER,
+    enc_id TEXT,
+    enc_timestamp DATETIME,
+    delete_ind TEXT
+);
+-- category_type: a MessageCategories name (Prescription).
+CREATE TABLE IF NOT EXISTS portal_category (
+    category_id TEXT PRIMARY KEY,
+    portal_practice_id TEXT,
+    category_type TEXT,
+    category_name TEXT
+);
+CREATE TABLE IF NOT EXISTS portal_routing_rule (
+    rule_id TEXT PRIMARY KEY,
+    portal_practice_id TEXT,
+    category_id TEXT,
+    rule_name TEXT,
+    principal_type TEXT,
+    principal_id TEXT
+);
+-- request_reason as the portal stores it, HTML-encoded.
+CREATE TABLE IF NOT EXISTS portal_renewal_request (
+    request_id TEXT PRIMARY KEY,
+    portal_practice_id TEXT,
+    person_id TEXT,
+    category_id TEXT,
+    pharmacy_id TEXT,
+    alt_pharmacy_id TEXT,
+    request_reason TEXT,
+    request_date DATETIME,
+    read_when DATETIME,
+    handled_when DATETIME,
+    response_date DATETIME,
+    renewal_response TEXT,
+    assigned_to TEXT,
+    assigned_to_type TEXT,
+    enc_id TEXT,
+    delete_ind TEXT,
+    exported_when DATETIME,
+    modified_by INTEGER,
+    modify_timestamp DATETIME
+);
+-- item_status: Pending, Approved, ApprovedWithChanges or Rejected.
+CREATE TABLE IF NOT EXISTS portal_renewal_item (
+    item_id TEXT PRIMARY KEY,
+    request_id TEXT,
+    medication_id TEXT,
+    item_status TEXT,
+    delete_ind TEXT
+);
+CREATE TABLE IF NOT EXISTS portal_object_note (
+    note_id TEXT PRIMARY KEY,
+    object_id TEXT,
+    note_type TEXT,
+    note_text TEXT,
+    created_by_first_name TEXT,
+    created_by_last_name TEXT,
+    create_timestamp DATETIME
+);
+CREATE TABLE IF NOT EXISTS portal_default_response (
+    response_id TEXT PRIMARY KEY,
+    practice_id TEXT,
+    response_name TEXT,
+    response_text TEXT
+);
+CREATE TABLE IF NOT EXISTS portal_alt_pharmacy (
+    alt_pharmacy_id TEXT,
+    person_id TEXT,
+    name TEXT,
+    address_line_1 TEXT,
+    city TEXT,
+    state TEXT,
+    zip TEXT,
+    phone TEXT,
+    alt_phone TEXT
+);
+ALTER TABLE security_groups ADD COLUMN group_name TEXT;
+ALTER TABLE patient_medication ADD COLUMN delete_ind TEXT;
+-- END portal

@@ -930,8 +930,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.Cause = patMedItem.GCN_SeqNo.ToString();
             interactionProblem.CauseText = !patMedItem.IsGenericSelected ? patMedItem.BrandName : patMedItem.GenericName;
             interactionProblem.Warning = Resources.DUR_DESC_DUPLICATE;
-            interactionProblem.WarningType = WarningType.Duplication;
-            interactionProblem.EventType = EventType.DuplicateMedication;
+            interactionProblem.WarningType = WarningType.DrugDuplicate;
+            interactionProblem.EventType = EventType.DrugDuplicate;
             interactionProblem.SeverityLevel = 2;
             // For brand prescriptions the name reads "Brand (Generic)". For generic prescriptions
             // with no generic name, the chart medication's generic name is used.
@@ -953,8 +953,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             // A null NDC is stored as the cause "0".
             interactionProblem.Cause = ndc == null ? "0" : ndc;
             interactionProblem.CauseText = medName;
-            interactionProblem.WarningType = WarningType.UDM;
-            interactionProblem.EventType = EventType.UDM;
+            interactionProblem.WarningType = WarningType.UDMAlert;
+            interactionProblem.EventType = EventType.UDMAlert;
             interactionProblem.Warning = Resources.DUR_WARNING_UDM;
             interactionProblem.Description = Resources.DUR_DESC_UDM;
             interactionProblem.IsRequired = false;
@@ -972,8 +972,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.SeverityLevel = severityLevel;
             interactionProblem.Cause = pa.AllergyId;
             interactionProblem.CauseText = pa.Description;
-            interactionProblem.WarningType = WarningType.UDA;
-            interactionProblem.EventType = EventType.UDA;
+            interactionProblem.WarningType = WarningType.UDAAlert;
+            interactionProblem.EventType = EventType.UDAAlert;
             interactionProblem.Warning = Resources.DUR_WARNING_UDA;
             interactionProblem.Description = Resources.DUR_DESC_UDA;
             interactionProblem.IsRequired = false;
@@ -991,8 +991,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.SeverityLevel = severityLevel;
             interactionProblem.Cause = pa.AllergyId;
             interactionProblem.CauseText = string.Format(Resources.DUR_CAUSE_TEXT_INEFFECTIVE, pa.AllergyComment);
-            interactionProblem.WarningType = WarningType.Ineffective;
-            interactionProblem.EventType = EventType.Ineffective;
+            interactionProblem.WarningType = WarningType.IneffectiveMedAlert;
+            interactionProblem.EventType = EventType.IneffectiveMedAlert;
             interactionProblem.Warning = Resources.DUR_WARNING_INEFFECTIVE;
             interactionProblem.Description = Resources.DUR_DESC_INEFFECTIVE;
             interactionProblem.IsRequired = false;
@@ -1009,8 +1009,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.SeverityLevel = precaution.SeverityLevel;
             interactionProblem.Cause = criteria.GcnSeqNo.ToString();
             interactionProblem.IsRequired = false;
-            interactionProblem.WarningType = WarningType.Pediatric;
-            interactionProblem.EventType = EventType.Pediatric;
+            interactionProblem.WarningType = WarningType.PediatricPrecaution;
+            interactionProblem.EventType = EventType.PediatricPrecaution;
             interactionProblem.Description = Resources.DUR_DESC_PED_PRECAUTION;
             StringBuilder sb = new StringBuilder();
             switch (precaution.SeverityLevel)
@@ -1094,8 +1094,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.Cause = criteria.GcnSeqNo.ToString();
             interactionProblem.Description = Resources.DUR_DESC_GER_PRECAUTION;
             interactionProblem.IsRequired = false;
-            interactionProblem.WarningType = WarningType.Geriatric;
-            interactionProblem.EventType = EventType.Geriatric;
+            interactionProblem.WarningType = WarningType.GeriatricPrecaution;
+            interactionProblem.EventType = EventType.GeriatricPrecaution;
             string causeText = string.Empty;
             if (criteria.GenericIndicator)
             {
@@ -1262,7 +1262,7 @@ namespace GalraNo.Engine.DrugUtilizationReview
             drugInteractionProblem.IsRequired = true;
             drugInteractionProblem.Display = true;
             drugInteractionProblem.Warning = "Rx Cancelled in DUR";
-            drugInteractionProblem.EventType = EventType.Canceled;
+            drugInteractionProblem.EventType = EventType.DURCancelled;
             drugInteractionProblem.Cause = cause;
             drugInteractionProblem.CauseText = causeText;
             drugInteractionProblem.OverrideText = reasonText;
@@ -1296,8 +1296,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             {
                 interactionProblem.Cause = dam.Description;
             }
-            interactionProblem.WarningType = WarningType.DrugToAllergy;
-            interactionProblem.EventType = EventType.DrugToDrugAllergy;
+            interactionProblem.WarningType = WarningType.DrugAllergy;
+            interactionProblem.EventType = EventType.DrugAllergy;
 
             if (isDrugToAllergy)
             {
@@ -1568,8 +1568,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.IsRequired = textRequiredForDrugToDrugInteraction;
             interactionProblem.Cause = drugInteraction.GCNSeqNo.ToString();
             interactionProblem.CauseText = drugInteraction.MedicationName;
-            interactionProblem.WarningType = WarningType.DrugToDrug;
-            interactionProblem.EventType = EventType.DrugToDrug;
+            interactionProblem.WarningType = WarningType.DrugDrug;
+            interactionProblem.EventType = EventType.DrugDrug;
             interactionProblem.SeverityLevel = drugInteraction.Level;
             interactionProblem.MonographTitle = drugInteraction.MonographTitle;
             interactionProblem.MonographText = drugInteraction.Monograph;
@@ -1733,8 +1733,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.Description = Resources.DUR_DESC_CONTRAINDICATION;
             interactionProblem.IsRequired = prefs.TextRequiredForContraindication;
             interactionProblem.Cause = patContraInd.icd_code;
-            interactionProblem.WarningType = WarningType.Conditions;
-            interactionProblem.EventType = EventType.Conditions;
+            interactionProblem.WarningType = WarningType.DrugCondition;
+            interactionProblem.EventType = EventType.DrugCondition;
             interactionProblem.SeverityLevel = patContraInd.SeverityLevel;
             string causeText = string.Empty;
             IEnumerable<PatientDiagnosis> icdList = patDiagList.Where(d => d.IcdCodeId == patContraInd.icd_code);
@@ -1784,8 +1784,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
             interactionProblem.Description = Resources.DUR_DESC_CONTRAINDICATION;
             interactionProblem.IsRequired = prefs.TextRequiredForContraindication;
             interactionProblem.Cause = patContraInd.BrandName;
-            interactionProblem.WarningType = WarningType.Conditions;
-            interactionProblem.EventType = EventType.Conditions;
+            interactionProblem.WarningType = WarningType.DrugCondition;
+            interactionProblem.EventType = EventType.DrugCondition;
             interactionProblem.SeverityLevel = patContraInd.SeverityLevel;
             interactionProblem.CauseText = patContraInd.BrandName + " Rx";
             interactionProblem.Warning = string.Format(Resources.DUR_WARNING_CONTRAINDICATION, patContraInd.icd_code);

@@ -1,5 +1,6 @@
 using GalraNo.Contract.ClinicalChart;
 using GalraNo.Contract.DrugUtilizationReview;
+using GalraNo.iFX.Contract;
 using GalraNo.iFX.Data;
 using System;
 using System.Collections.Generic;
@@ -13,7 +14,7 @@ namespace GalraNo.DataAccess.DrugUtilizationReview
     /// [OperationContract] or WCF will not expose it.
     /// </summary>
     [ServiceContract(Namespace = "http://www.contracts.example")]
-    public interface IDrugUtilizationReviewDataAccess
+    public interface IDrugUtilizationReviewDataAccess : IService
     {
 		[OperationContract]
 		IEnumerable<PatientAllergy> GetIneffectiveAllergies(Guid personId);

@@ -8,7 +8,7 @@ namespace GalraNo.Engine.OrganizationalUnits
     /// Defines the <see cref="IOrganizationalUnitsEngine" />.
     /// </summary>
     [ServiceContract(Namespace = "http://schemas.example")]
-    public interface IOrganizationalUnitsEngine
+    public interface IOrganizationalUnitsEngine : GalraNo.iFX.Contract.IService
     {
         /// <summary>
         /// Gets a list of locations for the current user.

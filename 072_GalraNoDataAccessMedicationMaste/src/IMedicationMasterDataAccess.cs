@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using GalraNo.Contract.MedicationMaster;
 using GalraNo.Contract.ClinicalChart;
+using GalraNo.iFX.Contract;
 
 #endregion Namespaces
 
@@ -14,7 +15,7 @@ namespace GalraNo.DataAccess.MedicationMaster
     /// Service contract for the medication master data access
     /// </summary>
     [ServiceContract(Namespace = "http://contracts.example")]
-    public interface IMedicationMasterDataAccess
+    public interface IMedicationMasterDataAccess : IService
     {
         #region Basic definitions
 

@@ -13,7 +13,8 @@ namespace GalraNo.Manager.License {
 	/// Holds no state of its own; every operation hands its arguments unchanged to a fresh
 	/// licensing engine client.
 	/// </summary>
-	public class LicenseManager : ServiceBase {
+	[IntranetServiceBehavior]
+	public class LicenseManager : ServiceBase, ILicenseManager {
 		/// <summary>
 		/// Runs without an ambient transaction, since the check only reads licensing state.
 		/// </summary>

@@ -49,6 +49,18 @@ namespace GalraNo.DataAccess.ClinicalChart
         /// </summary>
         Problems = 90112,
 
+        /// <summary>The documents of the chart (EhrDocuments).</summary>
+        Documents = EhrDocuments,
+
+        /// <summary>The problem records (Problems).</summary>
+        PatientProblems = Problems,
+
+        /// <summary>The person and the patient rows (demographics).</summary>
+        PatientProfile = Person | Patient,
+
+        /// <summary>Prescriptions come with the medications (Medications).</summary>
+        Prescriptions = Medications,
+
         /// <summary>
         /// 1048575 has the lowest 20 bits set, which covers every section listed.
         /// </summary>
@@ -60,12 +72,12 @@ namespace GalraNo.DataAccess.ClinicalChart
     {
 
         [OperationContract]
-        ClinicalChart GetClinicalChart(ClinicalChart chart, ChartSection chartSection);
+        Contract.ClinicalChart.ClinicalChart GetClinicalChart(Contract.ClinicalChart.ClinicalChart chart, ChartSection chartSection);
 
         [OperationContract]
-        ClinicalChart Load(Guid personId);
+        Contract.ClinicalChart.ClinicalChart Load(Guid personId);
 
         [OperationContract]
-        ClinicalChart GetMedicationChart(ClinicalChart chart, int UserId);
+        Contract.ClinicalChart.ClinicalChart GetMedicationChart(Contract.ClinicalChart.ClinicalChart chart, int UserId);
     }
 }

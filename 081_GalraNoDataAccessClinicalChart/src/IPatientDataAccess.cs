@@ -2,6 +2,7 @@ using GalraNo.Contract.ClinicalChart;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ClinicalChart
 {
@@ -9,7 +10,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     /// Patients are returned keyed by string, unlike most chart sections, which use Guid keys.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IPatientDataAccess
+    public interface IPatientDataAccess : IService
     {
 
         [OperationContract]

@@ -2,6 +2,7 @@ using GalraNo.Contract.ClinicalChart;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ClinicalChart
 {
@@ -10,7 +11,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     /// changes.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IPatientDiagnosisDataAccess
+    public interface IPatientDiagnosisDataAccess : IService
     {
 
          [OperationContract]

@@ -2,6 +2,7 @@ using GalraNo.Contract.ClinicalChart;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ClinicalChart
 {
@@ -9,7 +10,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     /// Add and Renew may create an encounter, but only when canCreateEncounter is set.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IPatientMedicationDataAccess
+    public interface IPatientMedicationDataAccess : IService
     {
 
         [OperationContract]

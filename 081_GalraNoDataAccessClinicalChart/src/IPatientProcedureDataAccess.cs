@@ -2,6 +2,7 @@ using GalraNo.Contract.ClinicalChart;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ClinicalChart
 {
@@ -10,7 +11,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     /// changes.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IPatientProcedureDataAccess
+    public interface IPatientProcedureDataAccess : IService
     {
 
         [OperationContract]

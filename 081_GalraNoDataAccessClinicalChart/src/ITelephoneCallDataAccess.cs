@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using GalraNo.Contract.Mobile.ClinicalChart;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ClinicalChart
 {
@@ -9,7 +10,7 @@ namespace GalraNo.DataAccess.ClinicalChart
     /// Calls here take no patient id, so they rely on context that the service keeps.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface ITelephoneCallDataAccess
+    public interface ITelephoneCallDataAccess : IService
     {
         [OperationContract]
         IEnumerable<TelephoneCallListing> GetSummary();

@@ -75,7 +75,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             var selectSql = string.Format(@"SELECT enterprise_id, practice_id, person_id, 
                                                 first_office_enc_date, last_office_enc_date, next_office_enc_date, 
                                                 pharmacy_code_1_id, pharmacy_code_2_id, default_location_id, privacy_level, 
-                                                suppress_billing_ind, no_unresolved_allergies_ind, no_active_medications_ind
+                                                suppress_billing_ind, no_unresolved_allergies_ind, no_active_medications_ind,
                                                 no_active_problems, preferred_provider_id, financial_class, 
                                                 site_id, med_rec_nbr, guar_id, guar_type, contact_person_id, 
                                                 user_defined1, user_defined2, user_defined3, user_defined4, 

@@ -213,13 +213,13 @@ namespace GalraNo.DataAccess.ClinicalChart
                     {
                         order.DeleteInd = true;
                     }
-                    order.GeneratedBy = Application.Lab; // default it.
+                    order.GeneratedBy = Contract.ClinicalChart.Application.Lab; // default it.
                     if (!reader.IsDBNull(generatedByOrdinal))
                     {
                         order.GeneratedBy = GalraNo.Contract.Orders.Convert.ToApplication(reader.GetString(generatedByOrdinal));
                     }
 
-                    order.OrderType = OrderType.Lab; // default it.
+                    order.OrderType = Contract.ClinicalChart.OrderType.Lab; // default it.
                     // Only the first character of order_type decides the type; an empty string
                     // keeps the Lab default.
                     string orderType = reader.GetString(typeOrdinal);

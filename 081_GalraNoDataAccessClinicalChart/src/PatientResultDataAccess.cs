@@ -80,6 +80,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                         OrderCreateDateTime = row["orderTime"].GetDateTimeSafe(),
                         CollectionDateTime = row["coll_date_time"].IsNull ? (DateTime?)null : row["coll_date_time"].GetDateTime(),
                         CreateDate = row["panelTime"].GetDateTimeSafe(),
+                        Description = row["test_desc"].GetString(),
                         GalraNoDescription = row["ng_test_desc"].GetString(),
                         PanelComment = row["obr_comment"].GetString(),
                     };
@@ -125,6 +126,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                         PanelID = uniqueId,
                         ObservationID = obsID,
                         ObxSequence = row["obx_seq_num"].GetInt32Safe(),
+                        Description = row["result_desc"].GetString(),
                         ClinicalName = row["clinical_name"].GetString(),
                         Value = row["observ_value"].GetString(),
                         Flag = row["abnorm_flags"].GetString(),
@@ -327,6 +329,66 @@ namespace GalraNo.DataAccess.ClinicalChart
         #endregion
 
         #region IPatientResultCrud Members
+
+        /// <summary>
+        /// Writes the panel (lab_results_obr_p) and its results (lab_results_obx) in one
+        /// transaction, as GetResults reads them back; a panel without an id gets a new one.
+        /// </summary>
+        [OperationBehavior(TransactionScopeRequired = false)]
+        public void AddPanel(ReportedPanel panel)
+        {
+            if (panel == null)
+                throw new ArgumentNullException("panel");
+            if (panel.PanelID == Guid.Empty)
+                panel.PanelID = Guid.NewGuid();
+
+            const string panelSql = @"INSERT INTO lab_results_obr_p (unique_obr_num, ngn_order_num, obs_batt_id, test_desc, ng_test_desc,
+                obr_comment, order_result_stat, coll_date_time, create_timestamp, delete_ind, confidential_ind)
+                VALUES (@panelId, @orderId, @battery, @desc, @ngDesc, @comment, @status, @collected, @created, 'N', 'N')";
+            const string resultSql = @"INSERT INTO lab_results_obx (obs_id, unique_obr_num, obx_seq_num, result_seq_num, result_desc,
+                clinical_name, observ_value, units, ref_range, abnorm_flags, observ_result_stat, obs_date_time, result_comment,
+                delete_ind, create_timestamp) VALUES (@obsId, @panelId, @obxSeq, @seq, @desc, @clinicalName, @value, @units,
+                @range, @flag, @status, @obsTime, @comment, 'N', @created)";
+
+            using (var client = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
+            {
+                var created = panel.CreateDate == DateTime.MinValue ? client.TimeZoneDbHelper.ServerNow : panel.CreateDate;
+                client.BeginSmartTransaction();
+                try
+                {
+                    client.ExecuteNonQuery(panelSql,
+                        new SmartParam("@panelId", panel.PanelID), new SmartParam("@orderId", panel.OrderID),
+                        new SmartParam("@battery", panel.ObsBatteryID), new SmartParam("@desc", panel.Description, typeof(string), ParameterDirection.Input),
+                        new SmartParam("@ngDesc", panel.GalraNoDescription, typeof(string), ParameterDirection.Input),
+                        new SmartParam("@comment", panel.PanelComment, typeof(string), ParameterDirection.Input),
+                        new SmartParam("@status", Convert.ToString(panel.ResultStatus, false)),
+                        new SmartParam("@collected", panel.CollectionDateTime, typeof(DateTime), ParameterDirection.Input),
+                        new SmartParam("@created", created));
+                    foreach (var result in panel.Results ?? new List<ReportedResult>())
+                    {
+                        client.ExecuteNonQuery(resultSql,
+                            new SmartParam("@obsId", result.ObservationID), new SmartParam("@panelId", panel.PanelID),
+                            new SmartParam("@obxSeq", result.ObxSequence), new SmartParam("@seq", result.DisplaySequence),
+                            new SmartParam("@desc", result.Description, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@clinicalName", result.ClinicalName, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@value", result.Value, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@units", result.Units, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@range", result.Range, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@flag", result.Flag, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@status", Convert.ToString(result.ResultStatus, false)),
+                            new SmartParam("@obsTime", result.ObsDateTime),
+                            new SmartParam("@comment", result.Comment, typeof(string), ParameterDirection.Input),
+                            new SmartParam("@created", created));
+                    }
+                    client.CommitSmartTransaction();
+                }
+                catch
+                {
+                    client.RollbackSmartTransaction();
+                    throw;
+                }
+            }
+        }
         
 
         [OperationBehavior(TransactionScopeRequired = false)]

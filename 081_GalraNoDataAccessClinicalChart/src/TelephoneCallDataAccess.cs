@@ -15,7 +15,7 @@ using GalraNo.iFX.Data.Entity;
 using GalraNo.iFX.Formatter;
 using RenvoVo.Server;
 using StructureMap;
-using ITelephoneCallDataAccess=GalraNo.Contract.Mobile.ClinicalChart.ITelephoneCallDataAccess;
+using ITelephoneCallDataAccess=GalraNo.DataAccess.ClinicalChart.ITelephoneCallDataAccess;
 
 #endregion
 

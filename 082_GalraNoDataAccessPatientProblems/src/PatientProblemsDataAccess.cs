@@ -601,7 +601,7 @@ namespace GalraNo.DataAccess.PatientProblems
 				{ 
 					return dbClient.ExecuteNonQuery( @" UPDATE patient_problems
 						SET delete_ind = 'Y'
-						WHERE uniq_id = uniqueId", paramCollection.ToArray() ); 
+						WHERE uniq_id = @uniqueId", paramCollection.ToArray() ); 
 				}
 				catch ( Exception ex )
 				{ 

@@ -8,6 +8,7 @@ using GalraNo.Contract.Erx;
 using RenvoVo.Server;
 using GalraNo.Contract.ClinicalChart;
 using GalraNo.Contract.ErxRefills;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.Erx
 {
@@ -16,7 +17,7 @@ namespace GalraNo.DataAccess.Erx
     /// must stay wire-compatible with existing clients.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface IErxDataAccess
+    public interface IErxDataAccess : IService
     {
         [OperationContract]
         void AddToErxHistory(string erxType, string messageType, string requestMessage, Guid messageId, Guid pharmacyId, Guid providerId, Guid personId, Guid medicationId);

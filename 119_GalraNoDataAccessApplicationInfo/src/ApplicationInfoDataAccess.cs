@@ -11,7 +11,7 @@ namespace GalraNo.DataAccess.ApplicationInfo
 {
     [IxlaTraAttribute]
     [RenvoVo.Server.InProcServiceBehaviorAttribute]    
-    public class ApplicationInfoDataAccess: IApplicationInfoDataAccess
+    public class ApplicationInfoDataAccess: InProcServiceBase, IApplicationInfoDataAccess
     {
         public bool GetDatabaseStatus()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ApplicationInfo
 {
@@ -7,7 +8,7 @@ namespace GalraNo.DataAccess.ApplicationInfo
     /// Changing this namespace changes the wire contract, so existing clients stop matching.
     /// </summary>
     [ServiceContract(Namespace = "http://contracts.example")]
-    public interface IApplicationInfoDataAccess
+    public interface IApplicationInfoDataAccess : IService
     {
         [OperationContract]
         bool GetDatabaseStatus();

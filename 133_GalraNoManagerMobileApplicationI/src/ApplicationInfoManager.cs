@@ -24,7 +24,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// <summary>
         /// <see cref="ServiceBase"/> for base class comments.
         /// </summary>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public override void Dispose()
         {
         }
@@ -33,7 +33,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// Test the connection to the database.
         /// </summary>
         /// <returns>True if the connection was successful.</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public bool GetDatabaseStatus()
         {
             // The data access service is disposed as soon as the status has been read.
@@ -47,7 +47,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// Returns an empty response.
         /// </summary>
         /// <returns>Always true.</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public bool GetEmptyResponse()
         {
             return true;
@@ -57,7 +57,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// Throws an exception for testing purposes
         /// </summary>
         /// <returns>The throw exception</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public bool ThrowException()
         {
             // Always throws, so callers can check how faults reach the mobile client.
@@ -68,7 +68,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// Loads the application information.
         /// </summary>
         /// <returns>The returned data</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public global::GalraNo.Contract.Mobile.ApplicationInfo.ApplicationInformation GetApplicationInfo()
         {
             var returnValue = new global::GalraNo.Contract.Mobile.ApplicationInfo.ApplicationInformation();
@@ -149,7 +149,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// Returns the list of logs in the Logs directory.
         /// </summary>
         /// <returns>List of files names with version, date and size.</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public IEnumerable<FileVersion> Logs()
         {
             var defaultPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs"));
@@ -186,7 +186,7 @@ namespace GalraNo.Manager.Mobile.ApplicationInfo
         /// </summary>
         /// <param name="request"><see cref="LogRequest"/></param>
         /// <returns>The compressed content of the log.</returns>
-        [IntranetOperationBehavior(useTransactionScope: false)]
+        [IntranetOperationBehavior(requiresAuthentication: true)]
         public LogResponse Log(LogRequest request)
         {
             try
