@@ -2294,3 +2294,521 @@ CREATE TABLE IF NOT EXISTS portal_alt_pharmacy (
 ALTER TABLE security_groups ADD COLUMN group_name TEXT;
 ALTER TABLE patient_medication ADD COLUMN delete_ind TEXT;
 -- END portal
+
+-- BEGIN problems
+-- SNOMED CT concepts by display term (description) and fully specified name. The problem search
+-- (ng_search_snomed) offers those of the problem-list extract (extract_snomed_concept), which
+-- leaves out the medication terms.
+CREATE TABLE IF NOT EXISTS snomed_concept (
+    concept_id TEXT PRIMARY KEY,
+    description TEXT,
+    fully_specified_name TEXT
+);
+
+-- A SNOMED CT concept's ICD codes (ng_map_snomed_to_icd); a map with dates ('yyyyMMdd', empty
+-- when open) holds for encounters from map_eff_date up to, not including, map_exp_date.
+CREATE TABLE IF NOT EXISTS snomed_icd_map (
+    concept_id TEXT,
+    icd9cm_code_id TEXT,
+    map_eff_date TEXT,
+    map_exp_date TEXT
+);
+
+-- The HCC categories (risk adjustment) of an ICD code.
+ALTER TABLE icd9cm_code_mstr ADD COLUMN nghcc_id TEXT;
+ALTER TABLE icd9cm_code_mstr ADD COLUMN ngrxhcc_id TEXT;
+
+-- What a diagnosis saved from a mapped problem also records.
+ALTER TABLE patient_diagnosis ADD COLUMN recorded_elsewhere_ind TEXT;
+ALTER TABLE patient_diagnosis ADD COLUMN nghcc_id TEXT;
+ALTER TABLE patient_diagnosis ADD COLUMN ngrxhcc_id TEXT;
+
+-- SQL Server fills a new problem note's defaults: not deleted, created and modified now.
+CREATE TRIGGER IF NOT EXISTS problem_note_xref_defaults AFTER INSERT ON problem_note_xref
+BEGIN
+    UPDATE problem_note_xref SET delete_ind = IFNULL(NEW.delete_ind, 'N'),
+        create_timestamp = IFNULL(NEW.create_timestamp, datetime('now', 'localtime')),
+        modify_timestamp = IFNULL(NEW.modify_timestamp, datetime('now', 'localtime'))
+    WHERE rowid = NEW.rowid;
+END;
+
+-- Diagnosis categories: a provider's own, in order, else the practice's (practice_mstr_files
+-- lists the master files a practice uses); their codes by diagnosis_code_id.
+CREATE TABLE IF NOT EXISTS icd_category_mstr (
+    icd_category_id TEXT,
+    description TEXT,
+    delete_ind TEXT,
+    show_in_ehr_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS provider_icd_category_mstr (
+    provider_id TEXT,
+    icd_category_id TEXT,
+    seq_nbr INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS practice_mstr_files (
+    practice_id TEXT,
+    mstr_file_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS icd_category_xref (
+    icd_category_id TEXT,
+    diagnosis_code_id TEXT,
+    seq_nbr INTEGER
+);
+
+-- A user's favourite diagnosis lists and their codes.
+CREATE TABLE IF NOT EXISTS diagnosis_favorite_mstr (
+    diag_favorite_id TEXT,
+    diag_favorite_name TEXT,
+    user_id INTEGER,
+    seq_no INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS diagnosis_favorite_xref (
+    diag_favorite_id TEXT,
+    diagnosis_code_id TEXT,
+    seq_no INTEGER
+);
+
+-- SQL Server's sys.parameters (the stand-in reads sys.X as sys_x; OBJECT_ID gives an object's
+-- name, its id here): the declared parameters of the procedures.
+CREATE VIEW IF NOT EXISTS sys_parameters AS
+SELECT SPECIFIC_NAME AS object_id, PARAMETER_NAME AS name, ORDINAL_POSITION AS parameter_id FROM information_schema_parameters;
+
+-- Problem search: concepts of the extract whose term or fully specified name holds the phrase.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_snomed',
+    '@pi_search, @pi_user, @pi_practice_id',
+    'SELECT c.concept_id, c.description, c.fully_specified_name FROM snomed_concept c
+     WHERE EXISTS (SELECT 1 FROM extract_snomed_concept e WHERE e.conceptcode = c.concept_id)
+     AND (c.description LIKE ''%'' + @pi_search + ''%'' OR c.fully_specified_name LIKE ''%'' + @pi_search + ''%'')
+     ORDER BY c.description');
+
+-- A concept's ICD codes for an encounter date ('yyyyMMdd'; today when empty), within the
+-- practice's diagnosis library (every code for the default library, the empty id).
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_map_snomed_to_icd',
+    '@pi_concept_id, @pi_diag_lib_id, @pi_encounter_date, @pi_user, @pi_practice_id',
+    'SET @pi_encounter_date = IFNULL(NULLIF(@pi_encounter_date, ''''), CONVERT(char(8), GETDATE(), 112));
+     SELECT i.icd9cm_code_id AS ICD, i.description AS TERM, i.nghcc_id AS NGHCC_ID, i.ngrxhcc_id AS NGRxHCC_ID
+     FROM snomed_icd_map m JOIN icd9cm_code_mstr i ON i.icd9cm_code_id = m.icd9cm_code_id
+     WHERE m.concept_id = @pi_concept_id
+     AND (IFNULL(m.map_eff_date, '''') = '''' OR m.map_eff_date <= @pi_encounter_date)
+     AND (IFNULL(m.map_exp_date, '''') = '''' OR m.map_exp_date > @pi_encounter_date)
+     AND (@pi_diag_lib_id = ''00000000-0000-0000-0000-000000000000''
+          OR EXISTS (SELECT 1 FROM diagnosis_code_mstr d WHERE d.diagnosis_code_lib_id = @pi_diag_lib_id AND d.icd9cm_code_id = m.icd9cm_code_id))
+     ORDER BY i.icd9cm_code_id');
+
+-- Diagnosis search in a library: codes starting with the phrase or descriptions holding it,
+-- those whose code or description starts with it first (Rank 1).
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_diagnosis',
+    '@pi_search, @pi_diag_lib_id',
+    'SELECT d.icd9cm_code_id, d.diagnosis_code_id, i.description, d.description AS user_description, i.risk_adjust_code_ind,
+            d.icd9cm_code_id AS ICD, i.description AS term, CONVERT(char(8), i.eff_date, 112) AS eff_date, CONVERT(char(8), i.exp_date, 112) AS exp_date,
+            CASE WHEN d.diagnosis_code_id LIKE @pi_search + ''%'' OR d.description LIKE @pi_search + ''%'' THEN 1 ELSE 2 END AS Rank
+     FROM diagnosis_code_mstr d JOIN icd9cm_code_mstr i ON i.icd9cm_code_id = d.icd9cm_code_id
+     WHERE d.diagnosis_code_lib_id = @pi_diag_lib_id
+     AND (d.diagnosis_code_id LIKE @pi_search + ''%'' OR d.description LIKE ''%'' + @pi_search + ''%'' OR i.description LIKE ''%'' + @pi_search + ''%'')
+     ORDER BY Rank, d.description');
+
+-- The codes of one of the user's favourite lists, in order.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_favorite',
+    '@pi_search, @pi_favorite_id, @pi_diag_lib_id, @pi_practice_id, @pi_user',
+    'SELECT d.icd9cm_code_id, d.diagnosis_code_id, i.description, d.description AS user_description, i.risk_adjust_code_ind,
+            d.icd9cm_code_id AS ICD, i.description AS term, CONVERT(char(8), i.eff_date, 112) AS eff_date, CONVERT(char(8), i.exp_date, 112) AS exp_date
+     FROM diagnosis_favorite_mstr f JOIN diagnosis_favorite_xref x ON x.diag_favorite_id = f.diag_favorite_id
+     JOIN diagnosis_code_mstr d ON d.diagnosis_code_id = x.diagnosis_code_id AND d.diagnosis_code_lib_id = @pi_diag_lib_id
+     JOIN icd9cm_code_mstr i ON i.icd9cm_code_id = d.icd9cm_code_id
+     WHERE f.diag_favorite_id = @pi_favorite_id AND f.user_id = @pi_user
+     AND (@pi_search IS NULL OR d.description LIKE ''%'' + @pi_search + ''%'')
+     ORDER BY x.seq_no');
+
+-- The codes of a diagnosis category, in order.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_categories',
+    '@pi_search, @pi_category_id, @pi_provider_id, @pi_user, @pi_diag_lib_id, @pi_practice_id',
+    'SELECT d.icd9cm_code_id, d.diagnosis_code_id, i.description, d.description AS user_description, i.risk_adjust_code_ind,
+            d.icd9cm_code_id AS ICD, i.description AS term, CONVERT(char(8), i.eff_date, 112) AS eff_date, CONVERT(char(8), i.exp_date, 112) AS exp_date
+     FROM icd_category_xref x
+     JOIN diagnosis_code_mstr d ON d.diagnosis_code_id = x.diagnosis_code_id AND d.diagnosis_code_lib_id = @pi_diag_lib_id
+     JOIN icd9cm_code_mstr i ON i.icd9cm_code_id = d.icd9cm_code_id
+     WHERE x.icd_category_id = @pi_category_id
+     AND (@pi_search IS NULL OR d.description LIKE ''%'' + @pi_search + ''%'')
+     ORDER BY x.seq_nbr');
+
+-- The patient's chronic (@pi_chronic_ind ''Y'') or other (''N'') diagnoses in the practice, once each.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_patient_diag',
+    '@pi_search, @pi_patient_id, @pi_diag_lib_id, @pi_chronic_ind, @pi_practice_id, @pi_enterprise_id',
+    'SELECT DISTINCT pd.icd9cm_code_id, pd.diagnosis_code_id, i.description, pd.description AS user_description, i.risk_adjust_code_ind,
+            pd.icd9cm_code_id AS ICD, i.description AS term, CONVERT(char(8), i.eff_date, 112) AS eff_date, CONVERT(char(8), i.exp_date, 112) AS exp_date
+     FROM patient_diagnosis pd JOIN icd9cm_code_mstr i ON i.icd9cm_code_id = pd.icd9cm_code_id
+     WHERE pd.person_id = @pi_patient_id AND pd.enterprise_id = @pi_enterprise_id AND pd.practice_id = @pi_practice_id
+     AND IFNULL(pd.chronic_ind, ''N'') = @pi_chronic_ind
+     AND (@pi_search IS NULL OR pd.description LIKE ''%'' + @pi_search + ''%'')
+     ORDER BY user_description');
+-- END problems
+
+-- BEGIN chart
+-- The chart's vital signs, history templates and refill requests (022, 063, 055 with 109, 081 and
+-- 118): the vital signs template (its table is the universal preference TemplateTable, named
+-- vital_signs_ by the reads), the family, medical and surgical, tobacco, social, pediatric social
+-- and employment history templates, and eRx refill requests (counted on the chart summary).
+-- Measurements are FLOAT (REAL affinity): Mono.Data.Sqlite reads a column declared REAL as a Single.
+ALTER TABLE vital_signs_ ADD COLUMN seq_no TEXT; ALTER TABLE vital_signs_ ADD COLUMN enc_id TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN encounterID TEXT; ALTER TABLE vital_signs_ ADD COLUMN vitalSignsTime TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN measured_by TEXT; ALTER TABLE vital_signs_ ADD COLUMN temp_deg_F FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN temp_deg_C FLOAT; ALTER TABLE vital_signs_ ADD COLUMN temp_targt_site_cd TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN height_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN ht_in_graph FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN ht_cm_graph FLOAT; ALTER TABLE vital_signs_ ADD COLUMN weight_lb FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN weight_kg FLOAT; ALTER TABLE vital_signs_ ADD COLUMN wt_lb_graph FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN wt_kg_graph FLOAT; ALTER TABLE vital_signs_ ADD COLUMN weight_oz FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN weight_context TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_systolic TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN bp_diastolic TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_body_position_2 TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN bp_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_display TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN BP_target_site TEXT; ALTER TABLE vital_signs_ ADD COLUMN BP_target_side TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN bp_target_site_cd TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size1 TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size2 TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size3 TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size4 TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN pulse_rate TEXT; ALTER TABLE vital_signs_ ADD COLUMN pulse_pattern_2 TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN respiration_rate TEXT; ALTER TABLE vital_signs_ ADD COLUMN sp_o2_dtl TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN txt_pulse_ox_amb TEXT; ALTER TABLE vital_signs_ ADD COLUMN spO2Timing TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN txt_ox_lpm TEXT; ALTER TABLE vital_signs_ ADD COLUMN opt_O2_sat TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN painScoreDisplay TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_pain_method TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN HAQ_Score FLOAT; ALTER TABLE vital_signs_ ADD COLUMN neck_circ_in FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN waist_circ_in FLOAT; ALTER TABLE vital_signs_ ADD COLUMN hip_circ_in FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN head_circ_in FLOAT; ALTER TABLE vital_signs_ ADD COLUMN neck_circ_cm FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN waist_circ_cm FLOAT; ALTER TABLE vital_signs_ ADD COLUMN hip_circ_cm FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN head_circ_cm FLOAT; ALTER TABLE vital_signs_ ADD COLUMN waist_hip_ratio FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN FiO2 TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_02LPM TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN Fio2_delivery_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_Fio2_room_air TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN peakFlow TEXT; ALTER TABLE vital_signs_ ADD COLUMN peakFlowTiming TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN peakFlowMethod TEXT; ALTER TABLE vital_signs_ ADD COLUMN comments TEXT;
+ALTER TABLE vital_signs_ ADD COLUMN BMI_calc FLOAT; ALTER TABLE vital_signs_ ADD COLUMN body_surface_area FLOAT;
+ALTER TABLE vital_signs_ ADD COLUMN created_by INTEGER; ALTER TABLE vital_signs_ ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE vital_signs_ ADD COLUMN modified_by INTEGER;
+ALTER TABLE histories_ ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE histories_ ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE histories_ ADD COLUMN pregnantNow TEXT; ALTER TABLE histories_ ADD COLUMN gravida TEXT;
+ALTER TABLE histories_ ADD COLUMN living TEXT; ALTER TABLE histories_ ADD COLUMN paraLive TEXT;
+ALTER TABLE histories_ ADD COLUMN paraTerm TEXT; ALTER TABLE histories_ ADD COLUMN paraPreTerm TEXT;
+ALTER TABLE histories_ ADD COLUMN paraAbortion TEXT;
+
+CREATE TABLE IF NOT EXISTS family_hx_dtl_ (
+    seq_no TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, dx_yes_no TEXT, dx_dtl TEXT,
+    family_mbr_dtl TEXT, family_mbr_name TEXT, age_dtl_2 TEXT, comment2 TEXT, created_by INTEGER,
+    create_timestamp DATETIME
+);
+
+-- One row per past disease (disease ...) or surgery (sx_procedure ...).
+CREATE TABLE IF NOT EXISTS histories_master_ (
+    seq_no TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, Med_System TEXT,
+    diseaseNum TEXT, disease TEXT, diseaseSide TEXT, monthNumberDx TEXT, year_dx TEXT, date_dx TEXT,
+    sx_procedure TEXT, procedureSide TEXT, monthNumberPx TEXT, year_px TEXT, date_px TEXT, hospital TEXT, md TEXT,
+    md1st TEXT, outcome TEXT, comment2 TEXT, created_by INTEGER, create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS tobacco_usage_ (
+    seq_no TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, create_timestamp DATETIME,
+    txt_max_tobacco_free_duration TEXT, txt_pack_years TEXT, txt_passive_exposure TEXT, txt_relapse_reason TEXT,
+    txt_tobacco_type TEXT, txt_tobacco_use_status TEXT, txt_total_pack_years TEXT, txt_tried_to_quit TEXT,
+    txt_units_per_day TEXT, txt_year_quit TEXT, txt_yrs_used TEXT
+);
+
+CREATE TABLE IF NOT EXISTS employment_dmp_ (
+    seq_no TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, name TEXT, mstr_list_item_desc TEXT,
+    txt_restrictions TEXT, description TEXT, retire_date TEXT, phone TEXT, extention TEXT, create_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS social_hx_ (
+    create_timestamp DATETIME, create_timestamp_tz INTEGER, created_by INTEGER, modify_timestamp DATETIME,
+    modify_timestamp_tz INTEGER, modified_by INTEGER, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT,
+    language_at_home TEXT, birthplace TEXT, opt_right_left_hnd TEXT, education_level TEXT, txt_bh_degree TEXT,
+    txt_bh_degree_country TEXT, hazard1 TEXT, hazard2 TEXT, opt_military_experience TEXT, txt_military_type TEXT,
+    txt_military_branch TEXT, txt_military_years_served TEXT, txt_military_discharge_type TEXT,
+    opt_military_stat_overseas TEXT, txt_military_overseas_where TEXT, opt_military_noise_exp TEXT,
+    opt_military_biohazard_exp TEXT, previous_widowed TEXT, prev_widow_times TEXT, previous_divorce TEXT,
+    prev_divorce_times TEXT, children TEXT, number_sons TEXT, number_daughter TEXT, txt_support_netwk_comments TEXT,
+    txt_suuport_network TEXT, txt_primary_res_comments TEXT, tobacco_yes TEXT, tobacco_type TEXT, pack_per_day TEXT,
+    txt_unit TEXT, Yrs_Smoked TEXT, packyears TEXT, opt_current_past TEXT, tobaccoQuit TEXT, tobacco_date_stop TEXT,
+    txt_prd_tobac_free TEXT, txt_reason_relapse TEXT, passiveSmoke TEXT, txt_concat TEXT, alcohol_yes TEXT,
+    caffeine_yes TEXT, caffeine_type TEXT, caffeine_type2 TEXT, caffeine_per_day TEXT, activity_level TEXT,
+    helath_club_mbr TEXT, exercise_freq TEXT, exerciseHrsWk TEXT, exercise_type TEXT, exerciseType2 TEXT,
+    exerciseType3 TEXT, hobby1 TEXT, hobby2 TEXT, hobby3 TEXT, diet_hx1 TEXT, diet_hx2 TEXT, diet_hx3 TEXT,
+    diet_hx4 TEXT, diet_hx5 TEXT, animals TEXT, birds TEXT, dogs TEXT, rodents TEXT, reptiles TEXT, other TEXT,
+    txt_pets_doc_txt TEXT, animals_clean TEXT, opt_sleep TEXT, opt_religious_affillation TEXT,
+    opt_practice_religion TEXT, opt_spiritual_beliefs TEXT, opt_importance_spirituality TEXT, smoke_detectors TEXT,
+    co_detectors TEXT, radon TEXT, homeHeating TEXT, seat_belts TEXT, firearms_yes TEXT, transfusion_yes TEXT,
+    travelState INTEGER, txt_travel_out_state TEXT, travelCountry INTEGER, txt_travel_out_counrty TEXT,
+    txt_travel_rgn TEXT, chk_travelexposure INTEGER, txt_travel_exposure TEXT, dt_directives_reviewed TEXT,
+    ADR_none TEXT, ADR_refused TEXT, ADR_DNR TEXT, ADR_livingwill TEXT, ADR_life_support TEXT, ADR_Attorney TEXT,
+    ADR_hcproxy TEXT, proxy_name TEXT, ADR_incremented TEXT, ADR_sum_discussed TEXT, comments TEXT,
+    etoh_date_stopped TEXT, alcoholType TEXT, etohfrequency TEXT, last_alcoholic_bev TEXT, amount_per_day TEXT
+);
+
+-- Pediatric social history, with the animals at home from two review-of-systems templates.
+CREATE TABLE IF NOT EXISTS social_hx_peds_ (
+    create_timestamp DATETIME, create_timestamp_tz INTEGER, created_by INTEGER, modify_timestamp DATETIME,
+    modify_timestamp_tz INTEGER, modified_by INTEGER, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT,
+    primary_residence TEXT, secondary_res TEXT, care_parent TEXT, weeklyMother INTEGER, careFather TEXT,
+    weeklyFather INTEGER, care_grandparent TEXT, weeklyGrandparents INTEGER, care_sibling TEXT, weeklySibling INTEGER,
+    care_nanny TEXT, weeklyNanny INTEGER, care_daycare TEXT, weeklyDaycare INTEGER, care_sitter TEXT,
+    weeklySitter INTEGER, daycareName TEXT, passiveSmokeDetail TEXT, parentOccupation1 TEXT, txt_prnt_guardian_1 TEXT,
+    parentOccupation2 TEXT, txt_prnt_guardian_2 TEXT, parentRelationship TEXT, relationFamilyFri TEXT,
+    relationTeacher TEXT, relationFriend TEXT, relationSexes TEXT, relationsGeneral TEXT, relationsConcerns TEXT,
+    relationSiblings TEXT, home_neighborhood TEXT, home_type TEXT, home_age TEXT, home_privacy TEXT, home_safe TEXT,
+    water_well TEXT, water_city TEXT, water_chlorine TEXT, fluoridated TEXT, home_lead TEXT, helmet TEXT,
+    schoolName TEXT, schoolLevel TEXT, gradesEarned TEXT, learningDisab TEXT, learnDisability TEXT,
+    specialNeeds TEXT, specialNeedsType TEXT, giftProgram TEXT, school_grade_level TEXT, opt_repeated_grades TEXT,
+    txt_repeated_grade TEXT, txt_repeated_grade_detail TEXT, opt_suspended TEXT, txt_suspended_detail TEXT,
+    opt_like_school TEXT, opt_truancy TEXT, sleep_naps TEXT, sleep_parents TEXT, sleepQuality TEXT,
+    sleep_adequate TEXT, sleepNightmares TEXT, exerciseHrsDay TEXT, tvPerDay TEXT
+);
+CREATE TABLE IF NOT EXISTS symptom_master2_ (enc_id TEXT, animals_at_home TEXT);
+CREATE TABLE IF NOT EXISTS ros_allergic_ (enc_id TEXT, animals_home1 TEXT, animals_home2 TEXT);
+
+-- eRx refill requests from pharmacies, each with its workflow task (user_todo_list).
+CREATE TABLE IF NOT EXISTS rx_refill_request (
+    request_id TEXT, workflow_task_id TEXT, message_id TEXT, response_id TEXT, provider_id TEXT,
+    matched_person_id TEXT, unmatched_request_ind TEXT, refill_response TEXT, ndc_id TEXT, request_med TEXT,
+    rx_request_name TEXT, requesting_ncpdp_id TEXT, req_refill_qty TEXT, requested_amount TEXT, sig TEXT,
+    days_supply TEXT, last_fill_date TEXT, notes TEXT, dea_class TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
+);
+-- END chart
+
+-- BEGIN med-search-fax
+-- Medication searches (GalraNo.DataAccess.Mobile.StandardMedicationSearch and
+-- .FavoriteMedicationSearch): the drug-name search list (a medid of a name, strength, route and
+-- form; generic_medid 0 for a generic), routes, therapeutic classes (hic3), medications hidden
+-- from searches (hidden_flag 'Y'), and a provider's favorite groups and the favorite orders in
+-- them (medid of a listed drug, or ndc_id 'UDM...' of a locally defined one in fdb_medication).
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_name_id INTEGER;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength TEXT;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength_uom TEXT;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN gcn_seqno INTEGER;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_ref_dea_class_code TEXT;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN generic_medid INTEGER;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_route_id INTEGER;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_dosage_form_id INTEGER;
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_dosage_form_desc TEXT;
+ALTER TABLE fdb_medication ADD COLUMN delete_ind TEXT;
+
+CREATE TABLE IF NOT EXISTS fdb_med_route_mstr (
+    med_route_id INTEGER,
+    med_route_desc TEXT
+);
+
+CREATE TABLE IF NOT EXISTS fdb_hic3d2 (
+    hic3 TEXT,
+    hic3_desc TEXT
+);
+
+CREATE TABLE IF NOT EXISTS medication_hidden (
+    medid INTEGER,
+    hidden_flag TEXT
+);
+
+CREATE TABLE IF NOT EXISTS provider_order_group_xref (
+    order_group_id TEXT,
+    provider_id TEXT,
+    group_name TEXT,
+    private_group_ind TEXT,
+    seq_num INTEGER,
+    default_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS provider_order_mstr (
+    order_id TEXT,
+    order_group_id TEXT,
+    medid INTEGER,
+    ndc_id TEXT,
+    rx_units TEXT,
+    sig_desc TEXT
+);
+
+-- Pharmacies (GalraNo.DataAccess.Mobile.Pharmacy): mail-order permission of a patient, and the
+-- pharmacies within @radius miles of a zip code's point in zip_code_mstr (or, with no such zip,
+-- of @latitude/@longitude), nearest first, each pharmacy placed at its own 5-digit zip code's point
+-- (great-circle distance, earth radius 3958.8 miles).
+CREATE TABLE IF NOT EXISTS patient_eligibility (
+    person_id TEXT,
+    mail_order_authorized_ind TEXT
+);
+
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_get_pharmacies_by_zipcode_radius', '@uZipCode, @radius, @latitude, @longitude',
+'SET @latitude = ISNULL((SELECT TOP 1 latitude FROM zip_code_mstr WHERE zip = @uZipCode), @latitude);
+ SET @longitude = ISNULL((SELECT TOP 1 longitude FROM zip_code_mstr WHERE zip = @uZipCode), @longitude);
+ SELECT * FROM (SELECT p.pharmacy_id AS PharmacyID, p.name AS Name, p.address_line_1 AS AddressLine1,
+     p.address_line_2 AS AddressLine2, p.city AS City, p.state AS State, p.zip AS Zip, p.phone AS Phone,
+     p.alt_phone AS AlternatePhone, p.alt_phone_desc AS AltPhoneDesc, p.fax AS Fax, p.ncpdp_id AS NcpdpId,
+     p.chief_pharm_name AS ChiefPharmName, p.rx_by_fax_ind AS RxByFaxInd, p.active_erx_ind AS ActiveErxInd,
+     p.surescripts_enroll_date AS SurescriptsEnrollDate, p.surescripts_unenroll_date AS SurescriptsUnenrollDate,
+     7917.6 * ASIN(SQRT(POWER(SIN(RADIANS(z.latitude - @latitude) / 2), 2)
+         + COS(RADIANS(@latitude)) * COS(RADIANS(z.latitude)) * POWER(SIN(RADIANS(z.longitude - @longitude) / 2), 2))) AS Distance
+     FROM pharmacy_mstr p INNER JOIN zip_code_mstr z ON z.zip = SUBSTRING(p.zip, 1, 5)
+     WHERE ISNULL(p.delete_ind, ''N'') <> ''Y'') d
+ WHERE Distance <= @radius ORDER BY Distance');
+
+-- Faxes (GalraNo.DataAccess.Fax): a fax for the fax server to send (fax_status Pending until it
+-- does; doc_id the record faxed, a patient_medication uniq_id for a prescription) and its audit.
+CREATE TABLE IF NOT EXISTS fax_result (
+    fax_result_id TEXT, enterprise_id TEXT, practice_id TEXT, location_id TEXT, user_id INTEGER,
+    to_name TEXT, to_company TEXT, to_fax TEXT, to_comments TEXT, fax_status TEXT,
+    year_sent INTEGER, month_sent INTEGER, day_sent INTEGER, hour_sent INTEGER, minute_sent INTEGER, second_sent INTEGER,
+    doc_id TEXT, doc_type TEXT, created_by INTEGER, modified_by INTEGER,
+    to_address_line_1 TEXT, to_address_line_2 TEXT, to_city TEXT, to_state TEXT, to_zip TEXT,
+    person_id TEXT, toll_ind TEXT, coverpage_ind TEXT, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER, enc_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS audit_fax_print (
+    uniq_id TEXT, person_id TEXT, user_id INTEGER, enc_id TEXT, file_id TEXT, description TEXT,
+    operation_type TEXT, send_to TEXT, enterprise_id TEXT, practice_id TEXT, fax_number TEXT,
+    audit_timestamp DATETIME, audit_timestamp_tz INTEGER
+);
+-- END med-search-fax
+
+-- BEGIN medications
+-- Prescribing knowledge of the medication master (GalraNo.DataAccess.MedicationMaster): drug
+-- directions (sigs) by poeostrid (fdb_med_dosage_order_def; the default ones of a gcn_seqno in
+-- fdb_med_dosage_default_xref, the others in fdb_med_dxid_gcn_xref, their extra text pieces by
+-- text_code in order of text_sequence), a provider's own directions (fdb_med_dosage_order_custom)
+-- and how often a provider used each (fdb_med_provider_sig_xref; poeostrid 0 with
+-- custom_dosage_uniq_id for an own one), quantity units (potency units of a dose form, and the
+-- units of own directions), the practices' simple sig lists (sig_order_mstr rows of sig_mstr
+-- directions), a provider's favorite orders, PRN reasons, and states' restrictions of a drug.
+ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength_numeric REAL;
+ALTER TABLE fdb_med_single ADD COLUMN hicl_seqno INTEGER;
+ALTER TABLE fdb_med_single ADD COLUMN generic_indicator INTEGER;
+ALTER TABLE fdb_med_single ADD COLUMN route_desc TEXT;
+ALTER TABLE fdb_med_single ADD COLUMN available_ind TEXT;
+ALTER TABLE fdb_med_single ADD COLUMN delete_ind TEXT;
+ALTER TABLE medication_hidden ADD COLUMN enterprise_id TEXT;
+ALTER TABLE practice_misc ADD COLUMN use_simple_sig_ind TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN sig_id TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN custom_sig_ind TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN refills INTEGER;
+ALTER TABLE provider_order_mstr ADD COLUMN quantity TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN duration INTEGER;
+ALTER TABLE provider_order_mstr ADD COLUMN generic_ok_ind TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN prn_ind TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN limit_renewal TEXT;
+ALTER TABLE provider_order_mstr ADD COLUMN rx_comment TEXT;
+
+CREATE TABLE IF NOT EXISTS fdb_med_dosage_order_def (
+    poeostrid INTEGER, admin_direction TEXT, admin_direction2 TEXT, route_description_code INTEGER, route TEXT,
+    dosage_form_amount_low TEXT, dosage_form_amount_high TEXT, dosage_form_amount_unit_low TEXT, dosage_form_amount_unit_high TEXT,
+    dosage_low REAL, dosage_high REAL, dosage_unit_low TEXT, dosage_unit_high TEXT,
+    frequency_low REAL, frequency_high REAL, frequency_low2 REAL, frequency_high2 REAL,
+    interval_low REAL, interval_high REAL, interval_low2 REAL, interval_high2 REAL,
+    interval_unit_high TEXT, interval_unit_low TEXT, interval_unit_high2 TEXT, interval_unit_low2 TEXT,
+    duration_low REAL, duration_high REAL, duration_unit_low TEXT, duration_unit_high TEXT,
+    text_code INTEGER, dose_calculation_unit TEXT, calc_required TEXT, per_day_calc INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS fdb_med_dosage_default_xref (gcn_seqno INTEGER, poeosetid INTEGER);
+
+CREATE TABLE IF NOT EXISTS fdb_med_dxid_gcn_xref (gcn_seqno INTEGER, poeosetid INTEGER);
+
+CREATE TABLE IF NOT EXISTS fdb_med_dosage_default_text (text_code INTEGER, text_sequence INTEGER, text TEXT);
+
+CREATE TABLE IF NOT EXISTS fdb_med_dosage_order_custom (
+    uniq_id TEXT, provider_id TEXT, location_id TEXT, gcn_seqno INTEGER, admin_direction TEXT, admin_direction2 TEXT,
+    route_description_code INTEGER, route TEXT,
+    dosage_form_amount_low TEXT, dosage_form_amount_high TEXT, dosage_form_amount_unit_low TEXT, dosage_form_amount_unit_high TEXT,
+    dosage_low REAL, dosage_high REAL, dosage_unit_low TEXT, dosage_unit_high TEXT,
+    frequency_low REAL, frequency_high REAL, frequency_low2 REAL, frequency_high2 REAL,
+    interval_low REAL, interval_high REAL, interval_low2 REAL, interval_high2 REAL,
+    interval_unit_high TEXT, interval_unit_low TEXT, interval_unit_high2 TEXT, interval_unit_low2 TEXT,
+    duration_low REAL, duration_high REAL, duration_unit_low TEXT, duration_unit_high TEXT,
+    additional_text TEXT, special_instruction TEXT, created_by INTEGER, modified_by INTEGER,
+    create_timestamp DATETIME, modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS fdb_med_provider_sig_xref (
+    uniq_id TEXT, location_id TEXT, provider_id TEXT, poeostrid INTEGER, custom_dosage_uniq_id TEXT, gcn_seqno INTEGER,
+    usage_count INTEGER, created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME
+);
+
+CREATE TABLE IF NOT EXISTS fdb_ncpdp_potency_mstr (
+    quantity_qualifier_id INTEGER, quantity_qualifier_code TEXT, quantity_qualifier_desc TEXT, available_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS fdb_ncpdp_qq_mstr (quantity_qualifier_code TEXT, quantity_qualifier_desc TEXT, available_ind TEXT);
+
+CREATE TABLE IF NOT EXISTS fdb_dose_form_qq_xref (dose_form_id TEXT, quantity_qualifier_id INTEGER);
+
+CREATE TABLE IF NOT EXISTS sig_mstr (sig_key INTEGER, description TEXT);
+
+CREATE TABLE IF NOT EXISTS sig_order_mstr (
+    unique_id TEXT, med_id INTEGER, sig_code INTEGER, quantity TEXT, refills TEXT, is_generic_ok TEXT,
+    sequence_num INTEGER, delete_ind TEXT
+);
+
+-- Prescribing defaults by NDC of databases before version 5.7 (medication_defaults since).
+CREATE TABLE IF NOT EXISTS medication (
+    ndc_id TEXT, default_generic_ok TEXT, default_sig TEXT, default_qty TEXT, default_refills TEXT
+);
+
+CREATE TABLE IF NOT EXISTS medication_provider_mstr (provider_id TEXT, ndc_id TEXT, no_dea_check_ind TEXT);
+
+CREATE TABLE IF NOT EXISTS med_state_dea_reg_mstr (med_id INTEGER, disable_fax_ind TEXT, disable_erx_ind TEXT);
+
+CREATE TABLE IF NOT EXISTS medication_reasons (medication_reason_desc TEXT, delete_ind TEXT);
+-- END medications
+
+-- BEGIN procedures
+-- A patient's procedures and charges and the procedure master (065, 092, 014 with 091, 020, 135,
+-- 075, 096 and 064): the service item library (prices, place of service, modifiers; eff_date and
+-- exp_date are 'yyyyMMdd' text), its groups (members; by payer and location), its price exceptions
+-- (chosen through provider_practice_payers), the service categories, and the pending charge each
+-- billed procedure leaves. fn_GetTopPatientProcedures: the procedures a user added most at a
+-- location in the last days, from one library (a table function, inlined into its FROM).
+ALTER TABLE pending_charge ADD COLUMN uniq_id TEXT; ALTER TABLE pending_charge ADD COLUMN created_by INTEGER;
+ALTER TABLE pending_charge ADD COLUMN create_timestamp DATETIME; ALTER TABLE pending_charge ADD COLUMN modified_by INTEGER;
+ALTER TABLE pending_charge ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE patient_encounter ADD COLUMN facility_location_id TEXT;
+
+CREATE TABLE IF NOT EXISTS service_item_mstr (
+    service_item_lib_id TEXT, service_item_id TEXT, description TEXT, cpt4_code_id TEXT, place_of_service TEXT,
+    current_price DECIMAL, current_price_facility DECIMAL, def_quantity INTEGER, modifier_1 TEXT, modifier_2 TEXT,
+    sim_exception_detail_id TEXT, eff_date TEXT, exp_date TEXT, delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS sim_groups (
+    service_item_lib_id TEXT, service_item_group_name TEXT, description TEXT, delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS sim_group_members (
+    service_item_lib_id TEXT, service_item_group_name TEXT, service_item_id TEXT, quantity INTEGER, seq_nbr INTEGER
+);
+
+CREATE TABLE IF NOT EXISTS sim_group_location_payer (
+    service_item_lib_id TEXT, service_item_group_name TEXT, all_payer_ind TEXT, payer_id TEXT, all_loc_ind TEXT,
+    location_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS sim_exception (
+    service_item_lib_id TEXT, sim_exception_id TEXT, description TEXT, delete_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS sim_exception_detail (
+    service_item_lib_id TEXT, sim_exception_id TEXT, sim_exception_detail_id TEXT, amt DECIMAL, fac_amt DECIMAL,
+    place_of_service TEXT, modifier_1 TEXT, modifier_2 TEXT
+);
+
+CREATE TABLE IF NOT EXISTS provider_practice_payers (
+    practice_id TEXT, provider_id TEXT, payer_id TEXT, location_id TEXT, eff_date TEXT, exp_date TEXT,
+    sim_exception_id TEXT, contract_exception_id TEXT, default_payer_ind TEXT, default_location_ind TEXT
+);
+
+CREATE TABLE IF NOT EXISTS svc_category_mstr (svc_category_id TEXT, description TEXT, delete_ind TEXT);
+
+CREATE TABLE IF NOT EXISTS provider_svc_category_mstr (provider_id TEXT, svc_category_id TEXT);
+
+CREATE TABLE IF NOT EXISTS svc_xref_mstr (svc_category_id TEXT, service_item_id TEXT);
+
+INSERT INTO standin_function (name, params, body) VALUES ('fn_GetTopPatientProcedures',
+'@location_id, @top_n, @user_id, @days_back, @service_item_lib_id',
+'SELECT p.service_item_desc, p.service_item_id, p.cpt4_code_id, COUNT(*) AS times FROM patient_procedure p
+ WHERE p.location_id = @location_id AND p.created_by = @user_id AND p.service_item_lib_id = @service_item_lib_id
+ AND p.delete_ind <> ''Y'' AND p.create_timestamp >= DATEADD(day, -@days_back, GETDATE())
+ GROUP BY p.service_item_id, p.service_item_desc, p.cpt4_code_id ORDER BY COUNT(*) DESC, p.service_item_desc LIMIT @top_n');
+-- END procedures

@@ -27,6 +27,16 @@ namespace GalraNo.DataAccess.ClinicalTasking
         #region Tasks
 
         /// <summary>
+        /// Gets the current user's tasks, whatever their date or category; isForMeOrUnassigned leaves
+        /// out the tasks assigned to others.
+        /// </summary>
+        [OperationBehavior(TransactionScopeRequired = false)]
+        public IEnumerable<ToDoTask> GetTasks(bool isCompleted, bool isDismissed, bool isForMeOrUnassigned)
+        {
+            return GetTasks(null, null, isCompleted, isDismissed, !isForMeOrUnassigned, null, 0);
+        }
+
+        /// <summary>
         /// Gets a list of To Do tasks for the current user.
         /// </summary>
         /// <param name="startDate">Queries start date (nullable).</param>

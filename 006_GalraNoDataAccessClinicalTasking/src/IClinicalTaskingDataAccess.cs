@@ -16,6 +16,10 @@ namespace GalraNo.DataAccess.ClinicalTasking
         [OperationContract]
         IEnumerable<ToDoTask> GetTasks(DateTime? startDate, DateTime? endDate, bool showCompleted, bool showDeleted, bool showAssignedToOthers, IEnumerable<Guid> categories, int limitTasks);
 
+        /// <summary>The user's tasks with no date or category limit (the tablet dashboard's call).</summary>
+        [OperationContract(Name = "GetOpenTasks")]
+        IEnumerable<ToDoTask> GetTasks(bool isCompleted, bool isDismissed, bool isForMeOrUnassigned);
+
         [OperationContract]
         void Add(ClinicalTask task);
 

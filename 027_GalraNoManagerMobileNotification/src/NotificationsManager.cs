@@ -1,6 +1,7 @@
 namespace GalraNo.Manager.Mobile.Notifications
 {
-    public class NotificationsManager : global::RenvoVo.Server.ServiceBase
+    [global::RenvoVo.Server.IntranetServiceBehavior]
+    public class NotificationsManager : global::RenvoVo.Server.ServiceBase, global::GalraNo.Contract.Mobile.Notifications.INotificationsManager
     {
         public global::System.Collections.Generic.IEnumerable<global::GalraNo.Contract.Mobile.Notifications.UserNotification> GetNotifications(global::System.Collections.Generic.IEnumerable<global::GalraNo.Contract.Mobile.Notifications.UserInfo> userList)
         {

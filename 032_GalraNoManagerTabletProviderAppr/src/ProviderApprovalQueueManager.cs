@@ -7,6 +7,7 @@ using GalraNo.iFX.Contract;
 using GalraNo.iFX.Core;
 using GalraNo.iFX.PermissionSets;
 using RenvoVo.Server;
+using IProviderApprovalQueueManager = GalraNo.Contract.Tablet.ProviderApprovalQueue.IProviderApprovalQueueManager;
 
 namespace GalraNo.Manager.Tablet.ProviderApprovalQueue
 {
@@ -37,7 +38,7 @@ namespace GalraNo.Manager.Tablet.ProviderApprovalQueue
             // do not depend on the item.
             bool imagesViewAllowed = Session.User.HasPermission(PermissionType.Credentials, PermissionTokenType.Position, PermPos.ShowOpenClinicalViewNx);
             bool labOrdersViewAllowed = Session.User.HasPermission(PermissionType.Credentials, PermissionTokenType.Position, PermPos.ModDFLabs);
-            // Item types other than Document, Image1, Image2 and Order keep whatever ViewAllowed
+            // Item types other than Document, Image1, Image2 and LabResult keep whatever ViewAllowed
             // the engine returned.
             Action<QueueItemListing> setAllowViewAccordingToItemType = (l =>
             {
@@ -53,7 +54,7 @@ namespace GalraNo.Manager.Tablet.ProviderApprovalQueue
                     return;
                 }
 
-                if (l.ItemType == GalraNo.Contract.ProviderApprovalQueue.ItemType.Order)
+                if (l.ItemType == GalraNo.Contract.ProviderApprovalQueue.ItemType.LabResult)
                 {
                     l.ViewAllowed = labOrdersViewAllowed;
                 }

@@ -11,7 +11,8 @@ namespace GalraNo.Manager.Mobile.AllergyMaster
     /// Mobile-facing entry point for allergy master lookups; each call creates its own data-access
     /// service and releases it before returning.
     /// </summary>
-    public class AllergyMasterManager : ServiceBase
+    [IntranetServiceBehavior]
+    public class AllergyMasterManager : ServiceBase, IAllergyMasterManager
     {
 
         #region Constructors and Destructors

@@ -1,5 +1,6 @@
 using System.ServiceModel;
 using GalraNo.Contract.Mobile.PatientPortal;
+using System;
 using System.Collections.Generic;
 
 namespace GalraNo.DataAccess.PatientPortal
@@ -9,7 +10,7 @@ namespace GalraNo.DataAccess.PatientPortal
     /// client generated against this contract.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface ICommunicationsDataAccess
+    public interface ICommunicationsDataAccess : IDisposable
     {
         [OperationContract]
         Summary GetPatientPortalSummary();
@@ -64,7 +65,7 @@ namespace GalraNo.DataAccess.PatientPortal
     /// is changed.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface IPrescriptionsDataAccess
+    public interface IPrescriptionsDataAccess : IDisposable
     {
         [OperationContract]
         PrescriptionsSummary GetPrescriptionInboxItems(string practiceId, string userId);

@@ -24,6 +24,7 @@ using GalraNo.Contract.Factory.ClinicalChart;
 using GalraNo.Contract.EHR;
 using GalraNo.Contract.AllergyMaster;
 using GalraNo.Engine.PatientHistory;
+using GalraNo.Audit.Client;
 
 #endregion
 
@@ -208,7 +209,8 @@ namespace GalraNo.Manager.Mobile.PatientAllergy
                                         EncounterTimestamp = patientAllergyAddRequest.PatientAllergy.EncounterDate
                                     };
 
-                    using (var patientHistoryEngine = CreateService<IPatientHistoryEngine>())
+                    var patientHistoryEngine = CreateService<IPatientHistoryEngine>();
+                    using (patientHistoryEngine as IDisposable)
                     {
                         encounter = patientHistoryEngine.Add(Session.GetContext<MobileContext>().PersonId, encounter, false, transaction.Id);
                     }

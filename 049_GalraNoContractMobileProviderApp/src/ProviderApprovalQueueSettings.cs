@@ -64,7 +64,21 @@ namespace GalraNo.Contract.Mobile.ProviderApprovalQueue
 			ProviderLinkExpired,
 			ProviderLinkNotYetActive,
 			ProviderLinkedDisabled,
-			PaqDisabledForLinkedProvider
+			PaqDisabledForLinkedProvider,
+
+			// The engines' names for the same reasons.
+			ProviderApprovalQueueIsNotAllowed = PaqUseNotAllowed,
+			QueueSystemPreferenceSwitchDisabled = PaqUseNotAllowed,
+			UserHasNoProviderLink = UserNotLinkedToProvider,
+			UserLinkedToProvider = UserNotLinkedToProvider,
+			UserProviderLinkEndDateExceeded = ProviderLinkExpired,
+			UserLinkHasExpired = ProviderLinkExpired,
+			UserProviderLinkEffectiveDateExceeded = ProviderLinkNotYetActive,
+			UserLinkNotYetEffective = ProviderLinkNotYetActive,
+			UserProviderLinkDeleted = ProviderLinkedDisabled,
+			ProviderIsDeleted = ProviderLinkedDisabled,
+			UserProviderPracticeEnablePaqNotEnabled = PaqDisabledForLinkedProvider,
+			EnablePaqIndicatorOffForPractice = PaqDisabledForLinkedProvider
 		}
 	}
 }

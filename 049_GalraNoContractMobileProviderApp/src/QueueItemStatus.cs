@@ -8,5 +8,6 @@ namespace GalraNo.Contract.Mobile.ProviderApprovalQueue
 		Pending = 0,
 		Abnormal = 1,
 		Rejected = 2,
+		Results = Abnormal,
 	}
 }

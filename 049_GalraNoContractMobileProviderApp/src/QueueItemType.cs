@@ -10,5 +10,8 @@ namespace GalraNo.Contract.Mobile.ProviderApprovalQueue
 		Image = 2,
 		IcsImage = 3,
 		LabResult = 4,
+		UNKNOWN = All,
+		/// <summary>Every item that waits on the provider, as the dashboard asks for them.</summary>
+		ProviderAction = All,
 	}
 }

@@ -82,5 +82,14 @@ namespace GalraNo.Contract.ProviderApprovalQueue {
                 return ResourceManager.GetString("Order", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Very High.
+        /// </summary>
+        public static string VeryHigh {
+            get {
+                return ResourceManager.GetString("VeryHigh", resourceCulture);
+            }
+        }
     }
 }

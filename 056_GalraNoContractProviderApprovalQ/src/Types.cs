@@ -9,14 +9,23 @@ namespace GalraNo.Contract.ProviderApprovalQueue
         LockEncounter,
         SendToGaldaRel,
         SendToPatientPortal,
-        Unknown
+        Unknown,
+
+        /// <summary>The action a mobile user can take on a custom rule: a to-do task.</summary>
+        Action = CreateToDoTask
     }
 
     public enum DateTimeDisplayType
     {
         CreateTimestamp,
         ModifyTimestamp,
-        EncounterTimestamp
+        EncounterTimestamp,
+
+        CreatedTimeStamp = CreateTimestamp,
+        Created = CreateTimestamp,
+        ModifyTimeStamp = ModifyTimestamp,
+        Modified = ModifyTimestamp,
+        Encounter = EncounterTimestamp
     }
 
     /// <summary>
@@ -42,7 +51,35 @@ namespace GalraNo.Contract.ProviderApprovalQueue
         LabResult,
         Order,
         HIE,
-        Unknown
+        Unknown,
+
+        // The parts' other names for the same kinds (aliases keep the value; the wire carries the
+        // first name above). The last two name medication kinds no queue row carries.
+        Doc = Document,
+        Documents = Document,
+        OrderClinical = Document,
+        Message = Document,
+        ntuc = PatientNote,
+        Image1 = Image,
+        ImageAttachment = Image,
+        Consult = Image,
+        Task = Image,
+        Radiology = Image,
+        Ics = IcsImage,
+        ICS = IcsImage,
+        Image2 = IcsImage,
+        Non_Dictated = IcsImage,
+        Protocol = IcsImage,
+        Observation = IcsImage,
+        Lab = LabResult,
+        LABORDER = LabResult,
+        LaboratoryTest = Order,
+        IcsLabResult = Order,
+        OrderLab = Order,
+        InboundCommunication = HIE,
+        UNKNOWN = Unknown,
+        OrderDrugMed = Unknown + 1,
+        PatientReportedDrugMed
     }
 
     /// <summary>
@@ -55,7 +92,10 @@ namespace GalraNo.Contract.ProviderApprovalQueue
         Abnormal,
         Low,
         High,
-        VeryHigh
+        VeryHigh,
+
+        None = NotDefined,
+        Unknown = NotDefined
     }
 
     /// <summary>
@@ -73,7 +113,14 @@ namespace GalraNo.Contract.ProviderApprovalQueue
         ItemType,
         ItemDescription,
         PatientName,
-        DateTime
+        DateTime,
+
+        ITEMTYPE = ItemType,
+        ItemName = ItemDescription,
+        ITEMNAME = ItemDescription,
+        PATIENT = PatientName,
+        Date = DateTime,
+        PROVIDERNAME = DateTime
     }
 
     public enum SortOrder

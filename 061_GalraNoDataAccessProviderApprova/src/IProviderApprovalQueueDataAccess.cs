@@ -9,7 +9,7 @@ namespace GalraNo.DataAccess.ProviderApprovalQueue
     /// wire contract, so renaming either breaks clients built against it.
     /// </summary>
     [ServiceContract(Namespace="http://services.example")]
-    public interface IProviderApprovalQueueDataAccess
+    public interface IProviderApprovalQueueDataAccess : GalraNo.iFX.Contract.IService
     {
         
         /// <summary>

@@ -13,6 +13,7 @@ using GalraNo.iFX.Cache;
 using GalraNo.iFX.Core;
 using GalraNo.iFX.Formatter;
 using RenvoVo.Server;
+using SortOrder = GalraNo.Contract.ProviderApprovalQueue.SortOrder;
 
 namespace GalraNo.Engine.Mobile.ProviderApprovalQueue
 {

@@ -7,6 +7,10 @@ namespace GalraNo.Contract.Mobile.PatientPortal
     {
         Pending = 0,
         Approved = 1,
-        Denied = 2
+        Denied = 2,
+        /// <summary>Renewed as it was (or not answered yet).</summary>
+        Active = 3,
+        /// <summary>Renewed with changes.</summary>
+        Changed = 4
     }
 }

@@ -24,6 +24,18 @@ namespace GalraNo.Contract.Mobile.ClinicalChart
         /// </summary>
         [OperationContract]
         ClinicalChartSummary GetSummary();
+
+        /// <summary>
+        /// Records that this session opened the person's chart for editing (a row in active_modules).
+        /// </summary>
+        [OperationContract]
+        bool EditMode(Guid personId);
+
+        /// <summary>
+        /// Called when the chart is closed to read-only mode.
+        /// </summary>
+        [OperationContract]
+        bool ReadOnlyMode(Guid personId);
         #endregion
     }
 }

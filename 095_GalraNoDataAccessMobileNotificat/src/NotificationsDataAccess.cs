@@ -275,7 +275,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
                     if (row["task_assgn"].IsNull)
                     {
                         item.IsAssigned = false;
-                        item.Status = TaskStatus.Task;
+                        item.Status = TaskStatus.None;
                     }
                     else
                     {

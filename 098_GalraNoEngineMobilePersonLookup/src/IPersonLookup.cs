@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.ServiceModel;
 using GalraNo.Contract.Mobile.PersonLookup;
+using GalraNo.iFX.Contract;
 
 using GalranoContract = GalraNo.Contract.PersonLookup;
 using GalraNoMobileContract = GalraNo.Contract.Mobile.PersonLookup;
@@ -12,7 +13,7 @@ namespace GalraNo.Engine.Mobile.PersonLookup
   /// it.
   /// </summary>
   [ServiceContract(Namespace = "http://www.galrano.com")]
-  public interface IPersonLookup
+  public interface IPersonLookup : IService
   {
     /// <summary>
     /// A null list is not accepted, because the query enumerates it.

@@ -5,11 +5,12 @@ using System.Collections.Generic;
 using RenvoVo.Server;
 using System.ServiceModel;
 using GalraNo.iFX.Cache;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.AllergyMaster
 {
     [ServiceContract(Namespace = "http://www.galrano.example")]
-    public interface IAllergyMasterDataAccess
+    public interface IAllergyMasterDataAccess : IService
     {
         [OperationContract]
         IEnumerable<Contract.AllergyMaster.AllergyMaster> Search(string searchPhrase, bool startWith);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Extent = RenvoVo.Server.ServiceBase;
+using PatientAddRequest = GalraNo.Contract.Mobile.Patient.PatientAddRequest;
 
 using GalraNo.Audit.Client;
 using GalraNo.Contract.Mobile;
@@ -57,7 +58,7 @@ namespace GalraNo.Manager.Mobile.Patient {
             // Callers without permission get null rather than a fault, so clients must treat null
             // as denied.
             if (!Session.User.HasPermission(PermissionType.Add,
-                                         permTokenType: PermissionTokenType.None,
+                                         tokenType: PermissionTokenType.None,
                                          permPos: PermPos.P4_Position_19)) {
                 Logger.Trace(string.Format("user ({0}) does not have permission to add a patient", Session.User.UserId));
                 return null;
@@ -162,7 +163,7 @@ namespace GalraNo.Manager.Mobile.Patient {
             // As in Add, a missing permission returns null instead of throwing.
             if (!Session.User.HasPermission(
                                         PermissionType.Update,
-                                         permTokenType: PermissionTokenType.None,
+                                         tokenType: PermissionTokenType.None,
                                          permPos: PermPos.P4_Position_19)) {
                 Logger.Trace(string.Format("user ({0}) does not have permission to update a patient", Session.User.UserId));
                 return null;

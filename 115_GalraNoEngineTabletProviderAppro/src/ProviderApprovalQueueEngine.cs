@@ -112,7 +112,7 @@ namespace GalraNo.Engine.Tablet.ProviderApprovalQueue
                 {
                     var client = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString);
                     rejectedItems = dataAccess.GetItems(Session.EnterpriseId, Session.PracticeId, providerId, Session.UserId, RejectedFlag)
-                        .Where(qi => qi.ItemType == ItemType.Message || qi.ItemType == ItemType.Task || qi.ItemType == ItemType.Protocol || qi.ItemType == ItemType.Document)
+                        .Where(qi => qi.ItemType == ItemType.Message || qi.ItemType == ItemType.Task || qi.ItemType == ItemType.Protocol || qi.ItemType == ItemType.LabResult)
                                                             .Select(qi =>
                                                            {
                                                                string displayTimeZoneAbbreviation;
@@ -169,7 +169,7 @@ namespace GalraNo.Engine.Tablet.ProviderApprovalQueue
                     .Select(item => CreateQueueItemListing(item, dateTimeDisplayType, providerId, QueueItemStatus.Results));
 
                 queueItemListingCollection.AddRange(finalCollectionQueued
-                    .Where(qil => qil.ItemType == ItemType.Document && (qil.LabPriority != LabPriority.Normal && qil.LabPriority != LabPriority.Unknown)).ToArray());
+                    .Where(qil => qil.ItemType == ItemType.LabResult && (qil.LabPriority != LabPriority.Normal && qil.LabPriority != LabPriority.Unknown)).ToArray());
 
                 var results = SortResults(queueItemListingCollection, preferenceString);
                 queueItemListingCollection.Clear();
@@ -310,7 +310,7 @@ namespace GalraNo.Engine.Tablet.ProviderApprovalQueue
         private static String GetItemFile(ItemType itemtype, String itemFile, LabPriority labPriority)
         {
             var finalItemFile = String.Empty;
-            if (itemtype == ItemType.Document)
+            if (itemtype == ItemType.LabResult)
             {
                 if (_showTestDescription == null)
                 {
@@ -364,7 +364,7 @@ namespace GalraNo.Engine.Tablet.ProviderApprovalQueue
 
         private static LabPriority GetLabPriority(ItemType itemType, String priority)
         {
-            if (itemType != ItemType.Document)
+            if (itemType != ItemType.LabResult)
                 return LabPriority.Unknown;
 
             switch (priority)

@@ -12,6 +12,15 @@ namespace GalraNo.Contract.Tablet.ProviderDashboard
         PaqHie,
         PaqPatientNote,
         ClinicalTask,
-        PatientCommunication
+        PatientCommunication,
+
+        // The dashboard engine's names for the same kinds (see the queue ItemType aliases).
+        LabResult = PaqLabOrder,
+        OrderLab = PaqLabOrder,
+        OrderClinical = PaqDocument,
+        Radiology = PaqImage,
+        OrderObservation = PaqIcsImage,
+        Todo = ClinicalTask,
+        MedicationAdministration = PatientCommunication + 1
     }
 }

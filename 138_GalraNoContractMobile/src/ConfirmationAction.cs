@@ -19,7 +19,11 @@ namespace GalraNo.Contract.Mobile
         ReviewAll,
         Fax,
         Image,
-        IcsImage
+        IcsImage,
+        ReviewedAll,
+        ReviewedAllAllergies,
+        Added,
+        Send
     }
 
     /// <summary>
@@ -42,6 +46,11 @@ namespace GalraNo.Contract.Mobile
         MedicalQuestion,
         MedicationManagement,
         OutgoingCall,
-        OtherCall
+        OtherCall,
+        Problem,
+        PatientDiagnosis,
+        PatientMedication,
+        Questionnaire,
+        SimpleConfirmationType
     }
 }

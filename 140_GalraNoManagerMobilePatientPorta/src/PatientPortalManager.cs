@@ -161,10 +161,11 @@ namespace GalraNo.Manager.Mobile.PatientPortal
             {
                 if (!this.Session.User.OperationAllowed((long)Operations.Patient_EncounterCreate))
                     throw new ApplicationException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, "You do not have permission to add patient encounters."));
-                using (var pheManager = CreateService<IPatientHistoryEngine>())
+                var pheManager = CreateService<IPatientHistoryEngine>();
+                using (pheManager as IDisposable)
                 {
                     
-                    var todaysEncounter = pheManager.GetUnlockedEncounterForToday(requestResponse.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId);
+                    var todaysEncounter = pheManager.GetUnlockedEncounterForToday(requestResponse.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId, true, Guid.Empty);
                     if (todaysEncounter != null)
                     {
                         requestResponse.EncounterId = todaysEncounter.EncounterId;
@@ -197,8 +198,10 @@ namespace GalraNo.Manager.Mobile.PatientPortal
                     ClinicalIndicator = true,
                     EncounterTimestamp = DateTime.Now,
                 };
-                using (var pheManager = CreateService<IPatientHistoryEngine>())
+                var pheManager = CreateService<IPatientHistoryEngine>();
+                using (pheManager as IDisposable)
                     encounter = pheManager.Add(patientId, encounter, false, transaction.Id);
+                transaction.Commit();
                 return encounter;
             }
         }
@@ -212,9 +215,10 @@ namespace GalraNo.Manager.Mobile.PatientPortal
             {
                 if (!this.Session.User.OperationAllowed((long)Operations.Patient_EncounterCreate))
                     throw new ApplicationException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, "You do not have permission to add patient encounters."));
-                using (var pheManager = CreateService<IPatientHistoryEngine>())
+                var pheManager = CreateService<IPatientHistoryEngine>();
+                using (pheManager as IDisposable)
                 {
-                    var todaysEncounter = pheManager.GetUnlockedEncounterForToday(msgItem.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId);
+                    var todaysEncounter = pheManager.GetUnlockedEncounterForToday(msgItem.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId, true, Guid.Empty);
                     if (todaysEncounter != null)
                     {
                         msgItem.EncounterId = todaysEncounter.EncounterId;

@@ -1,58 +1,59 @@
 using System;
 using System.Runtime.Serialization;
+using GalraNo.iFX.Data.Entity;
 
 namespace GalraNo.Contract.PersonLookup
 {
     /// <summary>
-    /// One person found by a search.
+    /// One person found by a search (or matched by a duplicate check), read from the person row.
     /// </summary>
     [DataContract(Name = "LookupResult", Namespace = "GalraNo.Contract.PersonLookup")]
     public class LookupResult
     {
-        [DataMember]
+        [DataMember, Column("person_id")]
         public Guid PersonId { get; set; }
 
         /// <summary>Person id of the patient chart; empty when the person is no patient.</summary>
-        [DataMember]
+        [DataMember, Column("patient_person_id")]
         public Guid PatientPersonId { get; set; }
 
-        [DataMember]
+        [DataMember, Column("enterprise_chart_ind")]
         public bool EnterpriseChart { get; set; }
 
-        [DataMember]
+        [DataMember, Column("last_name")]
         public string LastName { get; set; }
 
-        [DataMember]
+        [DataMember, Column("first_name")]
         public string FirstName { get; set; }
 
-        [DataMember]
+        [DataMember, Column("middle_name")]
         public string MiddleName { get; set; }
 
-        [DataMember]
+        [DataMember, Column("address_line_1")]
         public string AddressLine1 { get; set; }
 
-        [DataMember]
+        [DataMember, Column("address_line_2")]
         public string AddressLine2 { get; set; }
 
-        [DataMember]
+        [DataMember, Column("city")]
         public string City { get; set; }
 
-        [DataMember]
+        [DataMember, Column("state")]
         public string State { get; set; }
 
-        [DataMember]
+        [DataMember, Column("zip")]
         public string ZipCode { get; set; }
 
-        [DataMember]
+        [DataMember, Column("sex")]
         public string Sex { get; set; }
 
-        [DataMember]
+        [DataMember, Column("date_of_birth")]
         public DateTime DateOfBirth { get; set; }
 
-        [DataMember]
+        [DataMember, Column("home_phone")]
         public string HomePhone { get; set; }
 
-        [DataMember]
+        [DataMember, Column("ssn")]
         public string SSN { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ServiceModel;
+using GalraNo.Contract.PersonLookup;
 using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.PersonAccessibility
@@ -16,5 +17,12 @@ namespace GalraNo.DataAccess.PersonAccessibility
         /// </summary>
         [OperationContract]
         bool IsEnterpriseChart(string enterpriseId, Guid personId);
+
+        /// <summary>
+        /// The limits of the session user's person search, from the privacy level and lookup
+        /// permissions the criteria carry; a portal search (isGaldaRelEnabled) keeps to the practice.
+        /// </summary>
+        [OperationContract]
+        Rules GetRules(FilterCriteria criteria, bool isGaldaRelEnabled);
     }
 }

@@ -1,14 +1,16 @@
 using System;
 using System.ServiceModel;
+using GalraNo.Contract.PersonLookup;
 using GalraNo.Core;
 using GalraNo.Data;
+using GalraNo.iFX.Cache;
 using GalraNo.iFX.Core;
 using RenvoVo.Server;
 
 namespace GalraNo.DataAccess.PersonAccessibility
 {
     /// <summary>
-    /// Reads the access rules of a person from the person table.
+    /// Reads the access rules of a person from the person table and sets the limits of a person search.
     /// </summary>
     [IxlaTra]
     [InProcServiceBehavior]
@@ -27,6 +29,34 @@ namespace GalraNo.DataAccess.PersonAccessibility
             {
                 return ((NGValue)client.ExecuteSmartValue(sql, new SmartParam("@personId", personId), new SmartParam("@enterpriseId", enterpriseId))).GetInt32() > 0;
             }
+        }
+
+        /// <summary>
+        /// The user's share type narrows the patients found (see PatientShareType); the secure lookup
+        /// permission lifts it, and the add-to-inclusion permission lifts the need to be included (the
+        /// user finds patients to include), excluded patients staying hidden. The privacy level always
+        /// applies. The portal is enrolled per practice, so a portal search counts this practice's
+        /// charts only.
+        /// </summary>
+        [OperationBehavior(TransactionScopeRequired = false)]
+        public Rules GetRules(FilterCriteria criteria, bool isGaldaRelEnabled)
+        {
+            PatientShareType share = criteria.HasSecureLookupPermission
+                ? PatientShareType.None
+                : UserFilterHelper.GetPatientShareType(Session.EnterpriseId, Session.PracticeId, Session.UserId);
+            if (criteria.HasAdd2InclusionPermission && (share == PatientShareType.IncludeProviders || share == PatientShareType.BothStaffAndProvider))
+            {
+                share = PatientShareType.ExcludeProviders;
+            }
+            return new Rules
+            {
+                EnterpriseId = Session.EnterpriseId,
+                PracticeId = Session.PracticeId,
+                UserId = Session.UserId,
+                PrivacyLevel = criteria.PrivacyLevel,
+                ShareType = share,
+                EnterpriseCharts = !isGaldaRelEnabled
+            };
         }
     }
 }

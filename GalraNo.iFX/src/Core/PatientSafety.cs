@@ -27,9 +27,11 @@ namespace GalraNo.iFX.Core
     public static class PatientSafetyCheck
     {
         /// <summary>
-        /// Throws PatientSafetyException when the current record is missing or any simple public property
-        /// (text, number, date, id, flag) differs from the cached one. Collections and nested objects are not
-        /// compared. Two nulls pass.
+        /// Throws PatientSafetyException when the current record is missing or a simple public property
+        /// (text, number, date, id, flag) that both copies carry (neither null nor its type's default) differs
+        /// from the cached one. A value only one copy holds (one the save fills in, a name the database does not
+        /// keep) and the save's own stamps (Create..., Created..., Modify..., Modified...; an add stamps its rows
+        /// more than once) are not compared, nor are collections and nested objects. Two nulls pass.
         /// </summary>
         public static void Check<T>(T cached, T current)
         {
@@ -42,14 +44,21 @@ namespace GalraNo.iFX.Core
                 throw new PatientSafetyException(typeof(T).Name + " record no longer matches: it was removed or was not loaded.");
             }
             var changed = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
-                .Where(p => !Equals(p.GetValue(cached, null), p.GetValue(current, null)))
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType) && !p.Name.StartsWith("Modif", StringComparison.Ordinal) && !p.Name.StartsWith("Creat", StringComparison.Ordinal))
+                .Where(p => Carries(p, cached) && Carries(p, current) && !Equals(p.GetValue(cached, null), p.GetValue(current, null)))
                 .Select(p => p.Name)
                 .ToArray();
             if (changed.Length > 0)
             {
                 throw new PatientSafetyException(typeof(T).Name + " record was changed by another user (" + string.Join(", ", changed) + ").");
             }
+        }
+
+        private static bool Carries(PropertyInfo property, object record)
+        {
+            object value = property.GetValue(record, null);
+            Type type = property.PropertyType;
+            return value != null && !(type.IsValueType && Nullable.GetUnderlyingType(type) == null && value.Equals(Activator.CreateInstance(type)));
         }
 
         private static bool IsSimple(Type type)

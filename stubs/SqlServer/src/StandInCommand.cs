@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server (part of the SqlServerStandIn ADO.NET provider): runs T-SQL
-// text through the rewriter on SQLite, and stored procedures whose bodies the database holds in
-// the table standin_procedure (name, params, body; see db/schema.sql), called by name or by EXEC text.
+// text through the rewriter on SQLite, batches with variables and control flow (StandInBatch.cs),
+// and stored procedures whose bodies the database holds in the table standin_procedure (name,
+// params, body; see db/schema.sql), called by name or by EXEC text.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +13,7 @@ using Mono.Data.Sqlite;
 namespace SqlServerStandIn
 {
     /// <summary>A SQL Server command: text, or a stored procedure call by name.</summary>
-    public sealed class StandInCommand : DbCommand
+    public sealed partial class StandInCommand : DbCommand
     {
         private static readonly Regex SetStatement = new Regex(@"^SET\s+(@\w+)\s*=\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex ExecStatement = new Regex(@"^\s*EXEC(?:UTE)?\s+([\w\.\[\]]+)(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
@@ -38,10 +39,10 @@ namespace SqlServerStandIn
         {
             StandInCommand call = ExecCall();
             if (call != null) return call.ExecuteNonQuery();
-            if (CommandType == CommandType.StoredProcedure)
+            if (Interpreted)
             {
                 int rows;
-                RunProcedure(out rows);
+                Interpret(out rows);
                 return rows;
             }
             using (SqliteCommand inner = Inner(CommandText, name => Supplied(name).Value))
@@ -52,10 +53,10 @@ namespace SqlServerStandIn
         {
             StandInCommand call = ExecCall();
             if (call != null) return call.ExecuteScalar();
-            if (CommandType == CommandType.StoredProcedure)
+            if (Interpreted)
             {
                 int rows;
-                DataTable first = RunProcedure(out rows).FirstOrDefault();
+                DataTable first = Interpret(out rows).FirstOrDefault();
                 return first != null && first.Rows.Count > 0 ? first.Rows[0][0] : null;
             }
             using (SqliteCommand inner = Inner(CommandText, name => Supplied(name).Value))
@@ -66,10 +67,10 @@ namespace SqlServerStandIn
         {
             StandInCommand call = ExecCall();
             if (call != null) return call.ExecuteReader(behavior);
-            if (CommandType == CommandType.StoredProcedure)
+            if (Interpreted)
             {
                 int rows;
-                List<DataTable> results = RunProcedure(out rows);
+                List<DataTable> results = Interpret(out rows);
                 return new DataTableReader(results.Count > 0 ? results.ToArray() : new[] { new DataTable() });
             }
             return Inner(CommandText, name => Supplied(name).Value).ExecuteReader(behavior);

@@ -2,6 +2,7 @@
 // to the SQLite file named by "Data Source" (it must exist: made from db/schema.sql), reporting
 // itself as SQL Server.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Mono.Data.Sqlite;
@@ -11,7 +12,15 @@ namespace SqlServerStandIn
     /// <summary>A SQL Server connection served by a SQLite file.</summary>
     public sealed class StandInConnection : DbConnection
     {
+        /// <summary>
+        /// The connection holding an open transaction on this thread, by file. SQLite lets one connection
+        /// write at a time, where SQL Server lets another session write other rows meanwhile; so a connection
+        /// opened on a thread whose transaction is open on the same file works on that transaction's SQLite
+        /// connection, and its changes commit or roll back with the transaction.
+        /// </summary>
+        [ThreadStatic] private static Dictionary<string, StandInConnection> transacting;
         private string connectionString = string.Empty;
+        private bool shared;
 
         public StandInConnection() { }
         public StandInConnection(string connectionString) { ConnectionString = connectionString; }
@@ -50,6 +59,13 @@ namespace SqlServerStandIn
             if (State == ConnectionState.Open) throw new InvalidOperationException("The connection is already open.");
             if (DataSource.Length == 0) throw new InvalidOperationException("The connection string names no Data Source.");
             TSqlFunctions.Register();
+            StandInConnection owner;
+            if (transacting != null && transacting.TryGetValue(System.IO.Path.GetFullPath(DataSource), out owner) && owner.Inner != null)
+            {
+                Inner = owner.Inner;
+                shared = true;
+                return;
+            }
             Inner = new SqliteConnection("Data Source=" + DataSource + ";Version=3;FailIfMissing=True;BinaryGUID=False;DateTimeFormat=ISO8601");
             Inner.Open();
             using (var pragma = Inner.CreateCommand())
@@ -63,8 +79,21 @@ namespace SqlServerStandIn
         public override void Close()
         {
             if (Inner == null) return;
-            Inner.Dispose();
+            if (!shared)
+            {
+                EndTransaction();
+                Inner.Dispose();
+            }
             Inner = null;
+            shared = false;
+        }
+
+        /// <summary>Forgets this connection's transaction: later connections of the thread open their own.</summary>
+        internal void EndTransaction()
+        {
+            StandInConnection owner;
+            if (!shared && transacting != null && transacting.TryGetValue(System.IO.Path.GetFullPath(DataSource), out owner) && owner == this)
+                transacting.Remove(System.IO.Path.GetFullPath(DataSource));
         }
 
         public override void ChangeDatabase(string databaseName) { throw new NotSupportedException("The SQL Server stand-in serves one database."); }
@@ -72,7 +101,9 @@ namespace SqlServerStandIn
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
         {
             if (State != ConnectionState.Open) throw new InvalidOperationException("The connection is not open.");
-            return new StandInTransaction(this, Inner.BeginTransaction());
+            var transaction = new StandInTransaction(this, Inner.BeginTransaction());
+            if (!shared) (transacting = transacting ?? new Dictionary<string, StandInConnection>())[System.IO.Path.GetFullPath(DataSource)] = this;
+            return transaction;
         }
 
         protected override DbCommand CreateDbCommand() { return new StandInCommand { Connection = this }; }
@@ -111,12 +142,12 @@ namespace SqlServerStandIn
         internal SqliteTransaction Inner { get; private set; }
         protected override DbConnection DbConnection { get { return connection; } }
         public override IsolationLevel IsolationLevel { get { return Inner.IsolationLevel; } }
-        public override void Commit() { Inner.Commit(); }
-        public override void Rollback() { Inner.Rollback(); }
+        public override void Commit() { Inner.Commit(); connection.EndTransaction(); }
+        public override void Rollback() { Inner.Rollback(); connection.EndTransaction(); }
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) Inner.Dispose();
+            if (disposing) { Inner.Dispose(); connection.EndTransaction(); }
             base.Dispose(disposing);
         }
     }

@@ -19,7 +19,7 @@ namespace SqlServerStandIn
             lock (Gate)
             {
                 if (registered) return;
-                foreach (Type type in new[] { typeof(Len), typeof(GetDate), typeof(GetUtcDate), typeof(NewId), typeof(Day), typeof(Month), typeof(Year), typeof(Add), typeof(DateDiff), typeof(DateAdd), typeof(ConvertTo), typeof(AsDate) })
+                foreach (Type type in new[] { typeof(Len), typeof(GetDate), typeof(GetUtcDate), typeof(NewId), typeof(Day), typeof(Month), typeof(Year), typeof(Add), typeof(DateDiff), typeof(DateAdd), typeof(ConvertTo), typeof(AsDate), typeof(ObjectId) })
                     SqliteFunction.RegisterFunction(type);
                 registered = true;
             }
@@ -80,6 +80,21 @@ namespace SqlServerStandIn
         private sealed class NewId : SqliteFunction
         {
             public override object Invoke(object[] args) { return Guid.NewGuid().ToString(); }
+        }
+
+        /// <summary>
+        /// OBJECT_ID('[dbo.]name'): the object's id, which the stand-in's catalogue views (sys_x)
+        /// key by the object's name.
+        /// </summary>
+        [SqliteFunction(Name = "OBJECT_ID", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private sealed class ObjectId : SqliteFunction
+        {
+            public override object Invoke(object[] args)
+            {
+                if (IsNull(args[0])) return DBNull.Value;
+                string name = Convert.ToString(args[0], CultureInfo.InvariantCulture).Replace("[", string.Empty).Replace("]", string.Empty);
+                return name.Substring(name.LastIndexOf('.') + 1);
+            }
         }
 
         /// <summary>DAY, MONTH, YEAR: that part of a date.</summary>

@@ -48,6 +48,7 @@ namespace SqlServerStandIn
             RewriteDateComparisons(t);
             RewritePlus(t);
             RewriteTextComparisons(t);
+            RewriteOrderBy(t);
             return string.Concat(t.Select(x => x.Text));
         }
 
@@ -221,15 +222,15 @@ namespace SqlServerStandIn
 
         /// <summary>
         /// Drops owner and database prefixes (dbo.name and db.dbo.name become name);
-        /// INFORMATION_SCHEMA.X becomes the view information_schema_x.
+        /// INFORMATION_SCHEMA.X and sys.X become the views information_schema_x and sys_x.
         /// </summary>
         private static void RemoveOwnerPrefixes(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
             {
-                if (t[i].Is("INFORMATION_SCHEMA") && IsOp(t, i + 1, ".") && i + 2 < t.Count && t[i + 2].Kind == Kind.Ident)
+                if ((t[i].Is("INFORMATION_SCHEMA") || t[i].Is("sys")) && IsOp(t, i + 1, ".") && i + 2 < t.Count && t[i + 2].Kind == Kind.Ident)
                 {
-                    t[i].Text = "information_schema_" + t[i + 2].Text.ToLowerInvariant();
+                    t[i].Text = t[i].Text.ToLowerInvariant() + "_" + t[i + 2].Text.ToLowerInvariant();
                     t.RemoveRange(i + 1, 2);
                     continue;
                 }
@@ -359,6 +360,38 @@ namespace SqlServerStandIn
                 if (!IsComparison(t, i) || IsAssignment(t, i) || !EndsOperand(t, Prev(t, i)) || start < 0
                     || t[start].Is("ALL") || t[start].Is("ANY") || t[start].Is("SOME")) continue;
                 t.Insert(OperandEnd(t, start) + 1, new Token(Kind.Op, " COLLATE NOCASE"));
+            }
+        }
+
+        /// <summary>
+        /// SQL Server sorts text ignoring case too: each ORDER BY term gets COLLATE NOCASE (numbers
+        /// sort as before), before its ASC or DESC.
+        /// </summary>
+        private static void RewriteOrderBy(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("ORDER") || Next(t, i) < 0 || !t[Next(t, i)].Is("BY")) continue;
+                var at = new List<int>();
+                int depth = 0, end = -1;
+                bool closed = false;
+                for (int j = Next(t, Next(t, i)); j >= 0 && j < t.Count; j++)
+                {
+                    if (depth == 0 && (IsOp(t, j, ")") || IsOp(t, j, ";") || System.Text.RegularExpressions.Regex.IsMatch(t[j].Text, @"^\s*LIMIT\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase)
+                        || t[j].Is("OFFSET") || t[j].Is("FOR") || t[j].Is("OPTION") || IsSetOperator(t[j]))) break;
+                    if (depth == 0 && (IsOp(t, j, ",") || t[j].Is("ASC") || t[j].Is("DESC") || t[j].Is("COLLATE")))
+                    {
+                        if (!closed && end > 0 && !t[j].Is("COLLATE")) at.Add(end);
+                        closed = !IsOp(t, j, ",");
+                        end = -1;
+                        continue;
+                    }
+                    if (IsOp(t, j, "(")) depth++;
+                    else if (IsOp(t, j, ")")) depth--;
+                    if (!closed && t[j].Kind != Kind.Space) end = j + 1;
+                }
+                if (!closed && end > 0) at.Add(end);
+                for (int k = at.Count - 1; k >= 0; k--) t.Insert(at[k], new Token(Kind.Op, " COLLATE NOCASE"));
             }
         }
 

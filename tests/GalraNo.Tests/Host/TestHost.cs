@@ -66,7 +66,7 @@ namespace GalraNo.Tests.Host
             factory.Endpoint.Behaviors.Add(new SessionHeaderBehavior(header));
             // Mono's client reads a fault detail it has no fault contract for as ExceptionDetail and
             // fails on the host's FaultException<T>; any detail is read as XML instead.
-            foreach (OperationDescription operation in factory.Endpoint.Contract.Operations.Where(o => o.Faults.Count == 0))
+            foreach (OperationDescription operation in factory.Endpoint.Contract.Operations)
             {
                 operation.Faults.Add(new FaultDescription(operation.Name + "Fault") { DetailType = typeof(XmlElement) });
             }
