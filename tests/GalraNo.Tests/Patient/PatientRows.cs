@@ -5,7 +5,7 @@ using GalraNo.iFX.Cache;
 using GalraNo.Tests.Data;
 using GalraNo.Tests.Host;
 
-namespace GalraNo.Tests.Patient
+namespace GalraNo.Tests.Patients
 {
     /// <summary>Rows the person lookup and patient tests insert: enterprise 00001, practice 0001, site 001, user 7 (ann).</summary>
     internal static class PatientRows

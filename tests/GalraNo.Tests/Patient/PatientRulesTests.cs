@@ -13,7 +13,7 @@ using GalraNo.Tests.Host;
 using RenvoVo.Server.SessionManagement;
 using Xunit;
 
-namespace GalraNo.Tests.Patient
+namespace GalraNo.Tests.Patients
 {
     /// <summary>The rules a person search and a new patient rest on: who may be seen, duplicates, missing fields, rights.</summary>
     [Collection("Database")]

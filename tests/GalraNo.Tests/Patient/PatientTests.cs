@@ -11,7 +11,7 @@ using GalraNo.Tests.Data;
 using GalraNo.Tests.Host;
 using Xunit;
 
-namespace GalraNo.Tests.Patient
+namespace GalraNo.Tests.Patients
 {
     /// <summary>Finding a person (018) and adding and updating a patient (104) over WCF through the real host framework.</summary>
     [Collection("Database")]
