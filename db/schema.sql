@@ -2667,7 +2667,8 @@ CREATE TABLE IF NOT EXISTS audit_fax_print (
 
 -- BEGIN medications
 -- Prescribing knowledge of the medication master (GalraNo.DataAccess.MedicationMaster): drug
--- directions (sigs) by poeostrid (fdb_med_dosage_order_def; the default ones of a gcn_seqno in
+-- directions (sigs) by poeostrid (fdb_med_dosage_order_def, whose fields are never null: empty
+-- or 0 when not given; the default ones of a gcn_seqno in
 -- fdb_med_dosage_default_xref, the others in fdb_med_dxid_gcn_xref, their extra text pieces by
 -- text_code in order of text_sequence), a provider's own directions (fdb_med_dosage_order_custom)
 -- and how often a provider used each (fdb_med_provider_sig_xref; poeostrid 0 with
@@ -2693,14 +2694,14 @@ ALTER TABLE provider_order_mstr ADD COLUMN limit_renewal TEXT;
 ALTER TABLE provider_order_mstr ADD COLUMN rx_comment TEXT;
 
 CREATE TABLE IF NOT EXISTS fdb_med_dosage_order_def (
-    poeostrid INTEGER, admin_direction TEXT, admin_direction2 TEXT, route_description_code INTEGER, route TEXT,
-    dosage_form_amount_low TEXT, dosage_form_amount_high TEXT, dosage_form_amount_unit_low TEXT, dosage_form_amount_unit_high TEXT,
-    dosage_low REAL, dosage_high REAL, dosage_unit_low TEXT, dosage_unit_high TEXT,
-    frequency_low REAL, frequency_high REAL, frequency_low2 REAL, frequency_high2 REAL,
-    interval_low REAL, interval_high REAL, interval_low2 REAL, interval_high2 REAL,
-    interval_unit_high TEXT, interval_unit_low TEXT, interval_unit_high2 TEXT, interval_unit_low2 TEXT,
-    duration_low REAL, duration_high REAL, duration_unit_low TEXT, duration_unit_high TEXT,
-    text_code INTEGER, dose_calculation_unit TEXT, calc_required TEXT, per_day_calc INTEGER
+    poeostrid INTEGER, admin_direction TEXT DEFAULT '', admin_direction2 TEXT DEFAULT '', route_description_code INTEGER DEFAULT 0, route TEXT DEFAULT '',
+    dosage_form_amount_low TEXT DEFAULT '', dosage_form_amount_high TEXT DEFAULT '', dosage_form_amount_unit_low TEXT DEFAULT '', dosage_form_amount_unit_high TEXT DEFAULT '',
+    dosage_low REAL DEFAULT 0, dosage_high REAL DEFAULT 0, dosage_unit_low TEXT DEFAULT '', dosage_unit_high TEXT DEFAULT '',
+    frequency_low REAL DEFAULT 0, frequency_high REAL DEFAULT 0, frequency_low2 REAL DEFAULT 0, frequency_high2 REAL DEFAULT 0,
+    interval_low REAL DEFAULT 0, interval_high REAL DEFAULT 0, interval_low2 REAL DEFAULT 0, interval_high2 REAL DEFAULT 0,
+    interval_unit_high TEXT DEFAULT '', interval_unit_low TEXT DEFAULT '', interval_unit_high2 TEXT DEFAULT '', interval_unit_low2 TEXT DEFAULT '',
+    duration_low REAL DEFAULT 0, duration_high REAL DEFAULT 0, duration_unit_low TEXT DEFAULT '', duration_unit_high TEXT DEFAULT '',
+    text_code INTEGER DEFAULT 0, dose_calculation_unit TEXT DEFAULT '', calc_required TEXT DEFAULT '', per_day_calc INTEGER DEFAULT 0
 );
 
 CREATE TABLE IF NOT EXISTS fdb_med_dosage_default_xref (gcn_seqno INTEGER, poeosetid INTEGER);
@@ -2812,3 +2813,52 @@ INSERT INTO standin_function (name, params, body) VALUES ('fn_GetTopPatientProce
  AND p.delete_ind <> ''Y'' AND p.create_timestamp >= DATEADD(day, -@days_back, GETDATE())
  GROUP BY p.service_item_id, p.service_item_desc, p.cpt4_code_id ORDER BY COUNT(*) DESC, p.service_item_desc LIMIT @top_n');
 -- END procedures
+
+-- BEGIN orders
+-- A patient's lab orders and results (011, 026): lab_nor.lab_id is the performing lab's number, which the
+-- order data access reads as an int, so it needs INTEGER affinity (fold into the clinical-chart section).
+ALTER TABLE lab_nor DROP COLUMN lab_id;
+ALTER TABLE lab_nor ADD COLUMN lab_id INTEGER;
+-- END orders
+
+-- BEGIN telephone
+-- Telephone calls (103 with 081's TelephoneCallDataAccess): the call tables the clinical chart made
+-- get the columns a new call row and its updates write. The mobile note (023) is stored as a
+-- patient document (077): the practice's document storage (practice_emr.document_storage_id ->
+-- storage; a FILE storage's connection_info is the folder), the document's location columns and
+-- database-stored documents (binarydatadoc).
+ALTER TABLE telephone_med_quest_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_med_quest_ ADD COLUMN practice_id TEXT;
+ALTER TABLE telephone_med_quest_ ADD COLUMN person_id TEXT; ALTER TABLE telephone_med_quest_ ADD COLUMN created_by INTEGER;
+ALTER TABLE telephone_med_quest_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephone_med_quest_ ADD COLUMN modified_by INTEGER;
+ALTER TABLE telephone_med_quest_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephone_med_quest_ ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE telephone_med_quest_ ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE telephone_med_mngt_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_med_mngt_ ADD COLUMN practice_id TEXT;
+ALTER TABLE telephone_med_mngt_ ADD COLUMN created_by INTEGER; ALTER TABLE telephone_med_mngt_ ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE telephone_med_mngt_ ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE telephone_outgoing_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_outgoing_ ADD COLUMN practice_id TEXT;
+ALTER TABLE telephone_outgoing_ ADD COLUMN person_id TEXT; ALTER TABLE telephone_outgoing_ ADD COLUMN created_by INTEGER;
+ALTER TABLE telephone_outgoing_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephone_outgoing_ ADD COLUMN modified_by INTEGER;
+ALTER TABLE telephone_outgoing_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephone_outgoing_ ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE telephone_outgoing_ ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE telephoneother_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephoneother_ ADD COLUMN practice_id TEXT;
+ALTER TABLE telephoneother_ ADD COLUMN person_id TEXT; ALTER TABLE telephoneother_ ADD COLUMN created_by INTEGER;
+ALTER TABLE telephoneother_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephoneother_ ADD COLUMN modified_by INTEGER;
+ALTER TABLE telephoneother_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephoneother_ ADD COLUMN create_timestamp_tz INTEGER;
+ALTER TABLE telephoneother_ ADD COLUMN modify_timestamp_tz INTEGER;
+
+CREATE TABLE IF NOT EXISTS practice_emr (
+    practice_id TEXT, document_storage_id TEXT
+);
+
+CREATE TABLE IF NOT EXISTS storage (
+    storage_id TEXT, description TEXT, connection_info TEXT, storage_type TEXT
+);
+
+CREATE TABLE IF NOT EXISTS binarydatadoc (
+    enterprise_id TEXT, practice_id TEXT, binaryid TEXT, binarytype TEXT, binarydescription TEXT,
+    created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME, binarydata BLOB
+);
+
+ALTER TABLE patient_documents ADD COLUMN location TEXT; ALTER TABLE patient_documents ADD COLUMN sub_location TEXT;
+ALTER TABLE view_history ADD COLUMN object_desc TEXT;
+-- END telephone

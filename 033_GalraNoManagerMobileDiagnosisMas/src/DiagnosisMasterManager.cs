@@ -11,7 +11,8 @@ namespace GalraNo.Manager.Mobile.DiagnosisMaster
     /// <summary>
     /// DiagnosisMasterManager
     /// </summary>
-    public class DiagnosisMasterManager : ServiceBase
+    [IntranetServiceBehavior]
+    public class DiagnosisMasterManager : ServiceBase, IDiagnosisMasterManager
     {
         #region Methods
 

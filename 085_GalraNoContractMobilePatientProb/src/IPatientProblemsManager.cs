@@ -116,5 +116,11 @@ namespace GalraNo.Contract.Mobile.PatientProblems
         /// </summary>
         [OperationContract]
         IEnumerable<DrugInteractionProblem> SaveMappedSnomedToICD(PatientDiagnosis patientDiagnosis);
+
+        /// <summary>
+        /// Returns the confirmation messages of the last change and clears them, so each is shown once.
+        /// </summary>
+        [OperationContract]
+        IEnumerable<ConfirmationMessage> GetConfirmationMessages();
     }
 }

@@ -254,7 +254,8 @@ namespace GalraNo.Manager.Mobile.PatientDiagnosis
                         EncounterTimestamp = patientDiagnosisAddRequest.PatientDiagnosis.EncounterTimestamp
                     };
 
-                    using (var client = CreateService<IPatientHistoryEngine>())
+                    var client = CreateService<IPatientHistoryEngine>();
+                    using (client as IDisposable)
                     {
                         encounter = client.Add(Session.GetContext<MobileContext>().PersonId, encounter, false, st.Id);
                     }

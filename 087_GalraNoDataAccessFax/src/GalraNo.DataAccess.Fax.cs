@@ -416,7 +416,8 @@ namespace GalraNo.DataAccess.Fax
             Report,
             MultiDocument,
             Order_Req,
-            Lab_Results
+            Lab_Results,
+            Erx
         }
     }
 }

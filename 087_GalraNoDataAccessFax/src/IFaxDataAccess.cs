@@ -1,5 +1,6 @@
 using GalraNo.Contract.ClinicalChart;
 using GalraNo.Contract.Fax;
+using GalraNo.iFX.Contract;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
@@ -7,7 +8,7 @@ using System.ServiceModel;
 namespace GalraNo.DataAccess.Fax
 {
     [ServiceContract(Namespace = "http://contracts.example")]
-    public interface IFaxDataAccess
+    public interface IFaxDataAccess : IService
     {
         [OperationContract]
         void AddToFaxResult(Guid faxResultId, String enterpriseId, String practiceId, Guid locationId, int userId,

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using GalraNo.Contract.DiagnosisMaster;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.DiagnosisMaster
 {
@@ -13,7 +14,7 @@ namespace GalraNo.DataAccess.DiagnosisMaster
     /// preferences.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface IDiagnosisMasterDataAccess
+    public interface IDiagnosisMasterDataAccess : IService
     {
         /// <summary>
         /// Falls back to practice categories when the provider has none.

@@ -19,6 +19,7 @@ using GalraNo.DataAccess.MedicationMaster;
 using GalraNo.DataAccess.ApplicationInfo;
 using GalraNo.iFX.Cache;
 using Pharmacy = GalraNo.Contract.Pharmacies.Pharmacy;
+using Result = GalraNo.Contract.Erx.Result;
 
 namespace GalraNo.Engine.Fax
 {

@@ -122,10 +122,18 @@ namespace SqlServerStandIn
             inner.CommandTimeout = CommandTimeout;
             var transaction = Transaction as StandInTransaction;
             if (transaction != null) inner.Transaction = transaction.Inner;
-            inner.CommandText = StoredFunctions.Inline(inner, TSqlRewriter.Rewrite(text));
+            var dates = new HashSet<string>(TSqlRewriter.ParameterNames(text).Where(n => IsDate(valueOf, n)), StringComparer.OrdinalIgnoreCase);
+            inner.CommandText = StoredFunctions.Inline(inner, TSqlRewriter.Rewrite(text, dates));
             foreach (string name in TSqlRewriter.ParameterNames(inner.CommandText))
                 inner.Parameters.Add(new SqliteParameter(name, ToSqlite(valueOf(name))));
             return inner;
+        }
+
+        /// <summary>True when the parameter is supplied with a datetime (SQL Server then reads what it is compared with as one).</summary>
+        private static bool IsDate(Func<string, object> valueOf, string name)
+        {
+            try { return valueOf(name) is DateTime; }
+            catch (StandInException) { return false; }
         }
 
         private static object ToSqlite(object value)

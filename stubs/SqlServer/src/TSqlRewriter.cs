@@ -36,8 +36,8 @@ namespace SqlServerStandIn
         private static readonly HashSet<string> DatePartFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
             { "DATEADD", "DATEDIFF", "DATEPART", "DATENAME" };
 
-        /// <summary>The SQLite text for a T-SQL statement or batch.</summary>
-        public static string Rewrite(string sql)
+        /// <summary>The SQLite text for a T-SQL statement or batch; dateParameters: those bound to a datetime.</summary>
+        public static string Rewrite(string sql, ICollection<string> dateParameters = null)
         {
             List<Token> t = Tokenize(sql);
             RemoveHints(t);
@@ -45,7 +45,7 @@ namespace SqlServerStandIn
             RemoveOwnerPrefixes(t);
             RewriteFunctions(t);
             RewriteTop(t);
-            RewriteDateComparisons(t);
+            RewriteDateComparisons(t, dateParameters);
             RewritePlus(t);
             RewriteTextComparisons(t);
             RewriteOrderBy(t);
@@ -322,13 +322,15 @@ namespace SqlServerStandIn
         /// <summary>
         /// A value compared with GETDATE() or GETUTCDATE() is read as a datetime, as SQL Server converts
         /// it: x &lt; GETDATE() becomes STANDIN_DATE(x) &lt; GETDATE(), so 'yyyyMMdd' text compares as a date.
+        /// So is a value compared with a parameter bound to a datetime, and the parameter takes the same form.
         /// </summary>
-        private static void RewriteDateComparisons(List<Token> t)
+        private static void RewriteDateComparisons(List<Token> t, ICollection<string> dateParameters)
         {
             for (int i = 0; i < t.Count; i++)
             {
-                if (!(t[i].Is("GETDATE") || t[i].Is("GETUTCDATE")) || !IsOp(t, Next(t, i), "(")) continue;
-                int before = Prev(t, i), after = Next(t, Match(t, Next(t, i)));
+                bool parameter = t[i].Kind == Kind.Param && dateParameters != null && dateParameters.Contains(t[i].Text);
+                if (!parameter && (!(t[i].Is("GETDATE") || t[i].Is("GETUTCDATE")) || !IsOp(t, Next(t, i), "("))) continue;
+                int before = Prev(t, i), after = Next(t, parameter ? i : Match(t, Next(t, i)));
                 int start = -1, end = -1;
                 if (IsComparison(t, before) && !IsAssignment(t, before) && EndsOperand(t, Prev(t, before)))
                 {
@@ -345,6 +347,11 @@ namespace SqlServerStandIn
                 t.Insert(start, new Token(Kind.Op, "("));
                 t.Insert(start, new Token(Kind.Ident, "STANDIN_DATE"));
                 if (start < i) i += 3;
+                if (!parameter) continue;
+                t.Insert(i + 1, new Token(Kind.Op, ")"));
+                t.Insert(i, new Token(Kind.Op, "("));
+                t.Insert(i, new Token(Kind.Ident, "STANDIN_DATE"));
+                i += 3;
             }
         }
 

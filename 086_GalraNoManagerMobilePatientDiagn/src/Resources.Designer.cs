@@ -1,0 +1,36 @@
+namespace GalraNo.Manager.Mobile.PatientDiagnosis {
+    /// <summary>
+    ///   Strongly-typed resource class of the patient diagnosis manager (texts in Resources.resx).
+    /// </summary>
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    resourceMan = new global::System.Resources.ResourceManager("GalraNo.Manager.Mobile.PatientDiagnosis.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Insufficient permissions to create an Encounter.
+        /// </summary>
+        internal static string ExceptionEncounterAddPermsDenied {
+            get {
+                return ResourceManager.GetString("ExceptionEncounterAddPermsDenied");
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Could not create Encounter.
+        /// </summary>
+        internal static string ExceptionEncounterNotAvailable {
+            get {
+                return ResourceManager.GetString("ExceptionEncounterNotAvailable");
+            }
+        }
+    }
+}
