@@ -26,6 +26,21 @@ namespace GalraNo.Service.MobileHost
         public ProjectInstaller()
         {
             InitializeComponent();
+
+            // Mono's installutil sets no Context and refuses /key=value arguments: take the
+            // key=value arguments of its command line as the install parameters.
+            if (Context == null)
+            {
+                Context = new InstallContext(null, new[] { "LogToConsole=true" });
+                foreach (string arg in Environment.GetCommandLineArgs())
+                {
+                    int i = arg.IndexOf('=');
+                    if (i > 0)
+                    {
+                        Context.Parameters[arg.Substring(0, i).TrimStart('/', '-')] = arg.Substring(i + 1);
+                    }
+                }
+            }
         }
 
         /// <summary>
