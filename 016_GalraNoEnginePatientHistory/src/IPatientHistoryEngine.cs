@@ -7,7 +7,7 @@ namespace GalraNo.Engine.PatientHistory
 	/// Every operation here acts on encounters for the current session's practice and user.
 	/// </summary>
 	[ServiceContract(Namespace = "http://www.vendor.example")]
-	public interface IPatientHistoryEngine
+	public interface IPatientHistoryEngine : GalraNo.iFX.Contract.IService
 	{
 		[OperationContract]
 		EncounterSummary GetEncounterSummary(Guid personId, Guid encounterId, SummaryFilterCriteria filterCriteria);

@@ -209,8 +209,7 @@ namespace GalraNo.Manager.Mobile.PatientAllergy
                                         EncounterTimestamp = patientAllergyAddRequest.PatientAllergy.EncounterDate
                                     };
 
-                    var patientHistoryEngine = CreateService<IPatientHistoryEngine>();
-                    using (patientHistoryEngine as IDisposable)
+                    using (var patientHistoryEngine = CreateService<IPatientHistoryEngine>())
                     {
                         encounter = patientHistoryEngine.Add(Session.GetContext<MobileContext>().PersonId, encounter, false, transaction.Id);
                     }

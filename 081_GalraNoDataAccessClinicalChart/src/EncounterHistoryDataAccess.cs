@@ -708,7 +708,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                                      AdmitDate = local["admit_date"].GetString(),
                                      DischargeDate = local["discharge_date"].GetString(),
                                      ReferProviderName = local["refer_provider_name"].GetString(),
-                                     ReferProviderId = local["refer_provider_id"].GetSysGuid()
+                                     ReferProviderId = local["refer_provider_id"].GetSysGuidSafe()
 
                                  };
 
@@ -754,7 +754,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                                      AdmitDate = local["admit_date"].GetString(),
                                      DischargeDate = local["discharge_date"].GetString(),
                                      ReferProviderName = local["refer_provider_name"].GetString(),
-                                     ReferProviderId = local["refer_provider_id"].GetSysGuid()
+                                     ReferProviderId = local["refer_provider_id"].GetSysGuidSafe()
 
                                  };
 

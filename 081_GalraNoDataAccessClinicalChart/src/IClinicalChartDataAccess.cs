@@ -55,8 +55,11 @@ namespace GalraNo.DataAccess.ClinicalChart
         /// <summary>The problem records (Problems).</summary>
         PatientProblems = Problems,
 
-        /// <summary>The person and the patient rows (demographics).</summary>
-        PatientProfile = Person | Patient,
+        /// <summary>
+        /// The person and patient rows with the diagnoses: what 086 refreshes after a diagnosis is updated
+        /// or deleted (it then names the person and must not keep the old diagnosis).
+        /// </summary>
+        PatientProfile = Person | Patient | Diagnosis,
 
         /// <summary>Prescriptions come with the medications (Medications).</summary>
         Prescriptions = Medications,

@@ -254,8 +254,7 @@ namespace GalraNo.Manager.Mobile.PatientDiagnosis
                         EncounterTimestamp = patientDiagnosisAddRequest.PatientDiagnosis.EncounterTimestamp
                     };
 
-                    var client = CreateService<IPatientHistoryEngine>();
-                    using (client as IDisposable)
+                    using (var client = CreateService<IPatientHistoryEngine>())
                     {
                         encounter = client.Add(Session.GetContext<MobileContext>().PersonId, encounter, false, st.Id);
                     }

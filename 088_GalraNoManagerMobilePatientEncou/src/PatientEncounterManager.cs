@@ -11,7 +11,8 @@ using GalraNo.DataAccess.Mobile.UserTimeZone;
 
 namespace GalraNo.Manager.Mobile.PatientEncounter
 {
-	public class PatientEncounterManager : ServiceBase
+	[IntranetServiceBehavior]
+	public class PatientEncounterManager : ServiceBase, IPatientEncounterManager
 	{
 		#region Constructor
 

@@ -15,7 +15,7 @@ namespace GalraNo.Engine.PatientDemographics
   /// message matching.
   /// </summary>
   [ServiceContract(Namespace = "http://www.galrano.com")]
-  public interface IPatientDemographicsEngine
+  public interface IPatientDemographicsEngine : GalraNo.iFX.Contract.IService
   {
     #region Get Patient Demographics
 

@@ -161,8 +161,7 @@ namespace GalraNo.Manager.Mobile.PatientPortal
             {
                 if (!this.Session.User.OperationAllowed((long)Operations.Patient_EncounterCreate))
                     throw new ApplicationException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, "You do not have permission to add patient encounters."));
-                var pheManager = CreateService<IPatientHistoryEngine>();
-                using (pheManager as IDisposable)
+                using (var pheManager = CreateService<IPatientHistoryEngine>())
                 {
                     
                     var todaysEncounter = pheManager.GetUnlockedEncounterForToday(requestResponse.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId, true, Guid.Empty);
@@ -198,8 +197,7 @@ namespace GalraNo.Manager.Mobile.PatientPortal
                     ClinicalIndicator = true,
                     EncounterTimestamp = DateTime.Now,
                 };
-                var pheManager = CreateService<IPatientHistoryEngine>();
-                using (pheManager as IDisposable)
+                using (var pheManager = CreateService<IPatientHistoryEngine>())
                     encounter = pheManager.Add(patientId, encounter, false, transaction.Id);
                 transaction.Commit();
                 return encounter;
@@ -215,8 +213,7 @@ namespace GalraNo.Manager.Mobile.PatientPortal
             {
                 if (!this.Session.User.OperationAllowed((long)Operations.Patient_EncounterCreate))
                     throw new ApplicationException(string.Format(System.Globalization.CultureInfo.CurrentUICulture, "You do not have permission to add patient encounters."));
-                var pheManager = CreateService<IPatientHistoryEngine>();
-                using (pheManager as IDisposable)
+                using (var pheManager = CreateService<IPatientHistoryEngine>())
                 {
                     var todaysEncounter = pheManager.GetUnlockedEncounterForToday(msgItem.PatientId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ProviderId, this.Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().LocationId, true, Guid.Empty);
                     if (todaysEncounter != null)
