@@ -16,7 +16,8 @@ namespace GalraNo.Manager.Mobile.ProcedureMaster
     /// <summary>
     /// Class to handle requests for ProcedureMaster related application logic
     /// </summary>
-    public class ProcedureMasterManager : ServiceBase
+    [IntranetServiceBehavior]
+    public class ProcedureMasterManager : ServiceBase, IProcedureMasterManager
     {
 
         /// <summary>

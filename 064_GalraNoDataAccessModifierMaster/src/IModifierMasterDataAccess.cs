@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ModifierMaster
 {
@@ -7,7 +8,7 @@ namespace GalraNo.DataAccess.ModifierMaster
     /// The namespace is part of the wire contract, so changing it breaks existing clients.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.example")]
-    public interface IModifierMasterDataAccess
+    public interface IModifierMasterDataAccess : IService
     {
         [OperationContract]
         IEnumerable<Contract.ModifierMaster.ModifierMaster> GetModifiers();

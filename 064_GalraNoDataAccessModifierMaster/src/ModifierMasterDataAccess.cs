@@ -24,5 +24,12 @@ namespace GalraNo.DataAccess.ModifierMaster
                                                                             };
             return modifiers;
         }
+
+        /// <summary>
+        /// Holds nothing to release: the rows come from the list cache.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -6,11 +6,12 @@ using System.ServiceModel;
 using GalraNo.DataAccess.Charge;
 using GalraNo.Contract.ClinicalChart;
 using GalraNo.DataAccess.ClinicalChart;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.Engine.ProcedureCharge
 {   
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface IProcedureChargeEngine
+    public interface IProcedureChargeEngine : IService
     {
         /// <summary>
         /// Add a new patient procedure record, and add a pending charge to the Charges module

@@ -182,7 +182,7 @@ namespace GalraNo.Engine.ServiceItem
                     // member list, even when it yields no members for this location and payer.
                     if (((ISimGroupDataAccess)svc).SimGroupLocationPayerExists(procedure.ServiceItemLibId, procedure.ServiceItemId))
                     {
-                        simGrpMbr = ((ISimGroupDataAccess)svc).GetSimGroupLocationPayer(procedure.ServiceItemLibId, procedure.ServiceItemId, procedure.LocationId, procedure.PayerId);
+                        simGrpMbr = ((ISimGroupDataAccess)svc).GetSimGroupLocationPayer(procedure.ServiceItemLibId, procedure.ServiceItemId, procedure.PayerId, procedure.LocationId);
                     }
                     else
                     {

@@ -2,11 +2,12 @@ using GalraNo.Contract.ProcedureMaster;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.DataAccess.ProcedureMaster
 {
 	[ServiceContract(Namespace = "http://www.galrano.com")]
-	public interface IProcedureMasterDataAccess
+	public interface IProcedureMasterDataAccess : IService
 	{
 		/// <summary>
 		/// Wildcards are "*" or "%", every search is a prefix search, and at most 100 rows come

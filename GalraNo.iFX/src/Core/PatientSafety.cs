@@ -31,7 +31,8 @@ namespace GalraNo.iFX.Core
         /// (text, number, date, id, flag) that both copies carry (neither null nor its type's default) differs
         /// from the cached one. A value only one copy holds (one the save fills in, a name the database does not
         /// keep) and the save's own stamps (Create..., Created..., Modify..., Modified...; an add stamps its rows
-        /// more than once) are not compared, nor are collections and nested objects. Two nulls pass.
+        /// more than once) are not compared, nor are collections and nested objects. Two nulls pass. A date
+        /// kept by day only (a yyyyMMdd column) matches a time of that day.
         /// </summary>
         public static void Check<T>(T cached, T current)
         {
@@ -45,7 +46,7 @@ namespace GalraNo.iFX.Core
             }
             var changed = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType) && !p.Name.StartsWith("Modif", StringComparison.Ordinal) && !p.Name.StartsWith("Creat", StringComparison.Ordinal))
-                .Where(p => Carries(p, cached) && Carries(p, current) && !Equals(p.GetValue(cached, null), p.GetValue(current, null)))
+                .Where(p => Carries(p, cached) && Carries(p, current) && !Same(p.GetValue(cached, null), p.GetValue(current, null)))
                 .Select(p => p.Name)
                 .ToArray();
             if (changed.Length > 0)
@@ -59,6 +60,16 @@ namespace GalraNo.iFX.Core
             object value = property.GetValue(record, null);
             Type type = property.PropertyType;
             return value != null && !(type.IsValueType && Nullable.GetUnderlyingType(type) == null && value.Equals(Activator.CreateInstance(type)));
+        }
+
+        private static bool Same(object cached, object current)
+        {
+            if (cached is DateTime && current is DateTime)
+            {
+                DateTime a = (DateTime)cached, b = (DateTime)current;
+                return a == b || (a.Date == b.Date && (a.TimeOfDay == TimeSpan.Zero || b.TimeOfDay == TimeSpan.Zero));
+            }
+            return Equals(cached, current);
         }
 
         private static bool IsSimple(Type type)

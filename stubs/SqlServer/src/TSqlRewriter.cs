@@ -43,6 +43,7 @@ namespace SqlServerStandIn
             RemoveHints(t);
             RemoveOdbcEscapes(t);
             RemoveOwnerPrefixes(t);
+            AddDeleteFrom(t);
             RewriteFunctions(t);
             RewriteTop(t);
             RewriteDateComparisons(t, dateParameters);
@@ -239,6 +240,21 @@ namespace SqlServerStandIn
                 if (IsOp(t, i - 1, ".") && i >= 2 && t[i - 2].Kind == Kind.Ident) from = i - 2;
                 t.RemoveRange(from, i + 2 - from);
                 i = from - 1;
+            }
+        }
+
+        /// <summary>DELETE table WHERE ... (FROM left out) becomes DELETE FROM table WHERE ...</summary>
+        private static void AddDeleteFrom(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("DELETE")) continue;
+                int table = Next(t, i), before = Prev(t, i);
+                if (before >= 0 && new[] { "ON", "AFTER", "BEFORE", "OF", "FOR", "," }.Any(w => t[before].Is(w))) continue; // a trigger's or key's DELETE
+                if (table < 0 || t[table].Kind == Kind.Op || t[table].Is("FROM") || t[table].Is("TOP")) continue;
+                int after = Next(t, table);
+                if (after >= 0 && t[after].Is("FROM")) continue;
+                t.InsertRange(table, new[] { new Token(Kind.Ident, "FROM"), new Token(Kind.Space, " ") });
             }
         }
 
