@@ -2862,3 +2862,76 @@ CREATE TABLE IF NOT EXISTS binarydatadoc (
 ALTER TABLE patient_documents ADD COLUMN location TEXT; ALTER TABLE patient_documents ADD COLUMN sub_location TEXT;
 ALTER TABLE view_history ADD COLUMN object_desc TEXT;
 -- END telephone
+
+-- BEGIN documents
+-- A patient's documents, images and scanned pages (108 with 090, 077, 114): EHR images kept as
+-- files name their folder (location, sub_location) as documents do; a user's annotation settings.
+ALTER TABLE patient_images ADD COLUMN location TEXT; ALTER TABLE patient_images ADD COLUMN sub_location TEXT;
+
+CREATE TABLE IF NOT EXISTS epm_user_pref (
+    user_id INTEGER, annotation_font_size INTEGER, annotation_font TEXT, annotation_color TEXT,
+    single_click_signature_ind TEXT, disable_signature_warning_ind TEXT, spool_each_page_ind TEXT,
+    default_watermark_text_ind TEXT, default_watermark_text TEXT
+);
+
+-- Index fields of scanned documents (date of service, rendering provider).
+CREATE TABLE IF NOT EXISTS doc_field_mstr (
+    doc_field_id TEXT, description TEXT
+);
+ALTER TABLE index_value ADD COLUMN doc_field_id TEXT; ALTER TABLE index_value ADD COLUMN value TEXT;
+-- END documents
+
+-- BEGIN erx
+-- eRx messages: each sent or received SCRIPT message (a refill request under its request id, with
+-- the response written to it), the outbox the SureScripts sender reads, the pharmacies of the eRx
+-- network, the patient notices of a refill answer (text kept as a blob when the enterprise says so)
+-- and the SureScripts settings.
+CREATE TABLE IF NOT EXISTS erx_message_history (
+    enterprise_id TEXT, practice_id TEXT, message_id TEXT, erx_type TEXT, request_type TEXT, request_message TEXT,
+    response_type TEXT, response_message TEXT, pharmacy_id TEXT, provider_id TEXT, person_id TEXT, medication_id TEXT,
+    created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME
+);
+CREATE TABLE IF NOT EXISTS surescripts_msg_export (
+    message_id TEXT, message_type TEXT, status TEXT, sent_count INTEGER, last_sent DATETIME, err_message_id TEXT,
+    message TEXT, created_by INTEGER, create_timestamp DATETIME, response_text TEXT, response_status TEXT,
+    description TEXT, code TEXT, data TEXT, modified_by INTEGER, modify_timestamp DATETIME, row_timestamp BLOB
+);
+CREATE TABLE IF NOT EXISTS erx_pharmacy_mstr (
+    ncpdp_id TEXT, name TEXT, address_line_1 TEXT, city TEXT, state TEXT, zip TEXT, phone TEXT
+);
+CREATE TABLE IF NOT EXISTS erx_pharmacy_xref (ncpdp_id TEXT, pharmacy_id TEXT);
+CREATE TABLE IF NOT EXISTS binarydataemail (
+    enterprise_id TEXT, practice_id TEXT, binaryid TEXT, binarytype TEXT, binarydescription TEXT, binarydata BLOB,
+    created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME
+);
+CREATE TABLE IF NOT EXISTS surescripts_config (config_id TEXT, config_value TEXT);
+ALTER TABLE rx_refill_request ADD COLUMN written_date TEXT;
+ALTER TABLE mstr_lists ADD COLUMN cache_ind TEXT;
+ALTER TABLE patient_email ADD COLUMN created_by INTEGER; ALTER TABLE patient_email ADD COLUMN create_timestamp DATETIME;
+ALTER TABLE patient_email ADD COLUMN modified_by INTEGER; ALTER TABLE patient_email ADD COLUMN modify_timestamp DATETIME;
+ALTER TABLE patient_email ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE patient_email ADD COLUMN modify_timestamp_tz INTEGER;
+ALTER TABLE prescription_audit ADD COLUMN operation_id TEXT; ALTER TABLE prescription_audit ADD COLUMN enc_id TEXT;
+ALTER TABLE prescription_audit ADD COLUMN medication_uniq_id TEXT; ALTER TABLE prescription_audit ADD COLUMN destination_2 TEXT;
+ALTER TABLE prescription_audit ADD COLUMN created_by INTEGER; ALTER TABLE prescription_audit ADD COLUMN gcn INTEGER;
+ALTER TABLE prescription_audit ADD COLUMN export_id TEXT; ALTER TABLE prescription_audit ADD COLUMN pres_desc TEXT;
+ALTER TABLE prescription_audit ADD COLUMN create_timestamp_tz INTEGER;
+
+-- ng_ss_get_unmatched_requests: the provider's open refill requests no patient is matched to yet.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_ss_get_unmatched_requests',
+'@pi_user_id, @pi_provider_id, @pi_enterprise_id, @pi_practice_id',
+'SELECT r.request_id, r.workflow_task_id, r.request_med, r.sig, r.rx_request_name, r.written_date, r.matched_person_id, '''' AS AccessibleToUser, r.req_refill_qty FROM rx_refill_request r INNER JOIN user_todo_list t ON t.task_id = r.workflow_task_id WHERE r.provider_id = @pi_provider_id AND r.unmatched_request_ind = ''Y'' AND r.refill_response IS NULL AND t.task_completed = 0 AND t.task_deleted IS NULL AND t.enterprise_id = @pi_enterprise_id AND t.practice_id = @pi_practice_id ORDER BY r.create_timestamp');
+
+-- ng_ss_match_refill_item: matches a refill request to the patient (the request and its task); gives the task id.
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_ss_match_refill_item',
+'@po_task_id OUTPUT, @pi_person_id, @pi_request_id',
+'UPDATE rx_refill_request SET matched_person_id = @pi_person_id, unmatched_request_ind = ''N'', modify_timestamp = GETDATE() WHERE request_id = @pi_request_id;
+UPDATE user_todo_list SET pat_acct_id = @pi_person_id, pat_item_type = ''R'' WHERE task_id = (SELECT workflow_task_id FROM rx_refill_request WHERE request_id = @pi_request_id);
+SET @po_task_id = (SELECT workflow_task_id FROM rx_refill_request WHERE request_id = @pi_request_id)');
+
+-- ng_ss_get_refill_med_id: the patient's latest prescription of the NDC in the practice (result 1 when none).
+INSERT INTO standin_procedure (name, params, body) VALUES ('ng_ss_get_refill_med_id',
+'@po_result_code OUTPUT, @po_result_message OUTPUT, @po_medication_id OUTPUT, @pi_person_id, @pi_ndc_id, @pi_practice_id',
+'SET @po_medication_id = (SELECT MAX(uniq_id) FROM patient_medication WHERE person_id = @pi_person_id AND ndc_id = @pi_ndc_id AND practice_id = @pi_practice_id AND create_timestamp = (SELECT MAX(create_timestamp) FROM patient_medication WHERE person_id = @pi_person_id AND ndc_id = @pi_ndc_id AND practice_id = @pi_practice_id));
+SET @po_result_code = CASE WHEN @po_medication_id IS NULL THEN 1 ELSE 0 END;
+SET @po_result_message = CASE WHEN @po_medication_id IS NULL THEN ''No prescription of the medication was found.'' ELSE '''' END');
+-- END erx

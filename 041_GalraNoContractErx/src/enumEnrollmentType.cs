@@ -24,6 +24,25 @@ namespace GalraNo.Contract.Erx
 
         [EnumMember]
         Interface,
-        PharmacyDirect
+        PharmacyDirect,
+
+        // The providers the message classes of each SCRIPT version name (appended, so the values
+        // above keep their numbers); their other spellings of SureScripts are the same value.
+        Veradigm,
+        CompleRx,
+        ePrescriber,
+        eERX,
+        eTransmitter,
+        eOutbound,
+        AUREP,
+        ncpdp,
+        NEWCROP,
+        Direct,
+        Portal,
+        SPA,
+        MibeTro,
+        eSURESCRIPTS = SureScripts,
+        sureScripts = SureScripts,
+        Surescripts = SureScripts
     } // enum
 }

@@ -44,6 +44,20 @@ namespace GalraNo.Contract.Vault
 		/// <summary>
 		/// Used for EPM
 		/// </summary>
-		EPM
+		EPM,
+
+		// Other names the vaults, the file mover and the mobile manager use for the same
+		// repositories.
+		Ics = ICS,
+		DocImages = ICS,
+		Document = EHRDocument,
+		Img = EHRDocument,
+		Image = EHRImage,
+		ImageMgr = EHRImage,
+		Picture = EHRImage,
+		Audio = EHRAudio,
+		Email = EHREmail,
+		Equipment = EHREquipment,
+		Notification = EHRNote
 	}
 }

@@ -399,7 +399,9 @@ namespace GalraNo.DataAccess.Fax
             TIF,
             PDF,
             MULTI,
-            HTML
+            HTML,
+            // Document faxes of the electronic content library (Word files).
+            Doc
         }
         
         public enum EnumFaxRecordType
@@ -417,7 +419,11 @@ namespace GalraNo.DataAccess.Fax
             MultiDocument,
             Order_Req,
             Lab_Results,
-            Erx
+            Erx,
+            // The tables the electronic content library faxes from: documents, images, ICS pages.
+            DMRMasterTable,
+            ImageMasterTable,
+            ICSSDTable
         }
     }
 }

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 
 using GalraNo.Contract.Vault;
+using GalraNo.iFX.Contract;
 
 namespace GalraNo.Engine.ElectronicContentLib
 {
@@ -8,7 +9,7 @@ namespace GalraNo.Engine.ElectronicContentLib
     /// Service contract for retrieving stored document files.
     /// </summary>
     [ServiceContract(Namespace = "GalraNo.Engine.ElectronicContentLib", Name = "FileMover")]
-    public interface IFileMover
+    public interface IFileMover : IService
     {
         [OperationContract]
         NGFileInfo Retrieve(FetchRequest request);

@@ -6,7 +6,7 @@ namespace GalraNo.DataAccess.Erx
     /// Single-operation contract that exposes the suffix settings to service callers.
     /// </summary>
     [ServiceContract(Namespace = "http://www.vendor.example")]
-    public interface ISureScriptsSettingsDataAccess
+    public interface ISureScriptsSettingsDataAccess : GalraNo.iFX.Contract.IService
     {            
         [OperationContract]
         SureScriptsSettings GetSettings();            

@@ -13,7 +13,8 @@ namespace GalraNo.Manager.Mobile.MedicationMaster
     /// WCF service facade for mobile clients; each operation creates its own medication engine and
     /// releases it before returning, so no engine state survives between calls.
     /// </summary>
-    public class MedicationMasterManager : ServiceBase
+    [IntranetServiceBehavior]
+    public class MedicationMasterManager : ServiceBase, IMedicationMasterManager
     {
         [OperationBehavior(TransactionScopeRequired = false)]
         public override void Dispose()

@@ -23,7 +23,9 @@ namespace GalraNo.Contract.Mobile
         ReviewedAll,
         ReviewedAllAllergies,
         Added,
-        Send
+        Send,
+        FaxSuccess,
+        ImageFaxSuccess
     }
 
     /// <summary>
@@ -51,6 +53,8 @@ namespace GalraNo.Contract.Mobile
         PatientDiagnosis,
         PatientMedication,
         Questionnaire,
-        SimpleConfirmationType
+        SimpleConfirmationType,
+        Fax,
+        IcsImageFax
     }
 }

@@ -64,6 +64,16 @@ namespace GalraNo.Contract.ImageProcessor
             [EnumMember(Value = ("PdfReport"))]
             PdfReport,
             Pdf = PDF,
-            Jpg = Jpeg
+            Jpg = Jpeg,
+            // Names the electronic content library engine and file mover use.
+            HED = Hed,
+            RTFText = Rtf,
+            WordObj = Doc,
+            DCX = DocX,
+            Txt = Text,
+            TIF = Tiff,
+            PCX = Pcx,
+            JPEG2000 = Jp2,
+            NGProprietary = NGEncrypted
         }
 }

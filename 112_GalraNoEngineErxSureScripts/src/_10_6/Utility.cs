@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using GalraNo.Contract.Erx;
 using System.Text.RegularExpressions;
-using GalraNo.Engine.Erx.SureScripts._10_6.MedHistory.Pharmacy.Request;
 namespace GalraNo.Engine.Erx.SureScripts._10_6
 {
     /// <summary>

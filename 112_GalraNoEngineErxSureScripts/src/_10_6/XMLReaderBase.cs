@@ -278,7 +278,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 if (Node != null)
                 {
                     Identification id;
-                    GalraNo.Contract.Erx.enumSureScriptsIDType lType;
+                    enumSureScriptsIDType lType;
 
                     // The cast in foreach throws InvalidCastException when Identification holds a
                     // comment or any other non-element child.
@@ -597,7 +597,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 if (Node != null)
                 {
                     ContactNumber lclsNumber;
-                    GalraNo.Contract.Erx.enumSureScriptsCNType lType;
+                    enumSureScriptsCNType lType;
 
                     // Each child is expected to be an element holding Number and Qualifier. A
                     // non-element child makes the cast throw.

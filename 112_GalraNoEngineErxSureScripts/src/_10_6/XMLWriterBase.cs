@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Xml;
 using GalraNo;
-using GalraNo.Engine.Erx.SureScripts._9_1;
 
 namespace GalraNo.Engine.Erx.SureScripts._10_6
     {/// <summary>
@@ -523,9 +522,9 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 return false;
                 }
             }
-        private void WritePatientRelationship(GalraNo.Contract.Erx.erxPatient.enumPatientRelationship Relationship)
+        private void WritePatientRelationship(erxPatient.enumPatientRelationship Relationship)
             {
-            if (Relationship != GalraNo.Contract.Erx.erxPatient.enumPatientRelationship.Unknown)
+            if (Relationship != erxPatient.enumPatientRelationship.None)
                 {
                 // Sends the relationship's numeric enum value, and leaves the element out when the
                 // relationship is Unknown.
@@ -720,7 +719,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 foreach (Diagnosis d in Diagnoses)
                     {
                     Writer.WriteStartElement("Diagnosis");
-                    if (d.ClinicalInformationQualifier != Contract.Erx.enumSureScriptsClinicalInformationQualifier.NONE)
+                    if (d.ClinicalInformationQualifier != Diagnosis.enumClinicalInformationQualifier.None)
                         Writer.WriteElementString("ClinicalInformationQualifier", d.ClinicalInformationQualifier.ToString());
                     if (!string.IsNullOrEmpty(d.Primary.Value))
                         {

@@ -749,7 +749,7 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
                     refills.Quantity = GetNodeText(Node, "Quantity");
                     // Anything other than "R", including an empty qualifier, is treated as
                     // RefillsRemaining.
-                    refills.RefillType = ((GetNodeText(Node, "Qualifier") == "R") ? enumSureScriptRefillType.Refills : enumSureScriptRefillType.RefillsRemaining);
+                    refills.RefillType = ((GetNodeText(Node, "Qualifier") == "R") ? enumSureScriptRefillType.eNUMBER_OF_REFILLS : enumSureScriptRefillType.eAS_NEEDED);
                 }
             }
             catch (Exception ex)

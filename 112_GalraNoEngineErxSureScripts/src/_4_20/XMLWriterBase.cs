@@ -1323,7 +1323,7 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 			// A result that matches no branch still writes an empty Response element.
 			if(Status.Approved)
 			{
-				if(Status.Response == enumSureScriptsRefillStatus.eFULL_APPROVED)
+				if(Status.Response == enumSureScriptsRefillStatus.eAPPROVED)
 				{
 					Writer.WriteStartElement("Approved");
 					if(!string.IsNullOrEmpty(Status.Note))

@@ -636,7 +636,7 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
         /// </summary>
         private void WritePatientRelationship(erxPatient.enumPatientRelationship Relationship)
         {
-            if (Relationship != erxPatient.enumPatientRelationship.Undefined)
+            if (Relationship != erxPatient.enumPatientRelationship.None)
             {
                 Writer.WriteElementString("PatientRelationship", Convert.ToInt32(Relationship).ToString());
             }
@@ -853,7 +853,7 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
                 foreach (Diagnosis diag in Diagnoses)
                 {
                     Writer.WriteStartElement("Diagnosis");
-                    if (diag.ClinicalInformationQualifier != enumDiagnosisQualifierCodes._Undefined)
+                    if (diag.ClinicalInformationQualifier != Diagnosis.enumClinicalInformationQualifier.None)
                     {
                         // Writes the enum member name as text.
                         Writer.WriteElementString("ClinicalInformationQualifier", diag.ClinicalInformationQualifier.ToString());

@@ -62,7 +62,10 @@ namespace GalraNo.Tests.Host
         public T Client<T>(string sessionId = null)
         {
             var header = new SessionHeader { SessionId = sessionId ?? Guid.NewGuid().ToString(), InstanceId = Guid.NewGuid() };
-            var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), new EndpointAddress(addresses[typeof(T)]));
+            // Large answers (document pages) as the host allows them.
+            var binding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
+            binding.ReaderQuotas.MaxArrayLength = int.MaxValue;
+            var factory = new ChannelFactory<T>(binding, new EndpointAddress(addresses[typeof(T)]));
             factory.Endpoint.Behaviors.Add(new SessionHeaderBehavior(header));
             // Mono's client reads a fault detail it has no fault contract for as ExceptionDetail and
             // fails on the host's FaultException<T>; any detail is read as XML instead.

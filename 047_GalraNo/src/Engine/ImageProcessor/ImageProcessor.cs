@@ -239,6 +239,10 @@ namespace GalraNo.Engine.ImageProcessor
                     case FileFormat.Tiff:
                         ImGearFileFormats.SavePage(imagePage, fs, 0, ImGearSavingModes.ImGearSavingSingle, ImGearSavingFormats.ImGearSavingTIFFCMW, saveOpt);
                         break;
+                    // The mobile manager asks for its pages as JPEG (FileFormat.Jpg).
+                    case FileFormat.Jpeg:
+                        ImGearFileFormats.SavePage(imagePage, fs, 0, ImGearSavingModes.ImGearSavingSingle, ImGearSavingFormats.ImGearSavingJPEG, saveOpt);
+                        break;
                     case FileFormat.Hed:
                         // HED is an input-only format, and asking for it as output throws after
                         // the temp file was already created.
@@ -334,6 +338,10 @@ namespace GalraNo.Engine.ImageProcessor
                     {
                         case FileFormat.Tiff:
                             ImGearFileFormats.SavePage(iGearPage, fs, 0, ImGearSavingModes.ImGearSavingSingle, ImGearSavingFormats.ImGearSavingTIFFCMW, saveOpt);
+                            break;
+
+                        case FileFormat.Jpeg:
+                            ImGearFileFormats.SavePage(iGearPage, fs, 0, ImGearSavingModes.ImGearSavingSingle, ImGearSavingFormats.ImGearSavingJPEG, saveOpt);
                             break;
 
                         case FileFormat.Pdf:

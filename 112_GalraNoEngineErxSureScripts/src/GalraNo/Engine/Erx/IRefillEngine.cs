@@ -6,10 +6,11 @@ using GalraNo.Contract.ErxRefills;
 namespace GalraNo.Engine.Erx
 {
     /// <summary>
-    /// WCF contract for refill handling. Unlike IErxEngine, it does not extend IService.
+    /// WCF contract for refill handling. Unlike IErxEngine, it does not extend IService; callers
+    /// dispose it like the other engines.
     /// </summary>
     [ServiceContract(Namespace = "http://www.galrano.com")]
-    public interface IRefillEngine
+    public interface IRefillEngine : IDisposable
     {
         [OperationContract]
         DetailedRefillRequest GetDetailedRefillRequest(Guid requestId);

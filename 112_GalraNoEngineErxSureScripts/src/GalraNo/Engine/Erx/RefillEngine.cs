@@ -1493,7 +1493,7 @@ namespace GalraNo.Engine.Erx
             response.ApprovalStatus.Response = Engine.Erx.SureScripts._4_20.enumSureScriptsRefillStatus.eDENIED;
             response.ApprovalStatus.Note = deniedRefillRequest.Note;
             response.ApprovalStatus.Approved = false;
-            response.ApprovalStatus.DenyReason = deniedRefillRequest.Reason;
+            response.ApprovalStatus.DenyReason = (Engine.Erx.SureScripts._4_20.enumSureScriptsDenyReason)deniedRefillRequest.Reason;
             // A denial always sends zero refills and stamps the written date with the time of
             // denial.
             response.Medication.Refills.Quantity = "0";
@@ -1548,7 +1548,7 @@ namespace GalraNo.Engine.Erx
             // Zero refills is passed for a denial. With approved false the builder uses the deny
             // reason instead of the refill count.
             Guid emailId = CreatePatientEmailPerSureScriptsVersion420Format(erxRefillDetails, encounterId,
-                false, 0, deniedRefillRequest.Reason, deniedRefillRequest.Note);
+                false, 0, (Engine.Erx.SureScripts._4_20.enumSureScriptsDenyReason)deniedRefillRequest.Reason, deniedRefillRequest.Note);
 
             using (IErxDataAccess erxDataAccess = CreateService<IErxDataAccess>())
             {
@@ -1693,7 +1693,7 @@ namespace GalraNo.Engine.Erx
             response.ApprovalStatus.Response = Engine.Erx.SureScripts._8_1E.enumSureScriptsRefillStatus.eDENIED;
             response.ApprovalStatus.Note = deniedRefillRequest.Note;
             response.ApprovalStatus.Approved = false;
-            response.ApprovalStatus.DenyReason = deniedRefillRequest.Reason;
+            response.ApprovalStatus.DenyReason = (Engine.Erx.SureScripts._8_1E.enumSureScriptsDenyReason)deniedRefillRequest.Reason;
             response.MedicationPrescribed.Refills.Quantity = "0";
             response.MedicationDispensed.Refills.Quantity = "0";
             // Even for a denial, 8.1E labels the zero count as additional refills authorized,
@@ -1745,7 +1745,7 @@ namespace GalraNo.Engine.Erx
             }
 
             Guid emailId = CreatePatientEmailPerSureScriptsVersion81EFormat(erxRefillDetails, encounterId,
-                false, 0, deniedRefillRequest.Reason, deniedRefillRequest.Note);
+                false, 0, (Engine.Erx.SureScripts._8_1E.enumSureScriptsDenyReason)deniedRefillRequest.Reason, deniedRefillRequest.Note);
 
             using (IErxDataAccess erxDataAccess = CreateService<IErxDataAccess>())
             {
@@ -1794,7 +1794,7 @@ namespace GalraNo.Engine.Erx
             response.Header.AuthenticateInd = false;
             response.ApprovalStatus.Approved = false;
             response.ApprovalStatus.Response = enumSureScriptsRefillStatus.Denied;
-            response.ApprovalStatus.DenyReason = deniedRefillRequest.Reason;
+            response.ApprovalStatus.DenyReason = (enumSureScriptsDenyReason)deniedRefillRequest.Reason;
             response.ApprovalStatus.Note = deniedRefillRequest.Note;
 
             // Update Prescribed segment
@@ -1880,7 +1880,7 @@ namespace GalraNo.Engine.Erx
                                encounterId,
                                false,
                                0,
-                               deniedRefillRequest.Reason,
+                               (enumSureScriptsDenyReason)deniedRefillRequest.Reason,
                                deniedRefillRequest.Note
                            );
             }
