@@ -143,10 +143,12 @@ namespace ServiceModelEx
             {
                 binding = new NetNamedPipeContextBinding();
             }
-            Uri address = new Uri(binding.Scheme + "://localhost/" + s_BaseName + "/" + serviceType.FullName + "/" + contractType.FullName);
+            binding = OverLoopbackTcpUnderMono(binding);
+            Uri address = new Uri(binding.Scheme + "://localhost" + FreePort(binding) + "/" + s_BaseName + "/" + serviceType.FullName + "/" + contractType.FullName);
 
             object singleton;
-            ServiceHost host = s_Singletons.TryGetValue(serviceType, out singleton) ? new ServiceHost(singleton) : new ServiceHost(serviceType);
+            s_Singletons.TryGetValue(serviceType, out singleton);
+            ServiceHost host = new InProcHost(serviceType, singleton);
             if (singleton != null)
             {
                 host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.Single;
@@ -162,6 +164,80 @@ namespace ServiceModelEx
             entry = Tuple.Create(host, binding, new EndpointAddress(address));
             s_Hosts[key] = entry;
             return entry;
+        }
+
+        /// <summary>
+        /// A ServiceHost whose contracts are described from their types alone: Mono's WCF, describing
+        /// a contract together with its service type, recurses without end (and the process dies) when
+        /// the contract inherits IService : IDisposable.
+        /// </summary>
+        private sealed class InProcHost : ServiceHost
+        {
+            private readonly Type m_ServiceType;
+
+            public InProcHost(Type serviceType, object singleton)
+            {
+                m_ServiceType = serviceType;
+                if (singleton != null)
+                {
+                    InitializeDescription(singleton, new UriSchemeKeyedCollection());
+                }
+                else
+                {
+                    InitializeDescription(serviceType, new UriSchemeKeyedCollection());
+                }
+            }
+
+            protected override ServiceDescription CreateDescription(out IDictionary<string, ContractDescription> implementedContracts)
+            {
+                ServiceDescription description = ServiceDescription.GetService(m_ServiceType);
+                if (description.Behaviors.Find<ServiceBehaviorAttribute>() == null)
+                {
+                    description.Behaviors.Add(new ServiceBehaviorAttribute());
+                }
+                implementedContracts = new Dictionary<string, ContractDescription>();
+                foreach (Type contract in m_ServiceType.GetInterfaces())
+                {
+                    if (contract.IsDefined(typeof(ServiceContractAttribute), false))
+                    {
+                        implementedContracts[contract.FullName] = ContractDescription.GetContract(contract);
+                    }
+                }
+                return description;
+            }
+        }
+
+        /// <summary>
+        /// Mono's WCF has no named-pipe session channel: under Mono the pipe transport of the binding
+        /// becomes a TCP transport on the loopback with the same transfer mode and size limit, and the
+        /// pipe's Windows stream security is left out.
+        /// </summary>
+        private static Binding OverLoopbackTcpUnderMono(Binding binding)
+        {
+            BindingElementCollection elements = binding.CreateBindingElements();
+            NamedPipeTransportBindingElement pipe = elements.Find<NamedPipeTransportBindingElement>();
+            if (Type.GetType("Mono.Runtime") == null || pipe == null)
+            {
+                return binding;
+            }
+            elements.RemoveAll<StreamUpgradeBindingElement>();
+            elements.Remove(pipe);
+            elements.Add(new TcpTransportBindingElement { TransferMode = pipe.TransferMode, MaxReceivedMessageSize = pipe.MaxReceivedMessageSize });
+            return new CustomBinding(elements) { SendTimeout = binding.SendTimeout, ReceiveTimeout = binding.ReceiveTimeout };
+        }
+
+        /// <summary>":port" of a free loopback port for a TCP binding; nothing for a pipe.</summary>
+        private static string FreePort(Binding binding)
+        {
+            if (binding.Scheme != Uri.UriSchemeNetTcp)
+            {
+                return string.Empty;
+            }
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return ":" + port;
         }
 
         private static void CloseHosts()

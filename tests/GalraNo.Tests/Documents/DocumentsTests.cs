@@ -245,5 +245,38 @@ namespace GalraNo.Tests.Documents
                 Assert.Null(ecl.GetConfirmationMessages());
             }
         }
+
+        /// <summary>
+        /// Faxing a letter fetches it through the in-process file mover service and queues the letter
+        /// itself with a pending fax_result row of the document.
+        /// </summary>
+        [Fact]
+        public void FaxedLetterIsQueuedForTheFaxServer()
+        {
+            using (var db = new TestDatabase())
+            using (var rows = new DocumentRows(db))
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(ElectronicContentLibManager)))
+            {
+                string queue = Directory.CreateDirectory(Path.Combine(rows.Folder, "queue")).FullName;
+                db.Execute("INSERT INTO preferences (preference_id, preference_name) VALUES (1, 'FaxPrintOutputLocation')");
+                db.Execute("INSERT INTO preference_list (preference_id, user_id, preference_value) VALUES (1, -1, @queue)", "@queue", queue);
+                GalraNo.iFX.Cache.PreferenceCache.Refresh(true);
+                File.WriteAllText(Path.Combine(rows.Folder, "pages", "letter.rtf"), @"{\rtf1\ansi Dear Dr Stone,\par please see Ada Lee.\par}");
+                Guid letter = rows.Document("Referral letter", "letter.rtf", "RTF");
+                var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
+                var listing = new PatientDocumentListing { Id = letter, PersonId = rows.Person, EncounterId = rows.Encounter, Description = "Referral letter" };
+
+                ecl.FaxDocument(letter, new PatientDocumentPageDetail { TotalPages = 1 }, new FaxDetails { DestinationFaxNo = "2015550199", PharmacyChiefName = "Pat Moss" }, listing);
+
+                using (DatabaseClient client = db.Client())
+                using (var faxes = new SmartDataTable("SELECT fax_result_id, fax_status, doc_type, doc_id FROM fax_result", client))
+                {
+                    SmartRow row = faxes.Single();
+                    Assert.Equal("Pending DMRMasterTable " + letter, string.Join(" ", new[] { "fax_status", "doc_type", "doc_id" }.Select(c => row[c].GetString())));
+                    Assert.Contains("please see Ada Lee", File.ReadAllText(Path.Combine(queue, row["fax_result_id"].GetString() + ".RTF")));
+                }
+                Assert.Equal(ConfirmationAction.FaxSuccess, Assert.Single(ecl.GetConfirmationMessages()).ConfirmationAction);
+            }
+        }
     }
 }
