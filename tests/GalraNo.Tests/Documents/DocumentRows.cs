@@ -52,15 +52,6 @@ namespace GalraNo.Tests.Documents
             PreferenceCache.Refresh(true);
         }
 
-        /// <summary>The signature annotation service, where the signature helper program serves it.</summary>
-        public static ServiceHost Signer()
-        {
-            var signer = new ServiceHost(typeof(SignatureAnnotation));
-            signer.AddServiceEndpoint(typeof(ISignatureAnnotation), new BasicHttpBinding { MaxReceivedMessageSize = int.MaxValue }, "http://localhost:9011/SignatureAnnotation");
-            signer.Open();
-            return signer;
-        }
-
         public string SignIn(TestHost host)
         {
             return host.SignIn("ann", "pw", Enterprise, Practice);

@@ -147,7 +147,6 @@ namespace GalraNo.Tests.Documents
             using (var db = new TestDatabase())
             using (var rows = new DocumentRows(db))
             using (var host = new TestHost(typeof(UserSecurityManager), typeof(ElectronicContentLibManager)))
-            using (DocumentRows.Signer())
             {
                 Guid scan = rows.Scan(100, 140);
                 var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
@@ -185,7 +184,6 @@ namespace GalraNo.Tests.Documents
             using (var db = new TestDatabase())
             using (var rows = new DocumentRows(db))
             using (var host = new TestHost(typeof(UserSecurityManager), typeof(ElectronicContentLibManager)))
-            using (DocumentRows.Signer())
             {
                 Guid photo = rows.Image("Rash photo", "rash.png", ImageFormat.Png, 400, 300);
                 var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));

@@ -2144,7 +2144,7 @@ namespace GalraNo.Engine.ImageProcessor
         /// Starts the local helper executables if they are not already running. Each kind of helper
         /// has its own static lock in ImageProcessor, so starting one does not block the others.
         /// </summary>
-        private class CreateProcessor
+        internal class CreateProcessor
         {
             public void StartHighEditConvertor()
             {
@@ -2415,16 +2415,16 @@ namespace GalraNo.Engine.ImageProcessor
             /// Under Mono a helper runs as "mono exe arguments" from this assembly's folder, and Mono
             /// names every such process mono-sgen, so a running helper is found by its command line.
             /// </summary>
-            private static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
+            internal static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
 
-            private static bool RunsUnderMono(Process process, string exe)
+            internal static bool RunsUnderMono(Process process, string exe)
             {
                 try { return OnMono && File.ReadAllText("/proc/" + process.Id + "/cmdline").Contains(exe); }
                 catch (Exception) { return false; }
             }
 
             /// <summary>Starts the helper and waits (at most 10 s) until it listens on its port.</summary>
-            private static uint StartUnderMono(string cmdline, string port)
+            internal static uint StartUnderMono(string cmdline, string port)
             {
                 string dir = Path.GetDirectoryName(typeof(ImageProcessor).Assembly.Location);
                 Process process = Process.Start(new ProcessStartInfo("mono", cmdline) { WorkingDirectory = dir, UseShellExecute = false });

@@ -111,7 +111,7 @@ namespace GalraNo.Engine.ImageProcessor
                     // match is found it returns 888 and does not report the real PID.
                     foreach (Process p in Process.GetProcesses())
                     {
-                        if (p.ProcessName == "TalleRio")
+                        if (p.ProcessName == "TalleRio" || ImageProcessor.CreateProcessor.RunsUnderMono(p, "TalleRio.exe"))
                         {
                             return 888; // existing PID is used, not a failure
                         }
@@ -134,7 +134,7 @@ namespace GalraNo.Engine.ImageProcessor
                         // Convert the impersonation token into a Primary token
                         const UInt32 GENERIC_ALL = 0x10000000;
 
-                        result = DuplicateTokenEx(hUserToken,
+                        result = ImageProcessor.CreateProcessor.OnMono || DuplicateTokenEx(hUserToken,
                                           GENERIC_ALL,
                                           ref sa,
                                           (int)2,
@@ -188,6 +188,7 @@ namespace GalraNo.Engine.ImageProcessor
                         sbCmd.Append(" ");
                         sbCmd.Append(System.Diagnostics.Process.GetCurrentProcess().Id);
                         string strCmd = sbCmd.ToString();  //"TalleRio.exe " + keepAlive, port and the current process ID
+                        if (ImageProcessor.CreateProcessor.OnMono) return ImageProcessor.CreateProcessor.StartUnderMono(strCmd, sasPort);
                         PROCESS_INFORMATION pi = new PROCESS_INFORMATION();
                         string domainName = ".";  // local machine
                         // 0x08000000 is CREATE_NO_WINDOW, so no console window is shown. Handles
