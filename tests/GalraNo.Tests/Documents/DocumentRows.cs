@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.ServiceModel;
-using GalraNo.Contract.ImageProcessor;
 using GalraNo.Engine.ImageProcessor;
 using GalraNo.iFX.Cache;
 using GalraNo.Tests.Data;
