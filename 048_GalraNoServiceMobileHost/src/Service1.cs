@@ -60,8 +60,8 @@ namespace GalraNo.Service.MobileHost
             ServiceName = ConfigurationManager.AppSettings.Get("ServiceName");
 
             ExceptionHandler.ShowGUI = false;
-            Logger.StartLogging(new XLogWriter(ServiceName, AppDomain.CurrentDomain.BaseDirectory +
-               "Logs\\" + ServiceName + ".log"));
+            Logger.StartLogging(new XLogWriter(ServiceName, Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+               "Logs", ServiceName + ".log")));
 
             InstanceMgr.InitializeProcessInstance(new InstanceMgr(ServiceName,
                Logger.DefaultLogTarget));
