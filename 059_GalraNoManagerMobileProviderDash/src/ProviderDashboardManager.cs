@@ -46,7 +46,7 @@ namespace GalraNo.Manager.Mobile.ProviderDashboard
 			var settings = new ProviderDashboardSettings();
 
 			// appointment permissions
-			settings.ViewAppointmentsAllowed = this.Session.User.HasPermission(PermissionType.Read, PermissionTokenType.EMR, PermPos.View_Appointments);
+			this.GetAppointmentSettings(settings, appointmentDate, onlyAppointmentsForCurrentProvider);
 
 			// Task permissions
 			this.GetTaskSettings(settings, taskStartDate, taskEndDate);

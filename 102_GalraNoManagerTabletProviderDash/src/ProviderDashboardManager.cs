@@ -6,6 +6,7 @@ using GalraNo.Contract.ClinicalTasking;
 using GalraNo.Contract.Mobile.Appointments;
 using GalraNo.Contract.Tablet.ProviderDashboard;
 using GalraNo.DataAccess.ClinicalTasking;
+using GalraNo.DataAccess.Mobile.Appointments;
 using GalraNo.Engine.Mobile.Appointments;
 using GalraNo.Engine.Mobile.ProviderApprovalQueue;
 using GalraNo.Engine.Tablet.ProviderDashboard;
@@ -106,7 +107,12 @@ namespace GalraNo.Manager.Tablet.ProviderDashboard
           // single requested day.
           return appointmentsEngine.GetAppointmentsByResource(onlyAppointmentsForCurrentProvider, appointmentsDate, appointmentsDate, includeCancelled);
         }
-        return appointmentsEngine.GetAppointmentsByProvider(onlyAppointmentsForCurrentProvider, appointmentsDate, includeCancelled);
+        IEnumerable<Guid> providerIds;
+        using (IAppointmentsDataAccessMobile dataAccess = this.CreateService<IAppointmentsDataAccessMobile>())
+        {
+          providerIds = dataAccess.GetUserProviders();
+        }
+        return appointmentsEngine.GetAppointmentsByProvider(onlyAppointmentsForCurrentProvider, appointmentsDate, includeCancelled, providerIds);
       }
     }
 

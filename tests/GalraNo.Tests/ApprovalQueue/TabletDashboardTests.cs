@@ -43,5 +43,30 @@ namespace GalraNo.Tests.ApprovalQueue
                 Assert.Equal("Checkup", summary.Appointments.Single().Subject);
             }
         }
+
+        /// <summary>
+        /// In provider view the summary lists the signed-in provider's visits of the day, or with
+        /// onlyAppointmentsForCurrentProvider off those of the providers the user's ApptProviders preference names.
+        /// </summary>
+        [Fact]
+        public void TabletDashboardListsProviderVisitsOfTheDay()
+        {
+            using (var db = new TestDatabase())
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(GalraNo.Manager.Tablet.ProviderDashboard.ProviderDashboardManager)))
+            {
+                QueueRows.User(db, QueueRows.AllRights.Concat(new[] { 11 }).ToArray());
+                Guid avery = QueueRows.Provider(db, "Avery"), blake = QueueRows.Provider(db, "Blake", false), person = QueueRows.Person(db, "Lee");
+                Guid place = AppointmentRows.Location(db);
+                var day = new DateTime(2024, 3, 12);
+                Guid late = AppointmentRows.Visit(db, avery, person, place, day.AddHours(15)), early = AppointmentRows.Visit(db, avery, person, place, day.AddHours(9));
+                AppointmentRows.Visit(db, avery, person, place, day.AddDays(1).AddHours(9));
+                Guid blakes = AppointmentRows.Visit(db, blake, person, place, day.AddHours(10));
+                db.Execute("INSERT INTO user_pref (enterprise_id, practice_id, user_id, item_name, item_value) VALUES ('00001', '0001', 7, 'ApptProviders', @blake)", "@blake", blake.ToString());
+                var dashboard = host.Client<IProviderDashboardManager>(QueueRows.SignIn(host, avery));
+
+                Assert.Equal(new[] { early, late }, dashboard.GetSummary(day, true).Appointments.Select(a => a.UniqueId));
+                Assert.Equal(new[] { blakes }, dashboard.GetSummary(day, false).Appointments.Select(a => a.UniqueId));
+            }
+        }
     }
 }
