@@ -894,6 +894,9 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
                     // convert document page to jpg
                     EHRDocumentPageOutput pageOutput = imageProcessor.ConvertDocumentPageToImage(conversionInfo);
 
+                    // the stored file is read; release it now (Mono raises no OperationCompleted to close it)
+                    file.FileByteStream.Dispose();
+
                     FileInfo fileData = new FileInfo(pageOutput.OutputFilePath);
                     FileStream fs = new FileStream(pageOutput.OutputFilePath, FileMode.Open, FileAccess.Read);
 

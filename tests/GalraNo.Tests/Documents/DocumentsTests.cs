@@ -116,7 +116,7 @@ namespace GalraNo.Tests.Documents
             }
         }
 
-        /// <summary>Signing an RTF letter appends the signature line to the stored letter; a second signing is refused.</summary>
+        /// <summary>Signing an RTF letter right after viewing its page appends the signature line to the stored letter; a second signing is refused.</summary>
         [Fact]
         public void SignedLetterHoldsTheSignatureOnce()
         {
@@ -128,6 +128,7 @@ namespace GalraNo.Tests.Documents
                 File.WriteAllText(file, @"{\rtf1\ansi Dear Dr Stone,\par please see Ada Lee.\par}");
                 Guid letter = rows.Document("Referral letter", "letter.rtf", "RTF");
                 var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
+                Assert.Equal(1, ecl.GetDocumentPageDetail(rows.Person, letter, 1).TotalPages);
 
                 var signed = ecl.CreateEmrDocumentSignatureAnnotation(rows.Provider, letter);
 
