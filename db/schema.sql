@@ -61,7 +61,8 @@ CREATE TABLE user_mstr (
 CREATE TABLE security_groups (
     group_id INTEGER PRIMARY KEY,
     practice_id TEXT NOT NULL,
-    enterprise_id TEXT
+    enterprise_id TEXT,
+    group_name TEXT
 );
 
 CREATE TABLE user_group_xref (
@@ -226,7 +227,8 @@ CREATE TABLE IF NOT EXISTS diagnosis_code_mstr (
 CREATE TABLE IF NOT EXISTS mstr_lists (
     mstr_list_item_id TEXT,
     mstr_list_type TEXT,
-    mstr_list_item_desc TEXT
+    mstr_list_item_desc TEXT,
+    list_order TEXT, delete_ind TEXT, show_in_emr_ind TEXT, cache_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS allergy_type_mstr (
@@ -261,7 +263,8 @@ CREATE TABLE IF NOT EXISTS icd9cm_code_mstr (
     icd9cm_code_id TEXT,
     description TEXT,
     eff_date DATETIME,
-    exp_date DATETIME
+    exp_date DATETIME,
+    icd9cm_code_type TEXT, risk_adjust_code_ind TEXT, nghcc_id TEXT, ngrxhcc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS user_provider_xref (
@@ -369,7 +372,8 @@ CREATE TABLE IF NOT EXISTS practice_location_xref (
 
 CREATE TABLE IF NOT EXISTS payer_mstr (
     payer_id TEXT,
-    payer_name TEXT
+    payer_name TEXT,
+    delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS modifier_mstr (
@@ -522,7 +526,10 @@ CREATE TABLE IF NOT EXISTS imaging_annotation (
 -- ICS (scanned) documents, their pages and the pages' annotations.
 CREATE TABLE IF NOT EXISTS document (
     document_id TEXT,
-    delete_ind TEXT
+    delete_ind TEXT,
+    description TEXT, doc_number TEXT, create_timestamp DATETIME, create_timestamp_tz INTEGER,
+    modify_timestamp DATETIME, modify_timestamp_tz INTEGER, practice_id TEXT, doc_type_id TEXT,
+    enterprise_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS page (
@@ -532,7 +539,8 @@ CREATE TABLE IF NOT EXISTS page (
     location TEXT,
     sub_location TEXT,
     file_name TEXT,
-    delete_ind TEXT
+    delete_ind TEXT,
+    create_timestamp DATETIME, create_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS ics_annotation (
@@ -569,14 +577,53 @@ CREATE TABLE IF NOT EXISTS person (
     zip TEXT,
     home_phone TEXT,
     day_phone TEXT,
-    image_id TEXT
+    image_id TEXT,
+    enterprise_chart_ind TEXT, enterprise_id TEXT, practice_id TEXT, site_id TEXT, person_nbr TEXT,
+    other_id_number TEXT, suffix TEXT, prefix TEXT, degree TEXT, prior_last_name TEXT,
+    country TEXT, county TEXT, country_id TEXT, county_id TEXT, sec_address_line_1 TEXT,
+    sec_address_line_2 TEXT, sec_city TEXT, sec_state TEXT, sec_zip TEXT, sec_country_id TEXT,
+    sec_county_id TEXT, sec_country TEXT, sec_county TEXT, sec_home_phone TEXT, day_phone_ext TEXT,
+    alt_phone TEXT, alt_phone_desc TEXT, alt_phone_ext TEXT, ssn TEXT, marital_status TEXT,
+    expired_ind TEXT, expired_date TEXT, smoker_ind TEXT, veteran_ind TEXT, race_id TEXT,
+    language_id TEXT, religion_id TEXT, church_id TEXT, race TEXT, language TEXT, religion TEXT,
+    church TEXT, student_status TEXT, primarycare_prov_id TEXT, primarycare_prov_name TEXT,
+    external_id TEXT, email_address TEXT, int_home_phone TEXT, int_work_phone TEXT, int_zip TEXT,
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    row_timestamp DATETIME, nickname TEXT, uds_homeless_status_id TEXT,
+    uds_migrant_worker_status_id TEXT, uds_language_barrier_id TEXT,
+    uds_primary_med_coverage_id TEXT, note TEXT, contact_seq TEXT, home_phone_comment TEXT,
+    day_phone_comment TEXT, alt_phone_comment TEXT, sec_home_phone_comment TEXT,
+    email_address_comment TEXT, contact_pref_id TEXT, contact_pref_desc TEXT,
+    contact_alert_ind TEXT, uds_pub_hsng_pri_care_id TEXT, uds_school_hlth_ctr_id TEXT,
+    self_pay_ind TEXT, uds_race_id TEXT, uds_ethnicity_id TEXT, uds_tribal_affiliation_id TEXT,
+    uds_blood_quantum_id TEXT, uds_veteran_status TEXT, uds_consent_to_treat_ind TEXT,
+    community_code_old TEXT, create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER,
+    mothers_maiden_name TEXT, uds_ihs_elig_status_id TEXT, uds_tribal_class_id TEXT,
+    uds_decendancy_id TEXT, uds_consent_to_treat_date TEXT, community_code_id TEXT, ethnicity TEXT,
+    ethnicity_id TEXT, cell_phone TEXT, cell_phone_comment TEXT, primary_dental_prov_id TEXT,
+    primary_dental_prov_name TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient (
     enterprise_id TEXT,
     practice_id TEXT,
     person_id TEXT,
-    privacy_level INTEGER
+    privacy_level INTEGER,
+    first_office_enc_date TEXT, last_office_enc_date TEXT, next_office_enc_date TEXT,
+    pharmacy_code_1_id TEXT, pharmacy_code_2_id TEXT, default_location_id TEXT,
+    suppress_billing_ind TEXT, no_unresolved_allergies_ind TEXT, no_active_medications_ind TEXT,
+    no_active_problems TEXT, preferred_provider_id TEXT, financial_class TEXT, site_id TEXT,
+    med_rec_nbr TEXT, guar_id TEXT, guar_type TEXT, contact_person_id TEXT, user_defined1 TEXT,
+    user_defined2 TEXT, user_defined3 TEXT, user_defined4 TEXT, user_defined5 TEXT,
+    user_defined6 TEXT, user_defined7 TEXT, user_defined8 TEXT, print_stmt_ind TEXT,
+    last_letter_date TEXT, rendering_prov_id TEXT, co_managed_ind TEXT, co_managed_prov_id TEXT,
+    mrkt_plan_id TEXT, mrkt_source_id TEXT, mrkt_source_type INTEGER, mrkt_comments TEXT,
+    referring_prov_id TEXT, last_print_statement_date TEXT, privacy_notice_code_id TEXT,
+    privacy_notice_issued TEXT, privacy_notice_received TEXT, nxmd_enrollment TEXT,
+    privacy_notice_notes TEXT, head_of_household_id TEXT, outsource_exempt_ind TEXT,
+    mrkt_details TEXT, pharmacy_code_mo_id TEXT, created_by INTEGER, create_timestamp DATETIME,
+    modified_by INTEGER, modify_timestamp DATETIME, create_timestamp_tz INTEGER,
+    modify_timestamp_tz INTEGER
 );
 
 -- A user's include/exclude flags on a patient (read when the user's share type is not None).
@@ -625,7 +672,8 @@ CREATE TABLE IF NOT EXISTS appointments (
     delete_ind TEXT,
     enc_id TEXT,
     modified_by INTEGER,
-    modify_timestamp DATETIME
+    modify_timestamp DATETIME,
+    resched_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS appointment_members (
@@ -781,7 +829,8 @@ CREATE TABLE IF NOT EXISTS todo_tab_xref (
 -- Templates a task may be attached to (its name gives the telephone template type).
 CREATE TABLE IF NOT EXISTS templates (
     template_id TEXT,
-    template_name TEXT
+    template_name TEXT,
+    template_type TEXT, perm_pos TEXT, template_display_name TEXT, source_template TEXT
 );
 
 -- Patient alerts: the alert types, the message templates, a person's alerts, their
@@ -859,7 +908,8 @@ CREATE TABLE IF NOT EXISTS patient_alerts_ehr_history (
 -- reference-scheduling indicator passed to ng_get_alert_msgs.
 CREATE TABLE IF NOT EXISTS patient_info_bar_settings (
     practice_id TEXT,
-    show_epm_alerts_ind TEXT
+    show_epm_alerts_ind TEXT,
+    phone_template_name TEXT, alt_phone_template_name TEXT, create_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS practice_alerts (
@@ -902,7 +952,19 @@ CREATE TABLE IF NOT EXISTS patient_encounter (
     enc_id TEXT,
     enc_timestamp DATETIME,
     enc_timestamp_tz INTEGER,
-    rendering_provider_id TEXT
+    rendering_provider_id TEXT,
+    enc_nbr INTEGER, lock_ind TEXT, billable_timestamp DATETIME, clinical_ind TEXT,
+    billable_ind TEXT, optical_ind TEXT, location_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME, case_id TEXT,
+    site_id TEXT, enc_status TEXT, parent_enc_id TEXT, lock_timestamp DATETIME,
+    lock_timestamp_tz INTEGER, billable_timestamp_tz INTEGER, remarks TEXT, casemgt_case_id TEXT,
+    group_enc_id TEXT, source_product_id TEXT, guar_id TEXT, guar_type TEXT,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER, print_stmt_ind TEXT,
+    sim_emr_prompt_ind TEXT, bp_systolic TEXT, bp_diastolic TEXT, pulse TEXT,
+    prim_er_billing_status TEXT, sec_er_billing_status TEXT, onset_date TEXT, admit_date TEXT,
+    discharge_date TEXT, refer_provider_id TEXT, cob1_payer_id TEXT, cob1_insured_person_id TEXT,
+    cob1_person_payer_id TEXT, onset_time TEXT, refer_provider_name TEXT, locked_by INTEGER,
+    facility_location_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_documents (
@@ -922,7 +984,8 @@ CREATE TABLE IF NOT EXISTS patient_documents (
     create_timestamp DATETIME,
     modify_timestamp DATETIME,
     create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER
+    modify_timestamp_tz INTEGER,
+    location TEXT, sub_location TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_documents_archive (
@@ -965,7 +1028,8 @@ CREATE TABLE IF NOT EXISTS patient_images (
     create_timestamp DATETIME,
     modify_timestamp DATETIME,
     create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER
+    modify_timestamp_tz INTEGER,
+    orig_image_file TEXT, location TEXT, sub_location TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_ics_images (
@@ -983,8 +1047,6 @@ CREATE TABLE IF NOT EXISTS patient_ics_images (
     create_timestamp_tz INTEGER,
     modify_timestamp_tz INTEGER
 );
-
-ALTER TABLE document ADD COLUMN description TEXT;
 
 -- Lab orders and their results; a result's abnorm_flags (H, L, HH, LL, A, ...) give the order's
 -- queue priority: 1 normal, 2 abnormal, 3 low, 4 high, 5 critical.
@@ -1007,19 +1069,33 @@ CREATE TABLE IF NOT EXISTS lab_nor (
     create_timestamp DATETIME,
     modify_timestamp DATETIME,
     create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER
+    modify_timestamp_tz INTEGER,
+    ufo_num TEXT, generated_by INTEGER, order_type TEXT, test_location TEXT,
+    enc_timestamp DATETIME, test_status TEXT, ng_order_ind TEXT, signoff_comments_ind TEXT,
+    documents_ind TEXT, enc_timestamp_tz INTEGER, intrf_msg TEXT,
+    lab_id INTEGER -- the performing lab's number, which the order data access (011, 026) reads as an int
 );
 
 CREATE TABLE IF NOT EXISTS lab_results_obr_p (
     unique_obr_num TEXT,
     ngn_order_num TEXT,
-    delete_ind TEXT
+    delete_ind TEXT,
+    obs_batt_id TEXT, test_desc TEXT, coll_date_time DATETIME, create_timestamp DATETIME,
+    obr_comment TEXT, order_result_stat TEXT, ng_test_desc TEXT, spec_src_code1 TEXT,
+    spec_src_code1_txt TEXT, coll_date_time_tz INTEGER, date_time_reported DATETIME,
+    date_time_reported_tz INTEGER, create_timestamp_tz INTEGER, confidential_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS lab_results_obx (
     unique_obr_num TEXT,
     abnorm_flags TEXT,
-    delete_ind TEXT
+    delete_ind TEXT,
+    obs_id TEXT, result_desc TEXT, observ_value TEXT, units TEXT, ref_range TEXT, obx_seq_num TEXT,
+    obs_date_time DATETIME, create_timestamp DATETIME, result_seq_num TEXT, comment_ind TEXT,
+    result_comment TEXT, observ_result_stat TEXT, clinical_name TEXT, prod_id_code1 TEXT,
+    prod_id_code1_txt TEXT, prod_id_code1_typ TEXT, obs_date_time_tz INTEGER, loinc_code TEXT,
+    perf_org_addr_line_1 TEXT, perf_org_addr_line_2 TEXT, perf_org_addr_city TEXT,
+    perf_org_addr_state TEXT, perf_org_addr_zip TEXT
 );
 
 CREATE TABLE IF NOT EXISTS lab_order_signoff (
@@ -1186,7 +1262,8 @@ CREATE TABLE IF NOT EXISTS fdb_medication (
     awp REAL,
     med_source TEXT,
     available_ind TEXT,
-    lblrid TEXT
+    lblrid TEXT,
+    delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS fdb_med_single (
@@ -1195,7 +1272,9 @@ CREATE TABLE IF NOT EXISTS fdb_med_single (
     gcn_seqno INTEGER,
     brand_name TEXT,
     generic_name TEXT,
-    dea_id TEXT
+    dea_id TEXT,
+    hicl_seqno INTEGER, generic_indicator INTEGER, route_desc TEXT, available_ind TEXT,
+    delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS gcnseqnotbl (
@@ -1371,8 +1450,6 @@ CREATE TABLE IF NOT EXISTS rddcmg0 (
     gcn_seqno INTEGER
 );
 
-ALTER TABLE icd9cm_code_mstr ADD COLUMN icd9cm_code_type TEXT;
-
 -- A provider's stock reasons for overriding a DUR warning (in_use_ind 'Y'/'N').
 CREATE TABLE IF NOT EXISTS dur_audit_override_xref (
     provider_id TEXT,
@@ -1413,9 +1490,8 @@ INSERT INTO standin_procedure (name, params, body) VALUES ('ng_med_audit_dur',
 -- BEGIN clinical-chart
 -- The clinical chart (081 and the person, problem, vital sign and application info data access):
 -- person and patient rows, encounters, allergies, diagnoses, procedures, medications, orders and
--- results, histories, documents and telephone calls. Tables other areas made first get the columns
--- the chart reads by ALTER TABLE. Counters (system_counters) hand out encounter, account and
--- medical record numbers. User-defined functions are rows of standin_function (name, params, body:
+-- results, histories, documents and telephone calls. Counters (system_counters) hand out encounter,
+-- account and medical record numbers. User-defined functions are rows of standin_function (name, params, body:
 -- one SQL expression over the params), which the stand-in inlines where the SQL calls dbo.<name>(...).
 CREATE TABLE IF NOT EXISTS standin_function (
     name TEXT PRIMARY KEY COLLATE NOCASE,
@@ -1455,7 +1531,9 @@ CREATE TABLE IF NOT EXISTS patient_reports (
 
 CREATE TABLE IF NOT EXISTS patient_email (
     email_desc TEXT, email_id TEXT, email_file TEXT, location TEXT, sub_location TEXT, enterprise_id TEXT,
-    practice_id TEXT, person_id TEXT, enc_id TEXT
+    practice_id TEXT, person_id TEXT, enc_id TEXT,
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS patient_problems (
@@ -1534,7 +1612,8 @@ CREATE TABLE IF NOT EXISTS patient_diagnosis (
     description TEXT, date_onset_sympt TEXT, date_diagnosed TEXT, date_resolved TEXT, note TEXT,
     dx_priority INTEGER, encounter_dx_priority INTEGER, source_product_id TEXT, created_by INTEGER,
     modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME, create_timestamp_tz INTEGER,
-    modify_timestamp_tz INTEGER, row_timestamp DATETIME, chronic_ind TEXT, diagnosis_code_lib_id TEXT
+    modify_timestamp_tz INTEGER, row_timestamp DATETIME, chronic_ind TEXT, diagnosis_code_lib_id TEXT,
+    recorded_elsewhere_ind TEXT, nghcc_id TEXT, ngrxhcc_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS patient_procedure (
@@ -1567,11 +1646,14 @@ CREATE TABLE IF NOT EXISTS patient_medication (
     rx_renew_note TEXT, poeostrid TEXT, refill_limit TEXT, refill_limit_date TEXT,
     prescribed_else_location TEXT, prior_auth_ind TEXT, prior_auth_id TEXT, prior_auth_date TEXT,
     privacy_ind TEXT, refills_left TEXT, custom_dosage_order_id TEXT, auto_calc_ind TEXT, pbm_id TEXT,
-    formu_data TEXT, formu_summ_data TEXT, source_product_id TEXT, medid INTEGER
+    formu_data TEXT, formu_summ_data TEXT, source_product_id TEXT, medid INTEGER,
+    delete_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS prescription_audit (
-    create_timestamp DATETIME, operation_type TEXT, destination TEXT, uniq_id TEXT
+    create_timestamp DATETIME, operation_type TEXT, destination TEXT, uniq_id TEXT,
+    operation_id TEXT, enc_id TEXT, medication_uniq_id TEXT, destination_2 TEXT,
+    created_by INTEGER, gcn INTEGER, export_id TEXT, pres_desc TEXT, create_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS med_rx_notes (
@@ -1595,7 +1677,10 @@ CREATE TABLE IF NOT EXISTS telephone_med_quest_ (
     chk_com_new_med TEXT, chk_com_adjust TEXT, chk_com_send_res TEXT, chk_com_counsel TEXT,
     chk_com_other TEXT, txt_call_date TEXT, txt_phone_other TEXT, txt_phone_other_ext TEXT,
     chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT, txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT, txt_call_type TEXT
+    txt_tasked_to_uid TEXT, txt_call_type TEXT,
+    enterprise_id TEXT, practice_id TEXT, person_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS telephone_call_ (
@@ -1627,7 +1712,9 @@ CREATE TABLE IF NOT EXISTS telephone_med_mngt_ (
     chk_appt_sched4 TEXT, chk_appt_sched5 TEXT, chk_appt_sched6 TEXT, chk_call TEXT, chk_call2 TEXT,
     chk_call3 TEXT, chk_call4 TEXT, chk_call5 TEXT, chk_call6 TEXT, chk_fax TEXT, chk_fax2 TEXT,
     chk_fax3 TEXT, chk_fax4 TEXT, chk_fax5 TEXT, chk_fax6 TEXT, enc_id TEXT, person_id TEXT,
-    modified_by INTEGER, modify_timestamp DATETIME, modify_timestamp_tz INTEGER
+    modified_by INTEGER, modify_timestamp DATETIME, modify_timestamp_tz INTEGER,
+    enterprise_id TEXT, practice_id TEXT, created_by INTEGER, create_timestamp DATETIME,
+    create_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS telephone_med_prescribe_ (
@@ -1649,7 +1736,10 @@ CREATE TABLE IF NOT EXISTS telephone_outgoing_ (
     txt_actions_4 TEXT, chk_action_5 TEXT, txt_actions_5 TEXT, chk_action_6 TEXT, txt_actions_6 TEXT,
     opt_preferred_contact TEXT, txt_task_priority TEXT, txt_call_date TEXT, txt_phone_other TEXT,
     txt_phone_other_ext TEXT, chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT,
-    txt_call_takenby_uid TEXT, txt_tasked_to_uid TEXT, txt_call_type TEXT
+    txt_call_takenby_uid TEXT, txt_tasked_to_uid TEXT, txt_call_type TEXT,
+    enterprise_id TEXT, practice_id TEXT, person_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS telephoneother_ (
@@ -1661,11 +1751,17 @@ CREATE TABLE IF NOT EXISTS telephoneother_ (
     chk_com_act1 TEXT, chk_com_act2 TEXT, chk_com_act3 TEXT, chk_com_act4 TEXT, chk_com_act5 TEXT,
     chk_com_act6 TEXT, chk_com_act7 TEXT, txt_call_date TEXT, txt_phone_other TEXT, txt_phone_other_ext TEXT,
     chk_already_saved TEXT, txt_call_takenby TEXT, txt_tasked_to TEXT, txt_call_takenby_uid TEXT,
-    txt_tasked_to_uid TEXT, txt_call_type TEXT
+    txt_tasked_to_uid TEXT, txt_call_type TEXT,
+    enterprise_id TEXT, practice_id TEXT, person_id TEXT, created_by INTEGER,
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS fdb_med_name_search_mstr (
-    med_name TEXT, medid_desc TEXT, medid INTEGER
+    med_name TEXT, medid_desc TEXT, medid INTEGER,
+    med_name_id INTEGER, med_strength TEXT, med_strength_uom TEXT, gcn_seqno INTEGER,
+    med_ref_dea_class_code TEXT, generic_medid INTEGER, med_route_id INTEGER,
+    med_dosage_form_id INTEGER, med_dosage_form_desc TEXT, med_strength_numeric REAL
 );
 
 CREATE TABLE IF NOT EXISTS order_schedule (
@@ -1674,7 +1770,8 @@ CREATE TABLE IF NOT EXISTS order_schedule (
 
 CREATE TABLE IF NOT EXISTS view_history (
     cat_id TEXT, enc_id TEXT, object_id TEXT, object_type TEXT, person_id TEXT, practice_id TEXT,
-    view_history_id TEXT, enc_timestamp DATETIME, enterprise_id TEXT, enc_timestamp_tz INTEGER
+    view_history_id TEXT, enc_timestamp DATETIME, enterprise_id TEXT, enc_timestamp_tz INTEGER,
+    object_desc TEXT
 );
 
 CREATE TABLE IF NOT EXISTS view_categories_mstr (
@@ -1682,7 +1779,8 @@ CREATE TABLE IF NOT EXISTS view_categories_mstr (
 );
 
 CREATE TABLE IF NOT EXISTS index_value (
-    document_id TEXT, enc_id TEXT, person_id TEXT
+    document_id TEXT, enc_id TEXT, person_id TEXT,
+    doc_field_id TEXT, value TEXT
 );
 
 CREATE TABLE IF NOT EXISTS doc_type_mstr (
@@ -1741,7 +1839,9 @@ CREATE TABLE IF NOT EXISTS charges (
 );
 
 CREATE TABLE IF NOT EXISTS pending_charge (
-    enc_id TEXT, practice_id TEXT
+    enc_id TEXT, practice_id TEXT,
+    uniq_id TEXT, created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER,
+    modify_timestamp DATETIME
 );
 
 CREATE TABLE IF NOT EXISTS ext_charge_holding_tank (
@@ -1838,7 +1938,8 @@ CREATE TABLE IF NOT EXISTS patient_snomed_icd_xref (
 );
 
 CREATE TABLE IF NOT EXISTS practice_misc (
-    diagnosis_code_lib_id TEXT, practice_id TEXT
+    diagnosis_code_lib_id TEXT, practice_id TEXT,
+    use_simple_sig_ind TEXT
 );
 
 CREATE TABLE IF NOT EXISTS master_im_ (
@@ -1847,7 +1948,22 @@ CREATE TABLE IF NOT EXISTS master_im_ (
 
 CREATE TABLE IF NOT EXISTS vital_signs_ (
     height_cm TEXT, height_in TEXT, height_ft TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT,
-    vitalSignsDate TEXT, height_date TEXT, height_m TEXT, modify_timestamp DATETIME
+    vitalSignsDate TEXT, height_date TEXT, height_m TEXT, modify_timestamp DATETIME,
+    seq_no TEXT, enc_id TEXT, encounterID TEXT, vitalSignsTime TEXT, measured_by TEXT,
+    temp_deg_F FLOAT, temp_deg_C FLOAT, temp_targt_site_cd TEXT, height_method TEXT,
+    ht_in_graph FLOAT, ht_cm_graph FLOAT, weight_lb FLOAT, weight_kg FLOAT, wt_lb_graph FLOAT,
+    wt_kg_graph FLOAT, weight_oz FLOAT, weight_context TEXT, bp_systolic TEXT, bp_diastolic TEXT,
+    bp_body_position_2 TEXT, bp_method TEXT, bp_display TEXT, BP_target_site TEXT,
+    BP_target_side TEXT, bp_target_site_cd TEXT, bp_cuff_size TEXT, bp_cuff_size1 TEXT,
+    bp_cuff_size2 TEXT, bp_cuff_size3 TEXT, bp_cuff_size4 TEXT, pulse_rate TEXT,
+    pulse_pattern_2 TEXT, respiration_rate TEXT, sp_o2_dtl TEXT, txt_pulse_ox_amb TEXT,
+    spO2Timing TEXT, txt_ox_lpm TEXT, opt_O2_sat TEXT, painScoreDisplay TEXT, txt_pain_method TEXT,
+    HAQ_Score FLOAT, neck_circ_in FLOAT, waist_circ_in FLOAT, hip_circ_in FLOAT,
+    head_circ_in FLOAT, neck_circ_cm FLOAT, waist_circ_cm FLOAT, hip_circ_cm FLOAT,
+    head_circ_cm FLOAT, waist_hip_ratio FLOAT, FiO2 TEXT, txt_02LPM TEXT,
+    Fio2_delivery_method TEXT, txt_Fio2_room_air TEXT, peakFlow TEXT, peakFlowTiming TEXT,
+    peakFlowMethod TEXT, comments TEXT, BMI_calc FLOAT, body_surface_area FLOAT,
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER
 );
 
 CREATE TABLE IF NOT EXISTS ngkbm_config_ (
@@ -1866,7 +1982,9 @@ CREATE TABLE IF NOT EXISTS ros_gyn_ (
 
 CREATE TABLE IF NOT EXISTS histories_ (
     opt_menopausal_stage TEXT, enc_id TEXT, person_id TEXT, enterprise_id TEXT, practice_id TEXT,
-    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
+    created_by INTEGER, create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    create_timestamp_tz INTEGER, modify_timestamp_tz INTEGER, pregnantNow TEXT, gravida TEXT,
+    living TEXT, paraLive TEXT, paraTerm TEXT, paraPreTerm TEXT, paraAbortion TEXT
 );
 
 CREATE TABLE IF NOT EXISTS vs_wa_std_ (
@@ -1877,197 +1995,6 @@ CREATE TABLE IF NOT EXISTS vs_wa_std_ (
 CREATE TABLE IF NOT EXISTS fdb_tall_man_name_mstr (
     Medid INTEGER, tm_alt_medid_desc TEXT, tm_alt_med_name_desc TEXT
 );
-
--- Columns of tables made by other areas.
-ALTER TABLE person ADD COLUMN enterprise_chart_ind TEXT; ALTER TABLE person ADD COLUMN enterprise_id TEXT;
-ALTER TABLE person ADD COLUMN practice_id TEXT; ALTER TABLE person ADD COLUMN site_id TEXT;
-ALTER TABLE person ADD COLUMN person_nbr TEXT; ALTER TABLE person ADD COLUMN other_id_number TEXT;
-ALTER TABLE person ADD COLUMN suffix TEXT; ALTER TABLE person ADD COLUMN prefix TEXT;
-ALTER TABLE person ADD COLUMN degree TEXT; ALTER TABLE person ADD COLUMN prior_last_name TEXT;
-ALTER TABLE person ADD COLUMN country TEXT; ALTER TABLE person ADD COLUMN county TEXT;
-ALTER TABLE person ADD COLUMN country_id TEXT; ALTER TABLE person ADD COLUMN county_id TEXT;
-ALTER TABLE person ADD COLUMN sec_address_line_1 TEXT; ALTER TABLE person ADD COLUMN sec_address_line_2 TEXT;
-ALTER TABLE person ADD COLUMN sec_city TEXT; ALTER TABLE person ADD COLUMN sec_state TEXT;
-ALTER TABLE person ADD COLUMN sec_zip TEXT; ALTER TABLE person ADD COLUMN sec_country_id TEXT;
-ALTER TABLE person ADD COLUMN sec_county_id TEXT; ALTER TABLE person ADD COLUMN sec_country TEXT;
-ALTER TABLE person ADD COLUMN sec_county TEXT; ALTER TABLE person ADD COLUMN sec_home_phone TEXT;
-ALTER TABLE person ADD COLUMN day_phone_ext TEXT; ALTER TABLE person ADD COLUMN alt_phone TEXT;
-ALTER TABLE person ADD COLUMN alt_phone_desc TEXT; ALTER TABLE person ADD COLUMN alt_phone_ext TEXT;
-ALTER TABLE person ADD COLUMN ssn TEXT; ALTER TABLE person ADD COLUMN marital_status TEXT;
-ALTER TABLE person ADD COLUMN expired_ind TEXT; ALTER TABLE person ADD COLUMN expired_date TEXT;
-ALTER TABLE person ADD COLUMN smoker_ind TEXT; ALTER TABLE person ADD COLUMN veteran_ind TEXT;
-ALTER TABLE person ADD COLUMN race_id TEXT; ALTER TABLE person ADD COLUMN language_id TEXT;
-ALTER TABLE person ADD COLUMN religion_id TEXT; ALTER TABLE person ADD COLUMN church_id TEXT;
-ALTER TABLE person ADD COLUMN race TEXT; ALTER TABLE person ADD COLUMN language TEXT;
-ALTER TABLE person ADD COLUMN religion TEXT; ALTER TABLE person ADD COLUMN church TEXT;
-ALTER TABLE person ADD COLUMN student_status TEXT; ALTER TABLE person ADD COLUMN primarycare_prov_id TEXT;
-ALTER TABLE person ADD COLUMN primarycare_prov_name TEXT; ALTER TABLE person ADD COLUMN external_id TEXT;
-ALTER TABLE person ADD COLUMN email_address TEXT; ALTER TABLE person ADD COLUMN int_home_phone TEXT;
-ALTER TABLE person ADD COLUMN int_work_phone TEXT; ALTER TABLE person ADD COLUMN int_zip TEXT;
-ALTER TABLE person ADD COLUMN created_by INTEGER; ALTER TABLE person ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE person ADD COLUMN modified_by INTEGER; ALTER TABLE person ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE person ADD COLUMN row_timestamp DATETIME; ALTER TABLE person ADD COLUMN nickname TEXT;
-ALTER TABLE person ADD COLUMN uds_homeless_status_id TEXT;
-ALTER TABLE person ADD COLUMN uds_migrant_worker_status_id TEXT;
-ALTER TABLE person ADD COLUMN uds_language_barrier_id TEXT;
-ALTER TABLE person ADD COLUMN uds_primary_med_coverage_id TEXT; ALTER TABLE person ADD COLUMN note TEXT;
-ALTER TABLE person ADD COLUMN contact_seq TEXT; ALTER TABLE person ADD COLUMN home_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN day_phone_comment TEXT; ALTER TABLE person ADD COLUMN alt_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN sec_home_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN email_address_comment TEXT; ALTER TABLE person ADD COLUMN contact_pref_id TEXT;
-ALTER TABLE person ADD COLUMN contact_pref_desc TEXT; ALTER TABLE person ADD COLUMN contact_alert_ind TEXT;
-ALTER TABLE person ADD COLUMN uds_pub_hsng_pri_care_id TEXT;
-ALTER TABLE person ADD COLUMN uds_school_hlth_ctr_id TEXT; ALTER TABLE person ADD COLUMN self_pay_ind TEXT;
-ALTER TABLE person ADD COLUMN uds_race_id TEXT; ALTER TABLE person ADD COLUMN uds_ethnicity_id TEXT;
-ALTER TABLE person ADD COLUMN uds_tribal_affiliation_id TEXT;
-ALTER TABLE person ADD COLUMN uds_blood_quantum_id TEXT;
-ALTER TABLE person ADD COLUMN uds_veteran_status TEXT;
-ALTER TABLE person ADD COLUMN uds_consent_to_treat_ind TEXT;
-ALTER TABLE person ADD COLUMN community_code_old TEXT;
-ALTER TABLE person ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE person ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE person ADD COLUMN mothers_maiden_name TEXT;
-ALTER TABLE person ADD COLUMN uds_ihs_elig_status_id TEXT;
-ALTER TABLE person ADD COLUMN uds_tribal_class_id TEXT; ALTER TABLE person ADD COLUMN uds_decendancy_id TEXT;
-ALTER TABLE person ADD COLUMN uds_consent_to_treat_date TEXT;
-ALTER TABLE person ADD COLUMN community_code_id TEXT; ALTER TABLE person ADD COLUMN ethnicity TEXT;
-ALTER TABLE person ADD COLUMN ethnicity_id TEXT; ALTER TABLE person ADD COLUMN cell_phone TEXT;
-ALTER TABLE person ADD COLUMN cell_phone_comment TEXT;
-ALTER TABLE person ADD COLUMN primary_dental_prov_id TEXT;
-ALTER TABLE person ADD COLUMN primary_dental_prov_name TEXT;
-ALTER TABLE patient_encounter ADD COLUMN enc_nbr INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN lock_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN billable_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN clinical_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN billable_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN optical_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN location_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN created_by INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN modified_by INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN case_id TEXT; ALTER TABLE patient_encounter ADD COLUMN site_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN enc_status TEXT;
-ALTER TABLE patient_encounter ADD COLUMN parent_enc_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN lock_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN lock_timestamp_tz INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN billable_timestamp_tz INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN remarks TEXT;
-ALTER TABLE patient_encounter ADD COLUMN casemgt_case_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN group_enc_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN source_product_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN guar_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN guar_type TEXT;
-ALTER TABLE patient_encounter ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE patient_encounter ADD COLUMN print_stmt_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN sim_emr_prompt_ind TEXT;
-ALTER TABLE patient_encounter ADD COLUMN bp_systolic TEXT;
-ALTER TABLE patient_encounter ADD COLUMN bp_diastolic TEXT;
-ALTER TABLE patient_encounter ADD COLUMN pulse TEXT;
-ALTER TABLE patient_encounter ADD COLUMN prim_er_billing_status TEXT;
-ALTER TABLE patient_encounter ADD COLUMN sec_er_billing_status TEXT;
-ALTER TABLE patient_encounter ADD COLUMN onset_date TEXT;
-ALTER TABLE patient_encounter ADD COLUMN admit_date TEXT;
-ALTER TABLE patient_encounter ADD COLUMN discharge_date TEXT;
-ALTER TABLE patient_encounter ADD COLUMN refer_provider_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN cob1_payer_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN cob1_insured_person_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN cob1_person_payer_id TEXT;
-ALTER TABLE patient_encounter ADD COLUMN onset_time TEXT;
-ALTER TABLE patient_encounter ADD COLUMN refer_provider_name TEXT;
-ALTER TABLE patient_encounter ADD COLUMN locked_by INTEGER; ALTER TABLE payer_mstr ADD COLUMN delete_ind TEXT;
-ALTER TABLE icd9cm_code_mstr ADD COLUMN risk_adjust_code_ind TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN obs_batt_id TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN test_desc TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN coll_date_time DATETIME;
-ALTER TABLE lab_results_obr_p ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE lab_results_obr_p ADD COLUMN obr_comment TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN order_result_stat TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN ng_test_desc TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN spec_src_code1 TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN spec_src_code1_txt TEXT;
-ALTER TABLE lab_results_obr_p ADD COLUMN coll_date_time_tz INTEGER;
-ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported DATETIME;
-ALTER TABLE lab_results_obr_p ADD COLUMN date_time_reported_tz INTEGER;
-ALTER TABLE lab_results_obr_p ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE lab_results_obr_p ADD COLUMN confidential_ind TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN obs_id TEXT; ALTER TABLE lab_results_obx ADD COLUMN result_desc TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN observ_value TEXT; ALTER TABLE lab_results_obx ADD COLUMN units TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN ref_range TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN obx_seq_num TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN obs_date_time DATETIME;
-ALTER TABLE lab_results_obx ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE lab_results_obx ADD COLUMN result_seq_num TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN comment_ind TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN result_comment TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN observ_result_stat TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN clinical_name TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1 TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1_txt TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN prod_id_code1_typ TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN obs_date_time_tz INTEGER;
-ALTER TABLE lab_results_obx ADD COLUMN loinc_code TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_line_1 TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_line_2 TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_city TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_state TEXT;
-ALTER TABLE lab_results_obx ADD COLUMN perf_org_addr_zip TEXT;
-ALTER TABLE mstr_lists ADD COLUMN list_order TEXT; ALTER TABLE mstr_lists ADD COLUMN delete_ind TEXT;
-ALTER TABLE mstr_lists ADD COLUMN show_in_emr_ind TEXT;
-ALTER TABLE patient ADD COLUMN first_office_enc_date TEXT;
-ALTER TABLE patient ADD COLUMN last_office_enc_date TEXT;
-ALTER TABLE patient ADD COLUMN next_office_enc_date TEXT;
-ALTER TABLE patient ADD COLUMN pharmacy_code_1_id TEXT;
-ALTER TABLE patient ADD COLUMN pharmacy_code_2_id TEXT;
-ALTER TABLE patient ADD COLUMN default_location_id TEXT;
-ALTER TABLE patient ADD COLUMN suppress_billing_ind TEXT;
-ALTER TABLE patient ADD COLUMN no_unresolved_allergies_ind TEXT;
-ALTER TABLE patient ADD COLUMN no_active_medications_ind TEXT;
-ALTER TABLE patient ADD COLUMN no_active_problems TEXT;
-ALTER TABLE patient ADD COLUMN preferred_provider_id TEXT;
-ALTER TABLE patient ADD COLUMN financial_class TEXT; ALTER TABLE patient ADD COLUMN site_id TEXT;
-ALTER TABLE patient ADD COLUMN med_rec_nbr TEXT; ALTER TABLE patient ADD COLUMN guar_id TEXT;
-ALTER TABLE patient ADD COLUMN guar_type TEXT; ALTER TABLE patient ADD COLUMN contact_person_id TEXT;
-ALTER TABLE patient ADD COLUMN user_defined1 TEXT; ALTER TABLE patient ADD COLUMN user_defined2 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined3 TEXT; ALTER TABLE patient ADD COLUMN user_defined4 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined5 TEXT; ALTER TABLE patient ADD COLUMN user_defined6 TEXT;
-ALTER TABLE patient ADD COLUMN user_defined7 TEXT; ALTER TABLE patient ADD COLUMN user_defined8 TEXT;
-ALTER TABLE patient ADD COLUMN print_stmt_ind TEXT; ALTER TABLE patient ADD COLUMN last_letter_date TEXT;
-ALTER TABLE patient ADD COLUMN rendering_prov_id TEXT; ALTER TABLE patient ADD COLUMN co_managed_ind TEXT;
-ALTER TABLE patient ADD COLUMN co_managed_prov_id TEXT; ALTER TABLE patient ADD COLUMN mrkt_plan_id TEXT;
-ALTER TABLE patient ADD COLUMN mrkt_source_id TEXT; ALTER TABLE patient ADD COLUMN mrkt_source_type INTEGER;
-ALTER TABLE patient ADD COLUMN mrkt_comments TEXT; ALTER TABLE patient ADD COLUMN referring_prov_id TEXT;
-ALTER TABLE patient ADD COLUMN last_print_statement_date TEXT;
-ALTER TABLE patient ADD COLUMN privacy_notice_code_id TEXT;
-ALTER TABLE patient ADD COLUMN privacy_notice_issued TEXT;
-ALTER TABLE patient ADD COLUMN privacy_notice_received TEXT;
-ALTER TABLE patient ADD COLUMN nxmd_enrollment TEXT; ALTER TABLE patient ADD COLUMN privacy_notice_notes TEXT;
-ALTER TABLE patient ADD COLUMN head_of_household_id TEXT;
-ALTER TABLE patient ADD COLUMN outsource_exempt_ind TEXT; ALTER TABLE patient ADD COLUMN mrkt_details TEXT;
-ALTER TABLE patient ADD COLUMN pharmacy_code_mo_id TEXT; ALTER TABLE patient ADD COLUMN created_by INTEGER;
-ALTER TABLE patient ADD COLUMN create_timestamp DATETIME; ALTER TABLE patient ADD COLUMN modified_by INTEGER;
-ALTER TABLE patient ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE patient ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE patient ADD COLUMN modify_timestamp_tz INTEGER; ALTER TABLE lab_nor ADD COLUMN ufo_num TEXT;
-ALTER TABLE lab_nor ADD COLUMN generated_by INTEGER; ALTER TABLE lab_nor ADD COLUMN order_type TEXT;
-ALTER TABLE lab_nor ADD COLUMN test_location TEXT; ALTER TABLE lab_nor ADD COLUMN enc_timestamp DATETIME;
-ALTER TABLE lab_nor ADD COLUMN test_status TEXT; ALTER TABLE lab_nor ADD COLUMN lab_id TEXT;
-ALTER TABLE lab_nor ADD COLUMN ng_order_ind TEXT; ALTER TABLE lab_nor ADD COLUMN signoff_comments_ind TEXT;
-ALTER TABLE lab_nor ADD COLUMN documents_ind TEXT; ALTER TABLE lab_nor ADD COLUMN enc_timestamp_tz INTEGER;
-ALTER TABLE lab_nor ADD COLUMN intrf_msg TEXT; ALTER TABLE patient_images ADD COLUMN orig_image_file TEXT;
-ALTER TABLE document ADD COLUMN doc_number TEXT; ALTER TABLE document ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE document ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE document ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE document ADD COLUMN modify_timestamp_tz INTEGER; ALTER TABLE document ADD COLUMN practice_id TEXT;
-ALTER TABLE document ADD COLUMN doc_type_id TEXT; ALTER TABLE document ADD COLUMN enterprise_id TEXT;
-ALTER TABLE page ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE page ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE templates ADD COLUMN template_type TEXT;
-ALTER TABLE templates ADD COLUMN perm_pos TEXT; ALTER TABLE templates ADD COLUMN template_display_name TEXT;
-ALTER TABLE templates ADD COLUMN source_template TEXT; ALTER TABLE appointments ADD COLUMN resched_ind TEXT;
-ALTER TABLE patient_info_bar_settings ADD COLUMN phone_template_name TEXT;
-ALTER TABLE patient_info_bar_settings ADD COLUMN alt_phone_template_name TEXT;
-ALTER TABLE patient_info_bar_settings ADD COLUMN create_timestamp DATETIME;
 
 -- ng_get_system_counter_nbr: the next number of a counter type (1 the first time).
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_get_system_counter_nbr',
@@ -2291,8 +2218,6 @@ CREATE TABLE IF NOT EXISTS portal_alt_pharmacy (
     phone TEXT,
     alt_phone TEXT
 );
-ALTER TABLE security_groups ADD COLUMN group_name TEXT;
-ALTER TABLE patient_medication ADD COLUMN delete_ind TEXT;
 -- END portal
 
 -- BEGIN problems
@@ -2313,15 +2238,6 @@ CREATE TABLE IF NOT EXISTS snomed_icd_map (
     map_eff_date TEXT,
     map_exp_date TEXT
 );
-
--- The HCC categories (risk adjustment) of an ICD code.
-ALTER TABLE icd9cm_code_mstr ADD COLUMN nghcc_id TEXT;
-ALTER TABLE icd9cm_code_mstr ADD COLUMN ngrxhcc_id TEXT;
-
--- What a diagnosis saved from a mapped problem also records.
-ALTER TABLE patient_diagnosis ADD COLUMN recorded_elsewhere_ind TEXT;
-ALTER TABLE patient_diagnosis ADD COLUMN nghcc_id TEXT;
-ALTER TABLE patient_diagnosis ADD COLUMN ngrxhcc_id TEXT;
 
 -- SQL Server fills a new problem note's defaults: not deleted, created and modified now.
 CREATE TRIGGER IF NOT EXISTS problem_note_xref_defaults AFTER INSERT ON problem_note_xref
@@ -2453,44 +2369,6 @@ INSERT INTO standin_procedure (name, params, body) VALUES ('ng_search_patient_di
 -- vital_signs_ by the reads), the family, medical and surgical, tobacco, social, pediatric social
 -- and employment history templates, and eRx refill requests (counted on the chart summary).
 -- Measurements are FLOAT (REAL affinity): Mono.Data.Sqlite reads a column declared REAL as a Single.
-ALTER TABLE vital_signs_ ADD COLUMN seq_no TEXT; ALTER TABLE vital_signs_ ADD COLUMN enc_id TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN encounterID TEXT; ALTER TABLE vital_signs_ ADD COLUMN vitalSignsTime TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN measured_by TEXT; ALTER TABLE vital_signs_ ADD COLUMN temp_deg_F FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN temp_deg_C FLOAT; ALTER TABLE vital_signs_ ADD COLUMN temp_targt_site_cd TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN height_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN ht_in_graph FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN ht_cm_graph FLOAT; ALTER TABLE vital_signs_ ADD COLUMN weight_lb FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN weight_kg FLOAT; ALTER TABLE vital_signs_ ADD COLUMN wt_lb_graph FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN wt_kg_graph FLOAT; ALTER TABLE vital_signs_ ADD COLUMN weight_oz FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN weight_context TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_systolic TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN bp_diastolic TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_body_position_2 TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN bp_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_display TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN BP_target_site TEXT; ALTER TABLE vital_signs_ ADD COLUMN BP_target_side TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN bp_target_site_cd TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size1 TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size2 TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size3 TEXT; ALTER TABLE vital_signs_ ADD COLUMN bp_cuff_size4 TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN pulse_rate TEXT; ALTER TABLE vital_signs_ ADD COLUMN pulse_pattern_2 TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN respiration_rate TEXT; ALTER TABLE vital_signs_ ADD COLUMN sp_o2_dtl TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN txt_pulse_ox_amb TEXT; ALTER TABLE vital_signs_ ADD COLUMN spO2Timing TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN txt_ox_lpm TEXT; ALTER TABLE vital_signs_ ADD COLUMN opt_O2_sat TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN painScoreDisplay TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_pain_method TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN HAQ_Score FLOAT; ALTER TABLE vital_signs_ ADD COLUMN neck_circ_in FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN waist_circ_in FLOAT; ALTER TABLE vital_signs_ ADD COLUMN hip_circ_in FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN head_circ_in FLOAT; ALTER TABLE vital_signs_ ADD COLUMN neck_circ_cm FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN waist_circ_cm FLOAT; ALTER TABLE vital_signs_ ADD COLUMN hip_circ_cm FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN head_circ_cm FLOAT; ALTER TABLE vital_signs_ ADD COLUMN waist_hip_ratio FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN FiO2 TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_02LPM TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN Fio2_delivery_method TEXT; ALTER TABLE vital_signs_ ADD COLUMN txt_Fio2_room_air TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN peakFlow TEXT; ALTER TABLE vital_signs_ ADD COLUMN peakFlowTiming TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN peakFlowMethod TEXT; ALTER TABLE vital_signs_ ADD COLUMN comments TEXT;
-ALTER TABLE vital_signs_ ADD COLUMN BMI_calc FLOAT; ALTER TABLE vital_signs_ ADD COLUMN body_surface_area FLOAT;
-ALTER TABLE vital_signs_ ADD COLUMN created_by INTEGER; ALTER TABLE vital_signs_ ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE vital_signs_ ADD COLUMN modified_by INTEGER;
-ALTER TABLE histories_ ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE histories_ ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE histories_ ADD COLUMN pregnantNow TEXT; ALTER TABLE histories_ ADD COLUMN gravida TEXT;
-ALTER TABLE histories_ ADD COLUMN living TEXT; ALTER TABLE histories_ ADD COLUMN paraLive TEXT;
-ALTER TABLE histories_ ADD COLUMN paraTerm TEXT; ALTER TABLE histories_ ADD COLUMN paraPreTerm TEXT;
-ALTER TABLE histories_ ADD COLUMN paraAbortion TEXT;
-
 CREATE TABLE IF NOT EXISTS family_hx_dtl_ (
     seq_no TEXT, enterprise_id TEXT, practice_id TEXT, person_id TEXT, enc_id TEXT, dx_yes_no TEXT, dx_dtl TEXT,
     family_mbr_dtl TEXT, family_mbr_name TEXT, age_dtl_2 TEXT, comment2 TEXT, created_by INTEGER,
@@ -2570,7 +2448,8 @@ CREATE TABLE IF NOT EXISTS rx_refill_request (
     matched_person_id TEXT, unmatched_request_ind TEXT, refill_response TEXT, ndc_id TEXT, request_med TEXT,
     rx_request_name TEXT, requesting_ncpdp_id TEXT, req_refill_qty TEXT, requested_amount TEXT, sig TEXT,
     days_supply TEXT, last_fill_date TEXT, notes TEXT, dea_class TEXT, created_by INTEGER,
-    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME
+    create_timestamp DATETIME, modified_by INTEGER, modify_timestamp DATETIME,
+    written_date TEXT
 );
 -- END chart
 
@@ -2580,16 +2459,6 @@ CREATE TABLE IF NOT EXISTS rx_refill_request (
 -- form; generic_medid 0 for a generic), routes, therapeutic classes (hic3), medications hidden
 -- from searches (hidden_flag 'Y'), and a provider's favorite groups and the favorite orders in
 -- them (medid of a listed drug, or ndc_id 'UDM...' of a locally defined one in fdb_medication).
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_name_id INTEGER;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength TEXT;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength_uom TEXT;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN gcn_seqno INTEGER;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_ref_dea_class_code TEXT;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN generic_medid INTEGER;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_route_id INTEGER;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_dosage_form_id INTEGER;
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_dosage_form_desc TEXT;
-ALTER TABLE fdb_medication ADD COLUMN delete_ind TEXT;
 
 CREATE TABLE IF NOT EXISTS fdb_med_route_mstr (
     med_route_id INTEGER,
@@ -2603,7 +2472,8 @@ CREATE TABLE IF NOT EXISTS fdb_hic3d2 (
 
 CREATE TABLE IF NOT EXISTS medication_hidden (
     medid INTEGER,
-    hidden_flag TEXT
+    hidden_flag TEXT,
+    enterprise_id TEXT
 );
 
 CREATE TABLE IF NOT EXISTS provider_order_group_xref (
@@ -2621,7 +2491,9 @@ CREATE TABLE IF NOT EXISTS provider_order_mstr (
     medid INTEGER,
     ndc_id TEXT,
     rx_units TEXT,
-    sig_desc TEXT
+    sig_desc TEXT,
+    sig_id TEXT, custom_sig_ind TEXT, refills INTEGER, quantity TEXT, duration INTEGER,
+    generic_ok_ind TEXT, prn_ind TEXT, limit_renewal TEXT, rx_comment TEXT
 );
 
 -- Pharmacies (GalraNo.DataAccess.Mobile.Pharmacy): mail-order permission of a patient, and the
@@ -2675,23 +2547,6 @@ CREATE TABLE IF NOT EXISTS audit_fax_print (
 -- custom_dosage_uniq_id for an own one), quantity units (potency units of a dose form, and the
 -- units of own directions), the practices' simple sig lists (sig_order_mstr rows of sig_mstr
 -- directions), a provider's favorite orders, PRN reasons, and states' restrictions of a drug.
-ALTER TABLE fdb_med_name_search_mstr ADD COLUMN med_strength_numeric REAL;
-ALTER TABLE fdb_med_single ADD COLUMN hicl_seqno INTEGER;
-ALTER TABLE fdb_med_single ADD COLUMN generic_indicator INTEGER;
-ALTER TABLE fdb_med_single ADD COLUMN route_desc TEXT;
-ALTER TABLE fdb_med_single ADD COLUMN available_ind TEXT;
-ALTER TABLE fdb_med_single ADD COLUMN delete_ind TEXT;
-ALTER TABLE medication_hidden ADD COLUMN enterprise_id TEXT;
-ALTER TABLE practice_misc ADD COLUMN use_simple_sig_ind TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN sig_id TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN custom_sig_ind TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN refills INTEGER;
-ALTER TABLE provider_order_mstr ADD COLUMN quantity TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN duration INTEGER;
-ALTER TABLE provider_order_mstr ADD COLUMN generic_ok_ind TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN prn_ind TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN limit_renewal TEXT;
-ALTER TABLE provider_order_mstr ADD COLUMN rx_comment TEXT;
 
 CREATE TABLE IF NOT EXISTS fdb_med_dosage_order_def (
     poeostrid INTEGER, admin_direction TEXT DEFAULT '', admin_direction2 TEXT DEFAULT '', route_description_code INTEGER DEFAULT 0, route TEXT DEFAULT '',
@@ -2762,10 +2617,6 @@ CREATE TABLE IF NOT EXISTS medication_reasons (medication_reason_desc TEXT, dele
 -- (chosen through provider_practice_payers), the service categories, and the pending charge each
 -- billed procedure leaves. fn_GetTopPatientProcedures: the procedures a user added most at a
 -- location in the last days, from one library (a table function, inlined into its FROM).
-ALTER TABLE pending_charge ADD COLUMN uniq_id TEXT; ALTER TABLE pending_charge ADD COLUMN created_by INTEGER;
-ALTER TABLE pending_charge ADD COLUMN create_timestamp DATETIME; ALTER TABLE pending_charge ADD COLUMN modified_by INTEGER;
-ALTER TABLE pending_charge ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE patient_encounter ADD COLUMN facility_location_id TEXT;
 
 CREATE TABLE IF NOT EXISTS service_item_mstr (
     service_item_lib_id TEXT, service_item_id TEXT, description TEXT, cpt4_code_id TEXT, place_of_service TEXT,
@@ -2814,38 +2665,12 @@ INSERT INTO standin_function (name, params, body) VALUES ('fn_GetTopPatientProce
  GROUP BY p.service_item_id, p.service_item_desc, p.cpt4_code_id ORDER BY COUNT(*) DESC, p.service_item_desc LIMIT @top_n');
 -- END procedures
 
--- BEGIN orders
--- A patient's lab orders and results (011, 026): lab_nor.lab_id is the performing lab's number, which the
--- order data access reads as an int, so it needs INTEGER affinity (fold into the clinical-chart section).
-ALTER TABLE lab_nor DROP COLUMN lab_id;
-ALTER TABLE lab_nor ADD COLUMN lab_id INTEGER;
--- END orders
-
 -- BEGIN telephone
--- Telephone calls (103 with 081's TelephoneCallDataAccess): the call tables the clinical chart made
--- get the columns a new call row and its updates write. The mobile note (023) is stored as a
+-- Telephone calls (103 with 081's TelephoneCallDataAccess) use the call tables of the clinical
+-- chart. The mobile note (023) is stored as a
 -- patient document (077): the practice's document storage (practice_emr.document_storage_id ->
 -- storage; a FILE storage's connection_info is the folder), the document's location columns and
 -- database-stored documents (binarydatadoc).
-ALTER TABLE telephone_med_quest_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_med_quest_ ADD COLUMN practice_id TEXT;
-ALTER TABLE telephone_med_quest_ ADD COLUMN person_id TEXT; ALTER TABLE telephone_med_quest_ ADD COLUMN created_by INTEGER;
-ALTER TABLE telephone_med_quest_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephone_med_quest_ ADD COLUMN modified_by INTEGER;
-ALTER TABLE telephone_med_quest_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephone_med_quest_ ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE telephone_med_quest_ ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE telephone_med_mngt_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_med_mngt_ ADD COLUMN practice_id TEXT;
-ALTER TABLE telephone_med_mngt_ ADD COLUMN created_by INTEGER; ALTER TABLE telephone_med_mngt_ ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE telephone_med_mngt_ ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE telephone_outgoing_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephone_outgoing_ ADD COLUMN practice_id TEXT;
-ALTER TABLE telephone_outgoing_ ADD COLUMN person_id TEXT; ALTER TABLE telephone_outgoing_ ADD COLUMN created_by INTEGER;
-ALTER TABLE telephone_outgoing_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephone_outgoing_ ADD COLUMN modified_by INTEGER;
-ALTER TABLE telephone_outgoing_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephone_outgoing_ ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE telephone_outgoing_ ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE telephoneother_ ADD COLUMN enterprise_id TEXT; ALTER TABLE telephoneother_ ADD COLUMN practice_id TEXT;
-ALTER TABLE telephoneother_ ADD COLUMN person_id TEXT; ALTER TABLE telephoneother_ ADD COLUMN created_by INTEGER;
-ALTER TABLE telephoneother_ ADD COLUMN create_timestamp DATETIME; ALTER TABLE telephoneother_ ADD COLUMN modified_by INTEGER;
-ALTER TABLE telephoneother_ ADD COLUMN modify_timestamp DATETIME; ALTER TABLE telephoneother_ ADD COLUMN create_timestamp_tz INTEGER;
-ALTER TABLE telephoneother_ ADD COLUMN modify_timestamp_tz INTEGER;
-
 CREATE TABLE IF NOT EXISTS practice_emr (
     practice_id TEXT, document_storage_id TEXT
 );
@@ -2859,15 +2684,11 @@ CREATE TABLE IF NOT EXISTS binarydatadoc (
     created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME, binarydata BLOB
 );
 
-ALTER TABLE patient_documents ADD COLUMN location TEXT; ALTER TABLE patient_documents ADD COLUMN sub_location TEXT;
-ALTER TABLE view_history ADD COLUMN object_desc TEXT;
 -- END telephone
 
 -- BEGIN documents
 -- A patient's documents, images and scanned pages (108 with 090, 077, 114): EHR images kept as
 -- files name their folder (location, sub_location) as documents do; a user's annotation settings.
-ALTER TABLE patient_images ADD COLUMN location TEXT; ALTER TABLE patient_images ADD COLUMN sub_location TEXT;
-
 CREATE TABLE IF NOT EXISTS epm_user_pref (
     user_id INTEGER, annotation_font_size INTEGER, annotation_font TEXT, annotation_color TEXT,
     single_click_signature_ind TEXT, disable_signature_warning_ind TEXT, spool_each_page_ind TEXT,
@@ -2878,7 +2699,6 @@ CREATE TABLE IF NOT EXISTS epm_user_pref (
 CREATE TABLE IF NOT EXISTS doc_field_mstr (
     doc_field_id TEXT, description TEXT
 );
-ALTER TABLE index_value ADD COLUMN doc_field_id TEXT; ALTER TABLE index_value ADD COLUMN value TEXT;
 -- END documents
 
 -- BEGIN erx
@@ -2905,16 +2725,6 @@ CREATE TABLE IF NOT EXISTS binarydataemail (
     created_by INTEGER, modified_by INTEGER, create_timestamp DATETIME, modify_timestamp DATETIME
 );
 CREATE TABLE IF NOT EXISTS surescripts_config (config_id TEXT, config_value TEXT);
-ALTER TABLE rx_refill_request ADD COLUMN written_date TEXT;
-ALTER TABLE mstr_lists ADD COLUMN cache_ind TEXT;
-ALTER TABLE patient_email ADD COLUMN created_by INTEGER; ALTER TABLE patient_email ADD COLUMN create_timestamp DATETIME;
-ALTER TABLE patient_email ADD COLUMN modified_by INTEGER; ALTER TABLE patient_email ADD COLUMN modify_timestamp DATETIME;
-ALTER TABLE patient_email ADD COLUMN create_timestamp_tz INTEGER; ALTER TABLE patient_email ADD COLUMN modify_timestamp_tz INTEGER;
-ALTER TABLE prescription_audit ADD COLUMN operation_id TEXT; ALTER TABLE prescription_audit ADD COLUMN enc_id TEXT;
-ALTER TABLE prescription_audit ADD COLUMN medication_uniq_id TEXT; ALTER TABLE prescription_audit ADD COLUMN destination_2 TEXT;
-ALTER TABLE prescription_audit ADD COLUMN created_by INTEGER; ALTER TABLE prescription_audit ADD COLUMN gcn INTEGER;
-ALTER TABLE prescription_audit ADD COLUMN export_id TEXT; ALTER TABLE prescription_audit ADD COLUMN pres_desc TEXT;
-ALTER TABLE prescription_audit ADD COLUMN create_timestamp_tz INTEGER;
 
 -- ng_ss_get_unmatched_requests: the provider's open refill requests no patient is matched to yet.
 INSERT INTO standin_procedure (name, params, body) VALUES ('ng_ss_get_unmatched_requests',
