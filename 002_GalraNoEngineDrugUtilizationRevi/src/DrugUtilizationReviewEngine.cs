@@ -367,18 +367,18 @@ namespace GalraNo.Engine.DrugUtilizationReview
             {
                 IEnumerable<PatientMedication> medicationList = chart.Medications;
                 IEnumerable<PatientMedication> udmList = null;
-                // Unlike other checks, a StopDate of MinValue is not treated as current here.
-                // Because MinValue.Date is earlier than today, medications with no stop date are
-                // excluded. A null NDC_ID on any medication throws.
+                // As in other checks, a StopDate of MinValue is treated as current here, so
+                // medications with no stop date are included. A null NDC_ID on any medication
+                // throws.
                 if (prefs.IncludeStoppedToday)
                 {
                     // The criteria argument is not read, which is why PerformAllergyToDrugCheck
                     // can pass null.
-                    udmList = medicationList.Where(m => m.StopDate.Date >= DateTime.Now.Date && m.NDC_ID.ToUpper().StartsWith("UDM"));
+                    udmList = medicationList.Where(m => (m.StopDate == DateTime.MinValue || m.StopDate.Date >= DateTime.Now.Date) && m.NDC_ID.ToUpper().StartsWith("UDM"));
                 }
                 else
                 {
-                    udmList = medicationList.Where(m => m.StopDate.Date > DateTime.Now.Date && m.NDC_ID.ToUpper().StartsWith("UDM"));
+                    udmList = medicationList.Where(m => (m.StopDate == DateTime.MinValue || m.StopDate.Date > DateTime.Now.Date) && m.NDC_ID.ToUpper().StartsWith("UDM"));
                 }
                 if (udmList != null)
                 {
@@ -592,9 +592,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
                 cause = string.Format("{0}|{1}|{2}", criteria.UniqueId, criteria.NdcId != null ? criteria.NdcId : string.Empty, criteria.GcnSeqNo.ToString());
                 causeText = criteria.GenericIndicator ? criteria.GenericName : criteria.BrandName;
             }
-            // criteria is dereferenced here even when the null test above skipped building the
-            // cause.
-            return GenerateDURCancelAudit(criteria.PersonId, cause, causeText, reasonText, transactionId);
+            // With no criteria, an empty person id is passed and a new audit id is created.
+            return GenerateDURCancelAudit(criteria != null ? criteria.PersonId : Guid.Empty, cause, causeText, reasonText, transactionId);
         }
 
         /// <summary>
@@ -673,10 +672,9 @@ namespace GalraNo.Engine.DrugUtilizationReview
                 using (IDrugUtilizationReviewDataAccess durDAform = this.CreateService<IDrugUtilizationReviewDataAccess>())
                 {
                     // This left-joins the drug's ingredient list to the ingredient codes. An entry
-                    // with no matching code leaves j null, and reading j.SequenceNumber then
-                    // throws.
+                    // with no matching code leaves j null and is skipped.
                     damList = from a in ListCache.Lists.IngredientToListEntries where a.ListSequenceNumber == criteria.HiclSeqNo
-                        join code in ListCache.Lists.IngredientCodes on a.IngredientCodeSequenceNumber equals code.SequenceNumber into temp from j in temp.DefaultIfEmpty()
+                        join code in ListCache.Lists.IngredientCodes on a.IngredientCodeSequenceNumber equals code.SequenceNumber into temp from j in temp.DefaultIfEmpty() where j != null
                         select new DrugAllergyMaster()
                         {
                             HicSeqn = j.SequenceNumber,
@@ -840,8 +838,8 @@ namespace GalraNo.Engine.DrugUtilizationReview
                 IEnumerable<Contraindication> intxList = null;
 
                 var chart = this.Session.GetContext<ClinicalContext>().Chart;
-                // chart is not checked for null here, unlike in the other checks.
-                if (chart.Diagnosis != null && chart.Diagnosis.Count() > 0)
+                // chart is checked for null here, as in the other checks.
+                if (chart != null && chart.Diagnosis != null && chart.Diagnosis.Count() > 0)
                 {
 
                     using (IDrugUtilizationReviewDataAccess durDAform = this.CreateService<IDrugUtilizationReviewDataAccess>())
