@@ -120,7 +120,7 @@ namespace GalraNo.Manager.Mobile.PatientProblems
                 Session.GetContext<ClinicalContext>().Chart = clinicalChartDataAccess.GetClinicalChart(Session.GetContext<ClinicalContext>().Chart, ChartSection.Medications | ChartSection.PatientProblems);
             var newPatientProblem = Session.GetContext<ClinicalContext>().Chart.PatientProblems.FirstOrDefault(p => p.Id == problemRecord.Id);
 
-            var dataTrails = oldPatientProblem.CompareTo(newPatientProblem).ToDataTrail();
+            var dataTrails = oldPatientProblem == null ? null : oldPatientProblem.CompareTo(newPatientProblem).ToDataTrail();
             string patientName = GalraNo.iFX.Formatter.Formatter.ToFullName(
                                     Session.GetContext<ClinicalContext>().Chart.Person.LastName,
                                     Session.GetContext<ClinicalContext>().Chart.Person.FirstName,
@@ -144,7 +144,7 @@ namespace GalraNo.Manager.Mobile.PatientProblems
                                     Session.GetContext<ClinicalContext>().Chart.Person.LastName,
                                     Session.GetContext<ClinicalContext>().Chart.Person.FirstName,
                                     Session.GetContext<ClinicalContext>().Chart.Person.MiddleName);
-            GalraNo.Audit.Client.AuditLog.Context[Session.SessionId].ChartSummary.ProblemRemoved(Session.GetContext<MobileContext>().PersonId, problem.Id, patientName, problem.Description);
+            GalraNo.Audit.Client.AuditLog.Context[Session.SessionId].ChartSummary.ProblemRemoved(Session.GetContext<MobileContext>().PersonId, problemId, patientName, problem != null ? problem.Description : null);
         }
 
         public void Resolve(Guid problemId, string reason)
@@ -163,7 +163,7 @@ namespace GalraNo.Manager.Mobile.PatientProblems
                                     Session.GetContext<ClinicalContext>().Chart.Person.LastName,
                                     Session.GetContext<ClinicalContext>().Chart.Person.FirstName,
                                     Session.GetContext<ClinicalContext>().Chart.Person.MiddleName);
-            GalraNo.Audit.Client.AuditLog.Context[Session.SessionId].ChartSummary.ProblemModified(Session.GetContext<MobileContext>().PersonId, problem.Id, patientName, problem.Description);
+            GalraNo.Audit.Client.AuditLog.Context[Session.SessionId].ChartSummary.ProblemModified(Session.GetContext<MobileContext>().PersonId, problemId, patientName, problem != null ? problem.Description : null);
         }
 
         public Dictionary<string, string> GetSnomedStatuses()
