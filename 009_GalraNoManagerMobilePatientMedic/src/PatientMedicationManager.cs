@@ -413,16 +413,23 @@ namespace GalraNo.Manager.Mobile.PatientMedication
                     ClinicalChartResult updateStatus = pme.Update(patientMedication.MapUp<PatientMedicationMobile, PatientMedication>(), transaction.Id);
                     result = updateStatus.MapDown<ClinicalChartResult, ClinicalChartResultMobile>();
 
-                    if (patientMedication.MarkedAsIneffective)
+                    if (result.Succeeded && patientMedication.MarkedAsIneffective)
                     {
                         pme.MarkAsIneffective(patientMedication.MapUp<PatientMedicationMobile, PatientMedication>(), transaction.Id);
                     }
                 }
 
-                // Patient Safety Comparison
-                this.PerformPatientSafetyComparison(patientMedication.MapUp<PatientMedicationMobile, PatientMedication>(), transaction.Id);
+                if (result.Succeeded)
+                {
+                    // Patient Safety Comparison
+                    this.PerformPatientSafetyComparison(patientMedication.MapUp<PatientMedicationMobile, PatientMedication>(), transaction.Id);
 
-                transaction.Commit();
+                    transaction.Commit();
+                }
+                else
+                {
+                    transaction.Rollback();
+                }
             }
 
             result.ConfirmationMessages = new List<ConfirmationMessage>
@@ -761,7 +768,7 @@ namespace GalraNo.Manager.Mobile.PatientMedication
                                 }
                                 result.DosageFormUnitsLow = string.Empty;
                                 dqd = medMaster.CalculateDosingQuantityAndDurationFromDosageOrder(po.PoeostrId);
-                                result.DosageFormUnitsLow = dorder.DosageFormAmountUnitLow;
+                                result.DosageFormUnitsLow = dorder != null ? dorder.DosageFormAmountUnitLow : string.Empty;
 
                             }
 
