@@ -119,7 +119,7 @@ namespace RenvoVo.Server
                     double elapsed = ElapsedTimeHelper.ElapsedTime(startTime);
                     // Only direct ServiceBase subclasses report the elapsed time to their
                     // session's diagnostics.
-                    if (instance.GetType().BaseType != null && instance.GetType().BaseType == typeof(ServiceBase))
+                    if (instance != null && instance.GetType().BaseType != null && instance.GetType().BaseType == typeof(ServiceBase))
                     {
                         ((ServiceBase)instance).Session.Diagnostics.OnOperationEnd(instance.GetType().Name, elapsed);
                     }
@@ -157,14 +157,12 @@ namespace RenvoVo.Server
         public object InvokeEnd(object instance, out object[] outputs, IAsyncResult result)
         {
             object returnValue = null;
-            object[] emptyOutputs = new object[0];
             MethodInfo operationInfo = OperationInfo();
 
             try
             {
                 returnValue = PreviousInvoker.InvokeEnd(instance, out outputs, result);
-                // The outputs from the inner invoker are replaced by an empty array.
-                outputs = emptyOutputs;
+                // The outputs from the inner invoker are passed through to the caller.
                 return returnValue;
             }
             finally
