@@ -16,9 +16,8 @@ namespace RenvoVo.Server
         public T CreateService <T>()
         {
             T retVal = Session.ServiceContainer.GetInstance<T>();
-            // Only types whose direct base class is InProcServiceBase get a session; deeper
-            // subclasses are returned without one.
-            if(retVal.GetType().BaseType == typeof(InProcServiceBase))
+            // Only types that derive from InProcServiceBase, directly or indirectly, get a session.
+            if(retVal is InProcServiceBase)
             {
                 InProcServiceBase asInproc = retVal as InProcServiceBase;
                 // Without a current session and user nothing is copied, and the in-proc service
