@@ -94,6 +94,10 @@ namespace GalraNo.Manager.Mobile.Orders.Ordering
         /// <returns>A Patient Order.</returns>
         public PatientOrder GetDetail(Guid orderNumber)
         {
+            if (!Session.User.HasPermission(PermissionType.Module, PermissionTokenType.Operation, (PermPos)LabPermissionID))
+            {
+                throw new ApplicationException(Resources.NoViewPermission);
+            }
             var chart = this.Session.GetContext<ClinicalContext>().Chart;
             var order = (from s in chart.Orders
                          join e in chart.Encounters on s.EncounterID equals e.EncounterId into temp
