@@ -299,10 +299,10 @@ namespace GalraNo.Engine.PatientHistory
 		[OperationBehavior(TransactionScopeRequired = false)]
 		public PatientEncounter GetEncounter(Guid encounterId)
 		{
-			ClinicalChart chart = base.Session.GetContext<ClinicalContext>().Chart;
+			ClinicalContext clinicalContext = base.Session.GetContext<ClinicalContext>();
 			// The open chart is checked first, and storage is used only when the encounter is not
 			// in it.
-			PatientEncounter patientEncounter = chart.Encounters.FirstOrDefault((PatientEncounter e) => e.EncounterId == encounterId);
+			PatientEncounter patientEncounter = (clinicalContext == null || clinicalContext.Chart == null) ? null : clinicalContext.Chart.Encounters.FirstOrDefault((PatientEncounter e) => e.EncounterId == encounterId);
 			if (patientEncounter != null)
 			{
 				return patientEncounter;
