@@ -27,6 +27,8 @@ namespace GalraNo.Contract.ICS
 
         private IEnumerable<Document> _documents;
 
+        private bool _deserializing;
+
         /// <summary>
         /// This property hides the inherited ExtensionData from Base.
         /// </summary>
@@ -41,12 +43,12 @@ namespace GalraNo.Contract.ICS
             }
 
             // Every tracked setter marks the batch dirty, even when the value is unchanged.
-            // Deserialization goes through these setters too, so a batch received from the wire
-            // arrives with IsDirty already set.
+            // Deserialization goes through these setters too, but they leave IsDirty as it was
+            // received from the wire.
             set
             {
                 _ID = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -61,7 +63,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _nbr = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -76,7 +78,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _description = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -91,7 +93,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _stationID = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -109,7 +111,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _status = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -128,7 +130,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _lockState = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -146,7 +148,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _lockedUserID = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -161,7 +163,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _enterpriseID = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -176,7 +178,7 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _practiceID = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
         }
 
@@ -210,8 +212,20 @@ namespace GalraNo.Contract.ICS
             set
             {
                 _documents = value;
-                IsDirty = true;
+                if (!_deserializing) IsDirty = true;
             }
+        }
+
+        [OnDeserializing]
+        private void OnBatchDeserializing(StreamingContext context)
+        {
+            _deserializing = true;
+        }
+
+        [OnDeserialized]
+        private void OnBatchDeserialized(StreamingContext context)
+        {
+            _deserializing = false;
         }
     }
 }
