@@ -39,6 +39,7 @@ namespace GalraNo.DataAccess.Charge
         /// </summary>
         /// <param name="personId">Person ID</param>
         /// <returns>Patient procedure records - list</returns>
+        [OperationContract]
         IEnumerable<PatientProcedureListing> GetPatientProcedureListing(Guid personId);
     }
 }
