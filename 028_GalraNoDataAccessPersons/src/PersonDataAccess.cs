@@ -100,6 +100,9 @@ namespace GalraNo.DataAccess.Persons
                 }
             }
 
+            if (person == null)
+                return null;
+
             // These description lookups overwrite the text columns read from the table with the
             // cached list text for the matching id and list type. A missing id or no match gives
             // null. More than one cached item with the same id and type makes SingleOrDefault
@@ -300,6 +303,8 @@ namespace GalraNo.DataAccess.Persons
         private Person getPerson(EntityHelper<Person> person, Version maindbversion)
         {
             Person p = person.DefaultIfEmpty().First();
+            if (p == null)
+                return null;
             // Support for multiple race
             IList<Guid> guidList = new List<Guid>();
             // Collects the race id from every row in order and skips empty ones. Two linked races
