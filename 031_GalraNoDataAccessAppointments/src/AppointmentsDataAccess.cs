@@ -38,7 +38,16 @@ namespace GalraNo.DataAccess.Appointments
 				selectFromSql += "WHERE a.practice_id = @practice_id AND a.appt_id = @appt_id ";
 				selectFromSql += "AND (a.delete_ind = 'N') ";
 
-				using (var dt = new SmartDataTable(selectFromSql, db, new SmartParam("@practice_id", Session.PracticeId), new SmartParam("@appt_id", apptId)))
+				List<SmartParam> paramList = new List<SmartParam>();
+				if (filtered)
+				{
+					paramList.Add(new SmartParam("@enterprise_id", Session.EnterpriseId));
+					paramList.Add(new SmartParam("@user_id", Session.UserId));
+				}
+				paramList.Add(new SmartParam("@practice_id", Session.PracticeId));
+				paramList.Add(new SmartParam("@appt_id", apptId));
+
+				using (var dt = new SmartDataTable(selectFromSql, db, paramList.ToArray()))
 					return new EntityHelper<Contract.Appointments.Appointment>(dt).FirstOrDefault();
 			}
 		}
@@ -184,10 +193,10 @@ namespace GalraNo.DataAccess.Appointments
 				// several resources can each yield a row for the same slot.
 				selectFromSql = "WITH all_appointments as (" + selectFromSql + ")," +
 				                "dates AS " +
-				                "(SELECT TOP 1 appt_date AS date, begintime AS time FROM all_appointments WHERE appt_date < GETDATE() " +
-				                "ORDER BY date DESC, time DESC " +
-				                "UNION ALL SELECT TOP 1 appt_date AS date, begintime AS time FROM all_appointments WHERE appt_date >= GETDATE() " +
-				                "ORDER BY date, time) " +
+				                "(SELECT * FROM (SELECT TOP 1 appt_date AS date, begintime AS time FROM all_appointments WHERE appt_date < GETDATE() " +
+				                "ORDER BY date DESC, time DESC) last_appt " +
+				                "UNION ALL SELECT * FROM (SELECT TOP 1 appt_date AS date, begintime AS time FROM all_appointments WHERE appt_date >= GETDATE() " +
+				                "ORDER BY date, time) next_appt) " +
 				                "SELECT * FROM all_appointments a WHERE " +
 				                "EXISTS (SELECT * FROM dates d WHERE a.appt_date = d.date AND a.begintime = d.time)";
 
