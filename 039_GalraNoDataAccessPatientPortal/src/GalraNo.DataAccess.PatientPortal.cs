@@ -327,7 +327,9 @@ namespace GalraNo.DataAccess.PatientPortal
 				using (var db = new ClientDatabaseConnection(dbClient))
 				{
 					var col = new MedRenewalTransCollection(db, requestResponse.RequestId.ToString());
-					var renewal = col.First();
+					var renewal = col.FirstOrDefault();
+					if (renewal == null)
+						return retval;
 					renewal.LoadNotes(db);
 
 					user = new EmrUser();
