@@ -363,12 +363,12 @@ namespace GalraNo.Engine.ImageProcessor
         }
 
         /// <summary>
-        /// bAppend is the only difference from ART_file_import. The diagnostic name string passed
-        /// to the dispatcher is the one used by the plain import.
+        /// bAppend is the only difference from ART_file_import. The function name string passed
+        /// to the dispatcher is the one of the extended import.
         /// </summary>
         public static void ART_file_import_ex(IntPtr imageGearHandle, IntPtr hWnd, uint nGrpID, string FileName, uint dwPageNumber, bool bAppend)
         {
-            IGException.IGErrorCheck(ART_file_import_ex_A("ART.ART_file_import", imageGearHandle, hWnd, nGrpID, FileName, dwPageNumber, bAppend));
+            IGException.IGErrorCheck(ART_file_import_ex_A("ART.ART_file_import_ex", imageGearHandle, hWnd, nGrpID, FileName, dwPageNumber, bAppend));
         }
 
         public static void ART_group_access(IntPtr imageGearHandle, string szGroupName, bool fEnable)
