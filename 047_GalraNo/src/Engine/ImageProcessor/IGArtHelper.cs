@@ -358,7 +358,7 @@ namespace GalraNo.Engine.ImageProcessor
       Marshal.StructureToPtr(header, ptr, false);
       // The text is copied just past the header, at the same offset GetBlock_ART_TEXTPRIVDATA
       // reads it from.
-      Marshal.Copy(AsciiEncoding.GetBytes(text), 0, (IntPtr)(ptr.ToInt32() + Marshal.SizeOf(header)), text.Length);
+      Marshal.Copy(AsciiEncoding.GetBytes(text), 0, (IntPtr)(ptr.ToInt64() + Marshal.SizeOf(header)), text.Length);
       SetBlock(imageGearHandle, "OiAnText", markIndex, ptr, (uint)size);
       Marshal.FreeCoTaskMem(ptr);
     }
