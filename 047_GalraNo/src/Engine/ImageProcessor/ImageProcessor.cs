@@ -955,8 +955,8 @@ namespace GalraNo.Engine.ImageProcessor
                             // abandoned.
                             isLoadSuccess = LoadControl(tx, fs);
                         }
-                        // A failed fallback throws, but the catch below only logs it. The caller
-                        // still gets convertOutput, whose output file was never written.
+                        // A failed fallback throws, and the catch below logs it and passes it on
+                        // to the caller.
                         if (!isLoadSuccess)
                         {
                             throw new Exception("Unable to convert image with txtextcontrol");
@@ -997,6 +997,7 @@ namespace GalraNo.Engine.ImageProcessor
                 Logger.Error(String.Format("Convert Doc Page To Image - TxText Exception while converting page to JPG - Repository: {0}, Id: {1}, PageNum: {2}",
                     "EHRDocument", convertInfo.EntityID, convertInfo.PageNumber));
                 Logger.Error(ex.ToString());
+                throw;
             }
             finally
             {
@@ -1958,8 +1959,16 @@ namespace GalraNo.Engine.ImageProcessor
                     // The name is taken from the last recorded converter id, and WMI then
                     // terminates every process with that image name on this machine. The next pass
                     // through the loop starts a new converter because none is left running.
-                    Process process = Process.GetProcessById((Int32)PDFConverterPID);
-                    String processName = process.ProcessName + ".exe";
+                    String processName;
+                    try
+                    {
+                        processName = Process.GetProcessById((Int32)PDFConverterPID).ProcessName + ".exe";
+                    }
+                    catch (Exception)
+                    {
+                        // The recorded process is gone, so fall back to the name StartPDFConvertor launches
+                        processName = "GalraNoPdfConverter.exe";
+                    }
                     ManagementScope oManagementScope = new ManagementScope(@"\\" + Environment.MachineName + @"\root\cimv2");
                     oManagementScope.Connect();
                     ObjectQuery oObjectQuery = new ObjectQuery("SELECT * FROM Win32_Process WHERE Name='" + processName + "'");
@@ -2113,7 +2122,16 @@ namespace GalraNo.Engine.ImageProcessor
                 catch (Exception ex)
                 {
                     // Kill the hung converter so it can be restarted on the next attempt
-                    string converterName = Process.GetProcessById((Int32)PDFConverterPID).ProcessName + ".exe";
+                    string converterName;
+                    try
+                    {
+                        converterName = Process.GetProcessById((Int32)PDFConverterPID).ProcessName + ".exe";
+                    }
+                    catch (Exception)
+                    {
+                        // The recorded process is gone, so fall back to the name StartPDFConvertor launches
+                        converterName = "GalraNoPdfConverter.exe";
+                    }
                     ManagementScope scope = new ManagementScope(@"\\" + Environment.MachineName + @"\root\cimv2");
                     scope.Connect();
                     ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_Process WHERE Name='" + converterName + "'");
