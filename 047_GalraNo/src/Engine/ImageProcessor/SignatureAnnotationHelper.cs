@@ -25,8 +25,8 @@ namespace GalraNo.Engine.ImageProcessor
         private static uint SignatureAnnotationPID;
         private string SAPort = "9011";
         /// <summary>
-        /// EstablishClient always connects to this URL. The SAPort app setting only changes the
-        /// port passed on the child's command line.
+        /// EstablishClient connects to this URL with its port replaced by the SAPort app setting,
+        /// the same port passed on the child's command line.
         /// </summary>
         private string SAURL = @"http://localhost:9011/SignatureAnnotation";
         /// <summary>
@@ -291,12 +291,10 @@ namespace GalraNo.Engine.ImageProcessor
                 }
                 catch (Exception e)
                 {
-                    // On any exception, this finds the name of the process with the stored PID. It
+                    // On any exception, this takes the helper's process name, TalleRio.exe. It
                     // then terminates every Win32_Process of that name on this machine, so the
                     // next pass starts a fresh one.
-                    Process SignatureAnnotationProcess =
-                        Process.GetProcessById((int)SignatureAnnotationPID);
-                    string processName = SignatureAnnotationProcess.ProcessName + ".exe";
+                    string processName = "TalleRio.exe";
                     ManagementScope scope = new ManagementScope(@"\\"
                                                                 + System.Environment.MachineName +
                                                                 @"\root\cimv2");
@@ -366,9 +364,7 @@ namespace GalraNo.Engine.ImageProcessor
                 }
                 catch (Exception e)
                 {
-                    Process SignatureAnnotationProcess =
-                        Process.GetProcessById((int)SignatureAnnotationPID);
-                    string processName = SignatureAnnotationProcess.ProcessName + ".exe";
+                    string processName = "TalleRio.exe";
                     ManagementScope scope = new ManagementScope(@"\\"
                                                                 + System.Environment.MachineName +
                                                                 @"\root\cimv2");
@@ -428,7 +424,13 @@ namespace GalraNo.Engine.ImageProcessor
             bind.OpenTimeout = new TimeSpan(0, 0, 15);
             bind.SendTimeout = new TimeSpan(0, 0, 15);
 
-            EndpointAddress address = new EndpointAddress(SAURL);
+            string sasPort = ConfigurationManager.AppSettings.Get("SAPort");
+            int portChk;
+            if (!Int32.TryParse(sasPort, out portChk))
+            {
+                sasPort = SAPort;
+            }
+            EndpointAddress address = new EndpointAddress(SAURL.Replace(":" + SAPort + "/", ":" + sasPort + "/"));
             ChannelFactory<ISignatureAnnotation> factory =
                 new ChannelFactory<ISignatureAnnotation>(bind, address);
 
