@@ -170,7 +170,7 @@ namespace GalraNo.ImagingControl.ElteVex
             ann.ParentCollection = this;
             this.Annotations.Add(ann);
 
-            ann.Offset = offset;
+            ann.Offset = offset + 4;
 
             int dbSize = BitConverter.ToInt32(this.Blob, offset);
             offset += 4;
