@@ -257,8 +257,9 @@ namespace GalraNo.Service.MobileHost
             }
             catch (Exception ex)
             {
-                // Failures are only logged, and the service still reports as started.
+                // Failures are logged and rethrown, so the service reports that it failed to start.
                 Logger.Critical(ex.Message);
+                throw;
             }
         }
 
