@@ -40,8 +40,8 @@ namespace GalraNo.Engine.Tablet.ProviderDashboard
                                          ActionItemType         = GetPaqItemType(qi.ItemType),
                                          ListingDateTime        = qi.DisplayTimestamp,
                                          Description            = qi.DisplayString,
-                                         AssociatedPatientName  = Formatter.ToFullName(qi.PatientFirstName,
-                                                                                       qi.PatientLastName,
+                                         AssociatedPatientName  = Formatter.ToFullName(qi.PatientLastName,
+                                                                                       qi.PatientFirstName,
                                                                                        qi.PatientMiddleName),
                                          AssociatedPersonId     = qi.PersonId
                                        }).ToArray();
