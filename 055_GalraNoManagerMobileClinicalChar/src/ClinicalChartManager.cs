@@ -99,8 +99,12 @@ namespace GalraNo.Manager.Mobile.ClinicalChart
                 Session.GetContext<MobileContext>().PersonId = personId;
             }
 
-            // The summary is built even when Load returned null. ClinicalChartSummary reads
-            // chart.Encounters without a null check, so a null chart fails there.
+            // The summary is built only when Load returned a chart. ClinicalChartSummary reads
+            // chart.Encounters without a null check, so a null chart yields no summary.
+            if (Session.GetContext<ClinicalContext>().Chart == null)
+            {
+                return null;
+            }
             return ClinicalChartSummary();
         }
 
