@@ -144,7 +144,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
 					CountryCode = e.cc.Code
 				});
 
-			var r = countries.ToArray();
+			var r = countries.GroupBy(c => c.CountryCode).Select(g => g.First()).ToArray();
 			return r;
 		}
 
@@ -398,7 +398,9 @@ namespace GalraNo.Manager.Mobile.UserSettings
 	                ProviderId = e.e.p.ProviderId
 	            });
 
-	        var r = providers.ToArray();
+	        var r = providers
+	            .GroupBy(z => z.ProviderId)
+	            .Select(y => y.First()).ToArray();
 
 	        return r;
 	    }
