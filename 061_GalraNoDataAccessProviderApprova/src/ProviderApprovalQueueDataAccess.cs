@@ -548,7 +548,8 @@ namespace GalraNo.DataAccess.ProviderApprovalQueue
                 var resultRecords = new SmartDataTable("SELECT pl.preference_value " +
                 "FROM preferences pr, preference_list pl " +
                 "WHERE pr.preference_id = pl.preference_id AND (pl.user_id = @userId OR pl.user_id = -1) " +
-                "AND pr.preference_name = @prefName", helper,
+                "AND pr.preference_name = @prefName " +
+                "ORDER BY pl.user_id DESC", helper,
                 new SmartParam("@userId", userId), new SmartParam("@prefName", prefName)))
             {
                 if (resultRecords.Count != 0)
