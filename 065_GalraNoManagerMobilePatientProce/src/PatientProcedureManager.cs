@@ -191,6 +191,9 @@ namespace GalraNo.Manager.Mobile.PatientProcedure
                     throw new ApplicationException(string.Format(CultureInfo.CurrentUICulture, Resources.ExceptionEncounterNotAvailable));
                 }
 
+                if (patientEncounter.LockedIndicator)
+                    return result;
+
                 if (!patientEncounter.BillableIndicator)
                 {
                     // the encounter is not set as billable so update it to billable
@@ -410,7 +413,7 @@ namespace GalraNo.Manager.Mobile.PatientProcedure
                 newPatientProcedureResult.PatientProcedure.PracticeId = Session.User.PracticeId;
                 newPatientProcedureResult.PatientProcedure.PersonId = Session.GetContext<MobileContext>().PersonId; 
                 newPatientProcedureResult.PatientProcedure.ProviderId = Session.GetContext<MobileContext>().ProviderId;
-                newPatientProcedureResult.PatientProcedure.ProviderName = Session.GetContext<MobileContext>().Provider.Description;
+                newPatientProcedureResult.PatientProcedure.ProviderName = Session.GetContext<MobileContext>().Provider != null ? Session.GetContext<MobileContext>().Provider.Description : string.Empty;
                 newPatientProcedureResult.PatientProcedure.SourceProductId = Session.ProductId.ToString();
                 newPatientProcedureResult.PatientProcedure.LocationId = newPatientProcedureRequest.LocationId;
                 newPatientProcedureResult.PatientProcedure.LocationName = newPatientProcedureRequest.LocationName;
@@ -523,6 +526,16 @@ namespace GalraNo.Manager.Mobile.PatientProcedure
 
             if (getPatientProcedure != null)
             {
+                if (getPatientProcedure.PracticeId != Session.User.PracticeId)
+                    return false;
+
+                Contract.ClinicalChart.PatientEncounter procedureEncounter = summary.Encounters != null
+                    ? summary.Encounters.Where(en => en.EncounterId == getPatientProcedure.EncounterId).SingleOrDefault()
+                    : null;
+
+                if (procedureEncounter != null && procedureEncounter.LockedIndicator)
+                    return false;
+
                 using (var engine = CreateService<IProcedureChargeEngine>())
                 {
                     using (SmartTransaction tran = SmartTransactionManager.Begin())
