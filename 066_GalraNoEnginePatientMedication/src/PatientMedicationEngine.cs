@@ -231,7 +231,7 @@ namespace GalraNo.Engine.PatientMedication
 
             // "PRN" is stored in its two-character form. The DEA check still treats it as PRN
             // through its "PR" prefix.
-            if (medToRenew.RXRefills.ToUpper() == "PRN")
+            if (medToRenew.RXRefills != null && medToRenew.RXRefills.ToUpper() == "PRN")
             {
                 medToRenew.RXRefills = "PR";
             }
