@@ -77,7 +77,7 @@ namespace GalraNo.Manager.Mobile.Appointments
             var appSettings =
                 new AppointmentsSettings
                 {
-                    CanViewAppointments = Session.User.HasPermission(PermissionType.InteractiveSingleEntity, PermissionTokenType.None,
+                    CanViewAppointments = Session.User != null && Session.User.HasPermission(PermissionType.InteractiveSingleEntity, PermissionTokenType.None,
                         PermPos.ViewVisitInformationSystemApp)
                     ,
                     ViewByResources = viewByResource,
@@ -94,7 +94,7 @@ namespace GalraNo.Manager.Mobile.Appointments
             // Permission is checked before the licence and preference work, so that work is
             // skipped for users who cannot view.
             var requestResult = new AppointmentsSummary {
-                ViewAllowed = this.Session.User.HasPermission(PermissionType.InteractiveSingleEntity, PermissionTokenType.None, PermPos.ViewVisitInformationSystemApp)
+                ViewAllowed = this.Session.User != null && this.Session.User.HasPermission(PermissionType.InteractiveSingleEntity, PermissionTokenType.None, PermPos.ViewVisitInformationSystemApp)
             };
             if (requestResult.ViewAllowed)
             {
@@ -192,6 +192,9 @@ namespace GalraNo.Manager.Mobile.Appointments
                 }
 
             }
+            // Without a user the preference lookups are skipped and the flags stay as set above.
+            if (Session.User == null)
+                return;
             // Resource view by preference needs both the practice preference and the user
             // preference to be true. A missing practice entry leaves it false, and the user
             // preference defaults to false.
@@ -203,9 +206,7 @@ namespace GalraNo.Manager.Mobile.Appointments
                 if (viewByResources)
                     viewByResources = PreferenceHelper.GetUserPreference<bool>(false, "View Appts By Resource", Session.User.EnterpriseId, Session.User.PracticeId, Session.User.UserId);
             }
-            // Defaults to true when the user has no "Show Cancelled Appts" preference. This line
-            // and the lookup above read Session.User without the null check used for the licence
-            // details.
+            // Defaults to true when the user has no "Show Cancelled Appts" preference.
             showCancelled = PreferenceHelper.GetUserPreference<bool>(true, "Show Cancelled Appts", Session.User.UserId);
         }
     }
