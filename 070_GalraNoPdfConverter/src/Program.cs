@@ -101,6 +101,7 @@ namespace GalraNoPdfConverter
                 syncEvent = new ManualResetEvent(false);
                 ThreadStart ts = new ThreadStart(KeepAlive);
                 Thread thread = new Thread(ts);
+                thread.IsBackground = true;
                 thread.Start();
                 syncEvent.WaitOne(System.Threading.Timeout.Infinite);
             }
