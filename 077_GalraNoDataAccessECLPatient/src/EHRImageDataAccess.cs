@@ -284,7 +284,7 @@ namespace GalraNo.DataAccess.ECLPatient
             FileProperty storageLocation = new FileProperty
             {
                 StorageType = StorageType.Database,
-                Dsn = PreferenceHelper.GetUniversalPreference<string>(String.Empty, UniversalPreferenceKey.EhrDocDsn)
+                Dsn = PreferenceHelper.GetUniversalPreference<string>(String.Empty, UniversalPreferenceKey.EhrImageDsn)
             };
             return storageLocation;
         }
