@@ -221,6 +221,8 @@ namespace GalraNo.Engine.Mobile.ProviderApprovalQueue
                     dataRowItemType = (ItemType)Enum.Parse(typeof(ItemType), queueItemType.ToString());
                 }
 
+                queueItems = queueItems.Where(l => queueItemType == QueueItemType.UNKNOWN || l.ItemType == dataRowItemType).ToList();
+
                 // just take the number requested in sort order
                 if (limit != default(int) && queueItems.Any())
                 {
