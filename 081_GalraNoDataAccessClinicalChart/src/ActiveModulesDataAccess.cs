@@ -89,9 +89,9 @@ namespace GalraNo.DataAccess.ClinicalChart
                 // checks for an existing entry.
                 db.ExecuteNonQuery(sql, paramList.ToArray());
             }
-            // The result is false whether or not the insert ran, so callers cannot use the return
-            // value to tell success from the empty-person case.
-            return false;
+            // The result is true once the insert has run, so callers can use the return value to
+            // tell success from the empty-person case.
+            return true;
         }
 
         /// <summary>
