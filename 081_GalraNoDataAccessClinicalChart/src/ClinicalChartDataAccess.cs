@@ -479,7 +479,8 @@ namespace GalraNo.DataAccess.ClinicalChart
 		{
 			Logger.Trace(string.Format("Thread {0} loading patient problem records", Thread.CurrentThread.ManagedThreadId));
 			IEnumerable<PatientProblemRecord> results;
-			var userId = this.Session != null ?  this.Session.UserId : int.Parse(m_userId);
+			int parsedUserId;
+			var userId = this.Session != null ?  this.Session.UserId : (int.TryParse(m_userId, out parsedUserId) ? parsedUserId : default(int));
 			var reportsDataAccess = new PatientProblemsDataAccess(userId, enterpriseId, practiceId);
 			results = reportsDataAccess.GetPatientProblems(personId, enterpriseChart);
 			Logger.Trace(string.Format("Thread {0} patient problem records loaded", Thread.CurrentThread.ManagedThreadId));
