@@ -281,6 +281,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             {
                 return result;
             }
+            result.Errors = errors;
 
 
             
@@ -408,7 +409,15 @@ namespace GalraNo.DataAccess.ClinicalChart
 
                 
 
-                dbClient.CommitSmartTransaction();
+                if (errors.Count == 0)
+                {
+                    dbClient.CommitSmartTransaction();
+                }
+                else
+                {
+                    dbClient.RollbackSmartTransaction();
+                    result.Succeeded = false;
+                }
                 Logger.Trace(procName + " end delete");
             }
 
@@ -1556,9 +1565,11 @@ namespace GalraNo.DataAccess.ClinicalChart
 
             if (0 == acctCount)
             {
+                var resultCodeParam = new SmartParam("po_result_code", System.DBNull.Value, DbDataTypes.Int32, ParameterDirection.Output);
+                var resultMessageParam = new SmartParam("po_result_message", System.DBNull.Value, DbDataTypes.String, ParameterDirection.Output);
                 dbClient.ExecuteStoredProcedure("ng_add_account",
-                    new SmartParam("po_result_code", System.DBNull.Value, DbDataTypes.Int32, ParameterDirection.Output)
-                    , new SmartParam("po_result_message", System.DBNull.Value, DbDataTypes.String, ParameterDirection.Output)
+                    resultCodeParam
+                    , resultMessageParam
                     , new SmartParam("pi_practice_id", encounter.PracticeId)
                     , new SmartParam("pi_enterprise_id", encounter.EnterpriseId)
                     , new SmartParam("pi_site_id", encounter.SiteId)
@@ -1568,6 +1579,12 @@ namespace GalraNo.DataAccess.ClinicalChart
                     , new SmartParam("pi_guar_type", encounter.GuarType)
                     , new SmartParam("pi_user_id", encounter.CreatedBy)
                 );
+
+                if (resultCodeParam.Value.GetInt32Safe() != 0)
+                {
+                    throw new ApplicationException("ng_add_account returned :"
+                                                   + resultMessageParam.Value.GetString());
+                }
 
                 Logger.Trace(procName + "called ng_add_account");
             }
