@@ -345,6 +345,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             sqlCommand.Append("refill_limit = @refill_limit_ind, ");
             sqlCommand.Append("modify_timestamp_tz = @modify_timezone, ");
             sqlCommand.Append("modified_by = @modified_by, ");
+            sqlCommand.Append("modify_timestamp = GetDate(), ");
 
             sqlCommand.Append("ndc_id = @ndc_id, ");
             sqlCommand.Append("gcn_seqno = @gcn_seqno, ");
