@@ -21,7 +21,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             // When the stored medication name matches the full description, the full description
             // is shown (tall-man form first); otherwise the shorter name is used, again preferring
             // tall-man, then the name-search name.
-            strSql += "pm.provider_id, CASE WHEN ISNULL(TM_alt_medid_desc,fms.medid_desc) = ISNULL(pm.medication_name,fms.medid_desc) THEN ISNULL(TM_alt_medid_desc,fms.medid_desc)	ELSE ISNULL(tm_alt_med_name_desc,fms.med_name)	END as medication_name,  ";
+            strSql += "pm.provider_id, CASE WHEN ISNULL(TM_alt_medid_desc,fms.medid_desc) = ISNULL(pm.medication_name,fms.medid_desc) THEN ISNULL(TM_alt_medid_desc,fms.medid_desc)	ELSE COALESCE(tm_alt_med_name_desc,fms.med_name,pm.medication_name)	END as medication_name,  ";
             // Falls back from tall-man name to search name to the stored name, so this column is
             // null only when all three are null.
             strSql += "COALESCE(tm_alt_med_name_desc,fms.med_name, pm.medication_name) as patient_medication_name, pm.ndc_id, pm.gcn_seqno, pm.start_date, pm.date_stopped, pm.sig_codes, pm.rx_quanity AS rx_quantity, pm.rx_refills, pm.generic_ok_ind, pm.samples_ind, pm.dispense_as_writtn_ind AS dispense_as_written_ind, pm.org_refills, ";
