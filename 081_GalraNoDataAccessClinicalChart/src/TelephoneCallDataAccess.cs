@@ -230,7 +230,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
                 using (var table = new SmartDataTable(SqlMedQuest, dbClient, parameters.ToArray()))
                 {
-                    medicalQuestion = new EntityHelper<MedicalQuestion>(table).FirstOrDefault();
+                    medicalQuestion = new EntityHelper<MedicalQuestion>(table).FirstOrDefault() ?? medicalQuestion;
                 }
                 medicalQuestion.ContactInfo = GetContactInfo(dbClient);
                 medicalQuestion.ContactDetails = GetContactDetails(encounterId, "Medical Question", dbClient);
@@ -304,7 +304,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
                 using (var table = new SmartDataTable(SqlMedMngt, dbClient, parameters.ToArray()))
                 {
-                    medicationManagement = new EntityHelper<MedicationManagement>(table).FirstOrDefault();
+                    medicationManagement = new EntityHelper<MedicationManagement>(table).FirstOrDefault() ?? medicationManagement;
                 }
                 medicationManagement.ContactInfo = GetContactInfo(dbClient);
                 medicationManagement.ContactDetails = GetContactDetails(encounterId, "Medication Management", dbClient);
@@ -329,7 +329,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
                 using (var table = new SmartDataTable(SqlOutgoingCall, dbClient, parameters.ToArray()))
                 {
-                    outgoingCall = new EntityHelper<OutgoingCall>(table).FirstOrDefault();
+                    outgoingCall = new EntityHelper<OutgoingCall>(table).FirstOrDefault() ?? outgoingCall;
                 }
                 outgoingCall.ContactInfo = GetContactInfo(dbClient);
                 outgoingCall.ContactDetails = GetContactDetails(encounterId, "Outgoing", dbClient);
@@ -354,7 +354,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
                 using (var table = new SmartDataTable(SqlOtherCall, dbClient, parameters.ToArray()))
                 {
-                    otherCall = new EntityHelper<OtherCall>(table).FirstOrDefault();
+                    otherCall = new EntityHelper<OtherCall>(table).FirstOrDefault() ?? otherCall;
                 }
 
                 otherCall.ContactInfo = GetContactInfo(dbClient);
@@ -1120,7 +1120,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComReferral.ToLower() == "y") && ((medQuest.ChkComReferral == null) || ((medQuest.ChkComReferral != null) && (medQuest.ChkComReferral.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkReferral.ToLower() == "y") && (updatedMedQuest.SendRef != medQuest.SendRef)))
             {
-                comments = "Send referral: " + updatedMedQuest.SendRef;
+                comments += "Send referral: " + updatedMedQuest.SendRef;
                 if (updatedMedQuest.ChkComReferral.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -1132,7 +1132,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComNewMed.ToLower() == "y") && ((medQuest.ChkComNewMed == null) || ((medQuest.ChkComNewMed != null) && (medQuest.ChkComNewMed.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkNewMed.ToLower() == "y") && (updatedMedQuest.NewMed != medQuest.NewMed)))
             {
-                comments = "Place new medication order: " + updatedMedQuest.NewMed;
+                comments += "Place new medication order: " + updatedMedQuest.NewMed;
                 if (updatedMedQuest.ChkComNewMed.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -1144,7 +1144,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComAdjust.ToLower() == "y") && ((medQuest.ChkComAdjust == null) || ((medQuest.ChkComAdjust != null) && (medQuest.ChkComAdjust.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkAdjustMed.ToLower() == "y") && (updatedMedQuest.AdjustMed != medQuest.AdjustMed)))
             {
-                comments = "Adjust medication: " + updatedMedQuest.AdjustMed;
+                comments += "Adjust medication: " + updatedMedQuest.AdjustMed;
                 if (updatedMedQuest.ChkComAdjust.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -1156,7 +1156,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComSendRes.ToLower() == "y") && ((medQuest.ChkComSendRes == null) || ((medQuest.ChkComSendRes != null) && (medQuest.ChkComSendRes.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkSendResults.ToLower() == "y") && (updatedMedQuest.TestResul != medQuest.TestResul)))
             {
-                comments = "Send test result(s): " + updatedMedQuest.TestResul;
+                comments += "Send test result(s): " + updatedMedQuest.TestResul;
                 if (updatedMedQuest.ChkComSendRes.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -1168,7 +1168,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComCounsel.ToLower() == "y") && ((medQuest.ChkComCounsel == null) || ((medQuest.ChkComCounsel != null) && (medQuest.ChkComCounsel.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkCounselPt.ToLower() == "y") && (updatedMedQuest.CounselPt != medQuest.CounselPt)))
             {
-                comments = "Counsel patient: " + updatedMedQuest.CounselPt;
+                comments += "Counsel patient: " + updatedMedQuest.CounselPt;
                 if (updatedMedQuest.ChkComCounsel.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -1180,7 +1180,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedMedQuest.ChkComOther.ToLower() == "y") && ((medQuest.ChkComOther == null) || ((medQuest.ChkComOther != null) && (medQuest.ChkComOther.ToLower() != "y"))))
                 || ((updatedMedQuest.ChkOtherAction.ToLower() == "y") && (updatedMedQuest.OtherAction != medQuest.OtherAction)))
             {
-                comments = "Other: " + updatedMedQuest.OtherAction;
+                comments += "Other: " + updatedMedQuest.OtherAction;
                 if (updatedMedQuest.ChkComOther.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -2229,7 +2229,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedOtherCall.ChkComReferral.ToLower() == "y") && ((otherCall.ChkComReferral == null) || ((otherCall.ChkComReferral != null) && (otherCall.ChkComReferral.ToLower() != "y"))))
                 || ((updatedOtherCall.ChkReferral.ToLower() == "y") && (updatedOtherCall.SendRef != otherCall.SendRef)))
             {
-                comments = "Send referral: " + updatedOtherCall.SendRef;
+                comments += "Send referral: " + updatedOtherCall.SendRef;
                 if (updatedOtherCall.ChkComReferral.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -2241,7 +2241,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedOtherCall.ChkComNewMed.ToLower() == "y") && ((otherCall.ChkComNewMed == null) || ((otherCall.ChkComNewMed != null) && (otherCall.ChkComNewMed.ToLower() != "y"))))
                 || ((updatedOtherCall.ChkNewMed.ToLower() == "y") && (updatedOtherCall.NewMed != otherCall.NewMed)))
             {
-                comments = "Place new medication order: " + updatedOtherCall.NewMed;
+                comments += "Place new medication order: " + updatedOtherCall.NewMed;
                 if (updatedOtherCall.ChkComNewMed.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -2253,7 +2253,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedOtherCall.ChkComAdjust.ToLower() == "y") && ((otherCall.ChkComAdjust == null) || ((otherCall.ChkComAdjust != null) && (otherCall.ChkComAdjust.ToLower() != "y"))))
                 || ((updatedOtherCall.ChkAdjustMed.ToLower() == "y") && (updatedOtherCall.AdjustMed != otherCall.AdjustMed)))
             {
-                comments = "Adjust medication: " + updatedOtherCall.AdjustMed;
+                comments += "Adjust medication: " + updatedOtherCall.AdjustMed;
                 if (updatedOtherCall.ChkComAdjust.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -2265,7 +2265,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedOtherCall.ChkComSendRes.ToLower() == "y") && ((otherCall.ChkComSendRes == null) || ((otherCall.ChkComSendRes != null) && (otherCall.ChkComSendRes.ToLower() != "y"))))
                 || ((updatedOtherCall.ChkSendResults.ToLower() == "y") && (updatedOtherCall.TestResul != otherCall.TestResul)))
             {
-                comments = "Send test result(s): " + updatedOtherCall.TestResul;
+                comments += "Send test result(s): " + updatedOtherCall.TestResul;
                 if (updatedOtherCall.ChkComSendRes.ToLower() == "y")
                 {
                     comments += " - completed";
@@ -2279,7 +2279,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                     || ((updatedOtherCall.ChkComCounsel.ToLower() == "y") && ((otherCall.ChkComCounsel == null) || ((otherCall.ChkComCounsel != null) && (otherCall.ChkComCounsel.ToLower() != "y"))))
                     || ((updatedOtherCall.ChkCounselPt.ToLower() == "y") && (updatedOtherCall.CounselPt != otherCall.CounselPt)))
                 {
-                    comments = "Counsel patient: " + updatedOtherCall.CounselPt;
+                    comments += "Counsel patient: " + updatedOtherCall.CounselPt;
                     if (updatedOtherCall.ChkComCounsel.ToLower() == "y")
                     {
                         comments += " - completed";
@@ -2292,7 +2292,7 @@ namespace GalraNo.DataAccess.ClinicalChart
                 || ((updatedOtherCall.ChkComOther.ToLower() == "y") && ((otherCall.ChkComOther == null) || ((otherCall.ChkComOther != null) && (otherCall.ChkComOther.ToLower() != "y"))))
                 || ((updatedOtherCall.ChkOtherAction.ToLower() == "y") && (updatedOtherCall.OtherAction != otherCall.OtherAction)))
             {
-                comments = "Other: " + updatedOtherCall.OtherAction;
+                comments += "Other: " + updatedOtherCall.OtherAction;
                 if (updatedOtherCall.ChkComOther.ToLower() == "y")
                 {
                     comments += " - completed";
