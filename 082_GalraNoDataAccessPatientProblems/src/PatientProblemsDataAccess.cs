@@ -74,6 +74,12 @@ namespace GalraNo.DataAccess.PatientProblems
 
 				sb.Append( "AND enterprise_id = p_EnterpriseId " );
 
+				if ( !enterpriseChart )
+				{
+					sb.Append( "AND practice_id = p_PracticeId " );
+					clsParamCollection.Add( new SmartParam( "p_PracticeId", _practiceId ) );
+				}
+
 				clsParamCollection.Add( new SmartParam( "p_PatientId", patientId ) );
                 clsParamCollection.Add(new SmartParam("p_UserId", _userId));
                 clsParamCollection.Add(new SmartParam("p_EnterpriseId", _enterpriseId));
@@ -975,7 +981,7 @@ namespace GalraNo.DataAccess.PatientProblems
 
 			int rowsDeleted = DeletePatientSnomed( personId, conceptId );
 
-			if ( rowsDeleted > 0 )
+			if ( rowsDeleted >= 0 )
 			{
 				InsertPatientSnomed( conceptId, personId, uniqId, icdCode );
 			}
