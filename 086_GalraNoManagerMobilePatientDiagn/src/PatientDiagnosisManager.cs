@@ -572,7 +572,7 @@ namespace GalraNo.Manager.Mobile.PatientDiagnosis
         
         private IEnumerable<ConfirmationMessage> GetConfirmationMessages()
 		{
-			var messages = Session.GetContext<MobileContext>().ConfirmationMessages;
+			IEnumerable<ConfirmationMessage> messages = new List<ConfirmationMessage>();
 
 			if (Session.GetContext<MobileContext>().ConfirmationItemType == ConfirmationItemType.PatientDiagnosis
 				&& Session.GetContext<MobileContext>().ConfirmationMessages != null && Session.GetContext<MobileContext>().ConfirmationMessages.Any())
