@@ -170,9 +170,6 @@ namespace GalraNo.DataAccess.Fax.Crystal
                 SetParameterValue("IncludeCoupon", "0");
 
                 var deaClause = @"";
-                // This overwrites the caller's level, so the 1/>5 error branch and cases 0 and 2
-                // are never reached.
-                deaLevelForFax = 3;
 
 
                 if (deaLevelForFax == 1 || deaLevelForFax > 5)
