@@ -77,9 +77,9 @@ namespace GalraNo.DataAccess.Fax.DSN
         /// <returns>List of installed ODBC drivers</returns>
         public static string[] GetInstalledDrivers()
         {
-            // CreateSubKey creates the key if it is absent, so a null here means it could not be
-            // opened or created, and the result may be an empty list.
-            var odbcDriversRegKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers");
+            // OpenSubKey opens the key read-only and returns null if it is absent; the result may
+            // be an empty list.
+            var odbcDriversRegKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ODBC\ODBCINST.INI\ODBC Drivers");
             if (odbcDriversRegKey == null)
                 throw new Exception("ODBC Registry key for drivers does not exist");
 
@@ -119,11 +119,10 @@ namespace GalraNo.DataAccess.Fax.DSN
 
         private static bool DSNExists(RegistryKey baseKey, string dsnName)
         {
-            // This is a read-only check that still uses CreateSubKey, so it can create the Data
-            // Sources key and needs write access.
-            var odbcDataSources = baseKey.CreateSubKey(@"SOFTWARE\ODBC\ODBC.INI\ODBC Data Sources");
+            // This is a read-only check; a missing Data Sources key means no DSN is registered.
+            var odbcDataSources = baseKey.OpenSubKey(@"SOFTWARE\ODBC\ODBC.INI\ODBC Data Sources");
             if (odbcDataSources == null)
-                throw new Exception("Registry key for ODBC Data Sources was not found");
+                return false;
 
             var dsnValue = odbcDataSources.GetValue(dsnName);
 
