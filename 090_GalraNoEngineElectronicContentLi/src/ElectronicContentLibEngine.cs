@@ -153,7 +153,7 @@ namespace GalraNo.Engine.ElectronicContentLib
                 var curUser = ListCache.Lists.Users.Where(u => u.UserId == Session.UserId).Single();
                 var curUserName = Formatter.ToFullName(curUser.FirstName, curUser.LastName, curUser.MiddleInitial);
                 var sigText = string.Format(Resource.ProviderSignature, curUserName) + " " + serverdatetime;
-                if (String.Compare(signingProviderName, curUserName, StringComparison.OrdinalIgnoreCase) != 0)
+                if (String.Compare(signingProviderName, Formatter.ToFullName(curUser.LastName, curUser.FirstName, curUser.MiddleInitial), StringComparison.OrdinalIgnoreCase) != 0)
                 {
                     sigText += " " + string.Format(Resource.OnBehalfOfSignature, signingProviderName);
                 }
