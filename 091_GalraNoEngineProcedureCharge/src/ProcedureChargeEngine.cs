@@ -265,8 +265,10 @@ namespace GalraNo.Engine.ProcedureCharge
             // supplies a ServiceItemLibId, the DiagnosisCodeLibId fields are left exactly as sent.
             if (NotValued(procedure.ServiceItemLibId))
             {
-                procedure.ServiceItemLibId = PreferenceCache.Groups.Practice.SingleOrDefault(p => p.PracticeId == Session.PracticeId)
-                                                           .Preference<Guid>(PracticePreferenceKey.DEFAULT_PROCEDURE_LIB_ID);
+                var practicePreference = PreferenceCache.Groups.Practice.SingleOrDefault(p => p.PracticeId == Session.PracticeId);
+                procedure.ServiceItemLibId = practicePreference == null
+                                                 ? Guid.Empty
+                                                 : practicePreference.Preference<Guid>(PracticePreferenceKey.DEFAULT_PROCEDURE_LIB_ID);
                 PopulateDiagnosisCodeLibId(procedure);
             }
 
@@ -306,8 +308,7 @@ namespace GalraNo.Engine.ProcedureCharge
         private void PopulateDiagnosisCodeLibId(PatientProcedure procedure)
         {
             // Every populated slot gets the same practice default library.
-            var diagnosisCodeLibId = PreferenceCache.Groups.Practice.SingleOrDefault(p => p.PracticeId == Session.PracticeId)
-                                                     .Preference<Guid>(PracticePreferenceKey.DEFAULT_ICD_LIB_ID);
+            var diagnosisCodeLibId = GetDiagnosisCodeLibId(procedure);
 
             // Each slot is handled separately, so the slots can be sparse. For example, codes in
             // slots 1 and 3 give library ids in 1 and 3 and Guid.Empty in slot 2. A slot with an
