@@ -159,6 +159,8 @@ namespace GalraNo.Manager.Mobile.PatientCharge
                                 var updateResult = patientHistoryEngine.Update(patientEncounter, smartTran.Id);
                                 if (!updateResult.Succeeded)
                                 {
+                                    patientEncounter.BillableIndicator = false;
+                                    SmartTransactionManager.Rollback(smartTran.Id);
                                     return result;
                                 }
                             }
@@ -498,6 +500,12 @@ namespace GalraNo.Manager.Mobile.PatientCharge
                 }
 
                 confirmationMessages.Add(message);
+            }
+
+            var existingMessages = Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ConfirmationItemType == ConfirmationItemType.Procedure ? Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ConfirmationMessages : null;
+            if (existingMessages != null)
+            {
+                confirmationMessages.InsertRange(0, existingMessages);
             }
 
             Session.GetContext<GalraNo.Contract.Mobile.MobileContext>().ConfirmationItemType = ConfirmationItemType.Procedure;
