@@ -120,9 +120,8 @@ namespace GalraNo.DataAccess.Mobile.Notifications
             using (var clientDb = new ClientDatabaseConnection(mainDb, false))
             using (var messages = GaldaRelCommunicationsCollection.GetEmrPracticeItemsLightWeight(clientDb, practiceId, userId, false, false, false))
             {
-                // This Select is deferred. It runs only when the caller enumerates the result,
-                // which happens after the using blocks have disposed the collection and the
-                // connections. Guid.Parse throws when a message Id is not a GUID.
+                // The result is materialized before the using blocks dispose the collection and
+                // the connections. Guid.Parse throws when a message Id is not a GUID.
                 return messages.Where(m => !m.IsDeleted).OrderByDescending(m => m.ReceivedWhen)
                     .Select(m => new MessageListing
                     {
@@ -131,7 +130,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
                         Subject = m.Subject,
                         HighPriority = m.HighPriority,
                         ReceivedWhen = m.ReceivedWhen
-                    });
+                    }).ToList();
             }
         }
 
@@ -158,8 +157,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
                     rules = new UserRoutingRulesCollection(clientDb, userId, practice.Id, MessageCategories.Prescription);
                     items = new MedRenewalTransCollection(clientDb, userId, practice.Id, rules, false, false);
 
-                    // The projection is deferred until the caller enumerates it, which happens
-                    // after the finally block below has run.
+                    // The projection is materialized before the finally block below has run.
                     return items.OrderByDescending(m => m.RequestDate)
                                 .Select(m => new PrescriptionListing
                                 {
@@ -169,7 +167,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
                                     PatientLastName = m.PatientLastName,
                                     PatientDOB = m.PatientDOB.HasValue && m.PatientDOB != DateTime.MinValue ? m.PatientDOB.Value.ToShortDateString() : string.Empty,
                                     RequestDate = m.RequestDate.HasValue && m.RequestDate != DateTime.MinValue ? m.RequestDate.Value.ToString() : string.Empty
-                                });
+                                }).ToList();
                 }
                 finally
                 {
@@ -234,8 +232,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
             using (var db = new DatabaseClient(InstanceMgr.ProcessInstance, SettingStore.MainDbDriver, SettingStore.MainDbConnectionString))
             using (var smd = new SmartDataTable(sql, db, parameters))
             {
-                // The row projection is deferred, so it runs only when the caller enumerates the
-                // result, after smd and db have been disposed.
+                // The row projection is materialized before smd and db are disposed.
                 return smd.Select(row =>
                 {
                     var item = new ToDoTask
@@ -288,7 +285,7 @@ namespace GalraNo.DataAccess.Mobile.Notifications
                     }
 
                     return item;
-                });
+                }).ToList();
             }
         }
 
@@ -301,19 +298,18 @@ namespace GalraNo.DataAccess.Mobile.Notifications
             var sql = @"select r.request_id, r.workflow_task_id, r.create_timestamp
                         from rx_refill_request r
                         left join user_todo_list t on t.task_id = r.workflow_task_id
-                        where r.refill_response is null and t.task_completed = 0 and (t.pat_item_type = 'R' or t.pat_item_type = 'U') and t.task_deleted is null and r.provider_id = @providerId";
+                        where r.refill_response is null and t.task_completed = 0 and (t.pat_item_type = 'R' or t.pat_item_type = 'U') and (t.task_deleted is null or t.task_deleted = 'N' or t.task_deleted = '0') and r.provider_id = @providerId";
 
             using (var db = new DatabaseClient(InstanceMgr.ProcessInstance, SettingStore.MainDbDriver, SettingStore.MainDbConnectionString))
             using (var smd = new SmartDataTable(sql, db, new SmartParam("@providerId", providerId)))
             {
-                // The projection is deferred until the caller enumerates it, which happens after
-                // the connection is disposed.
+                // The projection is materialized before the connection is disposed.
                 return smd.Select(row => new PharmacyRefillRequest
                 {
                     RequestId = row["request_id"].GetSysGuid(),
                     WorkflowTaskId = row["workflow_task_id"].IsNull ? (Guid?)null : row["workflow_task_id"].GetSysGuid(),
                     CreateTimestamp = row["create_timestamp"].GetDateTime()
-                });
+                }).ToList();
             }
         }
 
