@@ -210,14 +210,14 @@ namespace GalraNo.Engine.PatientDemographics
                 monthsBetweenDobAndToday = (12 * (today.Year - demographics.DateOfBirth.Year)) + (today.Month - demographics.DateOfBirth.Month);
 
                 // Today's day is before the birth day, so the last month is not complete. The
-                // leftover days run from the birth day to the end of the birth month, plus today's
-                // day. Example: born on the 15th of a 31-day month, today the 10th gives 16 + 10 =
-                // 26 days.
+                // leftover days run from the birth day in the month before today up to today.
+                // Example: born on the 15th, the month before today has 31 days, today the 10th
+                // gives 16 + 10 = 26 days.
                 if (today.Day < demographics.DateOfBirth.Day)
                 {
                     monthsBetweenDobAndToday--;
 
-                    daysBetweenDobAndToday = (DateTime.DaysInMonth(demographics.DateOfBirth.Year, demographics.DateOfBirth.Month) - demographics.DateOfBirth.Day) + today.Day;
+                    daysBetweenDobAndToday = (today.Date - demographics.DateOfBirth.Date.AddMonths(monthsBetweenDobAndToday)).Days;
                 }
                 else
                 {
