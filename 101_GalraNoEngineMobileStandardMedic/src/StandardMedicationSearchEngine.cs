@@ -38,8 +38,7 @@ namespace GalraNo.Engine.Mobile.StandardMedicationSearch
 
             // Numbering starts at 0 and is counted after filtering, so the returned Ids run 0..n-1
             // in result order. Each Select below is deferred and shares this counter. Ids are
-            // assigned only when the caller enumerates, and a second enumeration keeps counting,
-            // e.g. starting at 3 after three results.
+            // assigned once, when the results are materialized before returning.
             var id = 0;
 
             // Only one of the two flags being set narrows the results. If both are set or neither
@@ -130,7 +129,7 @@ namespace GalraNo.Engine.Mobile.StandardMedicationSearch
             }
 
 
-            return result;
+            return result.ToList();
         }
 
         public IEnumerable<MedicationClassType> GetMedicationClassTypes()
