@@ -1170,7 +1170,7 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
 
                 var comment = string.Format(Resource.ProviderSignature, cachedUserName) + " " + serverDate;
 
-                if (string.Compare(signOffProviderName, cachedUserName, true) != 0)
+                if (string.Compare(signOffProviderName, Formatter.ToFullName(cachedUser.LastName, cachedUser.FirstName, cachedUser.MiddleInitial), true) != 0)
                 {
                     comment = comment + " " + string.Format(Resource.OnBehalfOfSignature, signOffProviderName);
                 }
@@ -1243,7 +1243,7 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
 
                 var comment = string.Format(Resource.ProviderSignature, cachedUserName) + " " + serverDate;
 
-                if (string.Compare(signOffProviderName, cachedUserName, true) != 0)
+                if (string.Compare(signOffProviderName, Formatter.ToFullName(cachedUser.LastName, cachedUser.FirstName, cachedUser.MiddleInitial), true) != 0)
                 {
                     comment = comment + " " + string.Format(Resource.OnBehalfOfSignature, signOffProviderName);
                 }
@@ -1890,7 +1890,7 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
             bool isEnterpriseChart;
             using (var pra = new PersonRules())
             {
-                isEnterpriseChart = pra.IsEnterpriseChart(this.Session.User.EnterpriseId, this.Session.GetContext<MobileContext>().PersonId);
+                isEnterpriseChart = pra.IsEnterpriseChart(this.Session.User.EnterpriseId, personId);
             }
 
             var dataAccess = new ECLPatientDataAccess(this.Session.User.EnterpriseId, this.Session.User.PracticeId, this.Session.User.UserId.ToString(), this.Session.TimeZone);
@@ -1917,7 +1917,7 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
             bool isEnterpriseChart;
             using (var pra = new PersonRules())
             {
-                isEnterpriseChart = pra.IsEnterpriseChart(this.Session.User.EnterpriseId, this.Session.GetContext<MobileContext>().PersonId);
+                isEnterpriseChart = pra.IsEnterpriseChart(this.Session.User.EnterpriseId, personId);
             }
 
             var dataAccess = new ECLPatientDataAccess(this.Session.User.EnterpriseId, this.Session.User.PracticeId, this.Session.User.UserId.ToString(), this.Session.TimeZone);
@@ -2023,6 +2023,7 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
                 FileStream fs = new FileStream(convertedPageOutput.OutputFilePath, FileMode.Open, FileAccess.Read);
                 Stream normalizedImageStream = this.NormalizeImageSize(fs);
                 file.FileByteStream = normalizedImageStream;
+                file.Length = normalizedImageStream.Length;
 
                 OperationContext.Current.OperationCompleted += (sender, e) =>
                     {
