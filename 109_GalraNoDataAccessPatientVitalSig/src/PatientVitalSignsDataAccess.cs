@@ -981,11 +981,11 @@ namespace GalraNo.DataAccess.PatientVitalSigns
                     }
                     else
                     {
-                        // The update path passes LMP as received, without the GetDateString
+                        // The update path stores LMP through the same GetDateString
                         // conversion used on insert.
                         query = "UPDATE ros_gyn_  SET LMP = @LMP, modified_by = @modified_by, modify_timestamp = @modify_timestamp WHERE enc_id = @enc_id AND person_id = @person_id";
                         vitalsParams = new List<SmartParam>() {
-                            new SmartParam("@LMP", vitalSign.LMP, GalraNo.Data.DBCommand.DbDataTypes.NVarcharMax, ParameterDirection.Input),
+                            new SmartParam("@LMP", GetDateString(vitalSign.LMP), GalraNo.Data.DBCommand.DbDataTypes.NVarcharMax, ParameterDirection.Input),
                             new SmartParam("@enc_id", vitalSign.EncounterId, GalraNo.Data.DBCommand.DbDataTypes.UniqueIdenNullActual, ParameterDirection.Input),
                             new SmartParam("@person_id", vitalSign.PersonId, GalraNo.Data.DBCommand.DbDataTypes.UniqueIdenNullActual, ParameterDirection.Input),
                             new SmartParam("@modified_by", base.Session.UserId, GalraNo.Data.DBCommand.DbDataTypes.NVarchar1000, ParameterDirection.Input),
