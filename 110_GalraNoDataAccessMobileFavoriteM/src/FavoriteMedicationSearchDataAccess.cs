@@ -105,7 +105,7 @@ namespace GalraNo.DataAccess.Mobile.FavoriteMedicationSearch
             foreach (var med in results)
             {
                 if (string.IsNullOrEmpty(med.NdcId))
-                    GalraNo.Core.Logging.Logger.Info(string.Concat("NdcId is empty for MedID : {0} and MedName : {1}", med.MedId), (object)med.MedName);
+                    GalraNo.Core.Logging.Logger.Info(string.Concat("NdcId is empty for MedID : ", med.MedId, " and MedName : {0}"), (object)med.MedName);
                 medSearchRes.Add(med);
             }
             return medSearchRes;
