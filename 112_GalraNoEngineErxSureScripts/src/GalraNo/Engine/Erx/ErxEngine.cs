@@ -358,7 +358,7 @@ namespace GalraNo.Engine.Erx
 
             // The refill count is limited to three characters, so 999 is the largest value that
             // fits.
-            if (patientMedication.RXRefills.Length > 3)
+            if (patientMedication.RXRefills != null && patientMedication.RXRefills.Length > 3)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat(Resources.REFILLS_MAX_LENGTH, patientMedication.BrandName, 3);
@@ -722,7 +722,7 @@ namespace GalraNo.Engine.Erx
                 validationErrors.Add(sb.ToString());
             }
 
-            if (patientMedication.RXRefills.Length > 3)
+            if (patientMedication.RXRefills != null && patientMedication.RXRefills.Length > 3)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat(Resources.REFILLS_MAX_LENGTH, patientMedication.BrandName, 3);
@@ -1077,7 +1077,7 @@ namespace GalraNo.Engine.Erx
                 validationErrors.Add(sb.ToString());
             }
 
-            if (patientMedication.RXRefills.Length > 3)
+            if (patientMedication.RXRefills != null && patientMedication.RXRefills.Length > 3)
             {
                 StringBuilder sb = new StringBuilder();
                 sb.AppendFormat(Resources.REFILLS_MAX_LENGTH, patientMedication.BrandName, 3);
