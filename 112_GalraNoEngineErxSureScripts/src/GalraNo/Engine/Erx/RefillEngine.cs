@@ -438,17 +438,13 @@ namespace GalraNo.Engine.Erx
 
             RxRefillRequestReader requestReader = new RxRefillRequestReader(enumMessageSchema.Surescripts_V10_6);
             RxRefillRequest request = requestReader.GetRxRefillRequestReader(requestMessage.Message);
-            // The patient name shown comes from the chart open in the current session, not from
-            // the pharmacy's message. The call is only correct when that chart belongs to the same
-            // patient.
-            var chart = Session.GetContext<ClinicalContext>().Chart;
-            // The placeholders are swapped so the output reads "Last, First".
-            string personName = string.Format("{1}, {0}", chart.Person.FirstName, chart.Person.LastName);
-
             if (request == null)
             {
                 throw new Exception(String.Format("unable to load rx refill request for id ({0})", requestId));
             }
+
+            // The patient name shown comes from the pharmacy's message, as in the other formats.
+            string personName = request.Patient.Name.ToString();
 
             detailedRequest = new DetailedRefillRequest();
 
@@ -1415,11 +1411,13 @@ namespace GalraNo.Engine.Erx
             {
                 patientMedicationToRenew = medicationDataAccess.GetByUniqueId(uniqueId, Guid.Empty);
             }
+            // A medication missing from history falls back to the request's practice.
+            var medicationPracticeId = patientMedicationToRenew != null ? patientMedicationToRenew.PracticeId : erxRefillDetails.PracticeId;
 
             // get provider associated with refill request
             ErxProvider erxProvider = null;
             erxProvider = (from p in ListCache.Lists.ErxProviders
-                           where p.ProviderId == erxRefillDetails.ProviderId && p.PracticeId == patientMedicationToRenew.PracticeId
+                           where p.ProviderId == erxRefillDetails.ProviderId && p.PracticeId == medicationPracticeId
                            select p).DefaultIfEmpty(null).First();
 
             // using provider get supervising provider; if provider required supervisor but supervisor not present or associated with invalid contact ERROR
@@ -1476,11 +1474,11 @@ namespace GalraNo.Engine.Erx
             {
                 ErxProvider erxSupervisor = (from p in ListCache.Lists.ErxProviders
                                              where p.ProviderId == supervisingProviderId
-                                             && p.PracticeId == patientMedicationToRenew.PracticeId
+                                             && p.PracticeId == medicationPracticeId
                                              select p).DefaultIfEmpty(null).First();
                 ProviderPractice supervisor = (from p in ListCache.Lists.ProviderPractices
                                                where p.ProviderId == supervisingProviderId
-                                               && p.PracticeId == patientMedicationToRenew.PracticeId
+                                               && p.PracticeId == medicationPracticeId
                                                select p).DefaultIfEmpty(null).First();
                 Provider supervisorProvider = (from p in ListCache.Lists.Providers
                                                where p.ProviderId == supervisingProviderId
@@ -1621,11 +1619,13 @@ namespace GalraNo.Engine.Erx
             {
                 patientMedicationToRenew = medicationDataAccess.GetByUniqueId(uniqueId, Guid.Empty);
             }
+            // A medication missing from history falls back to the request's practice.
+            var medicationPracticeId = patientMedicationToRenew != null ? patientMedicationToRenew.PracticeId : erxRefillDetails.PracticeId;
 
             // get provider associated with refill request
             ErxProvider erxProvider = null;
             erxProvider = (from p in ListCache.Lists.ErxProviders
-                           where p.ProviderId == erxRefillDetails.ProviderId && p.PracticeId == patientMedicationToRenew.PracticeId
+                           where p.ProviderId == erxRefillDetails.ProviderId && p.PracticeId == medicationPracticeId
                            select p).DefaultIfEmpty(null).First();
 
             // using provider get supervising provider; if provider required supervisor but supervisor not present or associated with invalid contact ERROR
@@ -1676,11 +1676,11 @@ namespace GalraNo.Engine.Erx
             {
                 ErxProvider erxSupervisor = (from p in ListCache.Lists.ErxProviders
                                              where p.ProviderId == supervisingProviderId
-                                             && p.PracticeId == patientMedicationToRenew.PracticeId
+                                             && p.PracticeId == medicationPracticeId
                                              select p).DefaultIfEmpty(null).First();
                 ProviderPractice supervisor = (from p in ListCache.Lists.ProviderPractices
                                                where p.ProviderId == supervisingProviderId
-                                               && p.PracticeId == patientMedicationToRenew.PracticeId
+                                               && p.PracticeId == medicationPracticeId
                                                select p).DefaultIfEmpty(null).First();
                 Provider supervisorProvider = (from p in ListCache.Lists.Providers
                                                where p.ProviderId == supervisingProviderId
