@@ -10,7 +10,7 @@ namespace GalraNo.Engine.Erx.SureScripts
             // System.Version needs two to four numeric parts. A null, empty or malformed string
             // throws here before any fallback is reached.
             var now = new System.Version(dbVersion);
-            if (now.CompareTo(new System.Version("5.8.0.0")) >= 0)
+            if (now.CompareTo(new System.Version("5.8")) >= 0)
                 return Version._10_6;
             // This is a plain text prefix test, so "5.70" also matches, while a value like "05.7"
             // does not.
