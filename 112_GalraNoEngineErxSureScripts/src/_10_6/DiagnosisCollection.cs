@@ -8,7 +8,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
 	/// Diagnosis list that also exposes each item as a numbered property, so property grids and
 	/// binders can show the entries.
 	/// </summary>
-	public class DiagnosisCollection : System.Collections.CollectionBase
+	public class DiagnosisCollection : System.Collections.CollectionBase, ICustomTypeDescriptor
 	{
 		public void Add(Diagnosis diag)
 		{
