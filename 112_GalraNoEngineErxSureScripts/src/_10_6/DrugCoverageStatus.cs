@@ -29,7 +29,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbStepTherapyRequired; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbStepTherapyRequired != value)
+                    CountDrugCoverageStatuses(value);
                 mbStepTherapyRequired = value;
             }
         }
@@ -38,7 +39,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbUnknown; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbUnknown != value)
+                    CountDrugCoverageStatuses(value);
                 mbUnknown = value;
             }
         }
@@ -47,7 +49,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbDifferentialCoPay; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbDifferentialCoPay != value)
+                    CountDrugCoverageStatuses(value);
                 mbDifferentialCoPay = value;
             }
         }
@@ -56,7 +59,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbNotReimbursed; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbNotReimbursed != value)
+                    CountDrugCoverageStatuses(value);
                 mbNotReimbursed = value;
             }
         }
@@ -65,7 +69,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbNonFormulary; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbNonFormulary != value)
+                    CountDrugCoverageStatuses(value);
                 mbNonFormulary = value;
             }
         }
@@ -74,7 +79,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbPriorAuthorizationRequired; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbPriorAuthorizationRequired != value)
+                    CountDrugCoverageStatuses(value);
                 mbPriorAuthorizationRequired = value;
             }
         }
@@ -83,7 +89,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbApproved; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbApproved != value)
+                    CountDrugCoverageStatuses(value);
                 mbApproved = value;
             }
         }
@@ -92,7 +99,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbPreferred; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbPreferred != value)
+                    CountDrugCoverageStatuses(value);
                 mbPreferred = value;
             }
         }
@@ -101,7 +109,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbSupplies; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbSupplies != value)
+                    CountDrugCoverageStatuses(value);
                 mbSupplies = value;
             }
         }
@@ -110,7 +119,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbCompoundDrug; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbCompoundDrug != value)
+                    CountDrugCoverageStatuses(value);
                 mbCompoundDrug = value;
             }
         }
@@ -119,7 +129,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbDEAIFR; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbDEAIFR != value)
+                    CountDrugCoverageStatuses(value);
                 mbDEAIFR = value;
             }
         }
@@ -128,7 +139,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             get { return mbControlledSubstance; }
             set
             {
-                CountDrugCoverageStatuses(value);
+                if (mbControlledSubstance != value)
+                    CountDrugCoverageStatuses(value);
                 mbControlledSubstance = value;
             }
         }
@@ -155,7 +167,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
 
         /// <summary>
         /// Setting a flag to true adds one and setting it to false subtracts one, never going below
-        /// zero. The count does not track whether the flag actually changed.
+        /// zero. Setters call this only when the flag actually changes.
         /// </summary>
         private void CountDrugCoverageStatuses(bool Active)
         {
@@ -168,7 +180,10 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             // This runs before the caller stores the new flag value, so the flag that would make a
             // sixth active one is not stored.
             if (miMaxDrugCoverageStatus > 5)
+            {
+                miMaxDrugCoverageStatus--;
                 throw new Exception("Only 5 Drug Coverage Statuses can be active at a time.");
+            }
         }
 
     }
