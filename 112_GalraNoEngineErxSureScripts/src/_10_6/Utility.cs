@@ -93,9 +93,8 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
         public static string SubString(string value, int Start)
         {
             // The length runs from Start to the end, so ("ABCDEF", 2) gives "CDEF", trimmed. A
-            // Start beyond the length makes the length negative, and the first check then returns
-            // "".
-            return SubString(value, Start, value.Length - Start);
+            // Start at or beyond the length returns "".
+            return Start >= value.Length ? string.Empty : SubString(value, Start, value.Length - Start);
         }
 
         /// <summary>
@@ -233,11 +232,10 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             }
             else
             {
-                // For 14:05:09.250, "F" writes "2" and the result is "...T14:05:09.2Z". A value
-                // whose milliseconds are nonzero but under 100, such as 14:05:09.040, gives
-                // "...T14:05:09.Z", because the tenths digit is zero. "Z" is appended whatever the
-                // DateTime's Kind, and no conversion to UTC is done.
-                RetVal = string.Format(@"{0:yyyy-MM-ddTHH:mm:ss.FZ}", Date);
+                // For 14:05:09.250, "f" writes "2" and the result is "...T14:05:09.2Z". "f" writes
+                // the tenths digit even when it is zero, so 14:05:09.040 gives "...T14:05:09.0Z".
+                // "Z" is appended whatever the DateTime's Kind, and no conversion to UTC is done.
+                RetVal = string.Format(@"{0:yyyy-MM-ddTHH:mm:ss.fZ}", Date);
             }
 
             return RetVal;
@@ -293,12 +291,12 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 // too. Otherwise "Name, MD" would become "Name,".
                 if (providerName.EndsWith(endWithCommaSpaceSuffix))
                 {
-                    cleanedProvidername = providerName.Replace(endWithCommaSpaceSuffix, string.Empty);
+                    cleanedProvidername = providerName.Substring(0, providerName.Length - endWithCommaSpaceSuffix.Length);
                     return cleanedProvidername;
                 }
                 if (providerName.EndsWith(endSuffixesWithSpace))
                 {
-                    cleanedProvidername = providerName.Replace(endSuffixesWithSpace, string.Empty);
+                    cleanedProvidername = providerName.Substring(0, providerName.Length - endSuffixesWithSpace.Length);
                     return cleanedProvidername;
                 }
 
