@@ -1230,11 +1230,11 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                 case enumSureScriptsMessageType.UpdatePrescriberLocationResponse:
                 case enumSureScriptsMessageType.DirectoryDownloadFullPrescriber:
                 case enumSureScriptsMessageType.DirectoryDownloadNightlyPrescriber:
-                    // For directory types the root node is set only for SureScripts or RxHub.
-                    // Other providers leave it empty, and StartScript then fails when it writes
-                    // the root element.
+                    // For directory types the root node is set only for SureScripts, eOutbound or
+                    // RxHub. Other providers leave it empty, and StartScript then fails when it
+                    // writes the root element.
                     SSNameSpace = "http://www.surescripts.com/messaging";
-                    if (meERxProvider == GalraNo.Contract.Erx.enumEnrollmentType.SureScripts)
+                    if (meERxProvider == GalraNo.Contract.Erx.enumEnrollmentType.SureScripts || meERxProvider == GalraNo.Contract.Erx.enumEnrollmentType.eOutbound)
                         {
                         SSMessageNode = "Message";
                         }
