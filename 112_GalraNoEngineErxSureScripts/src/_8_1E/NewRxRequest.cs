@@ -288,7 +288,7 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
             // that already starts with it in any case is left alone.
             if (this.InternalPharmacy && this.Stat)
             {
-                if (note.Length == 0)
+                if (string.IsNullOrEmpty(note))
                     note = "STAT:";
                 else if (!note.ToUpper().StartsWith("STAT:", StringComparison.Ordinal))
                     note = "STAT:" + note;
