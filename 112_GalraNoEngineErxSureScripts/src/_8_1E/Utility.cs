@@ -101,12 +101,11 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
         }
 
         /// <summary>
-        /// Returns the trimmed tail from Start. A Start beyond the end gives a negative length,
-        /// which falls through to the untrimmed input.
+        /// Returns the trimmed tail from Start. A Start at or beyond the end gives "".
         /// </summary>
         public static string SubString(string value, int Start)
         {
-            return Utility.SubString(value, Start, value.Length - Start);
+            return Start >= value.Length ? string.Empty : Utility.SubString(value, Start, value.Length - Start);
         }
 
         /// <summary>
@@ -261,9 +260,9 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
             }
             else
             {
-                // "F" keeps only tenths and drops a trailing zero. So .250 becomes ".2" and .040
-                // becomes an empty fraction, ending in "05.Z".
-                value = String.Format("{0:yyyy-MM-ddTHH:mm:ss.FZ}", Date);
+                // "f" always writes the tenths digit, as the other versions do. So .250 becomes
+                // ".2" and .040 becomes ".0".
+                value = String.Format("{0:yyyy-MM-ddTHH:mm:ss.fZ}", Date);
             }
 
             return value;
@@ -309,13 +308,12 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
                     // now check for , suffix
                     if (providerName.EndsWith(suffixToTest2))
                     {
-                        // Replace removes every occurrence of the matched text, not only the
-                        // trailing one. For example, ", MD" is also removed from inside the name.
-                        return providerName.Replace(suffixToTest2, String.Empty);
+                        // Only the trailing occurrence is removed; the rest of the name is kept.
+                        return providerName.Substring(0, providerName.Length - suffixToTest2.Length);
                     }
                     else if (providerName.EndsWith(suffixToTest1))
                     {
-                        return providerName.Replace(suffixToTest1, String.Empty);
+                        return providerName.Substring(0, providerName.Length - suffixToTest1.Length);
                     }
                 }
             }
