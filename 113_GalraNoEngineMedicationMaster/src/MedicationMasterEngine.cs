@@ -1859,9 +1859,9 @@ namespace GalraNo.Engine.MedicationMaster
         return 1;
       }
 
-      // Above one time per unit, the count is scaled to a day: 3 times per hour gives 72.
-      // Otherwise the interval is used: every 8 hours gives 3.
-      if (frequency > 1)
+      // Above one time per unit, or with no interval, the count is scaled to a day: 3 times per
+      // hour gives 72. Otherwise the interval is used: every 8 hours gives 3.
+      if (frequency > 1 || interval <= 0)
       {
         // The unit is compared exactly, and callers lowercase it. A unit not listed gives 0, which
         // makes the daily total 0 and suppresses the dosage warning.
@@ -1904,12 +1904,12 @@ namespace GalraNo.Engine.MedicationMaster
             result = 1 / interval;
             break;
           case "week":
-            // Week and month intervals divide the interval by the period length rather than
-            // dividing the period by the interval.
-            result = interval / 7;
+            // Week and month intervals count one dose per interval times the period length in
+            // days.
+            result = 1 / (interval * 7);
             break;
           case "month":
-            result = interval / 30;
+            result = 1 / (interval * 30);
             break;
         }
       }
@@ -1962,7 +1962,7 @@ namespace GalraNo.Engine.MedicationMaster
 
       if (dosageOrder.AdditionalTextCustom.Length > 0)
       {
-        customDosageOrder.AdditionalText = string.Format(" {0}", customDosageOrder.AdditionalText);
+        customDosageOrder.AdditionalText = string.Format("{0} {1}", customDosageOrder.AdditionalText, dosageOrder.AdditionalTextCustom);
       }
 
       customDosageOrder.Route = dosageOrder.Route;
