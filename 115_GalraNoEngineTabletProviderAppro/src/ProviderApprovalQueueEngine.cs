@@ -155,8 +155,8 @@ namespace GalraNo.Engine.Tablet.ProviderApprovalQueue
 
                 using (var dataAccess = CreateService<IProviderApprovalQueueDataAccess>())
                 {
-                    queueItems.AddRange(dataAccess.GetItems(Session.EnterpriseId, Session.PracticeId, userProviderLink.ProviderId, Session.UserId, RejectedFlag));
-                    queueItems.AddRange(dataAccess.GetItems(Session.EnterpriseId, Session.PracticeId, userProviderLink.ProviderId, Session.UserId, PendingFlag));
+                    queueItems.AddRange(dataAccess.GetItems(Session.EnterpriseId, Session.PracticeId, providerId, Session.UserId, RejectedFlag));
+                    queueItems.AddRange(dataAccess.GetItems(Session.EnterpriseId, Session.PracticeId, providerId, Session.UserId, PendingFlag));
                 }
 
                 ItemType type = ItemType.Message;
