@@ -769,7 +769,7 @@ namespace GalraNo.GaldaRel.Auditing
         }
         else
         {
-          AuditLog.Context[NCS_AUDIT_CONTEXT].Person.EnrollmentTokenReGenerated(personId, personName, NXPracticeId, practiceName);
+          AuditLog.Context[NCS_AUDIT_CONTEXT].Encounter.NewEncounterCreated(personId, encId, personName, encounterNumber);
         }
       }
       catch (Exception exception)
