@@ -299,14 +299,16 @@ namespace GalraNo.DataAccess.Alerts
 
             smartParams.Add(new SmartParam("@p_alertId", alert.AlertId, ParameterDirection.Input));
 
+            smartParams.Add(new SmartParam("@p_PracticeId", this.Session.PracticeId, ParameterDirection.Input));
+
             // delete or update
             if (alert.IsDeleted == 'Y')
             {
-                query = "update patient_alerts_ehr set delete_ind = 'Y' where alert_id=@p_alertId";
+                query = "update patient_alerts_ehr set delete_ind = 'Y' where alert_id=@p_alertId and practice_id = @p_PracticeId";
             }
             else
             {
-                query = "update patient_alerts_ehr set comment = @p_Comment, modify_timestamp = getdate(), modified_by = @p_ModifiedBy, flag_ind = @p_FlagInd, disruptive_ind = @p_DisruptiveInd, acknowledge_by = @p_AcknowledgementBy where alert_id = @p_alertId";
+                query = "update patient_alerts_ehr set comment = @p_Comment, modify_timestamp = getdate(), modified_by = @p_ModifiedBy, flag_ind = @p_FlagInd, disruptive_ind = @p_DisruptiveInd, acknowledge_by = @p_AcknowledgementBy where alert_id = @p_alertId and practice_id = @p_PracticeId";
 
                 smartParams.Add(new SmartParam("@p_Comment", alert.Comment ?? string.Empty, ParameterDirection.Input));
 
@@ -340,11 +342,12 @@ namespace GalraNo.DataAccess.Alerts
         [OperationBehavior(TransactionScopeRequired = false)]
         public void RemoveAlert(Alert alert, Guid personId)
         {
-            string query = "update patient_alerts_ehr set delete_ind = 'Y' where alert_id =@alertId";
+            string query = "update patient_alerts_ehr set delete_ind = 'Y' where alert_id =@alertId and practice_id = @practiceId";
             using (DatabaseClient client = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
             {
                 List<SmartParam> smartParams = new List<SmartParam>();
                 smartParams.Add(new SmartParam("@alertId", alert.AlertId, ParameterDirection.Input));
+                smartParams.Add(new SmartParam("@practiceId", this.Session.PracticeId, ParameterDirection.Input));
                 client.ExecuteNonQuery(query, smartParams.ToArray());
                 // save info
                 SaveToAlertsHistory(alert, personId, GetSeqNo(alert.AlertId));
@@ -440,15 +443,17 @@ namespace GalraNo.DataAccess.Alerts
         [OperationBehavior(TransactionScopeRequired = false)]
         public void Acknowledge(Guid alertId)
         {
-            string query = "insert into patient_alerts_ehr_audit (audit_id, alert_id, created_by, modified_by) VALUES";
+            string query = "insert into patient_alerts_ehr_audit (audit_id, alert_id, created_by, modified_by) ";
 
-            query += "(@p_AuditID,@p_AlertId,@p_CreatedBy,@p_ModifiedBy)";
+            query += "select @p_AuditID, alert_id, @p_CreatedBy, @p_ModifiedBy from patient_alerts_ehr where alert_id = @p_AlertId and practice_id = @p_PracticeId";
 
             List<SmartParam> smartParams = new List<SmartParam>();
 
             smartParams.Add(new SmartParam("@p_AuditID", Guid.NewGuid(), ParameterDirection.Input));
 
             smartParams.Add(new SmartParam("@p_AlertId", alertId, ParameterDirection.Input));
+
+            smartParams.Add(new SmartParam("@p_PracticeId", this.Session.PracticeId, ParameterDirection.Input));
 
             smartParams.Add(new SmartParam("@p_CreatedBy", this.Session.UserId, ParameterDirection.Input));
 
