@@ -15,11 +15,13 @@ namespace GalraNo.Contract.ClinicalTasking
         }
 
         /// <summary>
-        /// These counts carry no DataMember while the class is a DataContract, so they are never
-        /// serialized and a client always receives 0.
+        /// These counts are DataMembers of the DataContract, so they are serialized to the client.
         /// </summary>
+        [DataMember (Name="DocumentCount")]
         public int DocumentCount { get; set; }
+        [DataMember (Name="ImageCount")]
         public int ImageCount { get; set; }
+        [DataMember (Name="IcsImageCount")]
         public int IcsImageCount { get; set; }
     }
 
