@@ -39,9 +39,9 @@ namespace GalraNo.DataAccess.Mobile.Pharmacy
             pParams.Add(new SmartParam("uZipCode", filter.ZipCode, typeof(string), ParameterDirection.Input));
             pParams.Add(new SmartParam("radius", filter.Radius, typeof(int), ParameterDirection.Input));
             pParams.Add(new SmartParam("latitude", filter.Latitude, typeof(decimal), ParameterDirection.Input));
-            // The parameter name carries a trailing space, so it reaches the stored procedure
-            // exactly as written; keep it matching whatever name the procedure binds to.
-            pParams.Add(new SmartParam("longitude ", filter.longitude, typeof(decimal), ParameterDirection.Input));
+            // The parameter name reaches the stored procedure exactly as written; keep it
+            // matching whatever name the procedure binds to.
+            pParams.Add(new SmartParam("longitude", filter.longitude, typeof(decimal), ParameterDirection.Input));
 
             SmartParam[] sprocParams = pParams.ToArray();
 
