@@ -40,6 +40,11 @@ namespace GalraNo.Engine.ServiceItem
                     procedure.ServiceItemId = simGrp.ServiceItemId;
 
                     DataContract.Sim sim = this.SetupSim(procedure);
+                    if (sim == null)
+                    {
+                        continue;
+                    }
+
                     sim.DefQuantity = simGrp.Quantity;
                     sim.SimGroupMember = true;
                     sims.Add(sim);
