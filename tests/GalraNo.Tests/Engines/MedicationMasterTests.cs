@@ -64,5 +64,19 @@ namespace GalraNo.Tests.Engines
                 Assert.Null(Engine().ValidateDosing(System.Guid.NewGuid(), criteria, sig));
             }
         }
+
+        /// <summary>2 capsules once a day (a frequency with no interval) and 15 capsules every 2 weeks stay under the adult maximum of 4.</summary>
+        [Fact]
+        public void OnceADayAndEveryTwoWeeksAreCountedPerDay()
+        {
+            using (var db = new TestDatabase())
+            {
+                db.Execute("INSERT INTO rmmadma1 (gcn_seqno, mma_mnd, mma_mndu, mma_mxd) VALUES (2001, 1, 'capsule', 4)");
+                var criteria = new DosingCriteria { GcnSeqNo = 2001, PatientAgeInYears = 40, PediatricAgeInYears = 18, GeriatricAgeInYears = 65 };
+
+                Assert.Null(Engine().ValidateDosing(System.Guid.NewGuid(), criteria, new CustomDosageOrder { Dosage = 2, DosageUnit = "capsule", IntervalType = Interval.Frequency, Interval = "1", IntervalUnit = CustomDosageOrderIntervalUnit.DAY }));
+                Assert.Null(Engine().ValidateDosing(System.Guid.NewGuid(), criteria, new CustomDosageOrder { Dosage = 15, DosageUnit = "capsule", IntervalType = Interval.Interval, Interval = "2", IntervalUnit = CustomDosageOrderIntervalUnit.WEEK }));
+            }
+        }
     }
 }
