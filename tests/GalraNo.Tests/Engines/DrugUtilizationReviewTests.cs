@@ -132,6 +132,22 @@ namespace GalraNo.Tests.Engines
             }
         }
 
+        /// <summary>A current UDM with no stop date raises the UDM alert; one stopped yesterday doesn't.</summary>
+        [Fact]
+        public void CurrentUdmWithoutAStopDateRaisesTheUdmAlert()
+        {
+            using (var db = new TestDatabase())
+            {
+                var current = Med(0, 0, "house cough syrup", DateTime.MinValue);
+                current.NDC_ID = "UDM0001";
+                var stopped = Med(0, 0, "house eye drops", DateTime.Today.AddDays(-1));
+                stopped.NDC_ID = "UDM0002";
+                var engine = Engine(Chart(current, stopped));
+
+                Assert.Equal("house cough syrup", Assert.Single(engine.PerformUDMCheck(Amoxicillin(), engine.GetDURPreferences())).CauseText);
+            }
+        }
+
         /// <summary>
         /// A current medication on the other side of an interaction pair (codes c and 32000 - c) gives a
         /// drug-to-drug problem worded from the clinical effect; the user's level 1 drops a level 2 one.
