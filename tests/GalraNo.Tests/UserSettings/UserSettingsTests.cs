@@ -67,5 +67,21 @@ namespace GalraNo.Tests.UserSettings
                 Assert.Equal(Guid.Empty, settings.Get().ProviderId);
             }
         }
+
+        [Fact]
+        public void ACountryWithSeveralTimeZonesIsListedOnce()
+        {
+            using (var db = new TestDatabase())
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(UserSettingsManager)))
+            {
+                TestHost.AddUser(db, 7, "ann", "enc-pw", "0001");
+                AddOrganization(db);
+                db.Execute("INSERT INTO timezone_xref (zone_name, windows_zone_name) VALUES ('America/Boise', 'Mountain Standard Time')");
+                ListCache.Refresh();
+                string session = host.SignIn("ann", "enc-pw", "00001", "0001");
+
+                Assert.Equal(new[] { "Canada", "United States" }, host.Client<IUserSettingsManager>(session).GetCountries().Select(c => c.CountryName));
+            }
+        }
     }
 }
