@@ -93,6 +93,32 @@ namespace GalraNo.Tests.Documents
             }
         }
     
+        /// <summary>A photo wider than a letter page comes back whole, scaled down to the page's width.</summary>
+        [Fact]
+        public void WidePhotoPageIsScaledToALetterPage()
+        {
+            using (var db = new TestDatabase())
+            using (var rows = new DocumentRows(db))
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(ElectronicContentLibManager)))
+            {
+                Guid photo = rows.Image("Rash photo", "rash.png", ImageFormat.Png, 1632, 400);
+                using (var grain = new Bitmap(1632, 400))
+                {
+                    var random = new Random(1);
+                    for (int x = 0; x < grain.Width; x++)
+                        for (int y = 0; y < grain.Height; y++)
+                            grain.SetPixel(x, y, Color.FromArgb(random.Next(256), random.Next(256), random.Next(256)));
+                    grain.Save(Path.Combine(rows.Folder, "pages", "rash.png"), ImageFormat.Png);
+                }
+                var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
+
+                using (var bitmap = new Bitmap(new MemoryStream(ecl.GetImagePageDetail(rows.Person, photo, 1).FileBytes)))
+                {
+                    Assert.Equal(new Size(816, 200), bitmap.Size);
+                }
+            }
+        }
+
         /// <summary>The first page of a stored RTF letter comes back as a picture of the page, through the PDF converter.</summary>
         [Fact]
         public void DocumentPageIsTheStoredLetter()
@@ -135,6 +161,28 @@ namespace GalraNo.Tests.Documents
                 Assert.True(signed.Successful, signed.ErrorMessage);
                 Assert.Contains("on behalf of Stone, Ray", File.ReadAllText(file));
                 Assert.Equal("The document has been signed already. Cannot sign this document more than once.", ecl.CreateEmrDocumentSignatureAnnotation(rows.Provider, letter).ErrorMessage);
+            }
+        }
+
+        /// <summary>A provider signing his own letter signs it in his name alone, with no "on behalf of".</summary>
+        [Fact]
+        public void LetterSignedByItsOwnProviderIsNotOnBehalfOfAnother()
+        {
+            using (var db = new TestDatabase())
+            using (var rows = new DocumentRows(db))
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(ElectronicContentLibManager)))
+            {
+                Guid ann = Guid.NewGuid();
+                db.Execute("INSERT INTO provider_mstr (provider_id, first_name, last_name) VALUES (@id, 'ann', 'Test')", "@id", ann);
+                GalraNo.iFX.Cache.ListCache.Refresh();
+                string file = Path.Combine(rows.Folder, "pages", "letter.rtf");
+                File.WriteAllText(file, @"{\rtf1\ansi Dear Dr Stone,\par please see Ada Lee.\par}");
+                Guid letter = rows.Document("Referral letter", "letter.rtf", "RTF");
+                var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
+
+                Assert.True(ecl.CreateEmrDocumentSignatureAnnotation(ann, letter).Successful);
+                Assert.Contains("Signed by ", File.ReadAllText(file));
+                Assert.DoesNotContain("on behalf of", File.ReadAllText(file));
             }
         }
 
