@@ -59,7 +59,7 @@ namespace GalraNo.Tests.Chart
 
         /// <summary>
         /// Each user who opens the chart for editing (over WCF) leaves a row naming the user, the session and the
-        /// product, and is told false; closing it to read-only mode leaves the rows (no person, no row).
+        /// product, and is told true; closing it to read-only mode leaves the rows (no person, no row, told false).
         /// </summary>
         [Fact]
         public void EditModeRecordsEachUserAndReadOnlyModeKeepsTheRecord()
@@ -76,8 +76,8 @@ namespace GalraNo.Tests.Chart
                     "SELECT GROUP_CONCAT(user_id || ':' || workstation_id || ':' || module_id, ' ') FROM (SELECT * FROM active_modules WHERE person_id = @p ORDER BY user_id)",
                     new GalraNo.Data.SmartParam("@p", person)).GetString();
 
-                Assert.False(ann.EditMode(person));
-                Assert.False(bob.EditMode(person));
+                Assert.True(ann.EditMode(person));
+                Assert.True(bob.EditMode(person));
                 Assert.False(ann.EditMode(Guid.Empty));
                 string both = "7:" + annSession + ":Mobile 8:" + bobSession + ":Mobile";
                 Assert.Equal(both, rows());
