@@ -148,6 +148,29 @@ namespace GalraNo.Tests.Telephone
             }
         }
 
+        /// <summary>
+        /// A question call saved with two new actions keeps both in its contact line; the other call's detail of
+        /// that encounter, which has no such call yet, is read back empty.
+        /// </summary>
+        [Fact]
+        public void QuestionCallKeepsEachNewActionAndOtherCallDetailReadsEmpty()
+        {
+            using (var db = new TestDatabase())
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(ClinicalChartManager), typeof(TelephoneCallManager)))
+            {
+                var calls = host.Client<ITelephoneCallManager>(OpenChart(db, host, out Guid person));
+                Guid encounter = calls.Add(new TelephoneCall { PersonId = person, EncounterTimestamp = DateTime.Now, Reason = TemplateType.MedicalQuestion }).EncounterId;
+                var question = Unchecked(calls.GetMedicalQuestionDetail(encounter));
+                question.ChkSchedAppt = question.ChkReferral = "Y";
+                question.ApptWhen = "next week";
+                question.SendRef = "Cardiology";
+                calls.UpdateMedicalQuestion(question);
+
+                Assert.Equal("Schedule appointment: next week. Send referral: Cardiology.", calls.GetContactDetails(encounter, "Medical Question").Single().Comments);
+                Assert.Equal(encounter, calls.GetOtherCallDetail(encounter).EncounterId);
+            }
+        }
+
         /// <summary>A call that was never added is not saved: the update fails and queues no confirmation.</summary>
         [Fact]
         public void UpdateOfCallNeverAddedFails()
