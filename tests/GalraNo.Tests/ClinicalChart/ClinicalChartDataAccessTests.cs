@@ -40,6 +40,27 @@ namespace GalraNo.Tests.ClinicalChartData
             }
         }
 
+        /// <summary>A practice chart lists only its practice's problems; an enterprise chart those of every practice.</summary>
+        [Fact]
+        public void ProblemsAreReadInChartScope()
+        {
+            using (var db = new TestDatabase())
+            {
+                db.Execute("INSERT INTO extract_snomed_concept (conceptcode) VALUES ('195967001')");
+                foreach (bool enterpriseChart in new[] { false, true })
+                {
+                    Guid person = ChartRows.Patient(db, "Lee", enterpriseChart, ChartRows.Practice, ChartRows.OtherPractice);
+                    foreach (string practice in new[] { ChartRows.Practice, ChartRows.OtherPractice })
+                    {
+                        db.Execute("INSERT INTO patient_problems (uniq_id, enterprise_id, practice_id, person_id, concept_id, description, delete_ind, created_by, modified_by) " +
+                            "VALUES (@id, @e, @p, @person, '195967001', 'Asthma', 'N', 7, 7)", "@id", Guid.NewGuid(), "@e", ChartRows.Enterprise, "@p", practice, "@person", person);
+                    }
+                    Assert.Equal(enterpriseChart ? new[] { "0001", "0002" } : new[] { "0001" },
+                        new ClinicalChartDataAccess().Load(person, ChartRows.Enterprise, ChartRows.Practice, "7").PatientProblems.Select(p => p.PracticeId).OrderBy(p => p));
+                }
+            }
+        }
+
         [Fact]
         public void AddsPatientsWithTheirOwnRecordNumbers()
         {
