@@ -82,7 +82,7 @@ namespace GalraNo.Tests.ApprovalQueue
             using (var host = new TestHost(Managers))
             {
                 QueueRows.User(db, 5, 663);
-                Guid provider = QueueRows.Provider(db, "Avery"), person = QueueRows.Person(db, "Lee");
+                Guid provider = QueueRows.Provider(db, "Avery"), blake = QueueRows.Provider(db, "Blake", false), person = QueueRows.Person(db, "Lee");
                 QueueRows.Document(db, provider, person, "Letter", new DateTime(2024, 3, 12, 9, 0, 0));
                 QueueRows.Document(db, provider, person, "Old note", new DateTime(2024, 3, 10, 9, 0, 0), "R");
                 QueueRows.Lab(db, provider, person, "Lipids", new DateTime(2024, 3, 11, 9, 0, 0), "LL");
@@ -93,6 +93,7 @@ namespace GalraNo.Tests.ApprovalQueue
                     summary.PendingQueueListings.Select(l => string.Join(" ", l.ItemName, l.ItemFile, l.ViewAllowed)));
                 Assert.Equal("Old note", summary.RejectedQueueListings.Single().ItemName);
                 Assert.Equal("Lipids", summary.AbnormalQueueListings.Single().ItemName);
+                Assert.Empty(queue.GetQueueItemSummary(blake, QueueItemType.All).AbnormalQueueListings);
                 Assert.Equal("Letter", queue.GetQueueItemSummary(provider, QueueItemType.Document).PendingQueueListings.Single().ItemName);
 
                 Assert.True(queue.GetDocumentPermission(0, "Templates"));

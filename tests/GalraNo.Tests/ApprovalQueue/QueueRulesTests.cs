@@ -80,6 +80,7 @@ namespace GalraNo.Tests.ApprovalQueue
                 };
                 Assert.Null(denied());
                 Assert.Single(engine.GetPendingItemsLimit(QueueItemType.All, 0));
+                Assert.Empty(engine.GetPendingItemsLimit(QueueItemType.LabResult, 0));
 
                 db.Execute("UPDATE provider_practice_mstr SET enable_paq_ind = 'N'");
                 Assert.Equal(Reason.PaqDisabledForLinkedProvider, denied());
