@@ -7,7 +7,7 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
     /// <summary>
     /// Summary description for DiagnosisCollection.
     /// </summary>
-    public class DiagnosisCollection : CollectionBase
+    public class DiagnosisCollection : CollectionBase, ICustomTypeDescriptor
     {
         public void Add(Diagnosis diag)
         {
