@@ -52,7 +52,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbStepTherapyRequired != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbStepTherapyRequired = value;
 			}
 		}
@@ -65,7 +66,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbUnknown != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbUnknown = value;
 			}
 		}
@@ -78,7 +80,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbDifferentialCoPay != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbDifferentialCoPay = value;
 			}
 		}
@@ -91,7 +94,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbNotReimbursed != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbNotReimbursed = value;
 			}
 		}
@@ -104,7 +108,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbNonFormulary != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbNonFormulary = value;
 			}
 		}
@@ -117,7 +122,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbPriorAuthorizationRequired != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbPriorAuthorizationRequired = value;
 			}
 		}
@@ -130,7 +136,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbApproved != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbApproved = value;
 			}
 		}
@@ -143,7 +150,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbPreferred != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbPreferred = value;
 			}
 		}
@@ -156,7 +164,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbSupplies != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbSupplies = value;
 			}
 		}
@@ -169,7 +178,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbCompoundDrug != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbCompoundDrug = value;
 			}
 		}
@@ -182,7 +192,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbDEAIFR != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbDEAIFR = value;
 			}
 		}
@@ -195,7 +206,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 			}
 			set
 			{
-				this.CountDrugCoverageStatuses(value);
+				if (this.mbControlledSubstance != value)
+					this.CountDrugCoverageStatuses(value);
 				this.mbControlledSubstance = value;
 			}
 		}
@@ -203,9 +215,8 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
 		#region Methods
 
 		/// <summary>
-		/// Any set of true adds one and any set of false subtracts one, floored at zero. Setting
-		/// the same flag true twice counts twice, so five true assignments of one flag plus one
-		/// more of any flag throws. Setting a flag already false to false still lowers the count.
+		/// Any set of true adds one and any set of false subtracts one, floored at zero. Setters
+		/// call this only when the flag actually changes.
 		/// </summary>
 		private void CountDrugCoverageStatuses(bool Active)
 		{
@@ -217,13 +228,12 @@ namespace GalraNo.Engine.Erx.SureScripts._8_1E
                     miMaxDrugCoverageStatus--;
 			}
 
-			// The counter is changed before the throw and the property setters call this before
-			// storing their field. A sixth true assignment leaves the flag unchanged but the count
-			// at six, so every later true assignment also throws until some false assignment
-			// lowers it.
+			// The property setters call this before storing their field, so a sixth true
+			// assignment leaves the flag unchanged and the count is put back.
 			if (miMaxDrugCoverageStatus > 5)
 			{
 				// Only 5 can be active.
+                miMaxDrugCoverageStatus--;
                 throw new Exception("Only 5 Drug Coverage Statuses can be active at a time.");
 			}
 		}
