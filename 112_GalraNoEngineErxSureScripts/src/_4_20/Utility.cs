@@ -93,7 +93,7 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 		/// </summary>
 		public static string SubString(string value, int Start)
 		{
-			return SubString(value, Start, value.Length - Start);
+			return Start >= value.Length ? string.Empty : SubString(value, Start, value.Length - Start);
 		}
 
 		public static string GetID(IdentificationCollection IDs, enumSureScriptsIDType IDType)
@@ -219,9 +219,10 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 		public static string ToSSDateTime(DateTime Date)
 		{
 			string result = string.Empty;
-			// In a custom format, "F" writes one fraction digit only when it is non-zero. When
-			// milliseconds are zero, the literal "0" keeps a ".0" in the output. For example,
-			// 12:30:45.000 gives "...T12:30:45.0Z" and 12:30:45.250 gives "...T12:30:45.2Z". The Z
+			// In a custom format, "F" writes one fraction digit only when it is non-zero, and "f"
+			// always writes it. When milliseconds are zero, the literal "0" keeps a ".0" in the
+			// output. For example, 12:30:45.000 gives "...T12:30:45.0Z", 12:30:45.250 gives
+			// "...T12:30:45.2Z" and 12:30:45.040 gives "...T12:30:45.0Z". The Z
 			// is written as a literal character, and the DateTime is formatted as given without
 			// any conversion to UTC.
 			if (Date.Millisecond == 0)
@@ -230,7 +231,7 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 			}
 			else
 			{
-				result = string.Format("{0:yyyy-MM-ddTHH:mm:ss.FZ}", Date);
+				result = string.Format("{0:yyyy-MM-ddTHH:mm:ss.fZ}", Date);
 			}
 			return result;
 		}
@@ -268,14 +269,13 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 					if (providerName.EndsWith(strTest2))
 					{
 						// The first suffix that matches ends the loop, so at most one credential
-						// is removed per call. Replace removes every occurrence of the text, not
-						// only the one at the end. EndsWith is case-sensitive and uses the current
-						// culture.
-						return providerName.Replace(strTest2, string.Empty);
+						// is removed per call, and only at the end. EndsWith is case-sensitive and
+						// uses the current culture.
+						return providerName.Substring(0, providerName.Length - strTest2.Length);
 					}
 					else if (providerName.EndsWith(strCompare))
 					{
-						return providerName.Replace(strCompare, string.Empty);
+						return providerName.Substring(0, providerName.Length - strCompare.Length);
 					}
 				}
 			}
