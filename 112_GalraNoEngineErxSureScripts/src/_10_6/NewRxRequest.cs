@@ -268,15 +268,14 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
             }
 
             string note = patientMedication.RxSpecialInstruction;
-            // STAT orders to an internal pharmacy get a "STAT:" prefix, added only once. note must
-            // not be null.
+            // STAT orders to an internal pharmacy get a "STAT:" prefix, added only once.
             if (InternalPharmacy && Stat)
             {
-                if (note.Length > 0 && !note.ToUpper().StartsWith("STAT:", StringComparison.Ordinal))
+                if (!string.IsNullOrEmpty(note) && !note.ToUpper().StartsWith("STAT:", StringComparison.Ordinal))
                 {
                     note = "STAT:" + note;
                 }
-                else if (note.Length == 0)
+                else if (string.IsNullOrEmpty(note))
                 {
                     note = "STAT:";
                 }
