@@ -403,16 +403,15 @@ namespace GalraNo.Engine.Erx.SureScripts._4_20
 
             string specialInstructions = patientMedication.RxSpecialInstruction;
 
-            // RxSpecialInstruction must not be null on this path, because Length is read.
             if (this.InternalPharmacy && this.Stat)
             {
                 // The prefix is checked without regard to case, so "stat: x" is not prefixed
-                // again. An empty note becomes just "STAT:".
-                if (specialInstructions.Length > 0 && !specialInstructions.ToUpper().StartsWith("STAT:"))
+                // again. An empty or missing note becomes just "STAT:".
+                if (!string.IsNullOrEmpty(specialInstructions) && !specialInstructions.ToUpper().StartsWith("STAT:"))
                 {
                     specialInstructions = "STAT:" + specialInstructions;
                 }
-                else if (specialInstructions.Length == 0)
+                else if (string.IsNullOrEmpty(specialInstructions))
                 {
                     specialInstructions = "STAT:";
                 }
