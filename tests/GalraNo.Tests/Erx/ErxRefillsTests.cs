@@ -72,6 +72,24 @@ namespace GalraNo.Tests.Erx
             }
         }
 
+        /// <summary>The patient shown for a request is the one in the pharmacy's message, whichever chart is open.</summary>
+        [Fact]
+        public void RequestShowsItsOwnPatientWhileAnotherChartIsOpen()
+        {
+            using (var db = new TestDatabase())
+            using (var host = Host())
+            {
+                Guid person = ErxRows.Patient(db, out _), other = Guid.NewGuid();
+                ErxRows.Request(db, person, "2");
+                string session = MedicationRows.OpenChart(host, person);
+                RefillRequest pending = host.Client<IErxRefillManager>(session).GetPendingRefills().Single();
+                db.Execute("INSERT INTO person (person_id, enterprise_id, last_name, first_name, date_of_birth, sex, enterprise_chart_ind) VALUES (@id, @e, 'Ng', 'Bo', '19900101', 'M', 'N')", "@id", other, "@e", MedicationRows.Enterprise);
+                db.Execute("INSERT INTO patient (person_id, enterprise_id, practice_id, med_rec_nbr) VALUES (@id, @e, @p, 'MRN-2')", "@id", other, "@e", MedicationRows.Enterprise, "@p", MedicationRows.Practice);
+                host.Client<GalraNo.Contract.Mobile.ClinicalChart.IClinicalChartManager>(session).LoadChart(other);
+                Assert.Equal("Lee, Ada", host.Client<IErxRefillManager>(session).GetDetailedRefillRequest(pending).PatientName);
+            }
+        }
+
         /// <summary>
         /// Denying a request as too soon, with a note, writes a Denied RefillResponse with the
         /// SCRIPT reason code AD and the note; an unmatched request is listed, and once matched to

@@ -14,8 +14,17 @@ namespace GalraNo.Tests.Erx
         public void FormatFollowsTheDatabaseVersion()
         {
             Assert.Equal(Version._10_6, VersionHelper.ConvertToVersion("5.8.0.0"));
+            Assert.Equal(Version._10_6, VersionHelper.ConvertToVersion("5.8"));
             Assert.Equal(Version._8_1E, VersionHelper.ConvertToVersion("5.7.3"));
             Assert.Equal(Version._4_20, VersionHelper.ConvertToVersion("5.6.1.0"));
+        }
+
+        /// <summary>A message time keeps its tenths digit, also when the milliseconds are under 100.</summary>
+        [Fact]
+        public void SentTimeKeepsItsTenthsDigit()
+        {
+            Assert.Equal("2024-03-20T10:00:05.0Z", GalraNo.Engine.Erx.SureScripts._8_1E.Utility.ToSSDateTime(new System.DateTime(2024, 3, 20, 10, 0, 5, 40)));
+            Assert.Equal("2024-03-20T10:00:05.2Z", GalraNo.Engine.Erx.SureScripts._8_1E.Utility.ToSSDateTime(new System.DateTime(2024, 3, 20, 10, 0, 5, 250)));
         }
 
         /// <summary>
