@@ -99,6 +99,34 @@ namespace GalraNo.Tests.MedSearchFax
             Directory.Delete(root, true);
         }
 
+        /// <summary>With the DEA preference at 2 (no DEA limit), a schedule II prescription is faxed with its report.</summary>
+        [Fact]
+        public void AScheduleTwoDrugIsFaxedWhenThePreferenceSetsNoDeaLimit()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "fax-" + Guid.NewGuid());
+            string dir = Directory.CreateDirectory(Path.Combine(root, "fax")).FullName;
+            using (var db = new TestDatabase())
+            {
+                PatientMedication medication = Prescription(db, dir, dir);
+                db.Execute("UPDATE fdb_medication SET dea_id = '2'");
+                db.Execute("INSERT INTO preferences (preference_id, preference_name) VALUES (3, 'DefaultDEASchedule')");
+                db.Execute("INSERT INTO preference_list (preference_id, user_id, preference_value) VALUES (3, -1, '2')");
+                PreferenceCache.Refresh(false);
+
+                var result = Engine().FaxToNumber(medication, new FaxDetails { DestinationFaxNo = "2015550199" }, Provider);
+
+                Assert.Empty(result.Errors);
+                string fax;
+                using (DatabaseClient client = db.Client())
+                using (var rows = new SmartDataTable("SELECT fax_result_id FROM fax_result", client))
+                {
+                    fax = rows.Single()["fax_result_id"].GetString();
+                }
+                Assert.Contains("patient_medication.sig_desc: Take 1 capsule 3 times a day", File.ReadAllText(dir + "\\" + fax + ".rpt"));
+            }
+            Directory.Delete(root, true);
+        }
+
         /// <summary>A fax number of other than 10 digits or a stopped medication is refused, and nothing is queued.</summary>
         [Fact]
         public void AFaxIsRefusedForABadNumberOrAStoppedMedication()

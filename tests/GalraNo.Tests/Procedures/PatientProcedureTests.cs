@@ -100,7 +100,9 @@ namespace GalraNo.Tests.Procedures
                 });
                 Assert.Equal("80 12", string.Join(" ", priced.PatientProcedures.Select(p => p.Amount.ToString("0"))));
 
-                Assert.True(charges.Add(priced.PatientProcedures).Succeeded);
+                ClinicalChartResultMobile added = charges.Add(priced.PatientProcedures);
+                Assert.True(added.Succeeded);
+                Assert.Equal("Office visit;Venipuncture", string.Join(";", added.ConfirmationMessages.Select(m => m.ItemDescription)));
                 Assert.Equal("36415 99213", string.Join(" ", charges.GetSummary(false, ProcedureRows.Location).Select(p => p.ServiceItemId).OrderBy(id => id)));
                 Assert.Equal("2", Scalar(db, "SELECT COUNT(*) AS v FROM pending_charge WHERE enc_id = @id", encounter));
                 Assert.Equal(2, charges.GetPatientProcedures().Count());

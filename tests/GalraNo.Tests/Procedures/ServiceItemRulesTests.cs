@@ -63,7 +63,7 @@ namespace GalraNo.Tests.Procedures
 
         /// <summary>
         /// A group is priced member by member with its quantities; a group with location rules has
-        /// members only at the locations it names.
+        /// members only at the locations it names; a member missing from the library is left out.
         /// </summary>
         [Fact]
         public void GroupIsPricedPerMemberAtTheLocationsItNames()
@@ -80,6 +80,9 @@ namespace GalraNo.Tests.Procedures
                 var sims = engine.GetSimInfo(Procedure("WELL", PayerA, ProcedureRows.Location), new PatientEncounter()).ToList();
                 Assert.Equal("99213x1 80;36415x2 12", string.Join(";", sims.Where(s => s.SimGroupMember).Select(s => s.ServiceItemId + "x" + s.DefQuantity + " " + s.Price.ToString("0"))));
                 Assert.Null(engine.GetSimInfo(Procedure("WELL", PayerA, Guid.NewGuid()), new PatientEncounter { LocationId = ProcedureRows.Location }).Single());
+
+                db.Execute("INSERT INTO sim_group_members (service_item_lib_id, service_item_group_name, service_item_id, quantity, seq_nbr) VALUES (@lib, 'LAB', '80053', 1, 1), (@lib, 'LAB', '36415', 1, 2)", "@lib", ProcedureRows.Library);
+                Assert.Equal("36415", engine.GetSimInfo(Procedure("LAB", PayerA, ProcedureRows.Location), new PatientEncounter()).Single().ServiceItemId);
             }
         }
 
