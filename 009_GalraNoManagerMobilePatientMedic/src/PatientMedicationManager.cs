@@ -599,7 +599,7 @@ namespace GalraNo.Manager.Mobile.PatientMedication
             using (Engine.PatientDemographics.IPatientDemographicsEngine pdm = this.CreateService<Engine.PatientDemographics.IPatientDemographicsEngine>())
             {
                 Contract.ClinicalChart.PatientDemographics pat = pdm.Get(this.Session.GetContext<MobileContext>().PersonId);
-                patientName = Formatter.Formatter.ToFullName(pat.FirstName, pat.LastName, pat.MiddleName);
+                patientName = Formatter.Formatter.ToFullName(pat.LastName, pat.FirstName, pat.MiddleName);
             }
 
             DataTrail[] dataTrail = Audit.Client.DataTrailHelper.ToDataTrail(renewedMedicationMobile);
