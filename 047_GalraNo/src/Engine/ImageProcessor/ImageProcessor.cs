@@ -369,10 +369,10 @@ namespace GalraNo.Engine.ImageProcessor
                 convertOutput.OutputFilePath = outputFile;
 
                 // Get the Page Count
-                using (ECLPatientDataAccess edda = new ECLPatientDataAccess())
+                using (ECLPatientDataAccess dataAccess = new ECLPatientDataAccess())
                 {
                     // The page count comes from the database, not from the rendered file.
-                    convertOutput.TotalPages = edda.GetPageCount(annInfo.EntityID);
+                    convertOutput.TotalPages = dataAccess.GetPageCount(annInfo.EntityID);
                 }
 
                 return convertOutput;
@@ -1701,9 +1701,9 @@ namespace GalraNo.Engine.ImageProcessor
 
                 MemoryStream memoryStream = null;
 
-                using (DatabaseClient irir = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
+                using (DatabaseClient dbClient = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
                 {
-                    using (DBCommand dbcommand = irir.CreateDBCommand(query.ToString()))
+                    using (DBCommand dbcommand = dbClient.CreateDBCommand(query))
                     {
                         // The cast assumes the column is binary. A missing row gives null and
                         // therefore no overlay.
@@ -1742,9 +1742,9 @@ namespace GalraNo.Engine.ImageProcessor
 
             string query = string.Format(statement.ToString(), imageID, pageNum);
 
-            using (DatabaseClient irir = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
+            using (DatabaseClient dbClient = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
             {
-                using (DBCommand dbcommand = irir.CreateDBCommand(query.ToString()))
+                using (DBCommand dbcommand = dbClient.CreateDBCommand(query))
                 {
                     byte[] blob = (byte[])dbcommand.ExecuteScalar();
 
