@@ -74,7 +74,7 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
         public RoutingInfo GetMessageHeader()
         {
             //Receives the RoutingInfo
-            RoutingInfo rinorth = null;
+            RoutingInfo routingInfo = null;
 
             string xmlHeaderString = string.Empty;
 
@@ -98,15 +98,15 @@ namespace GalraNo.Engine.Erx.SureScripts._10_6
                     XMLReaderBase reader = new XMLReaderBase();
                     // The XPath lookup is case-sensitive, so the root must be exactly "Header"
                     // even though the cut above ignores case.
-                    rinorth = reader.ReadHeader(document.SelectSingleNode("/Header")); 
+                    routingInfo = reader.ReadHeader(document.SelectSingleNode("/Header")); 
                 }
             }
             catch (Exception)
             {
-                rinorth = null;
+                routingInfo = null;
             }
 
-            return rinorth;
+            return routingInfo;
         }
 
         /// <summary>
