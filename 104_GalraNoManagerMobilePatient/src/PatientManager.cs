@@ -280,15 +280,15 @@ namespace GalraNo.Manager.Mobile.Patient {
         /// copy; returns the stored version.
         /// </summary>
         private Person PerformPatientSafetyComparison(Person cachedPerson, Guid transactionId) {
-            Person luceminePerson;
+            Person personFromDb;
 
             using (var demoDal = CreateService<IPersonDataAccess>())
             {
-                luceminePerson = demoDal.Get(cachedPerson.PersonId, transactionId);
+                personFromDb = demoDal.Get(cachedPerson.PersonId, transactionId);
             }
 
-            PatientSafetyCheck.Check(cachedPerson, luceminePerson);
-            return luceminePerson;
+            PatientSafetyCheck.Check(cachedPerson, personFromDb);
+            return personFromDb;
         }
 
         /// <summary>
