@@ -870,17 +870,17 @@ namespace GalraNo.DataAccess.Erx
 
         public string MatchRefillRequest(Guid PersonId, Guid RequestId, string NDCId)
         {
-            List<SmartParam> parast = new List<SmartParam>();
+            List<SmartParam> parameters = new List<SmartParam>();
             SmartParam resultCode = new SmartParam("po_task_id", DBCommand.DbDataTypes.String, ParameterDirection.Output);
-            parast.Add(resultCode);
-            parast.Add(new SmartParam("pi_person_id", PersonId, ParameterDirection.Input));
-            parast.Add(new SmartParam("pi_request_id", RequestId, ParameterDirection.Input));
+            parameters.Add(resultCode);
+            parameters.Add(new SmartParam("pi_person_id", PersonId, ParameterDirection.Input));
+            parameters.Add(new SmartParam("pi_request_id", RequestId, ParameterDirection.Input));
 
             string sp = "ng_ss_match_refill_item";
 
             using (DatabaseClient db = new DatabaseClient(InstanceMgr.ProcessInstance, Settings.MainDbDriver, Settings.MainDbConnectionString))
             {
-                db.ExecuteStoredProcedure(sp, parast.ToArray());
+                db.ExecuteStoredProcedure(sp, parameters.ToArray());
             }
 
             // The procedure's output task id is returned as a string, with no check that the match
