@@ -234,7 +234,7 @@ namespace GalraNo.Manager.Mobile.PatientProblems
                 // Get a new Encounter applied to this diagnosis
                 if (patientDiagnosis.EncounterId == Guid.Empty)
                 {
-                    if (!Session.User.OperationAllowed(891))
+                    if (!Session.User.OperationAllowed(Security.OperationSecurity.CreateEncounter))
                         throw new ApplicationException(string.Format(CultureInfo.CurrentUICulture, Resources.ExceptionEncounterAddPermsDenied));
 
                     patientEncounter = new PatientEncounter()

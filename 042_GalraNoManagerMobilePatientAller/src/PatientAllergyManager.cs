@@ -194,7 +194,7 @@ namespace GalraNo.Manager.Mobile.PatientAllergy
             {
                 if (patientAllergyAddRequest.PatientAllergy.EncounterId == Guid.Empty)
                 {
-                    if (!Session.User.OperationAllowed(891L))
+                    if (!Session.User.OperationAllowed(Security.OperationSecurity.CreateEncounter))
                     {
                         throw new ApplicationException(
                             string.Format(CultureInfo.CurrentUICulture, Resources.ExceptionEncounterAddPermsDenied));

@@ -368,7 +368,7 @@ namespace GalraNo.Manager.Mobile.PatientProcedure
 
                 if (newPatientProcedureRequest.EncounterId == Guid.Empty)
                 {
-                    if (!Session.User.OperationAllowed(891L))
+                    if (!Session.User.OperationAllowed(Security.OperationSecurity.CreateEncounter))
                     {
                         throw new ApplicationException(Resources.ExceptionEncounterAddPermsDenied);
                     }

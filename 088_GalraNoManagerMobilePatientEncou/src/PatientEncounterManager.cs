@@ -37,7 +37,7 @@ namespace GalraNo.Manager.Mobile.PatientEncounter
 			PatientEncounterSettings settings = new PatientEncounterSettings( );
 
 			// Permission must be checked when this Web-API service is called
-			settings.AddAllowed = Session.User.OperationAllowed( 891L );
+			settings.AddAllowed = Session.User.OperationAllowed( Security.OperationSecurity.CreateEncounter );
 
 			IOrganizationalUnitsEngine orgUnitEngine = CreateService<IOrganizationalUnitsEngine>();
 			// The engine is disposed only if it implements IDisposable; for any other
