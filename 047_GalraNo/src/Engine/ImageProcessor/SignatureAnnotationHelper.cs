@@ -137,8 +137,8 @@ namespace GalraNo.Engine.ImageProcessor
                         result = ImageProcessor.CreateProcessor.OnMono || DuplicateTokenEx(hUserToken,
                                           GENERIC_ALL,
                                           ref sa,
-                                          (int)2,
-                                          (int)1,
+                                          2,
+                                          1,
                                           ref hNewUserToken);
 
                         // A failure is only logged. Execution goes on with hNewUserToken still
