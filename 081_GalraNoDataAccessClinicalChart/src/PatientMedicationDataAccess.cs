@@ -310,7 +310,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             dbArguments.Add(new SmartParam("@reprndc_ind", medication.ReprintDC_Indicator == true ? "Y" : "N", ParameterDirection.Input));
             // The medication name is written as supplied by the caller. No Tall Man lookup happens
             // on update, unlike Add.
-            dbArguments.Add(new SmartParam("@medication_name", medication.MedicationName, ParameterDirection.Input));    // Bugzilla #67061, Tall Man lettering issue.
+            dbArguments.Add(new SmartParam("@medication_name", medication.MedicationName, ParameterDirection.Input));
 
             StringBuilder sqlCommand = new StringBuilder();
 

@@ -112,7 +112,7 @@ namespace GalraNo.Engine.ElectronicContentLib
             }
             else
             {
-                //Need to account for files with the .jp2 extension. modified for issue 80552
+                //Need to account for files with the .jp2 extension.
                 fileInfo.BinaryType = FileFormat.NGProprietary;
 
                 if (fileInfo.FileName.Contains(".jp2"))
