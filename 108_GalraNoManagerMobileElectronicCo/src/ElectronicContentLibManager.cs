@@ -252,6 +252,10 @@ namespace GalraNo.Manager.Mobile.ElectronicContentLib
                 eclItemPageDetail.ViewAllowed = this.Session.User.HasPermission(PermissionType.Enterprise, PermissionTokenType.Permissions, PermPos.ViewImageDocs);
                 eclItemPageDetail.FaxAllowed = this.Session.User.OperationAllowed(PERM_POS_FAX_IMAGE);
             }
+            else if (itemType == DocumentRepository.Ics)
+            {
+                eclItemPageDetail.ViewAllowed = this.Session.User.HasPermission(PermissionType.Enterprise, PermissionTokenType.Permissions, PermPos.ViewImageDocs);
+            }
             else if (itemType == DocumentRepository.Document)
             {
                 // get chart from CSContext

@@ -46,7 +46,8 @@ namespace GalraNo.Tests.Documents
         }
 
         /// <summary>
-        /// A user without the view permissions sees the document listed but not viewable and no images;
+        /// A user without the view permissions sees the document listed but not viewable and no images,
+        /// and gets no page of a scanned document through the combined item call;
         /// asking for the page of an image the patient does not have fails.
         /// </summary>
         [Fact]
@@ -58,12 +59,16 @@ namespace GalraNo.Tests.Documents
             {
                 rows.Document("Referral letter", "letter.rtf", "RTF");
                 rows.Image("Rash photo", "rash.png", ImageFormat.Png);
+                Guid scan = rows.Scan(100);
                 var ecl = host.Client<IElectronicContentLibManager>(rows.SignIn(host));
 
                 Assert.False(ecl.GetPatientDocumentSummary(rows.Person).Documents.Single().ViewAllowed);
                 var images = ecl.GetPatientImageSummary(rows.Person);
                 Assert.False(images.ViewAllowed);
                 Assert.Null(images.Images);
+                var scanPage = ecl.GetECLItemPageDetail(rows.Person, scan, GalraNo.Contract.Vault.DocumentRepository.Ics, 1);
+                Assert.False(scanPage.ViewAllowed);
+                Assert.Null(scanPage.FileBytes);
                 Assert.Throws<FaultException<System.Xml.XmlElement>>(() => ecl.GetImagePageDetail(rows.Person, Guid.NewGuid(), 1));
             }
         }
