@@ -1344,11 +1344,11 @@ namespace GalraNo.GaldaRel.Auditing
 			{
 				if (!_useContext)
 				{
-					AuditLog.Order.LabResultReadByGuardian(new Guid(patientId), personName, providerName, new Guid(testId), providerName);
+					AuditLog.Order.LabResultSentByProvider(new Guid(patientId), personName, providerName, new Guid(testId), procedureName);
 				}
 				else
 				{
-					AuditLog.Context[NCS_AUDIT_CONTEXT].Order.LabResultReadByGuardian(new Guid(patientId), personName, providerName, new Guid(testId), providerName);
+					AuditLog.Context[NCS_AUDIT_CONTEXT].Order.LabResultSentByProvider(new Guid(patientId), personName, providerName, new Guid(testId), procedureName);
 				}
 			}
 			catch (Exception exception)

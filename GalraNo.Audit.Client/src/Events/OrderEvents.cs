@@ -11,5 +11,6 @@ namespace GalraNo.Audit.Client
         public void OrdersViewed(Guid personId, string personName, string location) => Record(personId, personName, null, location, null);
         public void LabResultReadByPatient(Guid personId, string personName, Guid testId, string procedureName) => Record(personId, personName, testId, procedureName, null);
         public void LabResultReadByGuardian(Guid personId, string personName, string guardianName, Guid testId, string procedureName) => Record(personId, personName, testId, procedureName, new[] { Value("guardianName", guardianName) });
+        public void LabResultSentByProvider(Guid personId, string personName, string providerName, Guid testId, string procedureName) => Record(personId, personName, testId, procedureName, new[] { Value("providerName", providerName) });
     }
 }
