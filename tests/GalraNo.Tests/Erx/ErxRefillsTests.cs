@@ -90,6 +90,23 @@ namespace GalraNo.Tests.Erx
             }
         }
 
+        /// <summary>A request whose header message id, as the pharmacy wrote it, is not a GUID is still shown.</summary>
+        [Fact]
+        public void RequestWithAMessageIdThatIsNoGuidIsShown()
+        {
+            using (var db = new TestDatabase())
+            using (var host = Host())
+            {
+                Guid person = ErxRows.Patient(db, out _);
+                Guid request = ErxRows.Request(db, person, "2");
+                db.Execute("UPDATE erx_message_history SET request_message = @m WHERE message_id = @r", "@m", ErxRows.Message("2").Replace(ErxRows.MessageId, "CD-20240320-0001"), "@r", request);
+                var refills = host.Client<IErxRefillManager>(MedicationRows.OpenChart(host, person));
+
+                DetailedRefillRequest detail = refills.GetDetailedRefillRequest(refills.GetPendingRefills().Single());
+                Assert.Equal("Lee, Ada|RX-778|" + Guid.Empty, detail.PatientName + "|" + detail.RxReferenceNumber + "|" + detail.MessageId);
+            }
+        }
+
         /// <summary>
         /// Denying a request as too soon, with a note, writes a Denied RefillResponse with the
         /// SCRIPT reason code AD and the note; an unmatched request is listed, and once matched to

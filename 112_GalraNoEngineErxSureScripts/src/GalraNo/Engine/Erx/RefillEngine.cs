@@ -453,9 +453,11 @@ namespace GalraNo.Engine.Erx
             detailedRequest.OrderId = orderId;
 
             detailedRequest.RxReferenceNumber = request.Header.RxReferenceNumber;
-            // Parse throws on a missing or malformed header id, unlike the TryParse used for the
-            // order number just above.
-            detailedRequest.MessageId = Guid.Parse( request.Header.MessageID );
+            // A header id that is missing or is not a GUID leaves Guid.Empty, as for the order
+            // number just above.
+            Guid messageId = Guid.Empty;
+            Guid.TryParse(request.Header.MessageID, out messageId);
+            detailedRequest.MessageId = messageId;
             detailedRequest.PatientName = personName;
             detailedRequest.ProviderName = request.Prescriber.Name.ToString();
             String contactNumber = String.Empty;
