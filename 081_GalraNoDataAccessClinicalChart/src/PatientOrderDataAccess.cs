@@ -59,10 +59,10 @@ namespace GalraNo.DataAccess.ClinicalChart
 			ORDER BY o.create_timestamp DESC";
 
         /// <summary>
-        /// Filters only by person, with no enterprise or practice condition; Get uses it for the
+        /// Filters by enterprise and person, with no practice condition; Get uses it for the
         /// enterprise-wide chart.
         /// </summary>
-        private const string GetAllOrdersByPersonSql = @"SELECT o.order_num, o.enc_id, o.person_id, o.ufo_num, o.delete_ind, o.generated_by, o.order_type, o.test_location, o.ordering_provider, o.enc_timestamp, p.description, o.sign_off_date, l.location_name, o.test_status, o.ngn_status, o.test_desc, o.lab_id, o.ng_order_ind, o.create_timestamp, o.modify_timestamp, o.sign_off_date_tz, o.create_timestamp_tz, o.modify_timestamp_tz, o.created_by, o.modified_by, o.signoff_comments_ind, o.documents_ind, o.enc_timestamp_tz, u.last_name, u.first_name, u.mi, o.intrf_msg, o.practice_id, o.enterprise_id, os.future_ind, os.nextdue_date, os.stop_date, os.stop_reason FROM lab_nor o LEFT JOIN order_schedule os ON os.order_id = o.order_num LEFT JOIN provider_mstr p ON o.ordering_provider = p.provider_id LEFT JOIN location_mstr l ON o.test_location = l.location_id LEFT JOIN user_mstr u ON o.sign_off_person = u.user_id WHERE o.person_id = @personID AND o.delete_ind = 'N' ORDER BY o.create_timestamp DESC";
+        private const string GetAllOrdersByPersonSql = @"SELECT o.order_num, o.enc_id, o.person_id, o.ufo_num, o.delete_ind, o.generated_by, o.order_type, o.test_location, o.ordering_provider, o.enc_timestamp, p.description, o.sign_off_date, l.location_name, o.test_status, o.ngn_status, o.test_desc, o.lab_id, o.ng_order_ind, o.create_timestamp, o.modify_timestamp, o.sign_off_date_tz, o.create_timestamp_tz, o.modify_timestamp_tz, o.created_by, o.modified_by, o.signoff_comments_ind, o.documents_ind, o.enc_timestamp_tz, u.last_name, u.first_name, u.mi, o.intrf_msg, o.practice_id, o.enterprise_id, os.future_ind, os.nextdue_date, os.stop_date, os.stop_reason FROM lab_nor o LEFT JOIN order_schedule os ON os.order_id = o.order_num LEFT JOIN provider_mstr p ON o.ordering_provider = p.provider_id LEFT JOIN location_mstr l ON o.test_location = l.location_id LEFT JOIN user_mstr u ON o.sign_off_person = u.user_id WHERE o.enterprise_id = @enterpriseID AND o.person_id = @personID AND o.delete_ind = 'N' ORDER BY o.create_timestamp DESC";
         
         private string m_enterpriseId = string.Empty;
         private string m_practiceId = string.Empty;
@@ -88,7 +88,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
         /// <summary>
         /// Returns orders keyed by order number. With enterpriseChart true, orders from every
-        /// enterprise and practice are included and the stored IDs are ignored.
+        /// practice of the enterprise are included and the stored practice ID is ignored.
         /// </summary>
         public Dictionary<Guid, PatientOrder> Get(Guid personId, Boolean enterpriseChart)
         {
@@ -101,8 +101,8 @@ namespace GalraNo.DataAccess.ClinicalChart
             }
             IEnumerable<PatientOrder> patientOrders = null;
 
-            // All three parameters are always built, but the enterprise path binds only the person
-            // parameter.
+            // All three parameters are always built, but the enterprise path binds only the
+            // enterprise and person parameters.
             var pPersonId = new SmartParam("@personID", personId);
             var pEnterpriseId = new SmartParam("@enterpriseID", m_enterpriseId);
             var pPracticeId = new SmartParam("@practiceID", m_practiceId);
@@ -113,7 +113,7 @@ namespace GalraNo.DataAccess.ClinicalChart
             {
                 if (enterpriseChart)
                 {
-                    using (var command = client.CreateDBCommand(GetAllOrdersByPersonSql, pPersonId))
+                    using (var command = client.CreateDBCommand(GetAllOrdersByPersonSql, pEnterpriseId, pPersonId))
                     {
                         patientOrders = GetOrders(client, command.ExecuteReader());
                     }

@@ -61,6 +61,23 @@ namespace GalraNo.Tests.ClinicalChartData
             }
         }
 
+        /// <summary>An enterprise chart lists the orders of every practice of its enterprise, and none of another enterprise.</summary>
+        [Fact]
+        public void EnterpriseChartOrdersStayInTheEnterprise()
+        {
+            using (var db = new TestDatabase())
+            {
+                Guid person = ChartRows.Patient(db, "Lee", true, ChartRows.Practice, ChartRows.OtherPractice);
+                foreach (string[] scope in new[] { new[] { ChartRows.Enterprise, ChartRows.Practice }, new[] { ChartRows.Enterprise, ChartRows.OtherPractice }, new[] { "00002", "0003" } })
+                {
+                    db.Execute("INSERT INTO lab_nor (order_num, enterprise_id, practice_id, person_id, enc_id, ufo_num, delete_ind, order_type, created_by, modified_by, signoff_comments_ind, documents_ind, create_timestamp) " +
+                        "VALUES (@id, @e, @p, @person, @enc, 'LAB-1', 'N', 'L', 7, 7, 'N', 'N', '2024-03-01 09:00:00')", "@id", Guid.NewGuid(), "@e", scope[0], "@p", scope[1], "@person", person, "@enc", Guid.NewGuid());
+                }
+                Assert.Equal(new[] { "0001", "0002" },
+                    new ClinicalChartDataAccess().Load(person, ChartRows.Enterprise, ChartRows.Practice, "7").Orders.Select(o => o.PracticeID).OrderBy(p => p));
+            }
+        }
+
         [Fact]
         public void AddsPatientsWithTheirOwnRecordNumbers()
         {
