@@ -43,11 +43,7 @@ namespace GalraNo.DataAccess.ClinicalChart
 
         EquipmentReports =32768,
 
-        /// <summary>
-        /// 90112 is Templates, Reports and EquipmentReports together (4096+8192+16384+32768+28672
-        /// differs), so checks against it overlap those flags.
-        /// </summary>
-        Problems = 90112,
+        Problems = 65536,
 
         /// <summary>The documents of the chart (EhrDocuments).</summary>
         Documents = EhrDocuments,

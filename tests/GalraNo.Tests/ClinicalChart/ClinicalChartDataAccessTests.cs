@@ -61,6 +61,24 @@ namespace GalraNo.Tests.ClinicalChartData
             }
         }
 
+        /// <summary>Refreshing the problems section reads the problems alone, not the reports or the emails.</summary>
+        [Fact]
+        public void ProblemsSectionLoadsOnlyTheProblems()
+        {
+            using (var db = new TestDatabase())
+            {
+                Guid person = ChartRows.Patient(db, "Lee", false, ChartRows.Practice);
+                db.Execute("INSERT INTO extract_snomed_concept (conceptcode) VALUES ('195967001')");
+                db.Execute("INSERT INTO patient_problems (uniq_id, enterprise_id, practice_id, person_id, concept_id, description, delete_ind, created_by, modified_by) " +
+                    "VALUES (@id, @e, @p, @person, '195967001', 'Asthma', 'N', 7, 7)", "@id", Guid.NewGuid(), "@e", ChartRows.Enterprise, "@p", ChartRows.Practice, "@person", person);
+                var chart = new ClinicalChartDataAccess().GetClinicalChart(
+                    new GalraNo.Contract.ClinicalChart.ClinicalChart { PersonId = person, EnterpriseId = ChartRows.Enterprise, PracticeId = ChartRows.Practice }, ChartSection.PatientProblems);
+                Assert.Single(chart.PatientProblems);
+                Assert.Null(chart.Reports);
+                Assert.Null(chart.Emails);
+            }
+        }
+
         /// <summary>An enterprise chart lists the orders of every practice of its enterprise, and none of another enterprise.</summary>
         [Fact]
         public void EnterpriseChartOrdersStayInTheEnterprise()
