@@ -1996,7 +1996,7 @@ namespace GalraNo.Manager.Mobile.PatientMedication
                     patientMedication.EncounterId = encounter.EncounterId;
                     if (!this.Session.GetContext<GalraNo.Contract.EHR.ClinicalContext>().Chart.Encounters.Contains(encounter))
                     {
-                        this.Session.GetContext<GalraNo.Contract.EHR.ClinicalContext>().Chart.Encounters.ToList().Add(encounter);
+                        this.Session.GetContext<GalraNo.Contract.EHR.ClinicalContext>().Chart.Encounters = this.Session.GetContext<GalraNo.Contract.EHR.ClinicalContext>().Chart.Encounters.Concat(new[] { encounter }).ToArray();
                     }
                 }
                 else

@@ -62,7 +62,8 @@ namespace GalraNo.Tests.Medications
     
         /// <summary>
         /// A prescription added with a note is listed as active and confirmed; its renewal starts
-        /// today for the same ten days and becomes a new prescription of the same renewal chain;
+        /// today for the same ten days and becomes a new prescription of the same renewal chain, in
+        /// today's new encounter, which the chart then lists;
         /// stopping the renewal ends it today, and a note added to it is its last note.
         /// </summary>
         [Fact]
@@ -90,6 +91,7 @@ namespace GalraNo.Tests.Medications
                 Assert.NotEqual(amoxil.UniqueId, renewal);
                 PatientMedicationMobile renewedMed = meds.GetDetail(renewal).PatientMedicationMobile;
                 Assert.Equal(amoxil.UniqueId, renewedMed.RenewParentId);
+                Assert.Equal(new[] { encounter, renewedMed.EncounterId }, meds.ActiveEncounters().Select(e => e.EncounterId));
 
                 Assert.True(meds.StopMedication(renewedMed, false).Succeeded);
                 meds.AddNote(new RxNote { NoteId = Guid.NewGuid(), MedicationId = renewal, NoteType = RxNoteTypeId.Stop, Note = "Rash" });
