@@ -91,8 +91,8 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
             // chart holds more than one for it.
             Patient patient = chart.Patients.Where(p => practiceId == p.PracticeId).SingleOrDefault();
             Provider provider = ListCache.Lists.Providers.Where(p => providerId == p.ProviderId).SingleOrDefault();
-            // Kept in a static so UpdateDates can localise DATE and TIME fields to the same zone;
-            // it is shared by every call, so concurrent requests can see each other's zone.
+            // Kept in a per-thread static so UpdateDates, later on the same thread, can localise
+            // DATE and TIME fields to the same zone without seeing a concurrent request's zone.
             tempTimeZone = encounter.EncounterTimestampTimeZone;
 
             string encounterDateTimeZ = GetServerDateTime(encounter.EncounterTimestamp, encounter.EncounterTimestampTimeZone);
@@ -227,7 +227,8 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
             return Path.GetFullPath(path).StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static int tempTimeZone = 0;
+        [ThreadStatic]
+        private static int tempTimeZone;
         /// <summary>
         /// For each DATE or TIME field, walks from its FieldStart to its FieldEnd, writes the
         /// localised time into the first run after the end, then blanks following runs until a
