@@ -230,10 +230,9 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
         [ThreadStatic]
         private static int tempTimeZone;
         /// <summary>
-        /// For each DATE or TIME field, walks from its FieldStart to its FieldEnd, writes the
-        /// localised time into the first run after the end, then blanks following runs until a
-        /// FieldSeparator. This relies on the template laying runs out that way; a node that is not
-        /// a Run there makes the cast throw.
+        /// For each DATE or TIME field, reads its code up to the FieldSeparator, writes the localised
+        /// time into the first run of its result and blanks the result's other runs up to the
+        /// FieldEnd. A field with no result run keeps its result; nodes that are not runs are skipped.
         /// </summary>
         private static void UpdateDates(Document doc)
         {
@@ -248,7 +247,7 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
                     string fieldCode = "";
 
                     //Добираем имя поля ("TIME"\"DATE")
-                    while (currentNode.NodeType != NodeType.FieldEnd)
+                    while (currentNode.NodeType != NodeType.FieldSeparator && currentNode.NodeType != NodeType.FieldEnd)
                     {
                         if (currentNode.NodeType == NodeType.Run)
                             fieldCode += ((Run)currentNode).GetText();
@@ -257,7 +256,6 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
                     }
 
                     removeList.Add(currentNode);
-                    currentNode = currentNode.NextSibling;
                     // Pulls the format between the quotes after the \@ switch, e.g. DATE \@
                     // "MM/dd/yyyy" gives MM/dd/yyyy; with no switch the group is empty.
                     Match match = Regex.Match(fieldCode, @".*?\\@\s*""(?<dateformat>.*?)""");
@@ -268,13 +266,14 @@ namespace GalraNo.Engine.Mobile.MobileNoteDocumentGenerator
                     // GetServerDateTime, whatever format the field asked for.
                     string dateformat = GetServerDateTime(DateTime.Now, tempTimeZone);
 
-                    ((Run)currentNode).Text = dateformat;
-                    currentNode = currentNode.NextSibling;
-
-                    while (currentNode.NodeType != NodeType.FieldSeparator)
+                    while (currentNode.NodeType != NodeType.FieldEnd)
                     {
-                        ((Run)currentNode).Text = "";
                         currentNode = currentNode.NextSibling;
+                        if (currentNode.NodeType == NodeType.Run)
+                        {
+                            ((Run)currentNode).Text = dateformat;
+                            dateformat = "";
+                        }
                     }
                 }
             }

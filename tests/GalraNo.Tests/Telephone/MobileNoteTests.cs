@@ -75,6 +75,37 @@ namespace GalraNo.Tests.Telephone
             }
         }
 
+        /// <summary>
+        /// A practice's own template with a DATE field inside a sentence: the field's result shows the time of
+        /// the note and the text after the field stays.
+        /// </summary>
+        [Fact]
+        public void NoteTemplateDateFieldShowsTheTimeAndKeepsTheTextAfterIt()
+        {
+            string template = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PhoneTemplate", ChartRows.Practice + "PhoneCallTemplate.doc");
+            using (var db = new TestDatabase())
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(ClinicalChartManager), typeof(MobileNoteManager)))
+            {
+                var notes = host.Client<IMobileNoteManager>(Open(db, host, out Guid person, out string folder));
+                try
+                {
+                    File.WriteAllText(template, @"{\rtf1\ansi\deff0{\fonttbl{\f0 Times New Roman;}}
+\pard Called {\field{\*\fldinst DATE \\@ ""MM/dd/yyyy""}{\fldrslt 01/01/2000}} about the rash.\par
+}");
+                    var saved = notes.SaveMobileNote(new MobileNoteSaveRequest { Content = "Cream twice a day.", EncounterLocationId = Location, EncounterTimestamp = DateTime.Now });
+
+                    var file = new EHRDocumentDataAccess { Session = ChartRows.Session(), ServiceContainer = RootServiceContainer.Instance }.GetEHRDocument(saved.DocumentId);
+                    string text = File.ReadAllText(Path.Combine(file.Location + file.SubLocation, file.FileName));
+                    Assert.Matches(@"Called \{\\field\{\\\*\\fldinst DATE \\\\@ ""MM/dd/yyyy""\}\{\\fldrslt \d\d.\d\d.\d{4}, \d\d.\d\d[^}]*\}\} about the rash\.", text);
+                }
+                finally
+                {
+                    File.Delete(template);
+                    Remove(folder);
+                }
+            }
+        }
+
         /// <summary>A further note of the same encounter is numbered after the notes it already has.</summary>
         [Fact]
         public void NoteOfAnEncounterWithANoteIsNumberedNext()
