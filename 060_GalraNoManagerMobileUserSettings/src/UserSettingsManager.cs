@@ -314,7 +314,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
             bool useXref = PreferenceHelper.GetUserPreference(false, "Use Provider Location XRef", Session.User.UserId);
 
 	        var r = useXref
-		        ? GetProvidersUsingLocationXref(enterpriseId, practiceId)
+		        ? GetProvidersUsingLocationXref(enterpriseId, practiceId, locationId)
 		        : GetProviders(enterpriseId, practiceId);
 
 	        return r;
@@ -365,7 +365,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
 	        return r;
 	    }
 
-	    private static IEnumerable<Provider> GetProvidersUsingLocationXref(string enterpriseId, string practiceId)
+	    private static IEnumerable<Provider> GetProvidersUsingLocationXref(string enterpriseId, string practiceId, Guid locationId)
 	    {
 	        var providers = ListCache.Lists.ProviderPractices
 	            .Join(
@@ -381,6 +381,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
 	            .Where(e =>
 	                e.e.ppm.EnterpriseId == enterpriseId &&
 	                e.e.ppm.PracticeId == practiceId &&
+	                e.plx.LocationId == locationId &&
 	                e.e.ppm.AttendingIndicator &&
 	                !e.e.ppm.DeleteIndicator &&
 	                !e.e.p.DeleteInd)

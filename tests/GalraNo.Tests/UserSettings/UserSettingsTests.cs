@@ -69,6 +69,25 @@ namespace GalraNo.Tests.UserSettings
         }
 
         [Fact]
+        public void WithTheLocationXrefOnProvidersAreThoseOfTheLocation()
+        {
+            using (var db = new TestDatabase())
+            using (var host = new TestHost(typeof(UserSecurityManager), typeof(UserSettingsManager)))
+            {
+                TestHost.AddUser(db, 7, "ann", "enc-pw", "0001");
+                AddOrganization(db);
+                db.Execute("INSERT INTO provider_location_xref (provider_id, location_id) VALUES (@a, @up), (@b, @down)",
+                    "@a", Adams.ToString(), "@b", Baker.ToString(), "@up", Uptown.ToString(), "@down", Downtown.ToString());
+                db.Execute("INSERT INTO user_pref (enterprise_id, practice_id, user_id, item_name, item_value) VALUES ('00001', '0001', 7, 'Use Provider Location XRef', 'Y')");
+                ListCache.Refresh();
+                var settings = host.Client<IUserSettingsManager>(host.SignIn("ann", "enc-pw", "00001", "0001"));
+
+                Assert.Equal(new[] { Adams }, settings.GetProviders("00001", "0001", Uptown).Select(p => p.ProviderId));
+                Assert.Empty(settings.GetProviders("00001", "0001", Downtown));
+            }
+        }
+
+        [Fact]
         public void ACountryWithSeveralTimeZonesIsListedOnce()
         {
             using (var db = new TestDatabase())
