@@ -326,7 +326,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
 		    var useXref = PreferenceHelper.GetUserPreference(false, "Use Provider Location XRef", Session.User.UserId);
 
             var r = useXref
-		        ? GetReferingProvidersUsingLocationXref(enterpriseId, practiceId)
+		        ? GetReferingProvidersUsingLocationXref(enterpriseId, practiceId, locationId)
 		        : GetReferingProviders(enterpriseId, practiceId);
 
 			return r;
@@ -442,7 +442,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
 	        return r;
 	    }
 
-        private static IEnumerable<Provider> GetReferingProvidersUsingLocationXref(string enterpriseId, string practiceId)
+        private static IEnumerable<Provider> GetReferingProvidersUsingLocationXref(string enterpriseId, string practiceId, Guid locationId)
         {
             var providers = ListCache.Lists.ProviderPractices
                 .Join(
@@ -457,6 +457,7 @@ namespace GalraNo.Manager.Mobile.UserSettings
                     (e, plx) => new {e, plx})
                 .Where(e =>
                     e.e.ppm.EnterpriseId == enterpriseId &&
+                    e.plx.LocationId == locationId &&
                     e.e.ppm.AttendingIndicator &&
                     !e.e.ppm.DeleteIndicator &&
                     !e.e.p.DeleteInd)
