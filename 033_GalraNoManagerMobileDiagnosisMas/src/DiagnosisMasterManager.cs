@@ -2,6 +2,7 @@ using GalraNo.DataAccess.DiagnosisMaster;
 using GalraNo.Contract.DiagnosisMaster;
 using RenvoVo.Server;
 using System.Collections.Generic;
+using System.Linq;
 using System.ServiceModel;
 using GalraNo.iFX.Contract;
 
@@ -37,7 +38,8 @@ namespace GalraNo.Manager.Mobile.DiagnosisMaster
             using (dataSvc as System.IDisposable)
             {
                 var searchResults = dataSvc.SearchDiagnoses(searchPhrase);
-                return searchResults;
+                // ng_search_diagnosis gives Rank 1 to the codes and descriptions that start with the phrase.
+                return startWith ? searchResults.Where(d => d.Rank == 1) : searchResults;
             }
         }
 

@@ -98,7 +98,7 @@ namespace GalraNo.Tests.Problems
 
         /// <summary>
         /// The diagnosis master search looks in the practice's library only, codes and descriptions
-        /// that start with the phrase first; an unknown phrase finds nothing.
+        /// that start with the phrase first, or only those when asked; an unknown phrase finds nothing.
         /// </summary>
         [Fact]
         public void DiagnosisMasterSearchesThePracticeLibrary()
@@ -114,6 +114,7 @@ namespace GalraNo.Tests.Problems
 
                 var found = master.Search("asthma", false).ToList();
                 Assert.Equal("Asthma J45.909 1 20151001;Mild intermittent asthma J45.20 2 20151001", string.Join(";", found.Select(d => d.UserDescription + " " + d.IcdCodeId + " " + d.Rank + " " + d.EffectiveDate.ToString("yyyyMMdd"))));
+                Assert.Equal(new[] { "Asthma" }, master.Search("asthma", true).Select(d => d.UserDescription));
                 Assert.Empty(master.Search("fracture", false));
             }
         }
