@@ -242,9 +242,9 @@ namespace GalraNo.Engine.Fax
                     validationErrors.Add(errorMessage.ToString());
                 }
 
-                // AddressLine1 is read without an empty check, so the person record is expected to
-                // supply a non-null value here.
-                if (person.AddressLine1.Length > 35)
+                // A missing AddressLine1 passes here (ValidateFax requires one); only its length
+                // is limited.
+                if (person.AddressLine1 != null && person.AddressLine1.Length > 35)
                 {
                     var errorMessage = new StringBuilder();
                     errorMessage.AppendFormat(Resources.PATIENT_ADDRESS_TOO_LONG, person.AddressLine1.Length);

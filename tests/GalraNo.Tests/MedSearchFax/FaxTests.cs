@@ -127,6 +127,32 @@ namespace GalraNo.Tests.MedSearchFax
             Directory.Delete(root, true);
         }
 
+        /// <summary>
+        /// The send check passes a patient with no address line when the prescriber has an eRx record
+        /// (SPI and phone); only the fax check asks for the address.
+        /// </summary>
+        [Fact]
+        public void TheSendCheckPassesAPatientWithNoAddressLine()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "fax-" + Guid.NewGuid());
+            string dir = Directory.CreateDirectory(Path.Combine(root, "fax")).FullName;
+            using (var db = new TestDatabase())
+            {
+                PatientMedication medication = Prescription(db, dir, dir);
+                medication.RXQuantity = "30";
+                medication.RxSpecialInstruction = "";
+                db.Execute("UPDATE person SET address_line_1 = NULL");
+                db.Execute("INSERT INTO erx_provider_mstr (provider_id, practice_id, spi_nbr, phone, require_supervisor_ind) VALUES (@id, '0001', '1234567890001', '2015550100', 'N')", "@id", Provider);
+                ListCache.Refresh();
+
+                var result = Engine().ValidToSend(medication, null, Provider);
+
+                Assert.Empty(result.Errors);
+                Assert.True(result.Succeeded);
+            }
+            Directory.Delete(root, true);
+        }
+
         /// <summary>A fax number of other than 10 digits or a stopped medication is refused, and nothing is queued.</summary>
         [Fact]
         public void AFaxIsRefusedForABadNumberOrAStoppedMedication()
