@@ -399,7 +399,7 @@ namespace GalraNo.Engine.Fax
 
             // Refills may be at most 3 characters, and quantity at most 15. These lengths are
             // counted on the text, not on the numeric value.
-            if (patientMedication.RXRefills.Length > 3)
+            if (patientMedication.RXRefills != null && patientMedication.RXRefills.Length > 3)
             {
                 var errorMessage = new StringBuilder();
                 errorMessage.AppendFormat(Resources.REFILLS_MAX_LENGTH, patientMedication.BrandName, 3);

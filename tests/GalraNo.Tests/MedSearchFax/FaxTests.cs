@@ -153,6 +153,29 @@ namespace GalraNo.Tests.MedSearchFax
             Directory.Delete(root, true);
         }
 
+        /// <summary>The send check of a prescription with no refills given answers that refills are required.</summary>
+        [Fact]
+        public void TheSendCheckAsksForRefillsWhenNoneAreGiven()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "fax-" + Guid.NewGuid());
+            string dir = Directory.CreateDirectory(Path.Combine(root, "fax")).FullName;
+            using (var db = new TestDatabase())
+            {
+                PatientMedication medication = Prescription(db, dir, dir);
+                medication.RXQuantity = "30";
+                medication.RxSpecialInstruction = "";
+                medication.RXRefills = null;
+                db.Execute("INSERT INTO erx_provider_mstr (provider_id, practice_id, spi_nbr, phone, require_supervisor_ind) VALUES (@id, '0001', '1234567890001', '2015550100', 'N')", "@id", Provider);
+                ListCache.Refresh();
+
+                var result = Engine().ValidToSend(medication, null, Provider);
+
+                Assert.False(result.Succeeded);
+                Assert.Equal(new[] { "Refill(s) is required. Please select another medication." }, result.Errors);
+            }
+            Directory.Delete(root, true);
+        }
+
         /// <summary>A fax number of other than 10 digits or a stopped medication is refused, and nothing is queued.</summary>
         [Fact]
         public void AFaxIsRefusedForABadNumberOrAStoppedMedication()
