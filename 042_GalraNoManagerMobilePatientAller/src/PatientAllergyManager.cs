@@ -431,7 +431,7 @@ namespace GalraNo.Manager.Mobile.PatientAllergy
             {
                 var dataTrail = GalraNo.Audit.Client.DataTrailHelper.ToDataTrail(allergy, GalraNo.Audit.Client.OmitType.AllergyTrail);
                 GalraNo.Audit.Client.AuditLog.Context[Session.SessionId].ChartSummary
-                    .AllergyRemoved(allergy.PersonId, allergy.UniqueId, patientAllergyFullName, allergy.Description, dataTrail);
+                    .AllergyRemoved(allergy.PersonId, allergy.UniqueId, patientAllergyFullName, allergy.Description, dataTrail.Concat(new[] { new DataTrail { Field = "reason", NewValue = reason } }).ToArray());
 
                 GalraNo.SigEvents.SigEventClient.Context[Session.SessionId].ChartSummary
                     .AllergyDeleted(

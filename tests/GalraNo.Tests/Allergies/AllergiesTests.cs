@@ -4,6 +4,7 @@ using System.Linq;
 using GalraNo.Contract.AllergyMaster;
 using GalraNo.Contract.Mobile;
 using GalraNo.Contract.Mobile.ClinicalChart;
+using GalraNo.Data;
 using GalraNo.Manager.Mobile.AllergyMaster;
 using GalraNo.Manager.Mobile.PatientAllergy;
 using GalraNo.Manager.Mobile.UserSecurity;
@@ -33,7 +34,8 @@ namespace GalraNo.Tests.Allergies
         /// <summary>
         /// Ann adds an allergy to penicillin G (no drug of the patient's is at risk); the summary lists
         /// it with its reaction and confirms the add; she adds a deletion reason, which her reasons
-        /// then list, and deletes the allergy, which leaves the summary empty.
+        /// then list, and deletes the allergy with it, which leaves the summary empty and audits the
+        /// removal with the reason.
         /// </summary>
         [Fact]
         public void AddedAllergyIsListedUntilDeletedWithAReason()
@@ -62,6 +64,11 @@ namespace GalraNo.Tests.Allergies
                 Assert.Equal(new[] { "Entered in error" }, allergies.GetReasonsByProviderId().Comments);
                 allergies.Delete(listed.UniqueId, "Entered in error");
                 Assert.Empty(allergies.GetSummary().Allergies);
+                using (var client = db.Client())
+                {
+                    Assert.Equal("Entered in error", client.ExecuteSmartValue("SELECT t.new_value FROM audit_event_trail t JOIN audit_event e ON e.audit_id = t.audit_id " +
+                        "WHERE e.action = 'AllergyRemoved' AND e.item_id = @id AND t.field = 'reason'", new SmartParam("@id", listed.UniqueId.ToString())).GetString());
+                }
             }
         }
 
