@@ -472,7 +472,9 @@ namespace GalraNo.Manager.Mobile.UserSettings
                     MiddleName = e.e.p.MiddleName,
                     Degree = e.e.p.Degree,
                     Description = e.e.p.Description,
-                    ProviderId = e.e.p.ProviderId
+                    ProviderId = e.e.p.ProviderId,
+                    City = e.e.p.City,
+                    State = e.e.p.State
                 });
 
             var r = providers

@@ -84,7 +84,7 @@ namespace GalraNo.Tests.UserSettings
 
                 Assert.Equal(new[] { Adams }, settings.GetProviders("00001", "0001", Uptown).Select(p => p.ProviderId));
                 Assert.Empty(settings.GetProviders("00001", "0001", Downtown));
-                Assert.Equal(new[] { Baker }, settings.GetReferingProviders("00001", "0001", Downtown).Select(p => p.ProviderId));
+                Assert.Equal(new[] { Baker + " Bend" }, settings.GetReferingProviders("00001", "0001", Downtown).Select(p => p.ProviderId + " " + p.City));
             }
         }
 
