@@ -442,7 +442,7 @@ namespace GalraNo.Manager.Mobile.PatientAllergy
                         allergy.RxnDesc,
                         allergy.DateOnset.ToShortDateString(),
                         allergy.AllergyComment ,
-                        allergy.DateResolved.ToShortTimeString(),
+                        allergy.DateResolved.ToShortDateString(),
                         allergy.AuditId);
             }
         }
