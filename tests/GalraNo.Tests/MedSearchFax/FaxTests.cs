@@ -128,8 +128,7 @@ namespace GalraNo.Tests.MedSearchFax
         }
 
         /// <summary>
-        /// The send check passes a patient with no address line when the prescriber has an eRx record
-        /// (SPI and phone); only the fax check asks for the address.
+        /// The send check passes a patient with no address line; only the fax check asks for the address.
         /// </summary>
         [Fact]
         public void TheSendCheckPassesAPatientWithNoAddressLine()
@@ -138,12 +137,8 @@ namespace GalraNo.Tests.MedSearchFax
             string dir = Directory.CreateDirectory(Path.Combine(root, "fax")).FullName;
             using (var db = new TestDatabase())
             {
-                PatientMedication medication = Prescription(db, dir, dir);
-                medication.RXQuantity = "30";
-                medication.RxSpecialInstruction = "";
+                PatientMedication medication = SendCheckPrescription(db, dir);
                 db.Execute("UPDATE person SET address_line_1 = NULL");
-                db.Execute("INSERT INTO erx_provider_mstr (provider_id, practice_id, spi_nbr, phone, require_supervisor_ind) VALUES (@id, '0001', '1234567890001', '2015550100', 'N')", "@id", Provider);
-                ListCache.Refresh();
 
                 var result = Engine().ValidToSend(medication, null, Provider);
 
@@ -161,12 +156,8 @@ namespace GalraNo.Tests.MedSearchFax
             string dir = Directory.CreateDirectory(Path.Combine(root, "fax")).FullName;
             using (var db = new TestDatabase())
             {
-                PatientMedication medication = Prescription(db, dir, dir);
-                medication.RXQuantity = "30";
-                medication.RxSpecialInstruction = "";
+                PatientMedication medication = SendCheckPrescription(db, dir);
                 medication.RXRefills = null;
-                db.Execute("INSERT INTO erx_provider_mstr (provider_id, practice_id, spi_nbr, phone, require_supervisor_ind) VALUES (@id, '0001', '1234567890001', '2015550100', 'N')", "@id", Provider);
-                ListCache.Refresh();
 
                 var result = Engine().ValidToSend(medication, null, Provider);
 
@@ -174,6 +165,17 @@ namespace GalraNo.Tests.MedSearchFax
                 Assert.Equal(new[] { "Refill(s) is required. Please select another medication." }, result.Errors);
             }
             Directory.Delete(root, true);
+        }
+
+        /// <summary>A prescription the send check passes: quantity and instruction given, the prescriber with an eRx record (SPI and phone).</summary>
+        private static PatientMedication SendCheckPrescription(TestDatabase db, string dir)
+        {
+            PatientMedication medication = Prescription(db, dir, dir);
+            medication.RXQuantity = "30";
+            medication.RxSpecialInstruction = "";
+            db.Execute("INSERT INTO erx_provider_mstr (provider_id, practice_id, spi_nbr, phone, require_supervisor_ind) VALUES (@id, '0001', '1234567890001', '2015550100', 'N')", "@id", Provider);
+            ListCache.Refresh();
+            return medication;
         }
 
         /// <summary>A fax number of other than 10 digits or a stopped medication is refused, and nothing is queued.</summary>
